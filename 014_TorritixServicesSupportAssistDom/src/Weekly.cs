@@ -1,0 +1,30 @@
+namespace Torritix.Services.SupportAssist.DomainModel
+{
+    using System;
+
+    /// <summary>
+    /// Domain Model holds weekly scan schedule info
+    /// </summary>
+    [Serializable]
+    public class Weekly
+    {
+        /// <summary>
+        /// Gets or sets day
+        /// </summary>
+        public byte Day
+        {
+            // Day and Time are bytes, so each holds only 0 to 255; a larger value does not fit.
+            get;
+            set;
+        }
+
+        /// <summary>
+        /// Gets or sets time
+        /// </summary>
+        public byte Time
+        {
+            get;
+            set;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using Microsoft.Practices.Unity;
+
+namespace Torritix.Services.SupportAssist.DriverManager
+{
+    /// <summary>
+    /// Holds the container that GetServiceResponse resolves IDataAccess from. It must be assigned
+    /// before any response is built.
+    /// </summary>
+    public class DriverManagerUnityResolver
+    {
+        public static IUnityContainer UnityContainer { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using FSharpx.Option;
+
+namespace h.q
+{
+    /// <summary>
+    /// Holds shared builder instances; both are static readonly, so one instance serves all
+    /// callers.
+    /// </summary>
+    internal static class NamedPipeServer
+    {
+        internal static readonly MaybeBuilder Maybe = new MaybeBuilder();
+        internal static readonly ResultBuilder.ResultBuilder Result = new ResultBuilder.ResultBuilder();
+        /// <summary>
+        /// Module start-up state value; defaults to zero until assigned.
+        /// </summary>
+        internal static int InitializationState;
+    }
+}

@@ -1,0 +1,215 @@
+using System;
+using Microsoft.FSharp.Core;
+
+public static partial class EventDataStoreAdapter {
+
+  [System.Serializable]
+  internal sealed class AlertTipV2Mapper : Microsoft.FSharp.Core.FSharpFunc<datastore.TipResultLog, IEventDataStoreAdapter.V2.AlertTipV2> {
+    [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    internal AlertTipV2Mapper() {}
+  }
+
+  [System.Serializable]
+  internal sealed class AlertKeyValuesMapper : Microsoft.FSharp.Core.FSharpFunc<datastore.AlertKeyValueResultLog, IEventDataStoreAdapter.V2.AlertKeyValuesV2> {
+    [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    internal AlertKeyValuesMapper() {}
+  }
+
+  /// <summary>
+  /// Serves both interface versions from one store. The V1 queries are explicit interface members
+  /// and are reachable only through an IEventDataStoreAdapterV1 reference.
+  /// </summary>
+  [System.Serializable]
+  public class EventDataStoreAdapterImpl : IEventDataStoreAdapter.V2.IEventDataStoreAdapterV2, IEventDataStoreAdapter.V1.IEventDataStoreAdapterV1 {
+    /// <summary>
+    /// Must be set before any query runs; each query dereferences it without a check.
+    /// </summary>
+    internal datastore.EventDataStore EventDataStore;
+
+    System.Collections.Generic.IEnumerable<IEventDataStoreAdapter.V1.TestRunResultLogV1> 
+      IEventDataStoreAdapter.V1.IEventDataStoreAdapterV1.GetTestRunResultLog(long scriptId, FSharpOption<System.DateTime> fromTime, FSharpOption<System.DateTime> toTime, FSharpOption<int> limitResultsTo) {
+      datastore.TestRunResultLog_Vector t212;
+      // An absent FSharpOption arrives as null, so these null checks test for None. The limit is
+      // applied only on this branch, where both start and end times are given.
+      if (fromTime != null && toTime != null) {
+        if (limitResultsTo == null) {
+          t212 = EventDataStore.testRunResultLogs(scriptId, fromTime.Value, toTime.Value);
+        }
+        else {
+          t212 = EventDataStore.testRunResultLogs(scriptId, fromTime.Value, toTime.Value, limitResultsTo.Value);
+        }
+      }
+      else if (fromTime != null && limitResultsTo == null) {
+        // This branch runs only when a start time is given and no limit is given; any end time is
+        // ignored here.
+        t212 = EventDataStore.testRunResultLogs(scriptId, fromTime.Value);
+      }
+      else {
+        // Every other combination falls through to the unfiltered query, ignoring all three
+        // options. That covers an end time alone, and a start time with a limit but no end time.
+        // For example, fromTime = Some t and limitResultsTo = Some 10 with no toTime returns every
+        // log for the script.
+        t212 = EventDataStore.testRunResultLogs(scriptId);
+      }
+      // Seq.map is lazy. Each stored record is converted only when the caller enumerates the
+      // result, and again on each enumeration, so the store vector must stay usable until then. An
+      // empty vector yields an empty sequence.
+      var t213 = Microsoft.FSharp.Collections.SeqModule.Map<datastore.TestRunResultLog, IEventDataStoreAdapter.V1.TestRunResultLogV1>(new EventDataStoreAdapter.TestRunResultLogConverter(), t212);
+      
+      return t213;
+      
+    }
+    
+    System.Collections.Generic.IEnumerable<IEventDataStoreAdapter.V1.TestRunEventResultLogV1> 
+      IEventDataStoreAdapter.V1.IEventDataStoreAdapterV1.GetTestRunEventResultLog(long testRunId, FSharpOption<System.DateTime> fromTime, FSharpOption<System.DateTime> toTime, FSharpOption<int> limitResultsTo) {
+      datastore.TestRunEventResultLog_Vector t1ed;
+      // Same option rules as the script query. Both times are needed before the limit is honoured,
+      // and None is tested as null.
+      if (fromTime != null && toTime != null) {
+        if (limitResultsTo == null) {
+          t1ed = EventDataStore.testRunEventResultLogs(testRunId, fromTime.Value, toTime.Value);
+        }
+        else {
+          t1ed = EventDataStore.testRunEventResultLogs(testRunId, fromTime.Value, toTime.Value, 
+            limitResultsTo.Value);
+        }
+      }
+      else if (fromTime != null && limitResultsTo == null) {
+        // Reached only with a start time and no limit; toTime plays no part.
+        t1ed = EventDataStore.testRunEventResultLogs(testRunId, fromTime.Value);
+      }
+      else {
+        // The end time alone, or a start time with a limit but no end time, lands here and returns
+        // every event log for the run.
+        t1ed = EventDataStore.testRunEventResultLogs(testRunId);
+      }
+      // The mapping is deferred until enumeration, just as in the script query, so the conversion
+      // runs against the store's vector at that time.
+      var t1ee = Microsoft.FSharp.Collections.SeqModule.Map<datastore.TestRunEventResultLog, IEventDataStoreAdapter.V1.TestRunEventResultLogV1>(new EventDataStoreAdapter.TestRunEventResultLogConverter(), t1ed);
+      
+      return t1ee;
+      
+    }
+  }
+  
+  [System.Serializable]
+  internal sealed class TestRunResultLogConverter : Microsoft.FSharp.Core.FSharpFunc<datastore.TestRunResultLog, IEventDataStoreAdapter.V1.TestRunResultLogV1> {
+    [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    internal TestRunResultLogConverter() {}
+    
+    /// <summary>
+    /// Delegates each record to transformTestRunResultLog. This runs once per element as the mapped
+    /// sequence is enumerated.
+    /// </summary>
+    public override IEventDataStoreAdapter.V1.TestRunResultLogV1 Invoke(datastore.TestRunResultLog trrl) {
+      var t1c = EventDataStoreAdapter.transformTestRunResultLog(trrl);
+      return t1c;
+    }
+  }
+  
+  [System.Serializable]
+  internal sealed class TestRunEventResultLogConverter : Microsoft.FSharp.Core.FSharpFunc<datastore.TestRunEventResultLog, IEventDataStoreAdapter.V1.TestRunEventResultLogV1> {
+    [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    internal TestRunEventResultLogConverter() {}
+    
+    /// <summary>
+    /// Delegates each record to transformTestRunEventResultLog, once per element during
+    /// enumeration.
+    /// </summary>
+    public override IEventDataStoreAdapter.V1.TestRunEventResultLogV1 Invoke(datastore.TestRunEventResultLog trerl) {
+      var t1c = EventDataStoreAdapter.transformTestRunEventResultLog(trerl);
+      return t1c;
+    }
+  }
+  
+  [System.Serializable]
+  internal sealed class DateTimeToOptionalTimePoint : Microsoft.FSharp.Core.FSharpFunc<System.DateTime, datastore.optionalTimePoint> {
+    [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    internal DateTimeToOptionalTimePoint() {}
+  }
+  
+  [System.Serializable]
+  internal sealed class DateTimeToOptionalTimePointAlt : Microsoft.FSharp.Core.FSharpFunc<System.DateTime, datastore.optionalTimePoint> {
+    [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    internal DateTimeToOptionalTimePointAlt() {}
+  }
+  
+  [System.Serializable]
+  internal sealed class StringToOptionalStringFirst : Microsoft.FSharp.Core.FSharpFunc<string, Common.optionalString> {
+    [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    internal StringToOptionalStringFirst() {}
+  }
+  
+  [System.Serializable]
+  internal sealed class StringToOptionalStringSecond : Microsoft.FSharp.Core.FSharpFunc<string, Common.optionalString> {
+    [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    internal StringToOptionalStringSecond() {}
+  }
+  
+  [System.Serializable]
+  internal sealed class ScriptResultLogV1Converter : Microsoft.FSharp.Core.FSharpFunc<datastore.ScriptResultLog, IEventDataStoreAdapter.V1.ScriptResultLogV1> {
+    [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    internal ScriptResultLogV1Converter() {}
+  }
+  
+  [System.Serializable]
+  internal sealed class ScriptResultLogV1Mapper : Microsoft.FSharp.Core.FSharpFunc<datastore.ScriptResultLog, IEventDataStoreAdapter.V1.ScriptResultLogV1> {
+    [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    internal ScriptResultLogV1Mapper() {}
+  }
+  
+  [System.Serializable]
+  internal sealed class AlertResultToSystemAlertMapperOne : Microsoft.FSharp.Core.FSharpFunc<datastore.AlertResultLog, IEventDataStoreAdapter.V2.SystemAlertV2> {
+    [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+    public datastore.EventDataStore EventDataStore;
+    
+    [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    internal AlertResultToSystemAlertMapperOne(datastore.EventDataStore eds) {
+      this.EventDataStore = eds;
+    }
+  }
+  
+  [System.Serializable]
+  internal sealed class AlertResultToSystemAlertMapperTwo : Microsoft.FSharp.Core.FSharpFunc<datastore.AlertResultLog, IEventDataStoreAdapter.V2.SystemAlertV2> {
+    [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+    public datastore.EventDataStore EventDataStore;
+    
+    [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    internal AlertResultToSystemAlertMapperTwo(datastore.EventDataStore eds) {
+      this.EventDataStore = eds;
+    }
+  }
+  
+  [System.Serializable]
+  internal sealed class AlertResultToSystemAlertMapperThree : Microsoft.FSharp.Core.FSharpFunc<datastore.AlertResultLog, IEventDataStoreAdapter.V2.SystemAlertV2> {
+    [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+    public datastore.EventDataStore EventDataStore;
+    
+    [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    internal AlertResultToSystemAlertMapperThree(datastore.EventDataStore eds) {
+      this.EventDataStore = eds;
+    }
+  }
+  
+  [System.Serializable]
+  internal sealed class AlertResultToSystemAlertMapperFour : Microsoft.FSharp.Core.FSharpFunc<datastore.AlertResultLog, IEventDataStoreAdapter.V2.SystemAlertV2> {
+    [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+    public datastore.EventDataStore EventDataStore;
+    
+    [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    internal AlertResultToSystemAlertMapperFour(datastore.EventDataStore eds) {
+      this.EventDataStore = eds;
+    }
+  }
+  
+  [System.Serializable]
+  internal sealed class AlertResultToSystemAlertMapperFive : Microsoft.FSharp.Core.FSharpFunc<datastore.AlertResultLog, IEventDataStoreAdapter.V2.SystemAlertV2> {
+    [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
+    public datastore.EventDataStore EventDataStore;
+    
+    [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    internal AlertResultToSystemAlertMapperFive(datastore.EventDataStore eds) {
+      this.EventDataStore = eds;
+    }
+  }
+}

@@ -1,0 +1,72 @@
+namespace Torritix.Services.SupportAssist.SupportAssistHandlers
+{
+    /// <summary>
+    /// Enum used for CDM Request Message
+    /// </summary>
+    public enum ECDMRequestMessage
+    {
+        /// <summary>
+        /// Key names used in CDM request and response messages.
+        /// </summary>
+        NewPC,
+        VerificationCode,
+        VerificationCodeLength,
+        ValidationRegEx,
+        Applications,
+        JobID,
+        Status,
+        Details,
+        FailureCode,
+        Action,
+        MigrationOption,
+        Component,
+        RetryDelayInSeconds,
+        HostnameOfPairedPC,
+        ModelOfPairedPC,
+        PairingStatus,
+        NumberOfAttempts,
+        MigrationId,
+        SettingMigrationProgress,
+        CommonFileProgress,
+        RebootRequired,
+        ReasonForRebootKey,
+        ReasonForRebootValue,
+        MigrationOccured,
+        MigratedFrom,
+        TimeElapsedInSeconds,
+        CommonFiles,
+        CommonFolder,
+        MigrationOccuredDate,
+        MigrationOccuredTime,
+        TimeElapsed,
+        ReportFolderTreeDetails,
+        FolderTreeInfo,
+        RootDirectory,
+        CompatibilityStatus,
+        SummaryData,
+        MigrationCategory,
+        BatteryStatus,
+        NetworkStatus,
+        Network,
+        WifiName,
+        WifiType,
+        LanName,
+        LanType,
+        Wifi,
+        Lan,
+        AverageTransferSpeed,
+        DataMigrationUIStage,
+        Description,
+        SourcePCModel,
+        LoggedInUserInfo,
+        ErrorNumber,
+        Result,
+        NoOtherPCFound,
+        Recoverable,
+        FolderDetails,
+        CurrentTransferSpeed,
+        RemainingTimeInSeconds,
+        CurrentDataTransferredSize,
+        TotalDataTransferSize
+    }
+}

@@ -1,0 +1,9 @@
+using Microsoft.Practices.Unity;
+
+namespace Torritix.Services.SupportAssist.SupportAssistHandlers
+{
+    public class UnityResolver
+    {
+        public static IUnityContainer Container { get; set; }
+    }
+}

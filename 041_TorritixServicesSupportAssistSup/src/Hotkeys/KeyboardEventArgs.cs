@@ -1,0 +1,43 @@
+using System.Windows.Forms;
+
+namespace Torritix.Services.SupportAssist.SupportAssistUI.Hotkeys
+{
+    /// <summary>
+    /// Class containing the main key and the key states for modifiers.
+    /// </summary>
+    public class KeyboardEventArgs
+    {
+        /// <summary>
+        /// One flag sets both Ctrl sides. Alt, Shift and Win stay false, so events built here
+        /// report at most Ctrl.
+        /// </summary>
+        internal KeyboardEventArgs(bool isControlPressed, Keys pressedKey)
+        {
+            Key = pressedKey;
+            isLCtrlPressed = isControlPressed;
+            isRCtrlPressed = isControlPressed;
+        }
+
+        public Keys Key { get; private set; }
+        /// <summary>
+        /// Read from KeysTracker on every access, not captured at construction.
+        /// </summary>
+        public string KeyStrokes => KeysTracker.GetRecordedKeys();
+
+        public bool isAltPressed => isLAltPressed || isRAltPressed;
+        public bool isLAltPressed { get; private set; }
+        public bool isRAltPressed { get; private set; }
+
+        public bool isCtrlPressed => isLCtrlPressed || isRCtrlPressed;
+        public bool isLCtrlPressed { get; private set; }
+        public bool isRCtrlPressed { get; private set; }
+
+        public bool isShiftPressed => isLShiftPressed || isRShiftPressed;
+        public bool isLShiftPressed { get; private set; }
+        public bool isRShiftPressed { get; private set; }
+
+        public bool isWinPressed => isLWinPressed || isRWinPressed;
+        public bool isLWinPressed { get; private set; }
+        public bool isRWinPressed { get; private set; }
+    }
+}
