@@ -227,9 +227,8 @@ namespace Torritix.Obviria.Configuration
 					switch (scopeItem.Occurence)
 					{
 					case ScopeOccurence.Beginning:
-						// When the import is not recursive, a nested scope's start is skipped, but
-						// its contents still reach this loop and must match this handler's
-						// properties.
+						// When the import is not recursive, a nested scope is skipped whole, down to
+						// its own end, and this loop goes on with this handler's properties.
 						if (recursively)
 						{
 							if (NestedHandlerMap.TryGetValue(scopeItem.Name, out var nestedHandler))
@@ -239,6 +238,17 @@ namespace Torritix.Obviria.Configuration
 							else
 							{
 								throw new InvalidFormatException(string.Format("Unable to find '{0}' sub-handler in '{1}' handler", scopeItem.Name, _UnabridgedBaseKey));
+							}
+						}
+						else
+						{
+							for (var depth = 1; depth > 0; )
+							{
+								var skippedItem = configImporter.Read();
+								if (skippedItem == null)
+									return;
+								if (skippedItem is ScopeItem skippedScopeItem)
+									depth += (skippedScopeItem.Occurence == ScopeOccurence.Beginning) ? 1 : -1;
 							}
 						}
 						break;

@@ -7,6 +7,13 @@ namespace BrineTo
         //CBeltarexLib
         private CBeltarexLib* m_belveraLib;
 
+        public BrineTo()
+        {
+            // new CBeltarexLib(): allocate the native object, then construct it.
+            CBeltarexLib* lib = (CBeltarexLib*)Module1.@new((uint)sizeof(CBeltarexLib));
+            this.m_belveraLib = lib != null ? Module1.ha(lib) : null;
+        }
+
         private void ReleaseLib()
         {
             CBeltarexLib* lib = this.m_belveraLib;

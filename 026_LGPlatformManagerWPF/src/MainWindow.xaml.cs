@@ -24,7 +24,7 @@ namespace LGPlatformManagerWPF
                 InitializeComponent();
 
                 string[] args = System.Environment.GetCommandLineArgs();
-                Trace.WriteLine("GetCommandLineArgs: {0}", String.Join(", ", args));
+                Trace.WriteLine("GetCommandLineArgs: " + String.Join(", ", args));
 
                 if (args.Length > 1)
                 {

@@ -7,16 +7,13 @@ namespace SupportAssistCleanup
     static class Logger
     {
         static readonly string cleanUplogPath;
-        static readonly string dateTime;
+        static string dateTime { get { return (DateTime.Now).ToString("dd-MM-yyyy HH:mm:ss.fff ", CultureInfo.InvariantCulture); } }
 
         static Logger()
         {
             // This uses the process temp path, which can differ from the machine TEMP used in
             // Program.
             cleanUplogPath = (Path.Combine(path1: Path.GetTempPath(), path2: "SupportAssistAgent", path3: "SupportAssistCleanUp.log"));
-            // The timestamp is captured once, when the class is first used, so every line carries
-            // that same time.
-            dateTime = (DateTime.Now).ToString("dd-MM-yyyy HH:mm:ss.fff ", CultureInfo.InvariantCulture);
             // AppendAllLines does not create folders, so the folder is created up front.
             Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "SupportAssistAgent"));
         }

@@ -12,8 +12,8 @@ namespace SupportAssistCleanup
     {
         private static readonly string SupportAssistInstaller = Path.Combine(Environment.GetEnvironmentVariable("windir"),@"Torritix\SupportAssist\SupportAssistDeployment.exe");
         private static readonly string path = @"SupportAssistAgent\SupportAssistGatewayService.log";
-        private static readonly string logPath=Path.Combine(Environment.GetEnvironmentVariable("temp", EnvironmentVariableTarget.Machine),path);
-        private static readonly string copyPath=Path.Combine(Environment.GetEnvironmentVariable("temp", EnvironmentVariableTarget.Machine),"SupportAssistAgent");
+        private static readonly string logPath=Path.Combine(Environment.GetEnvironmentVariable("temp", EnvironmentVariableTarget.Machine) ?? Path.GetTempPath(),path);
+        private static readonly string copyPath=Path.Combine(Environment.GetEnvironmentVariable("temp", EnvironmentVariableTarget.Machine) ?? Path.GetTempPath(),"SupportAssistAgent");
         private const string UnistallArgument="Action=Uninstall";
         private const string serviceName = "TorritixSupportAssistGatewaySvc";
         private static int retryDelete = 0;

@@ -27,7 +27,27 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         InProgress, 
         New, 
         Terminate, 
-        Unknown
+        Unknown,
+        ASYNC,
+        Acknowledgement,
+        ActionResponse,
+        Command,
+        Event,
+        EventMessage,
+        FireAndForget,
+        Information,
+        PUT,
+        Publish,
+        REQUEST,
+        RESPONSE,
+        Request,
+        Response,
+        Scan,
+        Session,
+        SingleResponse,
+        Status,
+        UI,
+        Unicast
     }
 
     /// <summary>
@@ -39,13 +59,41 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         Failed,
         Cancelled,
         Error,
-        Unknown
+        Unknown,
+        Cancel,
+        ERROR,
+        FAILURE,
+        Fail,
+        NO_FAILURES,
+        Pass
     }
 
      public enum ScanType
     {
         Scan,
-        Fix
+        Fix,
+        ADVISORY,
+        ActionCenter,
+        AntiVirus,
+        B2B,
+        CLEAN,
+        Clean,
+        DETECT,
+        DIY,
+        DeleteContent,
+        FIX,
+        FixOnly,
+        FullScan,
+        None,
+        Optimize,
+        Quick,
+        RetreiveContent,
+        SCAN,
+        SRE,
+        ScanOnly,
+        SoftwareScan,
+        TunePerformanceFix,
+        TunePerformanceScan
     }
    
     public enum ScheduledScanEnum
@@ -59,7 +107,8 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         ActivateUI,
         UIInstance,
         Redirect,
-        Page
+        Page,
+        ScheduledJobShowToast
     }
 
     public enum MyAccountCreateErrors
@@ -102,7 +151,20 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         /// <summary>
         /// Error
         /// </summary>
-        Error
+        Error,
+        Canceled,
+        CancelledByUser,
+        Completed,
+        Compliant,
+        Fail,
+        Failed,
+        Failure,
+        FixSucceeded,
+        NeedsManualInterventions,
+        NoFixRequired,
+        NonCompliant,
+        UnexpectedFailure,
+        UnknownError
     }
 
     /// <summary>
@@ -120,7 +182,54 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         SilentScheduleScan,
         TechDirect,
         ESupportScan,
-        TTK,      
+        TTK,
+        AUTONotification,
+        AbruptlyScheduleTriggered,
+        AgentUI,
+        AlertScan,
+        AlertToast,
+        Apply,
+        CommercialAuto,
+        ConsumerCockpit,
+        CreateIssue,
+        DIY,
+        Default,
+        DeployedSystemFlow,
+        DeployedSystemScan,
+        DiagnosticAndAdvancedDDUIScan,
+        DiagnosticManager,
+        Diy,
+        DriversDownloadUIRefresh,
+        ESupport,
+        ESupportTriggeredFromUI,
+        Esupport,
+        FromUI,
+        LauncherUser,
+        LiveConnect,
+        MANUAL,
+        Manual,
+        OnDemand,
+        PCDRSchedulerScan,
+        PcDrProactiveScan,
+        QuickTest,
+        RegUI,
+        RemoteAssist,
+        RunAllDiags,
+        RunAllFlow,
+        Schedule,
+        ScheduleScanOnHiddenMode,
+        ScheduleScanOnroot,
+        ScheduleTriggeredFromUI,
+        SoftwareUI,
+        StriderFlow,
+        TECHDIRECT,
+        TechDirectCommandContext,
+        TechDirectScan,
+        Unknown,
+        User,
+        UserRequestPortal,
+        UserTriggeredFromUI,
+        WEBPortal      
     }
 
     public enum MyAccountEnum
@@ -147,6 +256,7 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
     {
         Active,
         Passive,
+        Interactive
     }
 
     /// <summary>
@@ -161,7 +271,15 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         Disabled = 4,
         UIBusy = 5,
         ScanCompleted = 6,
-        InProgress = 7
+        InProgress = 7,
+        FAILED = 8,
+        Fail = 9,
+        SUCCESSFUL = 10,
+        Skip = 11,
+        cancelled = 12,
+        completed = 13,
+        error = 14,
+        failed = 15
     }
 
     /// <summary>
@@ -173,7 +291,20 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         Failure = 1,
         Aborted = 2,
         Disabled = 3,
-        UiBusy = 4
+        UiBusy = 4,
+        CountryNotSupported = 5,
+        FailedToLaunchSRE = 6,
+        FailureInstallOrRunningPcDr = 7,
+        FlowLauncherEngineScanError = 8,
+        GenericException = 9,
+        ProcessFailure = 10,
+        ProcessingErrors = 11,
+        ScanDirectoryNotFoundInRegistry = 12,
+        SystemError = 13,
+        TDScanFailureErrorType = 14,
+        TERMINATE_JOB_FAILED = 15,
+        UnExpectedException = 16,
+        Unexpected = 17
     }
 
     public enum SoftwareScanType
@@ -211,6 +342,25 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         /// transmitted codes keep their meaning.
         /// </summary>
         UnknownError = 25,
+        AlertFoundDuringPassiveMaintenance = 26,
+        AtleastOneCommandFailed = 27,
+        ClientSleepInterrupted = 28,
+        CommandFound = 29,
+        CommandsExecutedSuccessfully = 30,
+        CommandsExecutedSuccessfullyWithFailedDriversDueToAcAdapterStatus = 31,
+        CommandsExecutedSuccessfullyWithRebootRequiredStatusChange = 32,
+        IdleOn = 33,
+        NoRemoteCommandsFoundForExecution = 34,
+        OpenCriticalAlert = 35,
+        PassiveMaintenanceScanFailed = 36,
+        PostSessionPollingInProgress = 37,
+        ProcessingInProgress = 38,
+        RedundantScan = 39,
+        SessionAlreadyInProgress = 40,
+        Success = 41,
+        TechDirectRemoteCommandsExecutionAlreadyinProgress = 42,
+        TechDirectRemoteCommandsExecutionIsDisabled = 43,
+        WarrantyInvalid = 44
     }
 
     public enum SDUModels
@@ -324,7 +474,10 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
     {
         DEFAULTSCAN,
         FULLSCAN,
-        OPENCASE
+        OPENCASE,
+        MULTIDEVICE,
+        NONMULTIDEVICE,
+        ONDEMAND
     }
 
     /// <summary>

@@ -8,7 +8,10 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
     {
         Scheduled = 0,
         OnDemand = 1,
-        RealTime = 2
+        RealTime = 2,
+        RUNA = 3,
+        SCSD = 4,
+        SELFDIAGNOSIS = 5
     }
 
     public enum BradburyDriverTypeNames
@@ -19,7 +22,18 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         Application,
         Application2,
         Driver,
-        IsvDriver
+        IsvDriver,
+        BIOS,
+        Chipset,
+        ChipsetDriver,
+        DISPLAY,
+        MISEL,
+        NETWORK,
+        NICDriver,
+        RE,
+        REL,
+        REV,
+        VGADriver
     }
 
     public enum CDMMetaDataJson
@@ -28,7 +42,10 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         SessionId,
         Date_UTC,
         Rating,
-        Migration_Feedback
+        Migration_Feedback,
+        FeedbackDate,
+        FreeText,
+        Rate
     }
 
     /// <summary>
@@ -45,7 +62,83 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         CDM,
         Core,
         SA,
-        Excalibur
+        Excalibur,
+        Agent = 9,
+        AntiVirusScanSubmission = 10,
+        BACKUPANDRECOVERYSERVICE = 11,
+        BASEUI = 12,
+        CDMInterface = 13,
+        CDMUI = 14,
+        CMD = 15,
+        CUI = 16,
+        Cdm = 17,
+        ClientDiagnosticManager = 18,
+        ConnectedDevice = 19,
+        Consumer = 20,
+        CoreAgent = 21,
+        CoreSupportAgent = 22,
+        DELLDATAMANAGER = 23,
+        DESktop = 24,
+        DIY = 25,
+        Dce = 26,
+        DiagnosticClient = 27,
+        DiagnosticHandler = 28,
+        DriverAgent = 29,
+        ECDM = 30,
+        ESupportDiagnostics = 31,
+        EcdmPlugin = 32,
+        HANDLERS = 33,
+        HTML = 34,
+        HardwareTest = 35,
+        InitializationClient = 36,
+        InterfaceClient = 37,
+        LocalSupportAssistSREService = 38,
+        LocalSupportAssistUIService = 39,
+        Manageability = 40,
+        MigrationEngine = 41,
+        MigrationUI = 42,
+        NativeWorkflowProvider = 43,
+        None = 44,
+        OPENMANAGE = 45,
+        PCDR = 46,
+        PCDRPlugIn = 47,
+        PCDrHandler = 48,
+        Pipe = 49,
+        Pulse = 50,
+        RegUI = 51,
+        SACore = 52,
+        SREService = 53,
+        SUPPORTASSIST = 54,
+        SUPPORTASSISTUI = 55,
+        SUPPORT_ASSIST_UI = 56,
+        Server = 57,
+        Service = 58,
+        ServiceAgent = 59,
+        Shell = 60,
+        Sre = 61,
+        SupportAssist = 62,
+        SupportAssistAgent = 63,
+        SupportAssistAgentCore = 64,
+        SupportAssistClient = 65,
+        SupportAssistCore = 66,
+        SupportAssistLite = 67,
+        SupportAssistService = 68,
+        SupportAssistUI = 69,
+        SupportContentService = 70,
+        TakeOverNotificationHandler = 71,
+        Torritix = 72,
+        TrayApp = 73,
+        UIClient = 74,
+        UIInstance = 75,
+        UIProcess = 76,
+        UISA = 77,
+        UI_Application = 78,
+        UWP = 79,
+        UWPApp = 80,
+        Ui = 81,
+        WMIBasedMonitoringService = 82,
+        WebUI = 83,
+        WorkFlowEngine = 84
     }
 
     public enum ClientStatus
@@ -99,7 +192,60 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         BSOD = 10,
         DDV = 11,
         ManualCaseScan = 12,
-        TTK_BSOD = 13
+        TTK_BSOD = 13,
+        Alert = 14,
+        AlertScan = 15,
+        All = 16,
+        Automatic = 17,
+        AutomaticHealthCheckFlow = 18,
+        BsodScan = 19,
+        CleanFilesScan = 20,
+        Custom = 21,
+        DIRECTDEVICEDIAG = 22,
+        DIY6 = 23,
+        DIYStartDiagnosticFlow = 24,
+        DdvScan = 25,
+        Default = 26,
+        DeviceCheck = 27,
+        DiagNow = 28,
+        Diagnostic = 29,
+        Diagnostics = 30,
+        DriverScan = 31,
+        ESUPPORT = 32,
+        Esupport = 33,
+        Express = 34,
+        Handphantom = 35,
+        Individual = 36,
+        IndividualScanTask = 37,
+        InitExtensionFlow = 38,
+        LaunchTechDirect = 39,
+        ManualCaseFlow = 40,
+        MultipleDeviceTestRun = 41,
+        MultipleIndividualScan = 42,
+        NetworkAdapterDIYScans = 43,
+        NoDeviceTask = 44,
+        None = 45,
+        OnDemand = 46,
+        OutboundScan = 47,
+        PreBoot = 48,
+        QuickDiags = 49,
+        RUNDIAGS = 50,
+        RedirectToManualPageFlow = 51,
+        Regular = 52,
+        SREFlow = 53,
+        SREScan = 54,
+        START_BOOT = 55,
+        ScheduleScan = 56,
+        ScheduledCollectLog = 57,
+        ScheduledScan = 58,
+        Silent = 59,
+        SimpleCancel = 60,
+        SimpleValidation = 61,
+        SingleDeviceScan = 62,
+        SingleDeviceTestRun = 63,
+        SupportAssist = 64,
+        TechDirectScanFlow = 65,
+        TtkScan = 66
     }
 
     /// <summary>
@@ -112,7 +258,20 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         NeverRemindMe,
         DoAction,
         Completed,
-        NA
+        NA,
+        Accept = 6,
+        Clicked = 7,
+        Missed = 8,
+        NEVERREMINDILLLATER = 9,
+        NONE = 10,
+        NORATIONALETAKEOVERVISIBLE = 11,
+        NoActionTaken = 12,
+        None = 13,
+        Not_Performed = 14,
+        Redirect = 15,
+        Redirected = 16,
+        ScanSuccessful = 17,
+        TriggerNotification = 18
     }
 
 
@@ -126,7 +285,17 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         StressScan,
         Bsod,
         Enqueue,
-        ManualCase
+        ManualCase,
+        AutoUpgradeExecution = 9,
+        ClickFeed = 10,
+        DdvAgentSource = 11,
+        Default = 12,
+        DeviceCheck = 13,
+        DismissAlert = 14,
+        IndividualDiagScan = 15,
+        PcdrAgentSource = 16,
+        QueueProcess = 17,
+        TaskBar = 18
     }
 
     public enum EAlertResolutionType
@@ -134,7 +303,9 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         None = 0,
         FA = 1,
         TDP = 2,
-        PDP = 3
+        PDP = 3,
+        Predictive = 4,
+        Proactive = 5
     }
 
     public enum EAlertStatus
@@ -142,7 +313,23 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         None = 0,
         ReadyToProcess = 1,
         Processed = 2,
-        NeverRemindMe = 3
+        NeverRemindMe = 3,
+        Active = 4,
+        CaseCreated = 5,
+        Completed = 6,
+        HIT = 7,
+        New = 8,
+        NotProcessed = 9,
+        NotSent = 10,
+        Open = 11,
+        Published = 12,
+        PurchaseAccepted = 13,
+        PurchaseNeverRemindMe = 14,
+        Recommended = 15,
+        Sent = 16,
+        Skip = 17,
+        Synced = 18,
+        Unread = 19
     }
 
     public enum EAuthenticationCode
@@ -192,7 +379,19 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         Paused,
         InProgress,
         ReportSaved,
-        Failed
+        Failed,
+        DownloadItems_Completed = 7,
+        Idle = 8,
+        MigrationCanceled = 9,
+        MigrationComplete = 10,
+        MigrationCompleted = 11,
+        MigrationInitiated = 12,
+        MigrationStarted = 13,
+        OverallReportReceived = 14,
+        PartiallyMigrated = 15,
+        ProcessItems_Started = 16,
+        Started = 17,
+        Stopped = 18
     }
 
     /// <summary>
@@ -202,6 +401,8 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
     {
         HIGH = 0,
         LOW = 1,
+        NotDefined = 2,
+        SSPRequest = 3
     }
 
     /// <summary>
@@ -235,7 +436,13 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         POLICY_UNDEFINED,
         POLICY_THRESHHOLD_NOTREACHED,
         POLICY_DISABLED,
-        POLICY_ANALYTICS
+        POLICY_ANALYTICS,
+        AwaitingDispatchPending = 25,
+        Cancelled = 26,
+        Created = 27,
+        Monitoring = 28,
+        Started = 29,
+        Unknown = 30
     }
 
     public enum EConfigType
@@ -247,13 +454,18 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
     public enum EContactType
     {
         Primary = 0,
-        Secondary = 1
+        Secondary = 1,
+        PRIMARY = 2,
+        SECONDARY = 3
     }
 
     public enum EDLMCommand
     {
         Cancel = 0,
-        Progress = 1
+        Progress = 1,
+        CANCEL = 2,
+        CancelInstall = 3,
+        GetProgress = 4
     }
 
     /// <summary>
@@ -277,7 +489,23 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         DayMinus913 = 12,
         DayMinus913To1094 = 13,
         DayMinus1095To1274 = 14,
-        DayMinus1275 = 15
+        DayMinus1275 = 15,
+        AlienwareMinusTwoAndHalfYears = 16,
+        Default = 17,
+        MinusOneAndHalfYears = 18,
+        MinusOneDays = 19,
+        MinusOneYear = 20,
+        MinusSixMonths = 21,
+        MinusTenDays = 22,
+        MinusThirtyDays = 23,
+        MinusThreeAndHalfYears = 24,
+        MinusThreeYears = 25,
+        MinusTwoAndHalfYears = 26,
+        MinusTwoYears = 27,
+        SixMonths = 28,
+        TenDays = 29,
+        ThirtyDays = 30,
+        ZeroDays = 31
     }
 
 
@@ -301,13 +529,16 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
     {
         Passed = 0,
         Failed = 1,
-        Cancelled = 2
+        Cancelled = 2,
+        Failure = 3
     }
 
     public enum EDriverDownloadAndInstallation
     {
         DownloadAndAutoInstall = 0,
-        DownloadManualInstall
+        DownloadManualInstall,
+        AUTO = 2,
+        MANUAL = 3
     }
 
     public enum EDriverFilterCategory
@@ -316,14 +547,24 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         Black = 1,
         Grey = 2,
         Hot = 3,
-        Silent = 4
+        Silent = 4,
+        Amber = 5,
+        BSOD = 6,
+        BSoD = 7,
+        DriverDatabase = 8,
+        Gray = 9,
+        GrayInstall = 10,
+        OHTER_UPDATES = 11,
+        Red = 12,
+        Unknown = 13
     }
 
     public enum EDriverImportanceLevel
     {
         Recommended = 0,
         Urgent = 1,
-        Optional = 2
+        Optional = 2,
+        Critical = 3
     }
 
     public enum EDriverInstallType
@@ -332,7 +573,16 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         WAC = 1,
         Silent = 2,
         ESupport = 3,
-        TechDirect = 4
+        TechDirect = 4,
+        AUTO = 5,
+        AUTOMATIC = 6,
+        FixItNow = 7,
+        InstallDownloadablePackages = 8,
+        MANUAL = 9,
+        Normal = 10,
+        REMOTE = 11,
+        SCHEDULED = 12,
+        WEB = 13
     }
 
     /// <summary>
@@ -422,7 +672,10 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         /// <summary>
         /// Sac defined None Status
         /// </summary>
-        None = 15
+        None = 15,
+        AcPowerAdapter = 16,
+        RebootRequired = 17,
+        SourceExecutableLaunchnFailedwithouterrorcode = 18
     }
 
     /// <summary>
@@ -446,20 +699,87 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         RestartRequired = 13,
         Pending = 14,
         Scanning = 15,
-        Validating = 16
+        Validating = 16,
+        ABORTED = 17,
+        Acknowledged = 18,
+        AutoInstalling = 19,
+        CANCELLED = 20,
+        COMPLETED = 21,
+        DOWNLOADED = 22,
+        DOWNLOADING = 23,
+        DOWNLOAD_CANCELLED = 24,
+        DOWNLOAD_FAILED = 25,
+        DPDownload = 26,
+        DPInstalling = 27,
+        DownloadCancelled = 28,
+        DownloadFailed = 29,
+        DriverNotFound = 30,
+        FAILED = 31,
+        INITIATED = 32,
+        INPROGRESS = 33,
+        INSTALLATION_CANCELLED = 34,
+        INSTALLATION_COMPLETE = 35,
+        INSTALLATION_COMPLETE_REBOOT = 36,
+        INSTALLATION_EFFECTIVE = 37,
+        INSTALLATION_FAILED = 38,
+        INSTALLATION_TRIGGERED = 39,
+        INSTALLED_RESTART_REQUIRED = 40,
+        INSTALLING = 41,
+        INSTALL_FAILED = 42,
+        InProgress = 43,
+        Incomplete = 44,
+        InstallFailed = 45,
+        InstallationFailed = 46,
+        InstalledSuccesfully = 47,
+        InstalledWithRebootFailure = 48,
+        InstalledWithout2ndIteration = 49,
+        JustInstalled = 50,
+        NOT_INITIATED = 51,
+        NotInstalled = 52,
+        READY_TO_INSTALL = 53,
+        REBOOTED = 54,
+        REBOOT_REQUIRED = 55,
+        ROLLED_BACK = 56,
+        RebootRequired = 57,
+        Restart = 58,
+        RestoreFail = 59,
+        SUCCESS = 60,
+        Success = 61,
+        TIMED_OUT = 62,
+        TorritixInstallerMessage = 63,
+        UpdateRecommended = 64,
+        UserInstallerMessage = 65,
+        Verifying = 66
     }
 
     public enum EDriverScanSource
     {
         SAC = 0,
-        ESupport
+        ESupport,
+        Application = 2,
+        CUI = 3,
+        DXUI = 4,
+        IE = 5,
+        Lite = 6,
+        Manual = 7,
+        OnlineScan = 8,
+        SoftwareScan = 9,
+        UiClient = 10,
+        WebPage = 11
     }
 
     public enum EDriverScanStatus
     {
         Complete = 0,
         Error = 1,
-        Cancelled = 2
+        Cancelled = 2,
+        Cancel = 3,
+        Completed = 4,
+        CriticalFailure = 5,
+        Failed = 6,
+        Failure = 7,
+        SCAN_CANCELLED = 8,
+        Start = 9
     }
 
     public enum EDriverScanSupport
@@ -467,7 +787,13 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         None = 0,
         DND = 1,
         BDB = 2,
-        NotSupported = 3
+        NotSupported = 3,
+        NONE = 4,
+        NotFound = 5,
+        Supported = 6,
+        SupportedByDND = 7,
+        UPDATECLIENT = 8,
+        Undefined = 9
     }
 
     public enum EDriverScanType
@@ -475,7 +801,18 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         Manual = 0,
         Schedule,
         Hidden,
-        TechDirect
+        TechDirect,
+        DRDCANARY = 4,
+        DetectAll = 5,
+        DetectInstalled = 6,
+        Device = 7,
+        DownloadAndRemediate = 8,
+        DriverFail = 9,
+        InstallAllDrivers = 10,
+        LAUNCH_STELLANT_UI = 11,
+        QuickScanWithDriverBackup = 12,
+        Silent = 13,
+        Undefined = 14
     }
 
     public enum EDriversDownload
@@ -510,7 +847,19 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         OverallProgress,
         DriverScanType,
         RestartRequired,
-        HeaderDetails
+        HeaderDetails,
+        Critical = 31,
+        CurrentProgress = 32,
+        DriversDownloadDetails = 33,
+        DriversInstallCompleted = 34,
+        DriversListToAction = 35,
+        DriversOverallProgress = 36,
+        DriversScanFailed = 37,
+        DriversScanProcessCompleted = 38,
+        HideSupportedDriverCategorySection = 39,
+        Optional = 40,
+        Recommended = 41,
+        TotalProgress = 42
     }
 
 
@@ -533,7 +882,11 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         REBOOT_UPDATE_PENDING = 9,
         NOT_APPLICABLE = 100,
         UNKNOWN_OPTION = 1608,
-        APPLICATION_EXIT = 1073807364
+        APPLICATION_EXIT = 1073807364,
+        DP_E_CATALOG_EXECUTE_RESTART_REQUIRED = 1073807365,
+        DUP_UPDATE_REBOOT_REQUIRED = 1073807366,
+        DUP_UPDATE_REBOOT_REQUIRED_REGARDLESS_OF_INSTALLATION_RESULTS = 1073807367,
+        DUP_UPDATE_SUCCESS = 1073807368
     }
 
     public enum EEnvironmentType
@@ -544,7 +897,8 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         UAT,
         PROD,
         PERF,
-        DEMO
+        DEMO,
+        DEV = 7
     }
 
     public enum EErrorCode
@@ -574,13 +928,21 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
     public enum EErrorDetails
     {
         ErrorCategory = 0,
-        ApplicationsList
+        ApplicationsList,
+        Category = 2,
+        Component = 3,
+        Details = 4,
+        Message = 5,
+        MessageId = 6,
+        Status = 7
     }
 
     public enum EErrorType
     {
         Error = 0,
-        Warning = 1
+        Warning = 1,
+        Dialog = 2,
+        Page = 3
     }
 
     public enum EExcaliburMessage
@@ -614,7 +976,27 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         AppliedSnapshotID,
         TroubleShoot,
         IsAllOptionsEnabled,
-        RequiredDriveInfo
+        RequiredDriveInfo,
+        AppliedSnapshotId = 30,
+        ApplyOnlyCurrentVersion = 31,
+        ExcaliburRequiredDriveInfo = 32,
+        HasBackupCreated = 33,
+        IsBackupCreationRequired = 34,
+        IsMaximumSpaceRequiredEnabled = 35,
+        IsMinimumSpaceRequiredEnabled = 36,
+        IsRebootRequired = 37,
+        IsRecommendedSpaceRequiredEnabled = 38,
+        IsServiceExists = 39,
+        IsSpaceNotEnoughForExcalibur = 40,
+        JobId = 41,
+        MaximumSpaceRequired = 42,
+        MinimumSpaceRequired = 43,
+        RecommendedSpaceRequired = 44,
+        ServiceExists = 45,
+        SnapshotStatus = 46,
+        SystemReservedSpace = 47,
+        TakeOver = 48,
+        TakeOverAllOptionsEnabled = 49
     }
 
 
@@ -626,34 +1008,68 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         DSS,
         DataMigration,
         SprinklrChatBot,
-        SDU
+        SDU,
+        APOSNotification = 5,
+        CollectionsForAPOS = 6,
+        CollectionsForDSS = 7,
+        CollectionsForDataMigration = 8,
+        CollectionsForSDU = 9,
+        CollectionsForSprinklr = 10,
+        Consumer = 11,
+        HardwareScanFeature = 12,
+        ServerUpdateUtility = 13,
+        Warranty = 14
     }
 
     public enum EFeatureSettingsType
     {
         RegionName = 0,
         ModelName,
-        EntitlementName
+        EntitlementName,
+        EntitlementInclude = 3,
+        Entitlements = 4,
+        LOB = 5,
+        LoB = 6,
+        Model = 7,
+        Region = 8,
+        RegionInclude = 9,
+        ServiceTypeId = 10
     }
 
     public enum EFileType
     {
         Periodic = 0,
         OnDemand,
-        OnAlert
+        OnAlert,
+        Bsod = 3,
+        Fus = 4,
+        Logzip = 5,
+        PcDr = 6
     }
 
     public enum EHardwareStatus
     {
         Normal = 0,
         Warning,
-        Error
+        Error,
+        AlertAvailable = 3,
+        Completed = 4,
+        ERROR = 5,
+        NoAlert = 6,
+        NoHardWarePartAffected = 7,
+        Null = 8,
+        OK = 9,
+        Pass = 10,
+        Skipped = 11,
+        WARNING = 12
     }
 
     public enum EHashEbType
     {
         Base,
-        Update
+        Update,
+        Differential,
+        Hourly
     }
 
     /// <summary>
@@ -675,6 +1091,7 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         G5 = 3,
         G7 = 4,
         XPS = 5,
+        Alienware = 6
     }
 
     public enum ENotificationName
@@ -705,7 +1122,47 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         DSSXPS,
         DSSInspiron,
         DSSGSeriesOrCyberel,
-        FreeBackupSpace
+        FreeBackupSpace,
+        AutoTorritixPromo = 27,
+        BIOSUpdate = 28,
+        CASE = 29,
+        CaseCreationNotification = 30,
+        CaseStatusNotification = 31,
+        ConnectionError = 32,
+        CriticalBattery = 33,
+        CriticalDisk = 34,
+        CriticalHardware = 35,
+        DSSINSPIRON = 36,
+        DSSNONXPS = 37,
+        DataMigrationRemindMeLaterNotification = 38,
+        DeviceInfoUpload = 39,
+        Drivers = 40,
+        EEXALIBERREPAIRSUCCESS = 41,
+        FreeUpSpace = 42,
+        Hardware = 43,
+        MIGRATIONREMINDERLATER = 44,
+        NoAlertChatType = 45,
+        NoConnectionReminder = 46,
+        OptimizeSystemNotification = 47,
+        PcDrNotification = 48,
+        PromoNotification = 49,
+        REGISTRATION_EVENT = 50,
+        RenewExpiryNotification = 51,
+        SETUPMYPCLATER = 52,
+        SOLUTION_CARD_REFRESH = 53,
+        ScanCleanVirusNotification = 54,
+        Security = 55,
+        SecurityScanPupNotification = 56,
+        Take_Over_Initial_Ownership = 57,
+        Toast = 58,
+        UIActionPending = 59,
+        UPGRADE_EVENT = 60,
+        WARRANTYEXPIRED_EVENT = 61,
+        WARRANTYEXPIRING_EVENT = 62,
+        WARRANTYRENEW14055 = 63,
+        WARRANTYRENEW14056 = 64,
+        WARRANTYSTATUS_EVENT = 65,
+        Warranty = 66
     }
 
     public enum ENotificationStatus
@@ -713,7 +1170,20 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         Valid = 0,
         Expired,
         Completed,
-        InValid
+        InValid,
+        COMPLETED = 4,
+        DidNotShow = 5,
+        Displayed = 6,
+        DisplayedForOneTime = 7,
+        ExecutionCompleted = 8,
+        InActive = 9,
+        Initiated = 10,
+        NEW = 11,
+        NotFired = 12,
+        Played = 13,
+        RecordCompleted = 14,
+        Shown = 15,
+        ToBeShown = 16
     }
 
     public enum EOS
@@ -723,6 +1193,10 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         Win10S = 2,
         Win10 = 3,
         WinTH = 4,
+        Win10RS3Plus = 5,
+        Win7 = 6,
+        WinLegacy = 7,
+        WinRS1RS2 = 8
     }
 
 
@@ -739,7 +1213,15 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         Issue,
         Summary,
         TroubleShoot,
-        ManualCase
+        ManualCase,
+        DefaultPage = 5,
+        HardwareCachedInformation = 6,
+        HardwareInformation = 7,
+        LogUpload = 8,
+        Manual = 9,
+        None = 10,
+        Warranty = 11,
+        YourSolutionsPage = 12
     }
 
     public enum EPreferredContact
@@ -763,7 +1245,13 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         UpdateAvilable,
         InternetFiXNow,
         VirusFixNow,
-        Ok
+        Ok,
+        BrowseForCase = 10,
+        ContactSupport = 11,
+        FirstScan = 12,
+        MicrosoftButton = 13,
+        RanSFLonce = 14,
+        SkipState = 15
     }
 
     public enum EProcessArgument
@@ -773,7 +1261,10 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         Noargument,
         Autoupdate,
         Showui,
-        Esupport
+        Esupport,
+        AUTOUPDATE,
+        HeartBeatAutoUpgrade,
+        None
     }
 
     public enum EProjectType
@@ -781,7 +1272,19 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         none = 0,
         Consumer,
         Commercial,
-        ProManage
+        ProManage,
+        Abeona = 4,
+        BSA = 5,
+        CDM = 6,
+        COMMERCIAL = 7,
+        CONSUMER = 8,
+        Premium = 9,
+        PremiumPlus = 10,
+        ProSupport = 11,
+        ProSupportFlex = 12,
+        ProSupportPlus = 13,
+        SupportAssistPCTool = 14,
+        Toast = 15
     }
 
     public enum EProviderType
@@ -792,7 +1295,12 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         UserVoluntarilyRegistered,
         UserRegisteredAfterAlertPopup,
         Customer,
-        Others
+        Others,
+        AuthService = 7,
+        KickStart = 8,
+        My = 9,
+        ProManageExeUI = 10,
+        Utils = 11
     }
 
     public enum EProxyOption
@@ -801,6 +1309,11 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         Default = 1,
         Manual = 2,
         Direct = 3,
+        ConfigIE = 4,
+        Custom_Proxy = 5,
+        SystemDefault = 6,
+        UseCredentialsBelow = 7,
+        UseProxy = 8
     }
 
     /// <summary>
@@ -810,7 +1323,8 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
     {
         none = 0,
         manual = 1,
-        userproxy = 2
+        userproxy = 2,
+        Manual = 3
     }
 
     /// <summary>
@@ -822,13 +1336,23 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         PeriodicUpload,
         AlertUpload,
         HeartBeatUpload,
-        ClickFeedUpload
+        ClickFeedUpload,
+        AlertConfig = 5,
+        Anonymous = 6,
+        ClickStreamUpload = 7,
+        HB = 8,
+        HeartBeat = 9,
+        Periodic = 10,
+        ProactiveScans = 11,
+        SendOutOfEntitlementAlerts = 12
     }
 
     public enum EReplacebleUnitType
     {
         CRU,
-        FRU
+        FRU,
+        Microsoft,
+        Torritix
     }
 
     /// <summary>
@@ -866,7 +1390,9 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         UploadedtoSGS,
         CancelOptimization,
         StartDate,
-        EndDate
+        EndDate,
+        FromDate = 23,
+        ToDate = 24
     }
 
     public enum EScanScheduled
@@ -874,14 +1400,27 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         None = 0,
         Monthly,
         Weekly,
-        Quarterly
+        Quarterly,
+        DAYS = 4,
+        Daily = 5
     }
 
     public enum EScheduleScanName
     {
         DriversDownloads = 0,
         SystemOptimization,
-        HardwareScan
+        HardwareScan,
+        DriverAgent = 3,
+        DriverDownloadScheduleScan = 4,
+        DriverMode = 5,
+        HardwareInformationScheduleScan = 6,
+        HardwareMode = 7,
+        HealthScan = 8,
+        SoftwareOptimizationScheduleScan = 9,
+        SoftwareScan = 10,
+        SupportRequest = 11,
+        SystemCheckScan = 12,
+        SystemPerformance = 13
     }
 
     /// <summary>
@@ -893,7 +1432,9 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         AllowOptimization,
         Skip,
         NotNow,
-        Ok
+        Ok,
+        OptionalHardwareSkip = 5,
+        TroubleShootByDIY = 6
     }
 
     public enum EServiceRequestType
@@ -915,14 +1456,26 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         LaborOnly,
         Other,
         ReturnToBase,
-        Depot
+        Depot,
+        DeviceRepairOnly = 9,
+        HwBattery = 10,
+        HwDisk = 11,
+        HwFru = 12,
+        HwMemory = 13,
+        Onsite = 14,
+        Required = 15,
+        SwManual = 16,
+        SwSfl = 17,
+        SwTorritix = 18
     }
 
     public enum ESeverity
     {
         CRITICAL = 0,
         MAJOR = 1,
-        LOW = 2
+        LOW = 2,
+        Informational = 3,
+        Normal = 4
     }
 
     public enum EShowUI
@@ -938,7 +1491,8 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         ImageAssist = 1,
         TechDirect = 2,
         Factory = 3,
-        eSupport = 4
+        eSupport = 4,
+        Unknown = 5
     }
 
     /// <summary>
@@ -1063,7 +1617,123 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         SetScheduleScanSystemOptimizationWeekly = 114,
         AzureFileUpload = 115,
         SprinklrChatBot = 116,
-        Excalibur = 117
+        Excalibur = 117,
+        AUTO_CASE_CREATION = 118,
+        AV = 119,
+        AdditionalLogFiles = 120,
+        AnalyticAlertOutofWarrantyNotification = 121,
+        AnonymousRegistration = 122,
+        AntiMalwareStatus = 123,
+        AntiMalwareStatusInstallLatest = 124,
+        AntiMalwareStatusInstallStable = 125,
+        ArtemisStressScan = 126,
+        AutoCaseCreation = 127,
+        AutoUpdateSelfHeal = 128,
+        AutomaticOptimization = 129,
+        BackupRestoreDrivers = 130,
+        BackupRestoreGpo = 131,
+        BreadCrumbSupport = 132,
+        CleanFiles = 133,
+        CleanFilesFix = 134,
+        CleanFilesScan = 135,
+        CleanFilesSupportTabFix = 136,
+        CleanFilesSupportTabScan = 137,
+        ComsMcAfeeEntitled = 138,
+        ComsMcAfeeExpiry = 139,
+        ConnectToExpert = 140,
+        ConsumerAdvanced = 141,
+        ConsumerPremium = 142,
+        DATA_SAFETY_OPERATION = 143,
+        DCM = 144,
+        DdvPcdrDiagnostic = 145,
+        DiagnosticFeature = 146,
+        EAutoUpdateProcess = 147,
+        EDSSAvailableNotification = 148,
+        EDSSEntitlementExpiredNotification = 149,
+        EDSSExpiredNotification = 150,
+        EProcessMachineStatusNotification = 151,
+        EWarrantyAvailableNotification = 152,
+        EWarrantyExpiredNotification = 153,
+        ExprimentalEnableMonitorSystem = 154,
+        Feature_VIRUS_SCAN = 155,
+        FileGuard = 156,
+        FixInternetIssues = 157,
+        GetDriversAndDownloads = 158,
+        GetSupport = 159,
+        HardwareDetectionAlert = 160,
+        HardwareScanNotification = 161,
+        HeartBeatRe = 162,
+        ManualCase = 163,
+        McAfeeEntitled = 164,
+        MigrationInsightsCloneAndTransfer = 165,
+        OptimizeNetwork = 166,
+        OptimizeNetworkAutomaticallyLaunched = 167,
+        OptimizeNetworkFix = 168,
+        OptimizeNetworkScan = 169,
+        OptimizeNetworkSupportTabFix = 170,
+        OptimizeNetworkSupportTabScan = 171,
+        OptimizeNetworkUserLaunched = 172,
+        PREFERRED_CONTACT = 173,
+        PhoneHome = 174,
+        ProSupportOrProSupportPlus = 175,
+        RSTePSALogCollection = 176,
+        ReStartSystem = 177,
+        RecommendedAutoFirstScanAfterInstall = 178,
+        RegisterSoftware = 179,
+        RemoteOptimizations = 180,
+        ReportPcOutofWarrantyNotification = 181,
+        ResolveBluescreenError = 182,
+        ResolveInternetIssues = 183,
+        ReturnToASUIFromFixIssue = 184,
+        RunBSODRepair = 185,
+        RunStandardHWDiagnostics = 186,
+        RunSystemScan = 187,
+        SAPCDROptimizeEntitlement = 188,
+        SATelemetry = 189,
+        SCAP = 190,
+        SCHEDULESCAN = 191,
+        ScanAndClean = 192,
+        ScanForHardwareOnlyInUI = 193,
+        ScheduledCleanFilesFix = 194,
+        ScheduledCleanFilesScan = 195,
+        ScheduledOptimizeNetworkFix = 196,
+        ScheduledOptimizeNetworkScan = 197,
+        ScheduledSecurityFix = 198,
+        ScheduledSecurityScan = 199,
+        ScheduledTunePerformanceFix = 200,
+        ScheduledTunePerformanceScan = 201,
+        SecurityFix = 202,
+        SecurityScan = 203,
+        SecurityScanOnConsumerMachine = 204,
+        SecuritySupportTabFix = 205,
+        SecuritySupportTabScan = 206,
+        SelectSystemActivityHistory = 207,
+        SetupMyPCPage = 208,
+        ShareScanResultWithTorritix = 209,
+        SoftwareDetectionAlert = 210,
+        SprinklrChat = 211,
+        StartTorritixConnectSession = 212,
+        SupportAssistAntivirus = 213,
+        TTKInHardware = 214,
+        TechnicalDirectResponseScan = 215,
+        TroubleShoot = 216,
+        TroubleShooting = 217,
+        TunePerformance = 218,
+        TunePerformanceAutomaticallyLaunched = 219,
+        TunePerformanceFix = 220,
+        TunePerformanceScan = 221,
+        TunePerformanceSupportTabFix = 222,
+        TunePerformanceSupportTabScan = 223,
+        TunePerformanceUserLaunched = 224,
+        UPLOADLOGS = 225,
+        UiLaunchWarrantyCheck = 226,
+        UserConsent = 227,
+        UserConsentOptIn = 228,
+        UserConsentOptOut = 229,
+        ViewPreviousScans = 230,
+        VirusMalware = 231,
+        VirusThreatProtection = 232,
+        WarrantyDateFormRenewableWarranty = 233
     }
 
     public enum ESupportClientType
@@ -1087,7 +1757,28 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         SystemRepairAvailable,
         DSSXPS,
         DSSInspiron,
-        DSSGSeriesOrCyberel
+        DSSGSeriesOrCyberel,
+        Case = 13,
+        CaseAssigned = 14,
+        CaseClosed = 15,
+        CaseCreated = 16,
+        CaseUpdated = 17,
+        DSSALIENWARETAKEOVER = 18,
+        DSSINSPIRONTAKEOVER = 19,
+        DSSXPSTAKEOVER = 20,
+        Hardware = 21,
+        OpenCaseTakeOver = 22,
+        OpenPCDr = 23,
+        OptimizeTakeOverNotification = 24,
+        PCDR = 25,
+        PCDr = 26,
+        PcDrSupplied = 27,
+        Pcdr = 28,
+        SolutionUpdate = 29,
+        TakeOverNotificationExcaliburClient = 30,
+        TakeOverNotificationRemovingOFBCL = 31,
+        WARRANTYTAKEOVER14288 = 32,
+        WARRANTYTAKEOVER14290 = 33
     }
 
     /// <summary>
@@ -1111,14 +1802,19 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         HwRunNow = 0,
         HwFixNow,
         Skip,
-        Ok
+        Ok,
+        BrowseForCase = 4,
+        None = 5,
+        OperationalHwButton = 6
     }
 
     public enum ETitleStatus
     {
         Normal = 0,
         Error,
-        Warning
+        Warning,
+        Critical = 3,
+        Recommended = 4
     }
 
 
@@ -1133,7 +1829,11 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
     public enum EWarrantyCallSource
     {
         ProcessWorkFlowTask = 0,
-        DailyWorkFlowTask
+        DailyWorkFlowTask,
+        DailyWorkFlow = 2,
+        FirstTime = 3,
+        SAStartup = 4,
+        Workflow = 5
     }
 
     /// <summary>
@@ -1166,7 +1866,18 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         Day1 = 7,
         DayMinus1To4 = 8,
         DayMinus5To9 = 9,
-        DayMinus10 = 10
+        DayMinus10 = 10,
+        ExpiredMinusFiveDays = 11,
+        ExpiredMinusOneDays = 12,
+        ExpiredMinusTenDays = 13,
+        ExpiredWithLAN = 14,
+        FiveDaysLeft = 15,
+        FourtyFivedays = 16,
+        OneDayLeft = 17,
+        TenDays = 18,
+        ThirtyDays = 19,
+        WarrantyNotExpired = 20,
+        WarrantyRecheck = 21
     }
 
 
@@ -1200,18 +1911,51 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         EXPIRED_WARRANTY,
         DIAGNOSTIC_WARRANTY,
         CASE_WARRANTY,
-        TorritixSoftwareSupport
+        TorritixSoftwareSupport,
+        Active = 24,
+        ActiveWarranty = 25,
+        DataUnavailable = 26,
+        Default = 27,
+        EndOfSupport = 28,
+        EntitledWithNoWarranty = 29,
+        Expired = 30,
+        Expiring = 31,
+        FailSafe = 32,
+        Invalid = 33,
+        NOCAPS = 34,
+        NoSerialNumberFound = 35,
+        OutOfWarranty = 36,
+        PremiumSupport = 37,
+        ServiceLevelUpgraded = 38,
+        Unknown = 39,
+        Valid = 40,
+        ValidationRequired = 41
     }
 
     public enum EnumerationType
     {
         Default = 0,
         Force = 1,
+        AsSet = 2,
+        Complete = 3,
+        FORCE_ENUMERATION = 4,
+        Full = 5,
+        Granular = 6,
+        HardwareList = 7,
+        Normal = 8
     }
 
     public enum ExclusiveEntitlementType
     {
         N5 = 0,
-        DSS = 1
+        DSS = 1,
+        CDM = 2,
+        CDM_Subscription = 3,
+        CL = 4,
+        DEPLOYABLE_UPDATE_PRO_E = 5,
+        DSS_Subscription = 6,
+        OS_SUPPORT = 7,
+        P90 = 8,
+        PROSUPPORTPLUS = 9
     }
 }

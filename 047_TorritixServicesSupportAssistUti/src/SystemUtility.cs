@@ -26,7 +26,9 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
             RS1 = 14393,
             RS2 = 15063,
             RS3 = 16299,
-            RS4 = 17134
+            RS4 = 17134,
+            WIN10RS1 = 14393,
+            WIN10RS3 = 16299
         }
 
         /// <summary>

@@ -102,7 +102,8 @@ namespace Torritix.Obviria.Configuration.Storage
                             if(stringArrValue.Length > 0)
                             {
                                 Func<string, object> typeConv;
-                                switch (_ArrayValueTypeCaseMap[elementalType])
+                                // Enum items are written by name, so they are parsed as the string case is.
+                                switch (_ArrayValueTypeCaseMap[elementalType.IsEnum ? typeof(string) : elementalType])
                                 {
                                     case 0:
                                         typeConv = (item) => bool.Parse(item);
@@ -147,9 +148,9 @@ namespace Torritix.Obviria.Configuration.Storage
                                         typeConv = (item) => new UIntPtr(uint.Parse(item));
                                         break;
                                     case 14:
-                                        // Only string elements may hold null, which is written as
-                                        // the NULL marker. A real string equal to the marker would
-                                        // read back as null.
+                                        // Strings and enums go through ConvertEx. Only string elements
+                                        // may hold null, which is written as the NULL marker. A real
+                                        // string equal to the marker would read back as null.
                                         typeConv = (item) => item == NULL_VALUE ? (object)null : ConvertEx.ChangeType(item, elementalType);
                                         break;
                                     case 15:

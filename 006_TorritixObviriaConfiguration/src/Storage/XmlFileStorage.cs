@@ -262,26 +262,32 @@ namespace Torritix.Obviria.Configuration.Storage
             // At most two saves run or wait at once: one writing and one queued. A third request
             // is dropped, because the queued save copies the document later and so also holds its
             // changes.
-            if (Interlocked.Increment (ref _SaveCounter) <= 2)
+            try
             {
-                using (await _SaveSync.EnterAsync ().ConfigureAwait (false))
+                if (Interlocked.Increment (ref _SaveCounter) <= 2)
                 {
-                    XDocument document;
-                    lock (_Document)
-                        document = new XDocument (_Document);
+                    using (await _SaveSync.EnterAsync ().ConfigureAwait (false))
+                    {
+                        XDocument document;
+                        lock (_Document)
+                            document = new XDocument (_Document);
 #pragma warning disable 618
-                    using (FileStream stream = File.Open (_TemporaryPathName, FileMode.Create, FileAccess.Write, FileShare.None))
-                        document.Save (stream);
+                        using (FileStream stream = File.Open (_TemporaryPathName, FileMode.Create, FileAccess.Write, FileShare.None))
+                            document.Save (stream);
 #pragma warning restore 618
-                    // The delete and the move are two separate steps, so for a short time only the
-                    // .tmp file exists.
-                    File.Delete (_FilePathName);
-                    File.Move (_TemporaryPathName, _FilePathName);
+                        // The delete and the move are two separate steps, so for a short time only the
+                        // .tmp file exists.
+                        File.Delete (_FilePathName);
+                        File.Move (_TemporaryPathName, _FilePathName);
+                    }
                 }
             }
-            // Runs for dropped requests as well, so the counter always returns to the number of
-            // saves still active.
-            Interlocked.Decrement (ref _SaveCounter);
+            finally
+            {
+                // Runs for dropped and failed saves as well, so the counter always returns to the
+                // number of saves still active.
+                Interlocked.Decrement (ref _SaveCounter);
+            }
         }
 
         private readonly string _FilePathName;

@@ -10,7 +10,7 @@ using System.Reflection;
 using Windows.Management.Deployment;
 using System.Runtime.InteropServices.WindowsRuntime;
 using Windows.UI;
-using Lenovo.VantageService.Utilities.Messaging;
+using Evritra.VantageService.Utilities.Messaging;
 
 namespace HPDMessage
 {
