@@ -1,5 +1,5 @@
 using Torritix.Services.SupportAssist.SupportAssistUI.Interfaces;
-using Torritix.Services.SupportAssist.SupportAssistUI.Logger;
+using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.SupportAssistUI.UnityConfiguration;
 using Microsoft.Practices.Unity;
 using System;

@@ -4,7 +4,7 @@ using Torritix.Services.SupportAssist.SupportAssistInfrastructure;
 using Torritix.Services.SupportAssist.SupportAssistShared.Resources;
 using Torritix.Services.SupportAssist.SupportAssistUI.UnityConfiguration;
 using Torritix.Services.SupportAssist.SupportAssistUI.Utility;
-using Torritix.Services.SupportAssist.SupportAssistUI.Logger;
+using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.WebsocketConnection;
 using Microsoft.Practices.Unity;
 using Newtonsoft.Json;
@@ -28,7 +28,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI
         /// through ApplicationInfo.WebSocketClient once the connect call has been made.
         /// </summary>
         private IWebSocketClient WSClientConnection { get; set; }
-        private static readonly ILogger Logger = SupportAssistUI.Logger.LogManager.GetLogger(typeof(PassiveDriverScanNotification)); // Logger
+        private static readonly ILogger Logger = Torritix.Services.SupportAssist.Logger.LogManager.GetLogger(typeof(PassiveDriverScanNotification)); // Logger
         /// <summary>
         /// Static, so it is shared by every instance of this window. Window_Loaded replaces it with
         /// a new timer, and the last window loaded owns it.

@@ -3,7 +3,7 @@ using Torritix.Services.SupportAssist.SupportAssistInfrastructure;
 using Torritix.Services.SupportAssist.SupportAssistUI.UnityConfiguration;
 using Torritix.Services.SupportAssist.SupportAssistUI.Utility;
 using Torritix.Services.SupportAssist.WebsocketConnection;
-using Torritix.Services.SupportAssist.SupportAssistUI.Logger;
+using Torritix.Services.SupportAssist.Logger;
 using Microsoft.Practices.Unity;
 using Newtonsoft.Json;
 using System;
@@ -22,7 +22,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI
     {
         #region Private Members
         private IWebSocketClient WSClientConnection { get; set; }
-        private static readonly ILogger Logger = SupportAssistUI.Logger.LogManager.GetLogger(typeof(PassiveMaintenanceScanConfirmation)); // Logger
+        private static readonly ILogger Logger = Torritix.Services.SupportAssist.Logger.LogManager.GetLogger(typeof(PassiveMaintenanceScanConfirmation)); // Logger
         /// <summary>
         /// Static, so it is shared across instances; Window_Loaded replaces it each time.
         /// </summary>

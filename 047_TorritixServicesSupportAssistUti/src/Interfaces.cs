@@ -37,7 +37,7 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         /// <param name="waitForExit">Whether to wait for the process to exit.</param>
         /// <param name="runAs"></param>
         /// <returns>The exit code of the started process (valid only when wait for exit is true).</returns>
-        int StartProcess(string workingDirectory, string fileName, string arguments, bool waitForExit, string runAs = null);
+        int StartProcess(string workingDirectory, string fileName, string arguments, bool waitForExit = true, string runAs = null);
 
         //Checks whether the user has admin privileges to launch this current process
         bool CheckAdminPrivilegesForCurrentUser();

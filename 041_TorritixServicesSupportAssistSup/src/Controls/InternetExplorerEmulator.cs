@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Win32;
 using Torritix.Services.SupportAssist.SupportAssistUI.Interfaces;
-using Torritix.Services.SupportAssist.SupportAssistUI.Logger;
+using Torritix.Services.SupportAssist.Logger;
 
 namespace Torritix.Services.SupportAssist.SupportAssistUI.Controls
 {

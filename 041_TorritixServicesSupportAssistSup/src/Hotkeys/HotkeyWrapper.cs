@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Torritix.Services.SupportAssist.SupportAssistUI.Interfaces;
 using Torritix.Services.SupportAssist.SupportAssistUI.Utility;
-using Torritix.Services.SupportAssist.SupportAssistUI.Logger;
+using Torritix.Services.SupportAssist.Logger;
 using System.Diagnostics;
 using System.IO;
 using Torritix.Services.SupportAssist.ApplicationSettings;

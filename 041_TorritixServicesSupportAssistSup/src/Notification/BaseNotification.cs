@@ -1,6 +1,6 @@
 using Torritix.Services.SupportAssist.CommonUtilities;
 using Torritix.Services.SupportAssist.SupportAssistShared.Resources;
-using Torritix.Services.SupportAssist.SupportAssistUI.Logger;
+using Torritix.Services.SupportAssist.Logger;
 using Svg;
 using System;
 using System.Drawing;

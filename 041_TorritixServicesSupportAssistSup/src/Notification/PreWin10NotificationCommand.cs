@@ -3,7 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using Torritix.Services.SupportAssist.DomainModel;
 using System.Windows.Forms;
 using System.Drawing;
-using Torritix.Services.SupportAssist.SupportAssistUI.Logger;
+using Torritix.Services.SupportAssist.Logger;
 using System.Text;
 using System.Threading.Tasks;
 using Application = System.Windows.Application;

@@ -9,7 +9,7 @@ using Torritix.Services.SupportAssist.SupportAssistUI.Controls;
 using Torritix.Services.SupportAssist.SupportAssistUI.Hotkeys;
 using Torritix.Services.SupportAssist.SupportAssistUI.Interfaces;
 using Torritix.Services.SupportAssist.SupportAssistUI.Utility;
-using Torritix.Services.SupportAssist.SupportAssistUI.Logger;
+using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.CommunicationPipe;
 
 namespace Torritix.Services.SupportAssist.SupportAssistUI.UnityConfiguration

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Torritix.Services.SupportAssist.ApplicationSettings;
-using Torritix.Services.SupportAssist.SupportAssistUI.Logger;
+using Torritix.Services.SupportAssist.Logger;
 
 namespace Torritix.Services.SupportAssist.SupportAssistUI.Utility
 {

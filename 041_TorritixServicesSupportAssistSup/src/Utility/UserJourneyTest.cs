@@ -1,6 +1,6 @@
 using Torritix.Services.SupportAssist.ApplicationSettings;
 using Torritix.Services.SupportAssist.CommonUtilities.Notification;
-using Torritix.Services.SupportAssist.SupportAssistUI.Logger;
+using Torritix.Services.SupportAssist.Logger;
 using System;
 
 namespace Torritix.Services.SupportAssist.SupportAssistUI.Utility

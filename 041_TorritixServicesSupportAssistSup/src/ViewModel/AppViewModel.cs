@@ -1,6 +1,6 @@
 using Torritix.Services.SupportAssist.CommonUtilities;
 using Torritix.Services.SupportAssist.DomainModel;
-using Torritix.Services.SupportAssist.SupportAssistUI.Logger;
+using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.SupportAssistUI.UnityConfiguration;
 using Torritix.Services.SupportAssist.SupportAssistUI.Utility;
 using Torritix.Services.SupportAssist.UtilityFiles;

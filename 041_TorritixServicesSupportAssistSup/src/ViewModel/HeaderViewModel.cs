@@ -2,7 +2,7 @@ using Torritix.Services.SupportAssist.CommonUtilities;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.SupportAssistShared.Resources;
 using Torritix.Services.SupportAssist.SupportAssistUI.Interfaces;
-using Torritix.Services.SupportAssist.SupportAssistUI.Logger;
+using Torritix.Services.SupportAssist.Logger;
 using System;
 using System.Collections.Generic;
 using System.Configuration;

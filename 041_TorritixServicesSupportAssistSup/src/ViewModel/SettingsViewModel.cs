@@ -4,7 +4,7 @@ using System.Windows.Input;
 using Torritix.Services.SupportAssist.SupportAssistShared.Resources;
 using Torritix.Services.SupportAssist.SupportAssistUI.Interfaces;
 using Torritix.Services.SupportAssist.SupportAssistUI.Utility;
-using Torritix.Services.SupportAssist.SupportAssistUI.Logger;
+using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.UtilityFiles;
 namespace Torritix.Services.SupportAssist.SupportAssistUI.ViewModel
 {

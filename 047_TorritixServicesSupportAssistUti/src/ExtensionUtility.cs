@@ -1,0 +1,34 @@
+using System;
+using System.Globalization;
+
+namespace Torritix.Services.SupportAssist.UtilityFiles
+{
+    /// <summary>
+    /// Unix time stamps (seconds since 1970-01-01 UTC) as the database stores them.
+    /// </summary>
+    public static class ExtensionUtility
+    {
+        private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+        /// <summary>
+        /// A local or unspecified time is converted to UTC first.
+        /// </summary>
+        public static long ToUnixTimeStamp(this DateTime dateTime)
+        {
+            return (long)Math.Floor((dateTime.ToUniversalTime() - Epoch).TotalSeconds);
+        }
+
+        /// <summary>
+        /// Gives the local (system) time of a Unix time stamp.
+        /// </summary>
+        public static DateTime ConvertToSystemDateTimeFromUnixTimeStamp(long unixTimeStamp)
+        {
+            return Epoch.AddSeconds(unixTimeStamp).ToLocalTime();
+        }
+
+        public static string ToUtcDateTimeString(DateTime dateTime)
+        {
+            return dateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
+        }
+    }
+}
