@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using SurfaceDTX.Native;
 
 namespace SurfaceDTX.Utility
 {

@@ -8,6 +8,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
+using SurfaceDTX.Native;
 using SurfaceDTX.Utility;
 using SurfaceDTX.ViewModel;
 

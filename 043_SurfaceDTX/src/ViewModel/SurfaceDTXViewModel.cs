@@ -64,7 +64,12 @@ namespace SurfaceDTX.ViewModel
             // The battery watcher is created before the process items and latch. Its
             // PropertyChanged handler goes through the dispatcher, which reads ProcessItems only
             // after construction has finished.
+#if MOCK
+            // Debug build (dotnet build -p:Mock=true): the registry- and WMI-driven mocks stand in for the drivers.
+            BaseBattery = new MockBatteryWatcher(g_baseBatteryThresholds);
+#else
             BaseBattery = new BatteryWatcher(g_baseBatteryThresholds);
+#endif
             BaseBattery.PropertyChanged += BaseBatteryPropertyChanged;
 
             m_processItems = new ProcessItems();
@@ -72,11 +77,19 @@ namespace SurfaceDTX.ViewModel
 
             // Latch and process list events are hooked before Start, so a presence change raised
             // during Start is not lost.
+#if MOCK
+            m_latch = new MockLatch();
+#else
             m_latch = new DriverLatch();
+#endif
             m_latch.IsDevicePresentChanged += LatchDevicePresentChanged;
             m_latch.Start();
 
+#if MOCK
+            m_processList = new MockProcessList();
+#else
             m_processList = new DriverProcessList();
+#endif
             m_processList.IsDevicePresentChanged += ProcessListDevicePresentChanged;
             m_processList.Start();
         }
@@ -350,7 +363,7 @@ namespace SurfaceDTX.ViewModel
                 {
                     // Base battery is present, is not on AC, and is attached
                     BaseBatteryLevel = (BaseBattery.IsOnAcPower || !IsBaseAttached) ?
-                        BaseBatteryLevelType.High : BaseBattery.CurrentThreshold;
+                        BaseBatteryLevelType.High : (BaseBatteryLevelType)BaseBattery.CurrentThreshold;
                 }
             });
         }
