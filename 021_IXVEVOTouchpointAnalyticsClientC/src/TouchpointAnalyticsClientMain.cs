@@ -218,7 +218,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Core
             // Pinning and request validation are turned on before any configuration is fetched
             // from the cloud, so cloud and consent downloads already go through them.
             CertificateWebRequestHelper.ManagePinset(true);
-            CertificateWebRequestHelper.EnableValidationRequests(ValidationStrategy.Standard);
+            CertificateWebRequestHelper.EnableValidationRequests(ValidationStrategy.ValidateCertData);
 
             InitCloudConfig();
             // init CC-Config

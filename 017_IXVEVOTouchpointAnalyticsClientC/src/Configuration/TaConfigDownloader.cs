@@ -1,4 +1,3 @@
-using Hp.Core.Encryptors;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Handler;
 using IXVEVO.TouchpointAnalyticsClient.Commons.HttpInterface;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Interfaces;
@@ -613,11 +612,11 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Configuration
                 {
                     // The download is made with 2 attempts, a 10 s delay and a 30 s timeout.
                     byte[] response = HttpHandler.DownloadData(
-                            baseAddress: this.ConfigFileUrlAddress,
+                            address: this.ConfigFileUrlAddress,
                             mruIdentity: mruIdentity,
-                            numberOfAttempts: 2,
-                            connDelayMs: Convert.ToInt32(TimeSpan.FromSeconds(10).TotalMilliseconds),
-                            timeoutMs: Convert.ToInt32(TimeSpan.FromSeconds(30).TotalMilliseconds));
+                            maxRetries: 2,
+                            minDelayInMillis: Convert.ToInt32(TimeSpan.FromSeconds(10).TotalMilliseconds),
+                            maxDelayInMillis: Convert.ToInt32(TimeSpan.FromSeconds(30).TotalMilliseconds));
 
                     if (response != null && response.Length > 0)
                     {

@@ -1,7 +1,5 @@
 using IXVEVO.TouchpointAnalyticsClient.Commons.Configuration;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Enums;
-using IXVEVO.TouchpointAnalyticsClient.Commons.Model.PrivacyProvider.Request;
-using IXVEVO.TouchpointAnalyticsClient.Commons.Model.PrivacyProvider.Response;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -461,7 +461,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Helper
                     certToValidate = certificate.GetPublicKey();
                     break;
                 case ValidationStrategy.ValidateThumbprint:
-                    var certHash = certificate.Thumbprint;
+                    certToValidate = certificate.GetCertHash();
                     break;
             }
             return Convert.ToBase64String(certToValidate ?? new byte[0]);

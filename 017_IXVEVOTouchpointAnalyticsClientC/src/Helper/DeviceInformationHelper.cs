@@ -77,7 +77,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Helper
             return true;
         }
 
-        public TimeSpan GetDeviceUpTime() => TimeSpan.FromMilliseconds(Environment.TickCount);
+        public TimeSpan GetDeviceUpTime() => TimeSpan.FromSeconds((double)System.Diagnostics.Stopwatch.GetTimestamp() / System.Diagnostics.Stopwatch.Frequency);
 
         private bool DataCollectorAllowedForProvider(string providerName)
         {

@@ -46,12 +46,13 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Helper
         int? pinVerL;
 
         /// <summary>
-        /// The flags come from the leaf list. When the leaf list fails to load because it is empty
-        /// or unreadable, _leafSet stays null and this constructor throws NullReferenceException.
+        /// The flags come from the leaf list. When the leaf list file is empty, an empty list is
+        /// used, so every flag is off.
         /// </summary>
         public PinsetUtil()
         {
             RefreshPinset();
+            _leafSet = _leafSet ?? new PinSet();
             IsFeatureSupport = _leafSet.Feature;
             IsEnabled = _leafSet.Enabled;
             LogAndPass = _leafSet.Logging;

@@ -3,7 +3,6 @@
 using IXVEVO.TouchpointAnalyticsClient.Commons.Configuration.SmartSupport;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Enums;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Enums.SmartSupport;
-using IXVEVO.TouchpointAnalyticsClient.Commons.Extension;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Helper;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Properties;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Utils;

@@ -149,7 +149,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Configuration.SmartSupport
 
                     var hashMatchResult = Security.HashStore.Instance.Validate(fileInfo.FullName);
                     LOG.Info($"HashMatching result of '{fileInfo.FullName}' :: [{hashMatchResult}]");
-                    if (hashMatchResult == HashStore.HashMatchingResult.Match)
+                    if (hashMatchResult == HashStore.HashMatchingResult.Matches)
                     {
                         var encryptionHandler = new EncryptionHelper(fileInfo.FullName);
                         // When a file mutex is given, the read runs under it. When the mutex is

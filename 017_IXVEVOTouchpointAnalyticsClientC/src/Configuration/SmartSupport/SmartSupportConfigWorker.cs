@@ -1,4 +1,3 @@
-using IXVEVO.TouchpointAnalyticsClient.Commons.EntHealthCheck;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Interfaces;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Security;
 using log4net;

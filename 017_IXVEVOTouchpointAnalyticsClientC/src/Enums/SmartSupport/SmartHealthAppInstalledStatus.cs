@@ -1,0 +1,9 @@
+namespace IXVEVO.TouchpointAnalyticsClient.Commons.Enums.SmartSupport
+{
+    public enum SmartHealthAppInstalledStatus
+    {
+        Unknown,
+        True,
+        False
+    }
+}

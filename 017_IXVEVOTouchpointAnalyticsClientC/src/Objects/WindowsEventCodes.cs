@@ -1,0 +1,63 @@
+namespace IXVEVO.TouchpointAnalyticsClient.Commons.Objects
+{
+    /// <summary>
+    /// Event ids the IXVEVO parts write to the Windows event log (the id is the numeric value).
+    /// </summary>
+    public enum WindowsEventCodes
+    {
+        // Ids start at 1000, in the order below.
+        Assembly_LoadingAssemblyFileFailed = 1000,
+        BLS_CANNOT_FIND_DATA_CASL,
+        BLS_ERROR,
+        BLS_ERROR_BATTERY_AGE,
+        BLS_ERROR_BATTERY_CYCLECOUNT,
+        BLS_ERROR_BATTERY_WIN32,
+        BLS_ERROR_IN_ADAPTIVEBATTERYEXTENDER,
+        BLS_ERROR_IN_BATTERYCARE,
+        BLS_ERROR_NODATA,
+        BLS_ERROR_SYSTEM_AGE,
+        BLS_ERROR_SYSTEM_WARRENTY,
+        BLS_ERROR_WARRENTY,
+        CertPinsetDownloadError,
+        CertificateFailed,
+        CertificateFallback,
+        CertificateNoPinset,
+        DCA_BATTERY_WMI_ERROR,
+        DCA_CASL_BATTERY_NOT_SUPPORT,
+        DCA_CASL_BATTERY_TEST_NOT_SUPPORT,
+        DCA_CASL_BATTERY_TEST_XML_ERROR,
+        DCA_CASL_BATTERY_TEST_XML_INFO,
+        DISCLOSURE,
+        DRIVER_CRASH_RECORDER_COPY_FILES_ERROR,
+        DRIVER_CRASH_RECORDER_DATA_FOLDER_ERROR,
+        DRIVER_CRASH_RECORDER_INIT_ERROR,
+        DRIVER_CRASH_RECORDER_MDMP_LOC,
+        DRIVER_CRASH_RECORDER_SERVICE_DISABLED,
+        DefaultConsent,
+        Discovery_Service_Entitlement_Faliure,
+        Discovery_Service_Request_Faliure,
+        Discovery_Service_Response_Faliure,
+        Discovery_Service_ServiceMapSignature_Faliure,
+        Discovery_Service_TPM_Not_Deployer,
+        ERROR_LOAD_TYPES,
+        ET_PUBLISHER,
+        ET_SERVICE_GENERIC_ERROR,
+        EventMonitorError,
+        HTTPS_DownloadingError,
+        Invalid_JWT_Argument,
+        NotAbleToDownloadConfiguration,
+        NotAbleToOverrideConfiguration,
+        PROVIDER_BATTERY_EXCEPTION_1,
+        PROVIDER_BATTERY_EXCEPTION_3,
+        PROVIDER_BATTERY_WMI_WIN32_ERROR,
+        PROVIDER_BAT_WMI_CYCLE_ERROR,
+        PROVIDER_BAT_WMI_FULL_CHARGE_ERROR,
+        PROVIDER_BAT_WMI_STATIC_ERROR,
+        SecurityConfigurationTamperedWith,
+        ServiceMonitorErrorInLoad,
+        ServiceMonitorErrorInStart,
+        Smart_Support_Download_Copy_Config_Failure,
+        TaConfigSubscriberError,
+        UNHANDLED_EXCEPTION
+    }
+}

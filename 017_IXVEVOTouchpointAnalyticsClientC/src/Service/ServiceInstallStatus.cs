@@ -1,0 +1,9 @@
+namespace IXVEVO.TouchpointAnalyticsClient.Commons.Service
+{
+    public enum ServiceInstallStatus
+    {
+        Unknown,
+        Installed,
+        NotInstalled
+    }
+}

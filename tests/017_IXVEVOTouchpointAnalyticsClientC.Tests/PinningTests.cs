@@ -1,0 +1,83 @@
+using System;
+using System.Net;
+using System.Net.Security;
+using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
+using IXVEVO.TouchpointAnalyticsClient.Commons.Enums;
+using IXVEVO.TouchpointAnalyticsClient.Commons.Helper;
+using Newtonsoft.Json.Linq;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
+using Xunit;
+
+namespace IXVEVO.TouchpointAnalyticsClient.Commons.Tests
+{
+    [Collection("TestCloud")]
+    public class PinningTests
+    {
+
+        private static X509Certificate2 SelfSigned(string subject)
+        {
+            var generator = new RsaKeyPairGenerator();
+            generator.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
+            AsymmetricCipherKeyPair keys = generator.GenerateKeyPair();
+            var certificate = new X509V3CertificateGenerator();
+            certificate.SetSerialNumber(BigInteger.ValueOf(DateTime.UtcNow.Ticks));
+            certificate.SetIssuerDN(new X509Name("CN=" + subject));
+            certificate.SetSubjectDN(new X509Name("CN=" + subject));
+            certificate.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            certificate.SetNotAfter(DateTime.UtcNow.AddDays(30));
+            certificate.SetPublicKey(keys.Public);
+            return new X509Certificate2(certificate.Generate(new Asn1SignatureFactory("SHA256WITHRSA", keys.Private)).GetEncoded());
+        }
+
+        private static JObject PinList(string domain, X509Certificate2 certificate) => new JObject
+        {
+            ["Certificates"] = new JArray(new JObject { ["Domain"] = domain, ["CertData"] = Convert.ToBase64String(certificate.GetCertHash()) }),
+            ["WhitelistedDomains"] = new JArray(),
+            ["Feature"] = true,
+            ["Enabled"] = true,
+            ["Logging"] = false
+        };
+
+        private static bool Validate(string url, X509Certificate2 certificate)
+        {
+            var chain = new X509Chain();
+            chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+            chain.Build(certificate);
+            return ServicePointManager.ServerCertificateValidationCallback(WebRequest.Create(url), certificate, chain, SslPolicyErrors.None);
+        }
+
+        [Fact]
+        public void DownloadedPinListsPinTheServerCertificateByThumbprint()
+        {
+            X509Certificate2 pinned = SelfSigned("pinned.test");
+            X509Certificate2 other = SelfSigned("pinned.test");
+            TestCloud.Put("pinset/root.json", TestCloud.Sign(PinList("root.test", pinned), TestCloud.BackingKey).ToString());
+            TestCloud.Put("pinset/leaf.json", TestCloud.Sign(PinList("pinned.test", pinned), TestCloud.BackingKey).ToString());
+            // The pin lists are checked with the backing key the build embeds; this build embeds
+            // none, so the test's own key is handed to the loaded pin-list holder.
+            object pinsetUtil = typeof(CertificateWebRequestHelper).GetField("_certUtil", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            pinsetUtil.GetType().GetField("pubKey", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(pinsetUtil, TestCloud.BackingKey.ToXmlString(false));
+            try
+            {
+                CertificateWebRequestHelper.ManagePinset(true);
+                CertificateWebRequestHelper.EnableValidationRequests(ValidationStrategy.ValidateThumbprint);
+
+                Assert.NotNull(ServicePointManager.ServerCertificateValidationCallback);
+                Assert.True(Validate("https://pinned.test/config", pinned));
+                Assert.False(Validate("https://pinned.test/config", other));
+                Assert.False(Validate("https://unknown.test/config", pinned));
+            }
+            finally
+            {
+                CertificateWebRequestHelper.DisableValidationRequests();
+            }
+        }
+    }
+}
