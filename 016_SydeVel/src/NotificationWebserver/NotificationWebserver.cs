@@ -1,5 +1,5 @@
 using Common;
-using Torritix.Notification.V1;
+using static Torritix.Notification.V1;
 using FSharp.Data.Runtime;
 using FSharp.Data.Runtime.BaseTypes;
 using FSharpx.Control;
@@ -151,15 +151,15 @@ namespace NotificationWebserver
     {
       switch (ncr)
       {
-        case NotificationCompleteResultEnumV1.completed:
+        case NotificationCompleteResultEnumV1.COMPLETED:
           return "Completed";
-        case NotificationCompleteResultEnumV1.failed:
+        case NotificationCompleteResultEnumV1.FAILED:
           return "Failed";
-        case NotificationCompleteResultEnumV1.supressed_by_user:
+        case NotificationCompleteResultEnumV1.SUPPRESSED:
           return "Suppressed By User";
-        case NotificationCompleteResultEnumV1.postponed_by_user:
+        case NotificationCompleteResultEnumV1.POSTPONED:
           return "Postponed By User";
-        case NotificationCompleteResultEnumV1.waiting_for_reboot:
+        case NotificationCompleteResultEnumV1.WAITING_FOR_REBOOT:
           return "Waiting For Reboot";
         default:
           string str = ncr.ToString();

@@ -1,0 +1,34 @@
+using Microsoft.FSharp.Control;
+using Microsoft.FSharp.Core;
+using System;
+using System.Collections.Generic;
+
+namespace AddOn.Interfaces.V1
+{
+    /// <summary>
+    /// NotLoad keeps the notification out; the graded levels load it.
+    /// </summary>
+    public enum NotificationCriticalityV1
+    {
+        NotLoad = 0,
+        Low,
+        Medium,
+        High
+    }
+
+    /// <summary>
+    /// A notification page: Load grades it, the page text is read when it is shown, and the page's
+    /// callbacks (name/value pairs) come back through HandleCallbackAsync.
+    /// </summary>
+    public interface ITorritixNotificationV1
+    {
+        string Id { get; }
+        int Version { get; }
+        string Category { get; }
+        Tuple<NotificationCriticalityV1, string> Load(LoadParametersV1 loadParameters);
+        string Html();
+        string Title();
+        string ShortText();
+        FSharpAsync<Unit> HandleCallbackAsync(IEnumerable<Tuple<string, string>> callbackParams);
+    }
+}
