@@ -51,7 +51,7 @@ namespace Torritix.Services.SupportAssist.CommonUtilities
         /// <param name="userKey">User&apos;s ID</param>
         /// <param name="randomNumber">External random number to be passed for encryption</param>
         /// <returns>Encrypted text</returns>
-        string EncryptString(string plainText, IKeyProvider keyProvider, string userKey, string randomNumber = null);
+        string EncryptString(string plainText, IKeyProvider keyProvider, string userKey = null, string randomNumber = null);
 
         /// <summary>
         /// Decrypts cipherText using IKeyProvider instance
@@ -60,6 +60,6 @@ namespace Torritix.Services.SupportAssist.CommonUtilities
         /// <param name="keyProvider">Instance of IKeyProvider using which the text is to be decrypted</param>
         /// <param name="userKey">User&apos;s ID</param>
         /// <returns>Decrypted text</returns>
-        string DecryptString(string cipherText, IKeyProvider keyProvider, string userKey);
+        string DecryptString(string cipherText, IKeyProvider keyProvider, string userKey = null);
     }
 }

@@ -76,7 +76,7 @@ namespace Torritix.Services.SupportAssist.CommonUtilities
         {
             // The name is unique only to the second. A second call within the same second opens
             // the same archive because of OpenOrCreate.
-            string zipPackagePath = rootDir + @"\CustomerUpload_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".zip";
+            string zipPackagePath = Path.Combine(rootDir, "CustomerUpload_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".zip");
 
             using (Package zipPackage = System.IO.Packaging.Package.Open(zipPackagePath.ToSafeFileName(), System.IO.FileMode.OpenOrCreate))
             {
@@ -126,7 +126,7 @@ namespace Torritix.Services.SupportAssist.CommonUtilities
         public static string CompressPcDrLogFolder(string sourcePath, string rootDir)
         {
             // The name is fixed, so each call replaces the previous archive.
-            string zipPackagePath = rootDir + @"\HardwareLogs.zip";
+            string zipPackagePath = Path.Combine(rootDir, "HardwareLogs.zip");
             try
             {
                 //If the file already exist, delete the file to create new one

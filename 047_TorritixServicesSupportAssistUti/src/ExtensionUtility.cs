@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 
 namespace Torritix.Services.SupportAssist.UtilityFiles
 {
@@ -29,6 +30,21 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         public static string ToUtcDateTimeString(DateTime dateTime)
         {
             return dateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Replaces the characters a file name may not hold in the last segment of a path with '_'; the
+        /// folder part stays as it is.
+        /// </summary>
+        public static string ToSafeFileName(this string path)
+        {
+            string name = Path.GetFileName(path);
+            string safeName = name;
+            foreach (char c in Path.GetInvalidFileNameChars())
+            {
+                safeName = safeName.Replace(c, '_');
+            }
+            return path.Substring(0, path.Length - name.Length) + safeName;
         }
     }
 }
