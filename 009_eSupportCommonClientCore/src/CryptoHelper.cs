@@ -8,7 +8,7 @@ namespace eSupport.Common.Client.Core
     class CryptoHelper
     {
         // Initialization vector for the AES transform, 16 characters give the 16 bytes of one AES block.
-        private const string sIV = "DorreRa";
+        private const string sIV = "DorreRaDorreRaIV";
         private const int iKeySize = 256;
 
         /// <summary>

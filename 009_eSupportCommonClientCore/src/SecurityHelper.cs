@@ -24,7 +24,7 @@ namespace eSupport.Common.Client.Core
     public static bool ValidateDomain(Uri uri)
     {
       string str = string.Format("{0}://{1}", (object) uri.Scheme.Trim().ToLower(), (object) uri.Host.Trim().ToLower());
-      return str.Equals("https://www.torritix.com") || str.Equals("https://afcs.torritix.com") || str.Equals("https://www.torritix.ca") || str.Equals("https://www.torritix.com.mx") || str.Equals("https://www.torritix.com.br") || str.Equals("https://www.torritix.com.pr") || str.Equals("https://www.torritix.com.ar") || str.Equals("http://supportassistagent.torritix.com");
+      return uri.IsLoopback && str.StartsWith("http") || str.Equals("https://www.torritix.com") || str.Equals("https://afcs.torritix.com") || str.Equals("https://www.torritix.ca") || str.Equals("https://www.torritix.com.mx") || str.Equals("https://www.torritix.com.br") || str.Equals("https://www.torritix.com.pr") || str.Equals("https://www.torritix.com.ar") || str.Equals("http://supportassistagent.torritix.com");
     }
 
     public static bool CheckDomain(string fileLocation)
@@ -32,7 +32,7 @@ namespace eSupport.Common.Client.Core
       try
       {
         Uri uri = new Uri(fileLocation);
-        return uri.Scheme == Uri.UriSchemeHttps && (uri.Host.ToLower() == "downloads.torritix.com" || uri.Host.ToLower() == "dl.torritix.com" || uri.Host.ToLower() == "ftp.torritix.com");
+        return uri.IsLoopback && uri.Scheme.StartsWith(Uri.UriSchemeHttp) || uri.Scheme == Uri.UriSchemeHttps && (uri.Host.ToLower() == "downloads.torritix.com" || uri.Host.ToLower() == "dl.torritix.com" || uri.Host.ToLower() == "ftp.torritix.com");
       }
       catch (Exception ex)
       {

@@ -547,7 +547,7 @@ namespace eSupport.Common.Client.Drivers
         /// "02", and the rest, "003", is the build, giving 1.2.3. Fewer than five hex digits, or
         /// any parse failure, returns an empty Version (0.0).
         /// </summary>
-        private Version ConvertToSystemVersion(string regVersion)
+        private System.Version ConvertToSystemVersion(string regVersion)
         {
             string majorVer = string.Empty;
             string minorVer = string.Empty;
@@ -570,13 +570,13 @@ namespace eSupport.Common.Client.Drivers
                     major = int.Parse(majorVer, System.Globalization.NumberStyles.HexNumber);
                     minor = int.Parse(minorVer, System.Globalization.NumberStyles.HexNumber);
                     revision = int.Parse(buildNumber, System.Globalization.NumberStyles.HexNumber);
-                    return new Version(major, minor, revision);
+                    return new System.Version(major, minor, revision);
                 }
-                return new Version();
+                return new System.Version();
             }
             catch (System.Exception)
             {
-                return new Version();
+                return new System.Version();
             }
         }
 
@@ -588,8 +588,8 @@ namespace eSupport.Common.Client.Drivers
         {
             try
             {
-                Version newer_version = TorritixVersion(newer.TorritixOriginalVersion);
-                Version old_version = TorritixVersion(existing.TorritixOriginalVersion);
+                System.Version newer_version = TorritixVersion(newer.TorritixOriginalVersion);
+                System.Version old_version = TorritixVersion(existing.TorritixOriginalVersion);
 
                 if (newer_version > old_version && newer.Released > existing.Released)
                 {
@@ -611,35 +611,35 @@ namespace eSupport.Common.Client.Drivers
         /// is added if no dot remains, so "A05" becomes 5.0. Anything that still fails to parse
         /// becomes 0.0.0.0.
         /// </summary>
-        private Version TorritixVersion(string torritixVersion)
+        private System.Version TorritixVersion(string torritixVersion)
         {
             Regex reg = new Regex("[^.0-9]");
             try
             {
-                Version v;
+                System.Version v;
 
                 if (!Regex.IsMatch(torritixVersion, "[a-zA-Z]") && !torritixVersion.Contains("_") && torritixVersion.Contains("."))
                 {
-                    v = new Version(torritixVersion);
+                    v = new System.Version(torritixVersion);
 
                 }
                 else if (torritixVersion.Contains("_"))
                 {
                     string temp = torritixVersion.Split('_')[0];
-                    v = new Version(reg.Replace(temp, ""));
+                    v = new System.Version(reg.Replace(temp, ""));
                 }
                 else
                 {
                     string temp = reg.Replace(torritixVersion, "");
                     temp = temp.Contains(".") ? temp : string.Format("{0}.0", temp);
-                    v = new Version(temp);
+                    v = new System.Version(temp);
                 }
 
                 return v;
             }
             catch
             {
-                return new Version("0.0.0.0");
+                return new System.Version("0.0.0.0");
             }
         }
         private string GetOSQuery(string osCode)

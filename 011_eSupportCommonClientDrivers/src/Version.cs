@@ -96,13 +96,16 @@ namespace eSupport.Common.Client.Drivers
         /// <returns>1 if this version is greater, 0 if the versions are equal, and -1 if this version is less</returns>
         public int CompareTo(Version other)
         {
-            for (int i = 0; i < VersionParts.Count; i++)
+            // A part the shorter version lacks counts as 0.
+            for (int i = 0; i < Math.Max(VersionParts.Count, other.VersionParts.Count); i++)
             {
-                if (VersionParts[i] > other.VersionParts[i])
+                int part = i < VersionParts.Count ? VersionParts[i] : 0;
+                int otherPart = i < other.VersionParts.Count ? other.VersionParts[i] : 0;
+                if (part > otherPart)
                 {
                     return 1;
                 }
-                else if (VersionParts[i] < other.VersionParts[i])
+                else if (part < otherPart)
                 {
                     return -1;
                 }

@@ -2,6 +2,7 @@ using System;
 using System.Management;
 using eSupport.Common.Client.Core;
 using eSupport.Common.Client.Drivers.Exceptions;
+using eSupport.Common.Client.Drivers.Scan.Exceptions;
 
 namespace eSupport.Common.Client.Drivers.InventoryCollector
 {

@@ -50,7 +50,7 @@ namespace eSupport.Common.Client.Drivers.InventoryCollector
                                     {
                                         pnp.DriverVersion = version;
                                     }
-                                    else if (new Version(pnp.DriverVersion) < new Version(version))
+                                    else if (new System.Version(pnp.DriverVersion) < new System.Version(version))
                                     {
                                         pnp.DriverVersion = version;
                                     }

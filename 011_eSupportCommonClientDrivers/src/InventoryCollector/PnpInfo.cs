@@ -5,6 +5,7 @@ using eSupport.Common.Client.Core;
 using System.Resources;
 using Microsoft.Win32;
 using eSupport.Common.Client.Drivers.Exceptions;
+using eSupport.Common.Client.Drivers.Scan.Exceptions;
 
 namespace eSupport.Common.Client.Drivers.InventoryCollector
 {

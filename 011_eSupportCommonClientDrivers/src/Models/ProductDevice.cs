@@ -1,5 +1,4 @@
 using eSupport.Common.Client.Drivers.InventoryCollector;
-using eSupport.Common.Client.Drivers.ProductCatalog;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,8 @@ namespace eSupport.Common.Client.DownloadManager
         DownloadAndCreateBootableIso,
         DownloadManualInstall,
         DownloadAndAutoInstall,
-        DownloadInternal
+        DownloadInternal,
+        DownloadRAEOnly
     }
 
     public enum DownloadControlArgument

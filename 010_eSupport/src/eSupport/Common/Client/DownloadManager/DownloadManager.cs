@@ -7,7 +7,6 @@ using eSupport.Common.Client.DownloadManager.Exceptions;
 using eSupport.Common.Client.Localization;
 using eSupport.Common.Client.Core;
 using System.Threading;
-using eSupport.Common.Client.DownloadManager.Wrappers;
 using Newtonsoft.Json;
 using System.Text;
 using System.Linq;
@@ -284,12 +283,14 @@ namespace eSupport.Common.Client.DownloadManager
                         bool isResumed = downloadControlAction(DownloadControlArgument.Resume, fileIdList);
                         return isResumed.ToString();
                     case "CANCEL":
+                    case "CANCELINSTALL":
                         bool isCancelled = downloadControlAction(DownloadControlArgument.Cancel, fileIdList);
                         return isCancelled.ToString();
                     case "RESTART":
                         bool isRestarted = downloadControlAction(DownloadControlArgument.Restart, fileIdList);
                         return isRestarted.ToString();
                     case "PROGRESS":
+                    case "GETPROGRESS":
                         return getFilePercentage(fileIdList);
                     case "ISOFILES":
                         return getBootableISOFileNames();
@@ -410,9 +411,8 @@ namespace eSupport.Common.Client.DownloadManager
                                 }
                                 else
                                 {
-                                    // When the list is empty, downloaders holds every downloader
-                                    // but this filter matches none, so nothing resumes.
-                                    List<Downloader> resumeDevices = downloaders.FindAll(f => fileId.Contains(f.DownloadItem.FileUniqueId));
+                                    // With no ids, every downloader is resumed, as every one was paused.
+                                    List<Downloader> resumeDevices = downloaders.FindAll(f => fileId.Count == 0 || fileId.Contains(f.DownloadItem.FileUniqueId));
 
                                     foreach (Downloader dl in resumeDevices)
                                     {

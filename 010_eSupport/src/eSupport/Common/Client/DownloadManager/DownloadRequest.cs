@@ -1,19 +1,15 @@
 namespace eSupport.Common.Client.DownloadManager
 {
 	using System;
-	using eSupport.Common.Client.DownloadManager.Utilities;
 	using System.Collections.Generic;
 	using Core;
 	using System.ComponentModel;
 	using Client.Core;
-	using eSupport.Common.Client.Core.Utilities;
 	using eSupport.Common.Client.Localization;
 	using System.IO;
 	using eSupport.Common.Utilities;
 	using System.Threading;
 	using System.Reflection;
-	using eSupport.Common.Client.DownloadManager.ISO;
-	using DownloadLauncher;
 	using System.Windows.Forms;
 
 	/// <summary>

@@ -1,5 +1,4 @@
 using System;
-using eSupport.Common.Client.XmlNavigator;
 using System.Collections.Generic;
 using eSupport.Common.Client.Core;
 

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Threading;
 
-namespace pelveRex.Common.Client.DownloadManager
+namespace eSupport.Common.Client.DownloadManager
 {
     /// <summary>
     /// BackgroundWorker whose DoWork thread can be aborted, so a blocked download can be stopped at

@@ -2,10 +2,10 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Threading;
-using pelveRex.Common.Client.Core;
-using pelveRex.Common.Client.DownloadManager.Extension;
+using eSupport.Common.Client.Core;
+using eSupport.Common.Client.DownloadManager.Extension;
 
-namespace pelveRex.Common.Client.DownloadManager
+namespace eSupport.Common.Client.DownloadManager
 {
     /// <summary>
     /// Wraps one File download on a background worker and mirrors its state into Status, progress

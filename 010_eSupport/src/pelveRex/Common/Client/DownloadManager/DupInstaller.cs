@@ -8,9 +8,9 @@ using System.Management;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using pelveRex.Common.Client.Core;
+using eSupport.Common.Client.Core;
 
-namespace pelveRex.Common.Client.DownloadManager
+namespace eSupport.Common.Client.DownloadManager
 {
     internal class DupInstaller
     {

@@ -4,13 +4,13 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using pelveRex.Common.Client.Core;
+using eSupport.Common.Client.Core;
 using System.Collections.Generic;
 using System.Windows.Forms.Layout;
 using System.Runtime.Versioning;
-using pelveRex.Common.Client.Localization;
-using pelveRex.Common.Client.DownloadManager.Extension;
-namespace pelveRex.Common.Client.DownloadManager
+using eSupport.Common.Client.Localization;
+using eSupport.Common.Client.DownloadManager.Extension;
+namespace eSupport.Common.Client.DownloadManager
 {
     /// <summary>
     /// Describes a remote file to be downloaded.

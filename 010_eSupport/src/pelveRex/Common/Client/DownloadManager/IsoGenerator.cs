@@ -2,12 +2,14 @@ using System;
 using System.IO;
 using System.ComponentModel;
 using System.Windows.Forms;
-using pelveRex.Common.Client.ISOManager;
-using pelveRex.Common.Client.ISOManager.ISO9660;
-using pelveRex.Common.Client.Core;
-using pelveRex.Common.Client.Localization;
+using DiscUtils.Iso9660;
+using DiscUtils.Streams;
+using eSupport.Common.Client.ISOManager;
+using eSupport.Common.Client.ISOManager.ISO9660;
+using eSupport.Common.Client.Core;
+using eSupport.Common.Client.Localization;
 
-namespace pelveRex.Common.Client.DownloadManager
+namespace eSupport.Common.Client.DownloadManager
 {
     /// <summary>
     /// Does work association with ISO creation.

@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using pelveRex.Common.Client.DownloadManager.Extension;
-using pelveRex.Common.Client.Localization;
-namespace pelveRex.Common.Client.DownloadManager
+using eSupport.Common.Client.DownloadManager.Extension;
+using eSupport.Common.Client.Localization;
+namespace eSupport.Common.Client.DownloadManager
 {
     class IsoGeneratorControl
     {
@@ -79,7 +79,7 @@ namespace pelveRex.Common.Client.DownloadManager
             }
             catch (Exception ex)
             {
-                Core.ErrorLog.WriteLog(ex);
+                Client.Core.ErrorLog.WriteLog(ex);
             }
         }
 

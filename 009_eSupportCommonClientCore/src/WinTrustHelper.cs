@@ -3,7 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Runtime.InteropServices;
 
-namespace pelveRex.Common.Client.Core
+namespace eSupport.Common.Client.Core
 {
     /// <summary>
     /// Class which contain helper methods used for code and certificate verification.
