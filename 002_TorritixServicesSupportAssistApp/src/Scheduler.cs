@@ -1,7 +1,7 @@
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.XmlSchemaDefinition.Generated;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Diagnostics;
 using System.IO;

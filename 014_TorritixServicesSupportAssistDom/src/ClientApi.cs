@@ -87,7 +87,38 @@ namespace Torritix.Services.SupportAssist.DomainModel
         CheckIfAutoUpgradeIsInProgress,
         ExecutePendingActiveRemoteCommands,
         ActiveRemoteSessionRunStatus,
-        CheckIfTDScanIsInProgress
+        CheckIfTDScanIsInProgress,
+        BBUEnabled,
+        CheckForAnyNotification,
+        CheckIfDirectConnectionIsSuccessful,
+        CheckIfTechDirectScanIsInProgress,
+        DeRegistration,
+        DefaultResponse,
+        DeferDriverUpdateRequest,
+        ExecuteDriverCollection,
+        GetHardwareId,
+        GetHotKeyStatus,
+        GetLatestHashDbFileName,
+        GetNumberOfPassiveMaintenanceScanDefer,
+        GetSessionId,
+        GetSystemImage,
+        GetToolkitStatus,
+        GetTorritixConnectStatus,
+        GetUIInstanceRunningStatus,
+        LaunchMFEUWP,
+        LaunchUI,
+        OpenToolKitLogsAfterUpload,
+        Restart,
+        SaveToolKitToTimeStamp,
+        ScheduledScanReadyStatus,
+        SendHotKeyStatus,
+        SetProxyServerPort,
+        SetSubDir,
+        SetTorritixConnectStatus,
+        ToolkitDeployComplete,
+        ToolkitReportSuccess,
+        TryPassiveDriverScanAgain,
+        UIRunningAutoUpdateCheck
     }
 
     /// <summary>
@@ -104,6 +135,11 @@ namespace Torritix.Services.SupportAssist.DomainModel
         HashDBPath,
         Port,
         WSPort,
-        GuidID
+        GuidID,
+        AlternateSADir,
+        CultureInfo,
+        GuidId,
+        HardwareId,
+        WsPort
     }
 }

@@ -1959,3 +1959,12 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         PROSUPPORTPLUS = 9
     }
 }
+
+namespace Torritix.Services.SupportAssist.XmlSchemaDefinition.Generated
+{
+    /// <summary>
+    /// Recommendation status of an alert, stored and sent as its name; the names the callers spell
+    /// (both Pending and pending among them). None is first, so text naming no member parses to it.
+    /// </summary>
+    public enum ERecommendationStatus { None, NotEligible, NoActionRequired, Pending, pending, NoAction, Processable, Failed, FailedToDownload, Submitted, AVAILABLE, NotNeeded }
+}
