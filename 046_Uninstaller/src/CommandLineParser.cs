@@ -86,6 +86,7 @@ namespace Uninstaller
                                     // whitespace. For example, "C:\Program Files\x.exe" yields the
                                     // keys "C:\Program" and "Files\x.exe".
                                     Arguments.Add(currentArg, currentValue); // Add arg w/o value
+                                    currentArg = "";
                                     state = ParserState.Whitespace;
                                 }
                                 else
@@ -121,6 +122,7 @@ namespace Uninstaller
                             if (chr == '\"') // Single quote end of quoted value
                             {
                                 Arguments.Add(currentArg, currentValue);
+                                currentArg = "";
                                 state = ParserState.Whitespace;
                             }
                             else

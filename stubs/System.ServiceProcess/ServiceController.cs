@@ -14,7 +14,7 @@ namespace System.ServiceProcess
         Paused = 7
     }
 
-    public class ServiceController
+    public partial class ServiceController
     {
         public string ServiceName { get; set; }
 

@@ -6,7 +6,7 @@ using System.IO;
 
 namespace System.Configuration.Install
 {
-    public class InstallContext
+    public partial class InstallContext
     {
         public InstallContext(string logFilePath, string[] commandLine)
         {

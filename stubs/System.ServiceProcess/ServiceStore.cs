@@ -8,7 +8,7 @@ namespace System.ServiceProcess
 {
     internal static class ServiceStore
     {
-        private static string Dir
+        internal static string Dir
         {
             get
             {

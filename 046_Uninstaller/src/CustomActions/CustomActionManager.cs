@@ -48,7 +48,7 @@ namespace Uninstaller.CustomActions
             // invocations all see the same list. GetMethods returns public methods only, so an
             // action must be public. It must also be static, take one UninstallerInfo and return
             // bool, because it is invoked with a null target and its result is cast to bool.
-            var customActionFuncs = Assembly.GetExecutingAssembly().GetTypes() // Get all types
+            var customActionFuncs = GetLoadableTypes() // Get all types
                 .SelectMany(t => t.GetMethods()) // Convert Types to a collection of their MethodInfos
                 .Where(m => m.GetCustomAttributes(typeof(CustomAction), false).Length > 0) // Select only those with the CustomAction attr
                 .OrderByDescending(m => ((CustomAction)m.GetCustomAttribute(typeof(CustomAction))).Priority) // Order by the priority of the CustomAction attr
@@ -71,6 +71,22 @@ namespace Uninstaller.CustomActions
             }
 
             return customActionFuncs;
+        }
+
+        /// <summary>
+        /// All types of this assembly. Where WPF is missing (Mono), App and MainWindow cannot load and
+        /// GetTypes throws; the custom actions are among the types that did load.
+        /// </summary>
+        private static IEnumerable<Type> GetLoadableTypes()
+        {
+            try
+            {
+                return Assembly.GetExecutingAssembly().GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
         }
     }
 }

@@ -81,7 +81,7 @@ namespace Uninstaller.Util
                     // ...\Bdid is not reported.
                     remainingFilePaths = remainingFilePaths.Concat(
                         Directory.EnumerateFileSystemEntries(dir, "*.*", SearchOption.AllDirectories).Where(
-                            entry => !whitelist.Any(whiteListedEntry => whiteListedEntry.StartsWith(entry) || entry.StartsWith(whiteListedEntry))
+                            entry => !whitelist.Any(whiteListedEntry => whiteListedEntry.StartsWith(entry, StringComparison.OrdinalIgnoreCase) || entry.StartsWith(whiteListedEntry, StringComparison.OrdinalIgnoreCase))
                         )
                     ).ToList();
                 }
@@ -111,7 +111,7 @@ namespace Uninstaller.Util
         /// A directory is removed then only if it is empty. Registering this needs administrator
         /// rights.
         /// </summary>
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
         internal static extern bool MoveFileEx(string lpExistingFileName, string lpNewFileName, MoveFileFlags dwFlags);
 
         /// <summary>
@@ -295,10 +295,10 @@ namespace Uninstaller.Util
             if (!useSlimDeleteSpec)
             {
 
-                if (!App.PreserveProgramDataFolder)
+                if (!Program.PreserveProgramDataFolder)
                 {
                     // Don't delete the Installer directory if the logs are being preserved.
-                    if (App.PreserveLogFolders)
+                    if (Program.PreserveLogFolders)
                     {
                         // Uninstaller is kept here and removed after exit by
                         // StartDeleteRemainingFilesProcesses.
