@@ -176,6 +176,34 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons
             return list;
         }
 
+        /// <summary>
+        /// The sequence with item put in at index (at the end when index is past it).
+        /// </summary>
+        public static IEnumerable<T> Insert<T>(this IEnumerable<T> items, T item, int index)
+        {
+            var list = (items ?? Enumerable.Empty<T>()).ToList();
+            list.Insert(Math.Max(0, Math.Min(index, list.Count)), item);
+            return list;
+        }
+
+        /// <summary>
+        /// The enum values named in a comma-separated text ("Registry, CoreExe"), in order; null
+        /// when a name is not one of T's.
+        /// </summary>
+        public static IEnumerable<T> ConvertToEnumCollection<T>(this string value) where T : struct
+        {
+            var result = new List<T>();
+            foreach (string name in (value ?? string.Empty).Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                if (string.IsNullOrWhiteSpace(name))
+                    continue;
+                if (!Enum.TryParse(name.Trim(), true, out T item))
+                    return null;
+                result.Add(item);
+            }
+            return result;
+        }
+
         public static string DecryptString(this string value)
         {
             return CryptoUtils.DecryptString(value);

@@ -40,5 +40,11 @@ namespace TouchpointAnalyticsClientCommons.Code.TouchpointAnalyticsClient.Common
         /// The last power-mode change seen by this process, null when none was.
         /// </summary>
         public static DeviceResumeAttribute LastDeviceResumeAttribute { get; private set; }
+
+        /// <summary>
+        /// True when the system has a battery (an instance of Win32_Battery).
+        /// </summary>
+        public static bool IsDeviceWithBattery =>
+            IXVEVO.TouchpointAnalyticsClient.Commons.Utils.WmiUtils.GetWmiValue("root\\cimv2:Win32_Battery", out _, "Name");
     }
 }

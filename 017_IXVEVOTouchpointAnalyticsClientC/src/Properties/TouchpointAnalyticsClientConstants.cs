@@ -10,7 +10,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Properties
     /// under %ProgramData% and the install folder under %ProgramFiles% (the variables Windows sets;
     /// elsewhere they may be set to point the client at other folders).
     /// </summary>
-    public static class TouchpointAnalyticsClientConstants
+    public static partial class TouchpointAnalyticsClientConstants
     {
         private const string ProductFolder = "IXVEVO Touchpoint Analytics Client";
 

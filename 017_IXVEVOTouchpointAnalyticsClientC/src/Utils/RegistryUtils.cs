@@ -55,5 +55,26 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Utils
                 return default(T);
             }
         }
+
+        /// <summary>
+        /// The value of hive\keyPath\name (64-bit view) converted to T, or null when the key or
+        /// value is missing or can't be converted.
+        /// </summary>
+        public static object ReadValue<T>(RegistryHive hive, string keyPath, string name)
+        {
+            using (RegistryKey key = OpenRegistry(hive, RegistryView.Registry64, keyPath))
+            {
+                object value = key?.GetValue(name);
+                try
+                {
+                    return value == null || value is T ? value : Convert.ChangeType(value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
+                }
+                catch (Exception ex)
+                {
+                    LOG.Debug($"Unable to read '{name}' :: {ex.Message}");
+                    return null;
+                }
+            }
+        }
     }
 }

@@ -7,6 +7,7 @@ using System.Text;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Helper;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Interfaces;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Model;
+using IXVEVO.TouchpointAnalyticsClient.Commons.Objects;
 using log4net;
 using TouchpointAnalyticsClientCommons.Code.TouchpointAnalyticsClient.Commons.Utils;
 
@@ -63,6 +64,9 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Configuration.SmartSupport
                 }
             }
         }
+
+        public bool GetProviderAllowedToCollectData(Provider provider, ConcurrentDictionary<string, bool> providersAvailable, out StringBuilder message) =>
+            GetProviderAllowedToCollectData(new ProviderDataCollector(provider?.Name, provider?.GetDataClassKey()), providersAvailable, out message);
 
         public bool GetProviderAllowedToCollectData(ProviderDataCollector collector, ConcurrentDictionary<string, bool> providersAvailable, out StringBuilder message)
         {

@@ -180,7 +180,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.Battery
                     catch (Exception)
                     {
                         batteryStatus.RemainingCapacity = -1;
-                        LOG.Warn("Invalid value found for Battery Remaining Capacity : " + results.ReadInt("RemainingCapacity"));
+                        LOG.Warn("Invalid value found for Battery Remaining Capacity : " + results.ReadString("RemainingCapacity"));
                     }
 
                     // A failure on any of these fields is not caught here and makes the outer

@@ -61,7 +61,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.Battery.UI
 
             LineSeries totalBatteriesLineSeries = new LineSeries
             {
-                Smooth = true,
+                InterpolationAlgorithm = InterpolationAlgorithms.CatmullRomSpline,
                 MarkerType = MarkerType.Circle,
                 LineStyle = LineStyle.Automatic,
                 Color = OxyColor.Parse("#FF0000")
@@ -75,7 +75,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.Battery.UI
 
             LineSeries gppBatteryLineSeries = new LineSeries
             {
-                Smooth = true,
+                InterpolationAlgorithm = InterpolationAlgorithms.CatmullRomSpline,
                 MarkerType = MarkerType.None,
                 LineStyle = LineStyle.Dash,
                 Color = OxyColor.Parse("#0000FF")
