@@ -1,4 +1,4 @@
 using System.Runtime.CompilerServices;
 
 // 028's bindings build Common optionals and maps from native pointers (internal constructors and getCPtr).
-[assembly: InternalsVisibleTo("028_Telemetry")]
+[assembly: InternalsVisibleTo("Telemetry")]
