@@ -150,8 +150,10 @@ namespace Torritix.Services.SupportAssist.Persistence.IoTEntities
             Map(x => x.ServiceRequestType);
             Map(x => x.DispatchNumber);
             Map(x => x.DispatchStatus);
-            // TrapId, EventId, CaseStatus and WarrantyStatus have no Map call. They are not
-            // persisted and come back with their default values after a load.
+            Map(x => x.CaseStatus);
+            Map(x => x.WarrantyStatus);
+            Map(x => x.TrapId);
+            Map(x => x.EventId);
             Map(x => x.IsClosedByUser);
         }
     }

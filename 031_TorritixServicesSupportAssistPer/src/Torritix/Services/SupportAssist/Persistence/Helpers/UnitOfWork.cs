@@ -71,7 +71,7 @@ namespace Torritix.Services.SupportAssist.Persistence.Helpers
                 // stays null, so the type still loads but the first BeginTransaction has no
                 // session factory to open a session from.
                 SessionFactory = Fluently.Configure()
-                                    .Database(SQLiteConfiguration.Standard.UsingFile(DbFile))
+                                    .Database(SQLiteConfiguration.Standard.UsingFile(DbFile).Driver<MonoSqliteDriver>().Provider<MonoSqliteConnectionProvider>())
                                     .Mappings(persist => persist.FluentMappings.AddFromAssemblyOf<ISupportAssistIoTEntity>())
                                     .ExposeConfiguration(BuildSchema)
                                     .BuildSessionFactory();
@@ -125,10 +125,24 @@ namespace Torritix.Services.SupportAssist.Persistence.Helpers
             }
             catch (Exception e)
             {
-                // On failure the gate is reopened so other callers are not blocked. Session may
-                // still hold a disposed session from a previous transaction, or be null, so a
-                // following Complete or Rollback still touches it.
+                // On failure the session is dropped and the gate reopened so other callers are not
+                // blocked; a following Complete or Rollback then finds no session.
                 Logger.Error($"Error occured while setting autoreset. {e.Message}");
+                Session?.Dispose();
+                Session = null;
+                _autoResetEvent.Set();
+            }
+        }
+
+        /// <summary>
+        /// Closes the transaction's session and reopens the gate, once per BeginTransaction.
+        /// </summary>
+        private void EndSession()
+        {
+            if (Session != null)
+            {
+                Session.Dispose();
+                Session = null;
                 _autoResetEvent.Set();
             }
         }
@@ -159,10 +173,9 @@ namespace Torritix.Services.SupportAssist.Persistence.Helpers
             finally
             {
                 // This runs on every path, even when the commit fails, so the session is always
-                // released and the gate reopened. If BeginTransaction failed before opening a
-                // session, Session can be null here and this line throws before Set runs.
-                Session.Dispose();
-                _autoResetEvent.Set();
+                // released and the gate reopened, once: a session already ended (or never opened
+                // because BeginTransaction failed and reopened the gate itself) is left alone.
+                EndSession();
             }
         }
 
@@ -186,10 +199,8 @@ namespace Torritix.Services.SupportAssist.Persistence.Helpers
             }
             finally
             {
-                // The same ordering as in Complete applies: the session is disposed first and the
-                // gate is released afterwards.
-                Session.Dispose();
-                _autoResetEvent.Set();
+                // As in Complete; a Rollback after Complete finds no session and leaves the gate.
+                EndSession();
             }
         }
 
@@ -207,7 +218,7 @@ namespace Torritix.Services.SupportAssist.Persistence.Helpers
                 // The factory is built only so that the schema gets created or updated; the result
                 // is discarded and this instance keeps using the static SessionFactory.
                 Fluently.Configure()
-                                   .Database(SQLiteConfiguration.Standard.UsingFile(dbPath))
+                                   .Database(SQLiteConfiguration.Standard.UsingFile(dbPath).Driver<MonoSqliteDriver>().Provider<MonoSqliteConnectionProvider>())
                                    .Mappings(persist => persist.FluentMappings.AddFromAssemblyOf<ISupportAssistIoTEntity>())
                                    .ExposeConfiguration(BuildSchema)
                                    .BuildSessionFactory();
