@@ -3,7 +3,7 @@ using Torritix.Services.SupportAssist.UtilityFiles;
 namespace Torritix.Services.SupportAssist.SupportAssistUtilities
 {
     /// <summary>
-    /// One compatibility problem; only Locale and Profile categories produce a message for the
+    /// One compatibility problem; only the LocaleMismatch and UserProfileMismatch categories produce a message for the
     /// screen.
     /// </summary>
     public class CompatibilityErrorList

@@ -14,9 +14,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistUtilities
 
         public static BaseModel SendResponseToUI(BaseModel response,PreCheckDetails _preCheckDetails)
         {
-            // Picks the lowest PriorityNo among problems still NotProcessed; ties keep list order
+            // Picks the lowest PriorityNo among problems still NonProcessed (as the handlers file them); ties keep list order
             // because OrderBy is stable.
-            var preCheckerror = _preCheckDetails.PreCheckErrorList.OrderBy(i => i.PriorityNo).Where(k => k.DisplayStatus == ECDMDisplayStatus.NotProcessed).FirstOrDefault();
+            var preCheckerror = _preCheckDetails.PreCheckErrorList.OrderBy(i => i.PriorityNo).Where(k => k.DisplayStatus == ECDMDisplayStatus.NonProcessed).FirstOrDefault();
             if (preCheckerror != null)
             {
                 response.MessageHeader.Status = false;
@@ -26,28 +26,28 @@ namespace Torritix.Services.SupportAssist.SupportAssistUtilities
                 // Category entry.
                 switch (Enum.Parse(typeof(ECDMErrorCategory), preCheckerror.ErrorCategory.ToString(), true))
                 {
-                    case ECDMErrorCategory.OS:
-                        response.MessageHeader.Message[SAEnums.EErrorDetails.Category.ToString()] = ECDMErrorCategory.OS.ToString();
+                    case ECDMErrorCategory.OperatingSystem:
+                        response.MessageHeader.Message[SAEnums.EErrorDetails.Category.ToString()] = ECDMErrorCategory.OperatingSystem.ToString();
                         break;
 
                     case ECDMErrorCategory.Battery:
                         response.MessageHeader.Message[SAEnums.EErrorDetails.Category.ToString()] = ECDMErrorCategory.Battery.ToString();
                         break;
 
-                    case ECDMErrorCategory.Network:
-                        response.MessageHeader.Message[SAEnums.EErrorDetails.Category.ToString()] = ECDMErrorCategory.Network.ToString();
+                    case ECDMErrorCategory.NetworkConnection:
+                        response.MessageHeader.Message[SAEnums.EErrorDetails.Category.ToString()] = ECDMErrorCategory.NetworkConnection.ToString();
                         break;
 
-                    case ECDMErrorCategory.NetworkPublic:
-                        response.MessageHeader.Message[SAEnums.EErrorDetails.Category.ToString()] = ECDMErrorCategory.NetworkPublic.ToString();
+                    case ECDMErrorCategory.PublicNetwork:
+                        response.MessageHeader.Message[SAEnums.EErrorDetails.Category.ToString()] = ECDMErrorCategory.PublicNetwork.ToString();
                         break;
 
                     case ECDMErrorCategory.Locale:
                         response.MessageHeader.Message[SAEnums.EErrorDetails.Category.ToString()] = ECDMErrorCategory.Locale.ToString();
                         break;
 
-                    case ECDMErrorCategory.Applications:
-                        response.MessageHeader.Message[SAEnums.EErrorDetails.Category.ToString()] = ECDMErrorCategory.Applications.ToString();
+                    case ECDMErrorCategory.ApplicationDetails:
+                        response.MessageHeader.Message[SAEnums.EErrorDetails.Category.ToString()] = ECDMErrorCategory.ApplicationDetails.ToString();
                         // Only the Applications category also carries details, here the list of
                         // open applications.
                         response.MessageHeader.Message[SAEnums.EErrorDetails.Details.ToString()] = _preCheckDetails.ApplicationsList;
@@ -71,8 +71,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistUtilities
 
         public static BaseModel SendCompatibilityResponseToUI(BaseModel response, CompatibilityStatusDetails _compatibilityStatusDetails)
         {
-            // Same selection rule as pre-checks: lowest PriorityNo among NotProcessed entries.
-            var CompatibilityError = _compatibilityStatusDetails.CompatibilityErrorList.OrderBy(i => i.PriorityNo).Where(k => k.DisplayStatus == ECDMDisplayStatus.NotProcessed).FirstOrDefault();
+            // Same selection rule as pre-checks: lowest PriorityNo among entries still Actual (not yet shown).
+            var CompatibilityError = _compatibilityStatusDetails.CompatibilityErrorList.OrderBy(i => i.PriorityNo).Where(k => k.DisplayStatus == ECDMDisplayStatus.Actual).FirstOrDefault();
             if (CompatibilityError != null)
             {
 
@@ -81,15 +81,15 @@ namespace Torritix.Services.SupportAssist.SupportAssistUtilities
                 switch (Enum.Parse(typeof(ECDMErrorCategory), CompatibilityError.ErrorCategory, true))
                 {
                     // A locale mismatch is reported as a warning, a profile mismatch as an error.
-                    case ECDMErrorCategory.Locale:
+                    case ECDMErrorCategory.LocaleMismatch:
                         response.MessageHeader.Message[ECDMReqMsg.ErrorType.ToString()] = Torritix.Services.SupportAssist.UtilityFiles.EErrorType.Warning
                             .ToString();
-                        response.MessageHeader.Message[SAEnums.EErrorDetails.Category.ToString()] = ECDMErrorCategory.Locale.ToString();
+                        response.MessageHeader.Message[SAEnums.EErrorDetails.Category.ToString()] = ECDMErrorCategory.LocaleMismatch.ToString();
                         break;
-                    case ECDMErrorCategory.Profile:
+                    case ECDMErrorCategory.UserProfileMismatch:
                         response.MessageHeader.Message[ECDMReqMsg.ErrorType.ToString()] = Torritix.Services.SupportAssist.UtilityFiles.EErrorType.Error
                             .ToString();
-                        response.MessageHeader.Message[SAEnums.EErrorDetails.Category.ToString()] = ECDMErrorCategory.Profile.ToString();
+                        response.MessageHeader.Message[SAEnums.EErrorDetails.Category.ToString()] = ECDMErrorCategory.UserProfileMismatch.ToString();
                         response.MessageHeader.Message[ECDMReqMsg.OldPCProfile.ToString()] = CompatibilityError.OldPCUserDisplayName;
                         response.MessageHeader.Message[ECDMReqMsg.NewPCProfile.ToString()] = CompatibilityError.NewPCUserDisplayName;
                         break;

@@ -1,7 +1,7 @@
 namespace Torritix.Services.SupportAssist.SupportAssistUtilities.Impersonation
 {
     using Torritix.Services.SupportAssist.CommonUtilities;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Management;

@@ -10,14 +10,14 @@ namespace Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities
     /// NullReferenceException. Because every setter is public, any caller can replace an entry at
     /// runtime, and all later readers see the new mapping.
     /// </summary>
-    public static class CommandTable
+    public static partial class CommandTable
     {
         /// <summary>
         /// Init Message Handler.
         /// </summary>
         public static CommandMapping InitMessageHandler
         {
-            // Nothing in this class assigns this or any other entry, so whatever fills the table
+            // Only Load (CommandTable.Loader.cs) assigns the entries, from the data file, so it
             // has to run before the first lookup.
             get;
             set;
