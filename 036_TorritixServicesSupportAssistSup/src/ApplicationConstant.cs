@@ -20,7 +20,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistDeployment
         public static string SAVersionValue { get; set; } = Assembly.GetEntryAssembly().GetName().Version.ToString();
         public static readonly string SABinaryFolderName = "SupportAssistBinaries";
         public static string SATempBackupPath { get; set; } = Path.Combine(Path.GetTempPath(), SupportAssistAgentKey, "SupportAssistBin");
-        public static readonly string SAInstalllDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), TorritixKey, SupportAssistAgentKey);
+        public static readonly string SAInstalllDir = Path.Combine(Environment.GetEnvironmentVariable("ProgramFiles") ?? Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), TorritixKey, SupportAssistAgentKey);
         /// <summary>
         /// Static readonly fields are initialized in textual order, so SAInstalllDir must stay
         /// above this line or it would still be null here.
@@ -55,7 +55,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistDeployment
         public const string SAServiceDescription = "Torritix SupportAssist helps keep your PC running at its best by detecting many common problems and sending issue details to Torritix Technical Support agents on your behalf.";
         public const double RequiredSizeForDeploymentMB = 200;
 
-        public static readonly string SupportAssistDataClientFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SupportAssist", "Client");
+        public static readonly string SupportAssistDataClientFolder = Path.Combine(Environment.GetEnvironmentVariable("ProgramData") ?? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SupportAssist", "Client");
         /// <summary>
         /// Must stay below SupportAssistDataClientFolder for the same initialization-order reason.
         /// </summary>

@@ -604,8 +604,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistDeployment
             {
                 string resourceFolderPath = Path.Combine(ApplicationConstant.SAAppPath, "Resources");
                 Logger.Info("Resources UnZip Started to : " + resourceFolderPath);
-                // ExtractToDirectory throws when a target file already exists. The exception is
-                // not caught here.
+                // ExtractToDirectory throws when a target file already exists, so the resources of an
+                // earlier install are removed first.
+                utilityWrapper.DeleteDirectory(resourceFolderPath);
                 ZipFile.ExtractToDirectory(resourceFilePath, resourceFolderPath);
                 // The zip is deleted after extraction, so a later copy or upgrade finds it only if
                 // the payload brings it again.

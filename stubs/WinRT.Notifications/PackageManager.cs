@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace Windows.ApplicationModel
 {
-    public sealed class PackageId
+    public sealed partial class PackageId
     {
         internal PackageId(string familyName)
         {
@@ -33,7 +33,7 @@ namespace Windows.Management.Deployment
 {
     using Windows.ApplicationModel;
 
-    public sealed class PackageManager
+    public sealed partial class PackageManager
     {
         /// <summary>The packages of the user; an empty SID means the current user (the only one here).</summary>
         public IEnumerable<Package> FindPackagesForUser(string userSecurityId)
