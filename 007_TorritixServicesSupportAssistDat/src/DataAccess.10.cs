@@ -6,6 +6,11 @@ using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.Persistence.IoTEntities;
 using Torritix.Services.SupportAssist.Persistence.Repositories;
 using Torritix.Services.SupportAssist.UtilityFiles;
+using CleanFile = Torritix.Services.SupportAssist.Persistence.IoTEntities.CleanFile;
+using TunePerformance = Torritix.Services.SupportAssist.Persistence.IoTEntities.TunePerformance;
+using OptimizeNetwork = Torritix.Services.SupportAssist.Persistence.IoTEntities.OptimizeNetwork;
+using AntiVirus = Torritix.Services.SupportAssist.Persistence.IoTEntities.AntiVirus;
+using DriverScanDetails = Torritix.Services.SupportAssist.Persistence.IoTEntities.DriverScanDetails;
 
 namespace Torritix.Services.SupportAssist.DataAccessLayer
 {
@@ -153,9 +158,9 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                             var version = new string[4];
                             version = parseCoreInstallDetails.Value.Split('.');
                             // This needs at least two numeric parts, otherwise it throws and the
-                            // method returns null. For example, "3.2.1" qualifies because 3 <= 3
-                            // and 2 < 3. "3.3.0" and "4.1" do not.
-                            if (Convert.ToInt32(version[0]) <= 3 && Convert.ToInt32(version[1]) < 3)
+                            // method returns null. Versions older than 3.3 qualify, for example
+                            // "2.5.0" and "3.2.1". "3.3.0" and "4.1" do not.
+                            if (Convert.ToInt32(version[0]) < 3 || (Convert.ToInt32(version[0]) == 3 && Convert.ToInt32(version[1]) < 3))
                             {
                                 lastUpgradeDate = ExtensionUtility.ConvertToSystemDateTimeFromUnixTimeStamp(parseCoreInstallDetails.ModifiedTimeUnixFormat);
                             }

@@ -7,6 +7,8 @@ using Torritix.Services.SupportAssist.Persistence.IoTEntities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using DriverDetails = Torritix.Services.SupportAssist.DomainModel.DriverDetails;
 using DriverDetailsEntity = Torritix.Services.SupportAssist.Persistence.IoTEntities.DriverDetails;
+using DriverScanDetails = Torritix.Services.SupportAssist.Persistence.IoTEntities.DriverScanDetails;
+using DriverInstallDetails = Torritix.Services.SupportAssist.Persistence.IoTEntities.DriverInstallDetails;
 
 namespace Torritix.Services.SupportAssist.DataAccessLayer
 {

@@ -473,7 +473,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
         /// <param name="cleanFile"></param>
         /// <param name="cleanFileList"></param>
         /// <returns>Return true if save success else fail</returns>
-        public bool SaveCleanFile(CleanFile cleanFile, List<CleanFileDetails> cleanFileList)
+        public bool SaveCleanFile(DomainModel.CleanFile cleanFile, List<DomainModel.CleanFileDetails> cleanFileList)
         {
             try
             {
@@ -509,7 +509,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
 
                 // A null cleanFileList throws here, which rolls back the new CleanFile as well. An
                 // empty list saves only the CleanFile.
-                foreach (CleanFileDetails item in cleanFileList)
+                foreach (DomainModel.CleanFileDetails item in cleanFileList)
                 {
                     // The CleanFile is looked up again by the same key so each detail row can be
                     // linked to it.

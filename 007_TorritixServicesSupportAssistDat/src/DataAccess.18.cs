@@ -6,8 +6,9 @@ using Torritix.Services.SupportAssist.UtilityFiles;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Torritix.Services.SupportAssist.AutoUpgradeHelper.Models;
 using Torritix.Services.SupportAssist.Logger;
+using CleanFile = Torritix.Services.SupportAssist.Persistence.IoTEntities.CleanFile;
+using CleanFileDetails = Torritix.Services.SupportAssist.Persistence.IoTEntities.CleanFileDetails;
 
 namespace Torritix.Services.SupportAssist.DataAccessLayer
 {

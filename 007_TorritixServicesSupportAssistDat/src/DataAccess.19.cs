@@ -7,11 +7,13 @@ using System.Linq;
 using System.Data;
 using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.UtilityFiles;
-using Torritix.Services.SupportAssist.UtilityFiles.ReportUtility;
 using Torritix.Services.SupportAssist.Logger;
-using Torritix.Services.SupportAssist.Persistence.DbEntities;
 using Torritix.Services.SupportAssist.DomainModel;
-using Microsoft.Practices.Unity;
+using Unity;
+using OptimizeNetwork = Torritix.Services.SupportAssist.Persistence.IoTEntities.OptimizeNetwork;
+using OptimizeNetworkDetails = Torritix.Services.SupportAssist.Persistence.IoTEntities.OptimizeNetworkDetails;
+using TunePerformance = Torritix.Services.SupportAssist.Persistence.IoTEntities.TunePerformance;
+using TunePerformanceDetails = Torritix.Services.SupportAssist.Persistence.IoTEntities.TunePerformanceDetails;
 
 namespace Torritix.Services.SupportAssist.DataAccessLayer {
     /// <summary>

@@ -18,15 +18,8 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
     {
         #region "Properties"
 
-        /// <summary>
-        /// Logger instance
-        /// </summary> 
-        private static readonly ILogger Logger = SupportAssistLogger.GetInstance();
-
-        /// <summary>
-        /// Unit Of work DI Property implementation 
-        /// </summary>
-        public IUnitOfWork UnitOfWork { get; set; }
+        // Logger and UnitOfWork are declared once for the whole partial class, in DataAccess.40.cs
+        // and DataAccess.cs.
 
         /// <summary>
         /// This method fetches the AV Scanning History and DIY Scanning History

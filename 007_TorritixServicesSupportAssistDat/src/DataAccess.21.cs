@@ -1,5 +1,4 @@
 using Torritix.Services.SupportAssist.DomainModel;
-using Torritix.Services.SupportAssist.DomainModel.ESupport;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.Persistence;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
@@ -9,6 +8,8 @@ using Torritix.Services.SupportAssist.UtilityFiles;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DriverScanDetails = Torritix.Services.SupportAssist.Persistence.IoTEntities.DriverScanDetails;
+using DriverDetails = Torritix.Services.SupportAssist.Persistence.IoTEntities.DriverDetails;
 
 namespace Torritix.Services.SupportAssist.DataAccessLayer
 {

@@ -3,7 +3,7 @@ using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.UtilityFiles;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 using System;
 using System.Collections.Generic;

@@ -9,6 +9,8 @@ using Torritix.Services.SupportAssist.XmlSchemaDefinition.Generated;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using AntiVirus = Torritix.Services.SupportAssist.Persistence.IoTEntities.AntiVirus;
+using DIYNetwork = Torritix.Services.SupportAssist.Persistence.IoTEntities.DIYNetwork;
 
 namespace Torritix.Services.SupportAssist.DataAccessLayer
 {

@@ -1,6 +1,5 @@
 using Torritix.Services.SupportAssist.AutoUpgradeHelper;
 using Torritix.Services.SupportAssist.DomainModel;
-using Torritix.Services.SupportAssist.Persistence.Contract;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.Persistence.IoTEntities;
 using Torritix.Services.SupportAssist.UtilityFiles;
@@ -8,7 +7,7 @@ using Torritix.Services.SupportAssist.XmlSchemaDefinition.Generated;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.Logger;
 using System.Diagnostics.CodeAnalysis;
 namespace Torritix.Services.SupportAssist.DataAccessLayer
@@ -204,7 +203,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
         /// </summary>
         /// <param name="caseDetails">Case Identifier details</param>
         /// <returns>Returns true when the value is updated sucessfully and returns false when it is failed</returns>
-        public bool UpdateCaseDetails(List<CaseDetails> caseDetails)
+        public bool UpdateCaseDetails(List<DomainModel.CaseDetails> caseDetails)
         {
             try
             {
@@ -261,7 +260,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                 }
 
                 // Set ShowSkip to false for the alerts of the returned cases
-                foreach (var cas in caseDetails ?? Enumerable.Empty<CaseDetails>())
+                foreach (var cas in caseDetails ?? Enumerable.Empty<DomainModel.CaseDetails>())
                 {
                     // Every alert linked to a returned case stops being offered for skipping, so
                     // the ShowSkip fallback in GetAlertDetailsForProcess no longer selects it.
@@ -337,8 +336,9 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
 
                 if (item != null)
                 {
-                    // DbType is stored as the enum name and compared case-sensitively here.
-                    var hashDbDetails = item.Where(x => x.DbType == EHashEbType.Base.ToString()).FirstOrDefault();
+                    // DbType is stored as the enum name and compared case-sensitively here; the base
+                    // database is written under the Differential type (UpdateHashDbDetails).
+                    var hashDbDetails = item.Where(x => x.DbType == EHashEbType.Differential.ToString()).FirstOrDefault();
 
                     if (hashDbDetails != null)
                     {
@@ -374,9 +374,9 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
 
                 if (item != null)
                 {
-                    // Matching rows here mirrors the Base lookup; Complete runs after the read,
-                    // unlike in GetBaseHashDbDetails.
-                    var hashDbDetails = item.ToList().FirstOrDefault(x => x.DbType == EHashEbType.Update.ToString());
+                    // The update database is written under the Hourly type (UpdateHashDbDetails);
+                    // Complete runs after the read, unlike in GetBaseHashDbDetails.
+                    var hashDbDetails = item.ToList().FirstOrDefault(x => x.DbType == EHashEbType.Hourly.ToString());
 
                     if (hashDbDetails != null)
                     {

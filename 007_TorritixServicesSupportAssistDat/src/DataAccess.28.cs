@@ -104,7 +104,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
         /// missing or when a definition with this id already exists. A null argument still opens
         /// and completes an empty transaction.
         /// </summary>
-        public void SaveCaseStatusNotification(TakeOverNotification notificationDetails)
+        public void SaveCaseStatusNotification(DomainModel.TakeOverNotification notificationDetails)
         {
             try
             {
@@ -121,8 +121,8 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
 
                     if (existingCaseStatusNotification != null && existingPcDrNotification == null)
                     {
-                         // IsWin10 takes the template's IsPreWIn10 value, and Priority is always
-                         // Medium, whatever the template's own priority is. IsFromPcDr is forced
+                         // Priority is always Medium, whatever the template's own priority is.
+                         // IsFromPcDr is forced
                          // to false, so a later SaveNotificationDefinations call treats this entry
                          // as non-PcDr.
                          UnitOfWork.Notifications.Add(new Notification
@@ -135,7 +135,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                             IsPreWIn10 = existingCaseStatusNotification.IsPreWIn10,
                             IsShowPopup = existingCaseStatusNotification.IsShowPopup,
                             IsTrayIcon = existingCaseStatusNotification.IsTrayIcon,
-                            IsWin10 = existingCaseStatusNotification.IsPreWIn10,
+                            IsWin10 = existingCaseStatusNotification.IsWin10,
                             PersistanceDuration = existingCaseStatusNotification.PersistanceDuration,
                             Priority = Convert.ToInt16(ETakeoverNotificationCriticality.Medium),
                             SnoozingDuration = existingCaseStatusNotification.SnoozingDuration,
@@ -158,10 +158,10 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
         /// <summary>
         /// Adds or updates the definition named by NotificationID, taking display settings from the
         /// stored "pcdr" definition and the title, text and criticality from the argument. Name
-        /// matching ignores case. The method always returns false, even when the save succeeds. On
-        /// an exception the error is logged but the transaction is not rolled back.
+        /// matching ignores case. Returns true once the save is committed; on an exception the error
+        /// is logged, the transaction rolled back and false returned.
         /// </summary>
-        public bool SavePCdrNotification(TakeOverNotification notificationDetails)
+        public bool SavePCdrNotification(DomainModel.TakeOverNotification notificationDetails)
         {
             try
             {
@@ -189,7 +189,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                         IsPreWIn10 = pcdrNotification.IsPreWIn10,
                         IsShowPopup = pcdrNotification.IsShowPopup,
                         IsTrayIcon = pcdrNotification.IsTrayIcon,
-                        IsWin10 = pcdrNotification.IsPreWIn10,
+                        IsWin10 = pcdrNotification.IsWin10,
                         PersistanceDuration = pcdrNotification.PersistanceDuration,
                         Priority = (int)eTakeoverNotificationCriticality,
                         SnoozingDuration = pcdrNotification.SnoozingDuration,
@@ -206,7 +206,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                     existingNotification.IsPreWIn10 = pcdrNotification.IsPreWIn10;
                     existingNotification.IsShowPopup = pcdrNotification.IsShowPopup;
                     existingNotification.IsTrayIcon = pcdrNotification.IsTrayIcon;
-                    existingNotification.IsWin10 = pcdrNotification.IsPreWIn10;
+                    existingNotification.IsWin10 = pcdrNotification.IsWin10;
                     existingNotification.PersistanceDuration = pcdrNotification.PersistanceDuration;
                     existingNotification.Priority = (int)eTakeoverNotificationCriticality;
                     existingNotification.SnoozingDuration = pcdrNotification.SnoozingDuration;
@@ -215,10 +215,12 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                 }
 
                 UnitOfWork.Complete();
+                return true;
             }
             catch (Exception)
             {
                 Logger.Error("Error occurred while saving pcdr notification");
+                UnitOfWork.Rollback();
             }
             return false;
         }

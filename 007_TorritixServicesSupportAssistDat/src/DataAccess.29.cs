@@ -5,13 +5,14 @@ using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.Persistence.IoTEntities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.XmlSchemaDefinition.Generated;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 
 using System.Collections.Generic;
 using System.Linq;
 
 using PersistHelper = Torritix.Services.SupportAssist.Persistence.Helpers;
+using SupportAssistFeatureSettings = Torritix.Services.SupportAssist.Persistence.IoTEntities.SupportAssistFeatureSettings;
 
 namespace Torritix.Services.SupportAssist.DataAccessLayer
 {

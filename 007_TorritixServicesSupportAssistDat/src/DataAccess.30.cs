@@ -7,6 +7,7 @@ using Torritix.Services.SupportAssist.XmlSchemaDefinition.Generated;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using SupportAssistFeatureSettings = Torritix.Services.SupportAssist.Persistence.IoTEntities.SupportAssistFeatureSettings;
 
 namespace Torritix.Services.SupportAssist.DataAccessLayer
 {
@@ -20,7 +21,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
         /// <param name="supportAssistFeatureSettings"></param>
         /// <param name="saveFeatureSettings"></param>
         /// <returns></returns>
-        private bool SaveDSSConfigDetails(SupportAssistFeatureSettings supportAssistFeatureSettings, ref bool saveFeatureSettings)
+        private bool SaveDSSConfigDetails(XmlSchemaDefinition.Generated.SupportAssistFeatureSettings supportAssistFeatureSettings, ref bool saveFeatureSettings)
         {
             // This method neither begins nor completes a transaction, so it runs inside the
             // caller's unit of work. The flag is set to true only when the DSS section is present
@@ -90,7 +91,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
         /// <param name="saFeatureSettings"></param>
         /// <param name="saveFeatureSettings"></param>
         /// <returns></returns>
-        private bool SaveCDMConfigDetails(SupportAssistFeatureSettings saFeatureSettings, ref bool saveFeatureSettings)
+        private bool SaveCDMConfigDetails(XmlSchemaDefinition.Generated.SupportAssistFeatureSettings saFeatureSettings, ref bool saveFeatureSettings)
         {
             // This method follows the same rules as the DSS save but works on the DataMigration
             // collection. It runs in the caller's transaction and sets the flag only when
@@ -146,7 +147,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
         /// <param name="saFeatureSettings"></param>
         /// <param name="saveFeatureSettings"></param>
         /// <returns></returns>
-        private bool SaveSDUConfigDetails(SupportAssistFeatureSettings saFeatureSettings, ref bool saveFeatureSettings)
+        private bool SaveSDUConfigDetails(XmlSchemaDefinition.Generated.SupportAssistFeatureSettings saFeatureSettings, ref bool saveFeatureSettings)
         {
             // This method follows the same rules as the DSS save but stores its rows under
             // ServerUpdateUtility, even though the input section is named SDU.
@@ -356,7 +357,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                     diagHistory.CreatedDateTime = ExtensionUtility.ConvertToSystemDateTimeFromUnixTimeStamp(history.ModifiedTimeUnixFormat);
 
                     // Device rows are matched to their run by the Id of the linked history row.
-                    foreach (DiagHistoryDetails diagHistoryList in UnitOfWork.DiagHistoryDetails.GetAll().Where(x => x.diagHistory.Id == history.Id))
+                    foreach (DiagHistoryDetails diagHistoryList in UnitOfWork.DiagHistoryDetails.GetAll().Where(x => x.diagHistory.ID == history.ID))
                     {
                         diagInfo.Add(new DiagHistoryList()
                         {

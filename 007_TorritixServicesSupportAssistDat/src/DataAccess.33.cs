@@ -8,8 +8,9 @@ using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.Persistence.IoTEntities;
 using Torritix.Services.SupportAssist.Persistence.Repositories;
 using Torritix.Services.SupportAssist.UtilityFiles;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.DomainModel;
+using TakeOverNotification = Torritix.Services.SupportAssist.Persistence.IoTEntities.TakeOverNotification;
 
 namespace Torritix.Services.SupportAssist.DataAccessLayer
 {
@@ -20,7 +21,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
         /// <summary>
         ///  Method to update the TakeOverNotification members in DB with case ids
         /// </summary>
-        public void UpdateTakeOverNotificationForOpenCase(List<CaseDetails> lstCaseDetails, EActionTaken action)
+        public void UpdateTakeOverNotificationForOpenCase(List<DomainModel.CaseDetails> lstCaseDetails, EActionTaken action)
         {
             try
             {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Torritix.Services.SupportAssist.CommonUtilities;
 using Torritix.Services.SupportAssist.Persistence;
-using Torritix.Services.SupportAssist.Persistence.Contracts;
 using Torritix.Services.SupportAssist.Persistence.IoTEntities;
 using Torritix.Services.SupportAssist.Persistence.Repositories;
 using Torritix.Services.SupportAssist.UtilityFiles;

@@ -2,7 +2,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
 {
     #region LIBRARIES
     using System;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Torritix.Services.SupportAssist.Logger;
     using Torritix.Services.SupportAssist.Persistence.Helpers;
     using System.Linq;

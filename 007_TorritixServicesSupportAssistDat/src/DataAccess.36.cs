@@ -8,10 +8,11 @@ using Torritix.Services.SupportAssist.Persistence.IoTEntities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.CommonUtilities;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 using DriverScanDetails = Torritix.Services.SupportAssist.Persistence.IoTEntities.DriverScanDetails;
 using Exception = System.Exception;
+using AntiVirusDetails = Torritix.Services.SupportAssist.Persistence.IoTEntities.AntiVirusDetails;
 namespace Torritix.Services.SupportAssist.DataAccessLayer
 {
     /// <summary>

@@ -1,6 +1,6 @@
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.DomainModel.CDM;
-using Torritix.Services.SupportAssist.Persistence.CustomizeLogs;
+using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.Persistence.IoTEntities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Microsoft.Practices.ObjectBuilder2;

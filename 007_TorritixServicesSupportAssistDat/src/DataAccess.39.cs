@@ -1,7 +1,6 @@
 using Torritix.Services.SupportAssist.CommonUtilities;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.DomainModel.CDM;
-using Torritix.Services.SupportAssist.DomainModel.CDM.Mapping;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.Persistence.IoTEntities;
@@ -11,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using AssetInformation = Torritix.Services.SupportAssist.Persistence.IoTEntities.AssetInformation;
 using EAlertStatus = Torritix.Services.SupportAssist.UtilityFiles.EAlertStatus;
 
 namespace Torritix.Services.SupportAssist.DataAccessLayer

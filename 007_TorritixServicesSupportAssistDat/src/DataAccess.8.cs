@@ -9,6 +9,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Torritix.Services.SupportAssist.Logger;
+using TunePerformanceDetails = Torritix.Services.SupportAssist.Persistence.IoTEntities.TunePerformanceDetails;
+using TunePerformance = Torritix.Services.SupportAssist.Persistence.IoTEntities.TunePerformance;
+using OptimizeNetworkDetails = Torritix.Services.SupportAssist.Persistence.IoTEntities.OptimizeNetworkDetails;
+using OptimizeNetwork = Torritix.Services.SupportAssist.Persistence.IoTEntities.OptimizeNetwork;
+using AntiVirusDetails = Torritix.Services.SupportAssist.Persistence.IoTEntities.AntiVirusDetails;
+using AntiVirus = Torritix.Services.SupportAssist.Persistence.IoTEntities.AntiVirus;
+using DIYNetwork = Torritix.Services.SupportAssist.Persistence.IoTEntities.DIYNetwork;
 
 namespace Torritix.Services.SupportAssist.DataAccessLayer
 {

@@ -3,16 +3,15 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
     using Torritix.Services.SupportAssist.CommonUtilities;
     using Torritix.Services.SupportAssist.DomainModel;
     using Torritix.Services.SupportAssist.DomainModel.ErrorCode;
-    using Torritix.Services.SupportAssist.DomainModel.ODataEntities;
     using Torritix.Services.SupportAssist.Logger;
     using Torritix.Services.SupportAssist.Persistence.Helpers;
     using Torritix.Services.SupportAssist.Persistence.IoTEntities;
-    using Torritix.Services.SupportAssist.Persistence.IoTEntities.CSIEntities;
     using Torritix.Services.SupportAssist.UtilityFiles;
     using Torritix.Services.SupportAssist.XmlSchemaDefinition.Generated;
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using DriverScanDetails = Torritix.Services.SupportAssist.Persistence.IoTEntities.DriverScanDetails;
 
     /// <summary>
     /// Performs data operations.

@@ -7,7 +7,7 @@ using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.Persistence.IoTEntities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.XmlSchemaDefinition.Generated;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Torritix.Services.SupportAssist.DataAccessLayer
 {

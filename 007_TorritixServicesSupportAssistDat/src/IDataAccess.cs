@@ -1,8 +1,6 @@
 #region Using Directives
 
 using Torritix.Services.SupportAssist.CommonUtilities;
-using Torritix.Services.SupportAssist.CommonUtilities.Helpers;
-using Torritix.Services.SupportAssist.CommonUtilities.Models;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.Persistence;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
@@ -301,7 +299,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
         bool SaveOutOfPlanDetailsDetails(SupportAssistOutofPlanConfiguration outofPlanConfiguration);
         SupportAssistOutofPlanConfiguration GetOutofPlanConfiguration();
         List<DomainModel.NotificationModel> GetPcDrNotifications();
-        bool SaveSupportAssistFeatureSettings(SupportAssistFeatureSettings supportAssistFeatureSettings);
+        bool SaveSupportAssistFeatureSettings(XmlSchemaDefinition.Generated.SupportAssistFeatureSettings supportAssistFeatureSettings);
         IEnumerable<string> GetSupportAssistFeatureSettings(EFeatureCollectionType eFeatureCollectionType, EFeatureSettingsType eFeatureSettingsType);
         EProjectType GetProduct();
         List<DomainModel.Alert> GetAlertInformationforWMI();

@@ -22,9 +22,17 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         /// <summary>
         /// Gives the local (system) time of a Unix time stamp.
         /// </summary>
-        public static DateTime ConvertToSystemDateTimeFromUnixTimeStamp(long unixTimeStamp)
+        public static DateTime ConvertToSystemDateTimeFromUnixTimeStamp(this long unixTimeStamp)
         {
             return Epoch.AddSeconds(unixTimeStamp).ToLocalTime();
+        }
+
+        /// <summary>
+        /// True when the value equals one of the given values.
+        /// </summary>
+        public static bool EqualsAny<T>(this T value, params T[] values)
+        {
+            return System.Array.IndexOf(values, value) >= 0;
         }
 
         public static string ToUtcDateTimeString(DateTime dateTime)
