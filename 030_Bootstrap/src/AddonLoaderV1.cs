@@ -31,7 +31,7 @@ public static class AddonLoaderV1
                 Logger.Log.Debug("AddOn '{0}' with version {1} loaded with reason '{2}'.", addend.Id, addend.Version, reason);
                 // The version is cast to uint for telemetry. A negative version wraps around, for
                 // example -1 becomes 4294967295.
-                loadTelemetryEntry = new Telemetry.Addon(addend.Id, ((uint)addend.Version), Telemetry.AddonRecordType.Pull, Telemetry.DeterminationType.Complete, Common.optionalString.makeOptional(reason));
+                loadTelemetryEntry = new Telemetry.Addon(addend.Id, ((uint)addend.Version), Telemetry.AddonRecordType.TARGET, Telemetry.DeterminationType.DETERMINATION_TRUE, Common.optionalString.makeOptional(reason));
 
                 // Telemetry is sent before the trigger time is recorded, so a failure in the store
                 // still leaves a Complete entry for an addon that this method then reports as not
@@ -54,7 +54,7 @@ public static class AddonLoaderV1
 
                 reason = x.Item2;
                 Logger.Log.Debug("AddOn '{0}' with version {1} did NOT load with reason '{2}'.", addend.Id, addend.Version, reason);
-                loadTelemetryEntry = new Telemetry.Addon(addend.Id, ((uint)addend.Version), Telemetry.AddonRecordType.Pull, Telemetry.DeterminationType.Cancelled, Common.optionalString.makeOptional(reason));
+                loadTelemetryEntry = new Telemetry.Addon(addend.Id, ((uint)addend.Version), Telemetry.AddonRecordType.TARGET, Telemetry.DeterminationType.DETERMINATION_FALSE, Common.optionalString.makeOptional(reason));
 
 
                 telemetrySend.Invoke(TelemetryHelper.TelemetryMsgs.NewPushAddon(loadTelemetryEntry));
@@ -102,7 +102,7 @@ public static class AddonLoaderV1
                     {
                         reason = loadResult.Item2;
                         Logger.Log.Debug("Notification '{0}' with version '{1}' did NOT load with reason '{2}'", notification.Id, notification.Version, reason);
-                        loadTelemetryEntry = new Telemetry.Addon(notification.Id, ((uint)notification.Version), Telemetry.AddonRecordType.Pull, Telemetry.DeterminationType.NotLoaded, Common.optionalString.makeOptional(reason));
+                        loadTelemetryEntry = new Telemetry.Addon(notification.Id, ((uint)notification.Version), Telemetry.AddonRecordType.TARGET, Telemetry.DeterminationType.DETERMINATION_FALSE, Common.optionalString.makeOptional(reason));
                         telemetrySend.Invoke(TelemetryHelper.TelemetryMsgs.NewPushAddon(loadTelemetryEntry));
                         // NotLoad leaves the method here, so result is assigned only on the
                         // default branch before the return below.
@@ -113,7 +113,7 @@ public static class AddonLoaderV1
                         reason = loadResult.Item2;
                         NotificationCriticalityV1 criticality = loadResult.Item1;
                         Logger.Log.Debug("Notification '{0}' with version '{1}' loaded with reason '{2}'", notification.Id, notification.Version, reason);
-                        loadTelemetryEntry = new Telemetry.Addon(notification.Id, ((uint)notification.Version), Telemetry.AddonRecordType.Pull, AddonLoaderCommon.TransformCriticalityToDetermination(criticality), Common.optionalString.makeOptional(reason));
+                        loadTelemetryEntry = new Telemetry.Addon(notification.Id, ((uint)notification.Version), Telemetry.AddonRecordType.TARGET, AddonLoaderCommon.TransformCriticalityToDetermination(criticality), Common.optionalString.makeOptional(reason));
                         telemetrySend.Invoke(TelemetryHelper.TelemetryMsgs.NewPushAddon(loadTelemetryEntry));
 
                         //get and maybe update the time at which this AddOn is to be triggered

@@ -34,7 +34,7 @@ public static class AddonLoaderV3 {
             if (load_TupleBoolString.Item1) {
                 fromLoadMsg = load_TupleBoolString.Item2;
                 Logger.Log.Debug("Toolbox Custom notification '{0}' with version '{1}' loaded with reason '{2}'", customNotif_UnboxedFromType.Id, customNotif_UnboxedFromType.Version, fromLoadMsg);
-                pushAddonRecord = new Telemetry.Addon(customNotif_UnboxedFromType.Id, (uint)customNotif_UnboxedFromType.Version, AddonRecordType.NotificationOption, DeterminationType.Successfully, Common.optionalString.makeOptional(fromLoadMsg));
+                pushAddonRecord = new Telemetry.Addon(customNotif_UnboxedFromType.Id, (uint)customNotif_UnboxedFromType.Version, AddonRecordType.TARGET, DeterminationType.DETERMINATION_TRUE, Common.optionalString.makeOptional(fromLoadMsg));
                 // Telemetry is sent before returning, so each outcome of Load produces exactly one
                 // push-addon message.
                 telemetrySend.Invoke(PhobosTelemetry.TelemetryHelper.TelemetryMsgs.NewPushAddon(pushAddonRecord));
@@ -43,7 +43,7 @@ public static class AddonLoaderV3 {
             else {
                 fromLoadMsg = load_TupleBoolString.Item2;
                 Logger.Log.Debug("Toolbox Custom notification '{0}' with version '{1}' did NOT load with reason '{2}'", customNotif_UnboxedFromType.Id, customNotif_UnboxedFromType.Version, fromLoadMsg);
-                pushAddonRecord = new Telemetry.Addon(customNotif_UnboxedFromType.Id, (uint)customNotif_UnboxedFromType.Version, AddonRecordType.NotificationOption, DeterminationType.Unsuccessfully, Common.optionalString.makeOptional(fromLoadMsg));
+                pushAddonRecord = new Telemetry.Addon(customNotif_UnboxedFromType.Id, (uint)customNotif_UnboxedFromType.Version, AddonRecordType.TARGET, DeterminationType.DETERMINATION_FALSE, Common.optionalString.makeOptional(fromLoadMsg));
                 telemetrySend.Invoke(PhobosTelemetry.TelemetryHelper.TelemetryMsgs.NewPushAddon(pushAddonRecord));
                 // A null FSharpOption is F# None. A Load that reports false is logged and sent to
                 // telemetry like a success, but the instance is dropped.
@@ -76,14 +76,14 @@ public static class AddonLoaderV3 {
             if (load_TupleBoolString.Item1) {
                 fromLoadMsg = load_TupleBoolString.Item2;
                 Logger.Log.Debug("Toolbox Realtime addon '{0}' with version '{1}' did loaded with reason '{2}'", addon_UnboxedFromType.Id, addon_UnboxedFromType.Version, fromLoadMsg);
-                pushAddonRecord = new Telemetry.Addon(addon_UnboxedFromType.Id, (uint)addon_UnboxedFromType.Version, AddonRecordType.NotificationOption, DeterminationType.Successfully, Common.optionalString.makeOptional(fromLoadMsg));
+                pushAddonRecord = new Telemetry.Addon(addon_UnboxedFromType.Id, (uint)addon_UnboxedFromType.Version, AddonRecordType.TARGET, DeterminationType.DETERMINATION_TRUE, Common.optionalString.makeOptional(fromLoadMsg));
                 telemetrySend.Invoke(PhobosTelemetry.TelemetryHelper.TelemetryMsgs.NewPushAddon(pushAddonRecord));
                 return FSharpOption<AddonOrNotificationOptionV3>.Some(AddonOrNotificationOptionV3.NewToolboxRealtimeAddonOption(addon_UnboxedFromType));
             }
             else {
                 fromLoadMsg = load_TupleBoolString.Item2;
                 Logger.Log.Debug("Toolbox Realtime addon '{0}' with version '{1}' did NOT load with reason '{2}'", addon_UnboxedFromType.Id, addon_UnboxedFromType.Version, fromLoadMsg);
-                pushAddonRecord = new Telemetry.Addon(addon_UnboxedFromType.Id, (uint)addon_UnboxedFromType.Version, AddonRecordType.NotificationOption, DeterminationType.Unsuccessfully, Common.optionalString.makeOptional(fromLoadMsg));
+                pushAddonRecord = new Telemetry.Addon(addon_UnboxedFromType.Id, (uint)addon_UnboxedFromType.Version, AddonRecordType.TARGET, DeterminationType.DETERMINATION_FALSE, Common.optionalString.makeOptional(fromLoadMsg));
                 telemetrySend.Invoke(PhobosTelemetry.TelemetryHelper.TelemetryMsgs.NewPushAddon(pushAddonRecord));
                 return null;
             }

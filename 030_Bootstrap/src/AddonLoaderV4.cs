@@ -49,8 +49,8 @@ public static class AddonLoaderV4
         var telemetryAddon = new Telemetry.Addon(
           notificationTypeInst.Id,
           (uint)notificationTypeInst.Version,
-          Telemetry.AddonRecordType.NewAddon_Notification,
-          Telemetry.DeterminationType.TelDetLoaded,
+          Telemetry.AddonRecordType.TARGET,
+          Telemetry.DeterminationType.DETERMINATION_TRUE,
           optionalString.makeOptional(didLoadReasonStr));
         // Telemetry is pushed before the Some is built. If telemetrySend throws here, control goes
         // to the catch, and the loaded instance is dropped and reported as an instantiation error.
@@ -66,8 +66,8 @@ public static class AddonLoaderV4
         var telemetryAddon = new Telemetry.Addon(
           notificationTypeInst.Id, 
           (uint)notificationTypeInst.Version,
-          Telemetry.AddonRecordType.NewAddon_Notification,
-          Telemetry.DeterminationType.TelDetDidNotLoad, 
+          Telemetry.AddonRecordType.TARGET,
+          Telemetry.DeterminationType.DETERMINATION_FALSE, 
           optionalString.makeOptional(didLoadReasonStr));
         telemetrySend.Invoke(TelemetryHelper.TelemetryMsgs.NewPushAddon(telemetryAddon));
 
@@ -105,8 +105,8 @@ public static class AddonLoaderV4
         var telemetryAddon = new Telemetry.Addon(
           addonTypeInst.Id,
           (uint)addonTypeInst.Version,
-          Telemetry.AddonRecordType.NewAddon_Notification,
-          Telemetry.DeterminationType.TelDetLoaded,
+          Telemetry.AddonRecordType.TARGET,
+          Telemetry.DeterminationType.DETERMINATION_TRUE,
           optionalString.makeOptional(didLoadReasonStr));
         telemetrySend.Invoke(TelemetryHelper.TelemetryMsgs.NewPushAddon(telemetryAddon));
 
@@ -120,8 +120,8 @@ public static class AddonLoaderV4
         var telemetryAddon = new Telemetry.Addon(
           addonTypeInst.Id, 
           (uint)addonTypeInst.Version, 
-          Telemetry.AddonRecordType.NewAddon_Notification,
-          Telemetry.DeterminationType.TelDetDidNotLoad, 
+          Telemetry.AddonRecordType.TARGET,
+          Telemetry.DeterminationType.DETERMINATION_FALSE, 
           optionalString.makeOptional(didLoadReasonStr));
         // A declined addon is still reported before None is returned, so telemetry counts both
         // outcomes.

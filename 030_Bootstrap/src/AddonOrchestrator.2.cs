@@ -7,17 +7,17 @@ using Addon.Interfaces.V3;
 using Addon.Interfaces.V4;
 using AddOn.Interfaces.V1;
 using FSharpx.Control;
-using IEventDataStoreAdapter.V1;
-using IEventDataStoreAdapter.V2;
-using IReaverAdapter.V1;
-using IReaverAdapter.V2;
+using static IEventDataStoreAdapter.V1;
+using static IEventDataStoreAdapter.V2;
+using static IReaverAdapter.V1;
+using static IReaverAdapter.V2;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 
 public static partial class AddonOrchestrator
 {
-    public partial class CancellationHost : IDisposable
+    public partial class OrchestratorState : IDisposable
     {
         /// <summary>
         /// Builds all adapters, loads add-ons from the download folder and the built-in folder,
@@ -168,7 +168,7 @@ public static partial class AddonOrchestrator
         })]
         internal Tuple<IEnumerable<FSharpAsync<Unit>>, AddonCommon.TriggeredNotificationV1[], AddonCommon.TriggeredNotificationV2[], IToolboxCustomNotificationV3[], IToolboxRealtimeAddonV3[], IToolboxCustomNotificationV4[], IToolboxRealtimeAddonV4[]> DownloadAndLoadHelper(bool downloadAllowed, FSharpOption<datastore.AppStateDataStore> appStateDataStore, FSharpOption<datastore.EventDataStore> eventDataStore, reaver.IReaver reaver, AutoCancelAgent<Phobos.PhobosState.PhobosStateAction> phobosState, PhobosInterface.CertStoreLocation certStoreLocaction)
         {
-            AddonOrchestrator.CancellationHost agent_MB = this;
+            AddonOrchestrator.OrchestratorState agent_MB = this;
             if (Volatile.Read(ref this.InitCount) < 1)
             {
                 LanguagePrimitives.IntrinsicFunctions.FailInit();

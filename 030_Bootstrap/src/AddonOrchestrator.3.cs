@@ -9,7 +9,7 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using Phobos.PhobosState;
-using RealtimeAdapter;
+using static RealtimeAdapter;
 
 // ReSharper disable once CheckNamespace
 public static partial class AddonOrchestrator
@@ -33,7 +33,7 @@ public static partial class AddonOrchestrator
     /// workflow loop from an empty state.
     /// </summary>
     [Serializable]
-    internal sealed class
+    internal sealed partial class
         AgentBodyClosure : FSharpFunc<FSharpMailboxProcessor<AddonOrchestratorMsgs>, FSharpAsync<Unit>>
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)] public OrchestratorState @this;
@@ -60,7 +60,7 @@ public static partial class AddonOrchestrator
     }
 
     [Serializable]
-    internal sealed class OrchestratorClosure : FSharpTypeFunc
+    internal sealed partial class OrchestratorClosure : FSharpTypeFunc
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         public FSharpFunc<RealTimeMsgs, Unit> realtimeSendFunction;
@@ -89,7 +89,7 @@ public static partial class AddonOrchestrator
     /// V1 to V3 sequences and returns a function that still needs both V4 sequences.
     /// </summary>
     [Serializable]
-    internal sealed class CancellationStage<TResult> :
+    internal sealed partial class CancellationStage<TResult> :
         OptimizedClosures.FSharpFunc<FSharpOption<CancellationTokenSource>, IEnumerable<TriggeredNotificationV1>, IEnumerable<TriggeredNotificationV2>, IEnumerable<IToolboxCustomNotificationV3>, IEnumerable<IToolboxRealtimeAddonV3>, FSharpFunc<IEnumerable<Addon.Interfaces.V4.IToolboxCustomNotificationV4>, FSharpFunc<IEnumerable<Addon.Interfaces.V4.IToolboxRealtimeAddonV4>, FSharpAsync<TResult>>>>
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -125,7 +125,7 @@ public static partial class AddonOrchestrator
     }
 
     [Serializable]
-    internal sealed class NotificationRunStage<TResult> :
+    internal sealed partial class NotificationRunStage<TResult> :
         OptimizedClosures.FSharpFunc<IEnumerable<Addon.Interfaces.V4.IToolboxCustomNotificationV4>, IEnumerable<
         Addon.Interfaces.V4.IToolboxRealtimeAddonV4>, FSharpAsync<TResult>>
     {

@@ -6,7 +6,7 @@ using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Control;
 
 using AddonCommon;
-using RealtimeAdapter;
+using static RealtimeAdapter;
 
 using Addon.Interfaces.V3;
 using Addon.Interfaces.V4;
@@ -381,7 +381,7 @@ public static partial class AddonOrchestrator
     }
 
     [Serializable]
-    internal sealed partial class AddonOrchestratorLoopState<TResult> : FSharpFunc<AddonOrchestratorMsgs, FSharpAsync<TResult>>
+    internal sealed partial class AddonOrchestratorLoopState<a> : FSharpFunc<AddonOrchestratorMsgs, FSharpAsync<a>>
     {
         public FSharpFunc<RealTimeMsgs, Unit> realtimeSendFunction;
         public FSharpx.Control.AutoCancelAgent<Phobos.PhobosState.PhobosStateAction> phobosState;

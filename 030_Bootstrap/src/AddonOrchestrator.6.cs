@@ -12,7 +12,7 @@ using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using Phobos.PhobosState;
 using PhobosInterface;
-using RealtimeAdapter;
+using static RealtimeAdapter;
 
 public static partial class AddonOrchestrator
 {
@@ -31,7 +31,7 @@ public static partial class AddonOrchestrator
             {
                 case 1:
                     AddonCommon.AddonOrchestratorMsgs.Load load = (AddonCommon.AddonOrchestratorMsgs.Load)(object)_arg1;
-                    FSharpOption<EventDataStore> loadItem = load.item1;
+                    FSharpOption<datastore.EventDataStore> loadItem = load.item1;
                     CertStoreLocation certStoreLocation = load.item2;
                     OrchestratorState loadThis =
                         LanguagePrimitives.IntrinsicFunctions.CheckThis<OrchestratorState>(this.this1.contents);
@@ -218,7 +218,7 @@ public static partial class AddonOrchestrator
                 default:
                     AddonCommon.AddonOrchestratorMsgs.DownloadAndLoad downloadAndLoad =
                         (AddonCommon.AddonOrchestratorMsgs.DownloadAndLoad)(object)_arg1;
-                    FSharpOption<EventDataStore> item = downloadAndLoad.item3;
+                    FSharpOption<datastore.EventDataStore> item = downloadAndLoad.item3;
                     bool item1 = downloadAndLoad.item1;
                     CertStoreLocation item2 = downloadAndLoad.item4;
                     FSharpOption<AppStateDataStore> item3 = downloadAndLoad.item2;

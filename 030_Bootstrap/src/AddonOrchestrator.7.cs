@@ -11,10 +11,10 @@ using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Data.UnitSystems.SI.UnitNames;
 using FSharp.Data;
-using AddonLoaderV1;
-using AddonLoaderV2;
-using AddonLoaderV3;
-using AddonLoaderV4;
+using static AddonLoaderV1;
+using static AddonLoaderV2;
+using static AddonLoaderV3;
+using static AddonLoaderV4;
 
 public static partial class AddonOrchestrator
 {

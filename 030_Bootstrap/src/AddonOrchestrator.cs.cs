@@ -9,9 +9,9 @@ using Addon.Interfaces.V4;
 
 public static partial class AddonOrchestrator
 {
-	internal sealed partial class LoopStarter<_a0> : FSharpFunc<Unit, FSharpAsync<_a0>>
+	internal sealed partial class LoopStarter<a> : FSharpFunc<Unit, FSharpAsync<a>>
 	{
-		public override FSharpAsync<_a0> Invoke(Unit unitVar)
+		public override FSharpAsync<a> Invoke(Unit unitVar)
 		{
 			// The null argument leaves the optional timeout unset. Each pass of the loop waits for
 			// exactly one message before the binder runs.
@@ -19,11 +19,11 @@ public static partial class AddonOrchestrator
 
 			// All captured loop state is handed to the binder, so the next iteration sees the same
 			// agents, cancellation source and addon collections.
-			FSharpFunc<AddonCommon.AddonOrchestratorMsgs, FSharpAsync<_a0>> binder = new AddonOrchestratorLoopState<_a0>(realtimeSendFunction, phobosState, @this, this0, inbox, cts, triggerNotificationsV1, triggerNotificationsV2, toolboxCustomNotificationV3, toolboxRealtimeTupleV3, toolboxCustomNotificationV4, toolboxRealtimeTupleV4, loop, this1, this2);
+			FSharpFunc<AddonCommon.AddonOrchestratorMsgs, FSharpAsync<a>> binder = new AddonOrchestratorLoopState<a>(realtimeSendFunction, phobosState, @this, this0, inbox, cts, triggerNotificationsV1, triggerNotificationsV2, toolboxCustomNotificationV3, toolboxRealtimeTupleV3, toolboxCustomNotificationV4, toolboxRealtimeTupleV4, loop, this1, this2);
 
 			// The receive and the binder are joined as one async step. Nothing runs until that
 			// async is started.
-			return AsyncPrimitives.MakeAsync<_a0>(new AsyncActivationStep<_a0>(computation, binder));
+			return AsyncPrimitives.MakeAsync<a>(new AsyncActivationStep<a>(computation, binder));
 		}
 	}
 

@@ -20,10 +20,10 @@ using Telemetry;
 /// so a resource taken by one step stays live until every later step has finished, and it is
 /// disposed in reverse order.
 /// </summary>
-public static class DownloadAdapter
+public static partial class DownloadAdapter
 {
     [Serializable]
-    public class AddOnDownloader : IDownloaderV1
+    public partial class AddOnDownloader : IDownloaderV1
     {
         internal FSharpFunc<TelemetryHelper.TelemetryMsgs, Unit> mTelemetrySend;
 

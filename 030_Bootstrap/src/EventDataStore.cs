@@ -8,7 +8,7 @@ using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Reflection;
 using PhobosInterface;
 using PhobosTelemetry;
-using SystemInformationRecords;
+using static SystemInformationRecords;
 
 public static partial class EventDataStore
 {

@@ -4,13 +4,13 @@ using Microsoft.FSharp.Core;
 public static partial class EventDataStoreAdapter {
 
   [System.Serializable]
-  internal sealed class AlertTipV2Mapper : Microsoft.FSharp.Core.FSharpFunc<datastore.TipResultLog, IEventDataStoreAdapter.V2.AlertTipV2> {
+  internal sealed partial class AlertTipV2Mapper : Microsoft.FSharp.Core.FSharpFunc<datastore.TipResultLog, IEventDataStoreAdapter.V2.AlertTipV2> {
     [System.Diagnostics.DebuggerNonUserCodeAttribute()]
     internal AlertTipV2Mapper() {}
   }
 
   [System.Serializable]
-  internal sealed class AlertKeyValuesMapper : Microsoft.FSharp.Core.FSharpFunc<datastore.AlertKeyValueResultLog, IEventDataStoreAdapter.V2.AlertKeyValuesV2> {
+  internal sealed partial class AlertKeyValuesMapper : Microsoft.FSharp.Core.FSharpFunc<datastore.AlertKeyValueResultLog, IEventDataStoreAdapter.V2.AlertKeyValuesV2> {
     [System.Diagnostics.DebuggerNonUserCodeAttribute()]
     internal AlertKeyValuesMapper() {}
   }
@@ -20,7 +20,7 @@ public static partial class EventDataStoreAdapter {
   /// and are reachable only through an IEventDataStoreAdapterV1 reference.
   /// </summary>
   [System.Serializable]
-  public class EventDataStoreAdapterImpl : IEventDataStoreAdapter.V2.IEventDataStoreAdapterV2, IEventDataStoreAdapter.V1.IEventDataStoreAdapterV1 {
+  public partial class EventDataStoreAdapterImpl : IEventDataStoreAdapter.V2.IEventDataStoreAdapterV2, IEventDataStoreAdapter.V1.IEventDataStoreAdapterV1 {
     /// <summary>
     /// Must be set before any query runs; each query dereferences it without a check.
     /// </summary>
@@ -39,16 +39,14 @@ public static partial class EventDataStoreAdapter {
           t212 = EventDataStore.testRunResultLogs(scriptId, fromTime.Value, toTime.Value, limitResultsTo.Value);
         }
       }
-      else if (fromTime != null && limitResultsTo == null) {
-        // This branch runs only when a start time is given and no limit is given; any end time is
-        // ignored here.
+      else if (fromTime != null) {
+        // A start time without an end time filters by the start time alone; a limit needs both
+        // times, so it is not applied here.
         t212 = EventDataStore.testRunResultLogs(scriptId, fromTime.Value);
       }
       else {
-        // Every other combination falls through to the unfiltered query, ignoring all three
-        // options. That covers an end time alone, and a start time with a limit but no end time.
-        // For example, fromTime = Some t and limitResultsTo = Some 10 with no toTime returns every
-        // log for the script.
+        // Without a start time the query is unfiltered: an end time alone or a limit alone is
+        // ignored.
         t212 = EventDataStore.testRunResultLogs(scriptId);
       }
       // Seq.map is lazy. Each stored record is converted only when the caller enumerates the
@@ -74,13 +72,13 @@ public static partial class EventDataStoreAdapter {
             limitResultsTo.Value);
         }
       }
-      else if (fromTime != null && limitResultsTo == null) {
-        // Reached only with a start time and no limit; toTime plays no part.
+      else if (fromTime != null) {
+        // A start time without an end time filters by the start time alone; the limit is not
+        // applied here.
         t1ed = EventDataStore.testRunEventResultLogs(testRunId, fromTime.Value);
       }
       else {
-        // The end time alone, or a start time with a limit but no end time, lands here and returns
-        // every event log for the run.
+        // Without a start time every event log for the run is returned.
         t1ed = EventDataStore.testRunEventResultLogs(testRunId);
       }
       // The mapping is deferred until enumeration, just as in the script query, so the conversion
@@ -123,43 +121,43 @@ public static partial class EventDataStoreAdapter {
   }
   
   [System.Serializable]
-  internal sealed class DateTimeToOptionalTimePoint : Microsoft.FSharp.Core.FSharpFunc<System.DateTime, datastore.optionalTimePoint> {
+  internal sealed partial class DateTimeToOptionalTimePoint : Microsoft.FSharp.Core.FSharpFunc<System.DateTime, datastore.optionalTimePoint> {
     [System.Diagnostics.DebuggerNonUserCodeAttribute()]
     internal DateTimeToOptionalTimePoint() {}
   }
   
   [System.Serializable]
-  internal sealed class DateTimeToOptionalTimePointAlt : Microsoft.FSharp.Core.FSharpFunc<System.DateTime, datastore.optionalTimePoint> {
+  internal sealed partial class DateTimeToOptionalTimePointAlt : Microsoft.FSharp.Core.FSharpFunc<System.DateTime, datastore.optionalTimePoint> {
     [System.Diagnostics.DebuggerNonUserCodeAttribute()]
     internal DateTimeToOptionalTimePointAlt() {}
   }
   
   [System.Serializable]
-  internal sealed class StringToOptionalStringFirst : Microsoft.FSharp.Core.FSharpFunc<string, Common.optionalString> {
+  internal sealed partial class StringToOptionalStringFirst : Microsoft.FSharp.Core.FSharpFunc<string, Common.optionalString> {
     [System.Diagnostics.DebuggerNonUserCodeAttribute()]
     internal StringToOptionalStringFirst() {}
   }
   
   [System.Serializable]
-  internal sealed class StringToOptionalStringSecond : Microsoft.FSharp.Core.FSharpFunc<string, Common.optionalString> {
+  internal sealed partial class StringToOptionalStringSecond : Microsoft.FSharp.Core.FSharpFunc<string, Common.optionalString> {
     [System.Diagnostics.DebuggerNonUserCodeAttribute()]
     internal StringToOptionalStringSecond() {}
   }
   
   [System.Serializable]
-  internal sealed class ScriptResultLogV1Converter : Microsoft.FSharp.Core.FSharpFunc<datastore.ScriptResultLog, IEventDataStoreAdapter.V1.ScriptResultLogV1> {
+  internal sealed partial class ScriptResultLogV1Converter : Microsoft.FSharp.Core.FSharpFunc<datastore.ScriptResultLog, IEventDataStoreAdapter.V1.ScriptResultLogV1> {
     [System.Diagnostics.DebuggerNonUserCodeAttribute()]
     internal ScriptResultLogV1Converter() {}
   }
   
   [System.Serializable]
-  internal sealed class ScriptResultLogV1Mapper : Microsoft.FSharp.Core.FSharpFunc<datastore.ScriptResultLog, IEventDataStoreAdapter.V1.ScriptResultLogV1> {
+  internal sealed partial class ScriptResultLogV1Mapper : Microsoft.FSharp.Core.FSharpFunc<datastore.ScriptResultLog, IEventDataStoreAdapter.V1.ScriptResultLogV1> {
     [System.Diagnostics.DebuggerNonUserCodeAttribute()]
     internal ScriptResultLogV1Mapper() {}
   }
   
   [System.Serializable]
-  internal sealed class AlertResultToSystemAlertMapperOne : Microsoft.FSharp.Core.FSharpFunc<datastore.AlertResultLog, IEventDataStoreAdapter.V2.SystemAlertV2> {
+  internal sealed partial class AlertResultToSystemAlertMapperOne : Microsoft.FSharp.Core.FSharpFunc<datastore.AlertResultLog, IEventDataStoreAdapter.V2.SystemAlertV2> {
     [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
     public datastore.EventDataStore EventDataStore;
     
@@ -170,7 +168,7 @@ public static partial class EventDataStoreAdapter {
   }
   
   [System.Serializable]
-  internal sealed class AlertResultToSystemAlertMapperTwo : Microsoft.FSharp.Core.FSharpFunc<datastore.AlertResultLog, IEventDataStoreAdapter.V2.SystemAlertV2> {
+  internal sealed partial class AlertResultToSystemAlertMapperTwo : Microsoft.FSharp.Core.FSharpFunc<datastore.AlertResultLog, IEventDataStoreAdapter.V2.SystemAlertV2> {
     [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
     public datastore.EventDataStore EventDataStore;
     
@@ -181,7 +179,7 @@ public static partial class EventDataStoreAdapter {
   }
   
   [System.Serializable]
-  internal sealed class AlertResultToSystemAlertMapperThree : Microsoft.FSharp.Core.FSharpFunc<datastore.AlertResultLog, IEventDataStoreAdapter.V2.SystemAlertV2> {
+  internal sealed partial class AlertResultToSystemAlertMapperThree : Microsoft.FSharp.Core.FSharpFunc<datastore.AlertResultLog, IEventDataStoreAdapter.V2.SystemAlertV2> {
     [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
     public datastore.EventDataStore EventDataStore;
     
@@ -192,7 +190,7 @@ public static partial class EventDataStoreAdapter {
   }
   
   [System.Serializable]
-  internal sealed class AlertResultToSystemAlertMapperFour : Microsoft.FSharp.Core.FSharpFunc<datastore.AlertResultLog, IEventDataStoreAdapter.V2.SystemAlertV2> {
+  internal sealed partial class AlertResultToSystemAlertMapperFour : Microsoft.FSharp.Core.FSharpFunc<datastore.AlertResultLog, IEventDataStoreAdapter.V2.SystemAlertV2> {
     [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
     public datastore.EventDataStore EventDataStore;
     
@@ -203,7 +201,7 @@ public static partial class EventDataStoreAdapter {
   }
   
   [System.Serializable]
-  internal sealed class AlertResultToSystemAlertMapperFive : Microsoft.FSharp.Core.FSharpFunc<datastore.AlertResultLog, IEventDataStoreAdapter.V2.SystemAlertV2> {
+  internal sealed partial class AlertResultToSystemAlertMapperFive : Microsoft.FSharp.Core.FSharpFunc<datastore.AlertResultLog, IEventDataStoreAdapter.V2.SystemAlertV2> {
     [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
     public datastore.EventDataStore EventDataStore;
     

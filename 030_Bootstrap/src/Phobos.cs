@@ -6,6 +6,7 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using Phobos;
+using TelemetryRecords;
 
 [CompilationMapping(SourceConstructFlags.Module)]
 public static partial class PhobosClass
@@ -49,7 +50,7 @@ public static partial class PhobosClass
   {
     get
     {
-      return Bootstrap.AppStateBootstrap.EventDbPath;
+      return Bootstrap.AppStateBootstrap.ResolvedEventDataStorePath;
     }
   }
 
@@ -115,7 +116,7 @@ public static partial class PhobosClass
 
     public override FSharpOption<string> Invoke(string p)
     {
-      FSharpOption<string> clo1 = PathUtil.TryCombinePath(p, "appstate.db");
+      FSharpOption<string> clo1 = PathUtil.Combine(p, "appstate.db");
       return clo1;
     }
 
@@ -134,7 +135,7 @@ public static partial class PhobosClass
 
     public override FSharpOption<string> Invoke(string p)
     {
-      FSharpOption<string> clo1 = PathUtil.TryCombinePath(p, "event.db");
+      FSharpOption<string> clo1 = PathUtil.Combine(p, "event.db");
       return clo1;
     }
 
@@ -142,7 +143,7 @@ public static partial class PhobosClass
 
   [Serializable]
   [CompilationMapping(SourceConstructFlags.ObjectType)]
-  public class Phobos : IDisposable, PhobosInterface.IPhobos
+  public partial class Phobos : IDisposable, PhobosInterface.IPhobos
   {
     internal FSharpFunc<PhobosTelemetry.TelemetryHelper.TelemetryMsgs, Unit> telemetrySend;
 
@@ -399,14 +400,14 @@ public static partial class PhobosClass
     {
       EnumerationDataCache.Log.Info("ApplyXmlDiagloggerWithFilter request received");
       // The cast to object picks the logging overload that takes a value instead of a format list.
-      EnumerationDataCache.Log.Debug("Appender base filter: {0}", (object)xmlDiagLoggerFilter.Item1);
-      EnumerationDataCache.Log.Debug("Appender sysinfo filter: {0}", (object)xmlDiagLoggerFilter.Item2);
-      EnumerationDataCache.Log.Debug("Appender filter output: {0}", xmlDiagLoggerFilter.Item3);
+      EnumerationDataCache.Log.Debug("Appender base filter: {0}", (object)xmlDiagLoggerFilter.FileNameBaseFilter);
+      EnumerationDataCache.Log.Debug("Appender sysinfo filter: {0}", (object)xmlDiagLoggerFilter.FileNameSysinfoFilter);
+      EnumerationDataCache.Log.Debug("Appender filter output: {0}", xmlDiagLoggerFilter.FileNameOutputXML);
       // A None filter is passed to the engine as an empty string, because the native call takes
       // plain strings.
-      string arg00 = ((object)xmlDiagLoggerFilter.Item1 != null ? xmlDiagLoggerFilter.Item1.Value : "");
-      string arg1 = ((object)xmlDiagLoggerFilter.Item2 != null ? xmlDiagLoggerFilter.Item2.Value : "");
-      bool flag = this.reaver.applyXmlDiagLogAppender(arg00, arg1, xmlDiagLoggerFilter.Item3, xmlDiagLoggerFilter.Item4);
+      string arg00 = ((object)xmlDiagLoggerFilter.FileNameBaseFilter != null ? xmlDiagLoggerFilter.FileNameBaseFilter.Value : "");
+      string arg1 = ((object)xmlDiagLoggerFilter.FileNameSysinfoFilter != null ? xmlDiagLoggerFilter.FileNameSysinfoFilter.Value : "");
+      bool flag = this.reaver.applyXmlDiagLogAppender(arg00, arg1, xmlDiagLoggerFilter.FileNameOutputXML, xmlDiagLoggerFilter.IncludeInternalProperties);
       EnumerationDataCache.Log.Info("Applied XmlDiagLogAppender result: {0}", flag);
       bool result = flag;
       return result;
@@ -694,7 +695,7 @@ public static partial class PhobosClass
       Common.optionalString dllVersion = PhobosTelemetry.TelemetryHelper.optionStringToOptional(telemetryView.Item3);
       // Only the view name and the DLL version come from the request; the other two fields are
       // always sent empty.
-      Telemetry.View view = new Telemetry.View(telemetryView.Item1, Common.optionalString.none(), Common.optionalUint32.none(), dllVersion);
+      Telemetry.View view = new Telemetry.View(telemetryView.Item1, dllVersion, Common.optionalUint32.none(), Common.optionalString.none());
       telemetrySend.Invoke(PhobosTelemetry.TelemetryHelper.TelemetryMsgs.NewPushView(view));
     }
 

@@ -4,10 +4,10 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Microsoft.FSharp.Core;
-using Torritix.Notification.V1;
+using static Torritix.Notification.V1;
 
 [CompilationMapping(SourceConstructFlags.Module)]
-public static class PhobosCommunicator
+public static partial class PhobosCommunicator
 {
   /// <summary>
   /// Orders records by id (ordinal), then version, then result, then completion time, and the first

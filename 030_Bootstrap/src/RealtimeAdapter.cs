@@ -4,7 +4,7 @@ using Addon.Interfaces.V3;
 using Addon.Interfaces.V4;
 using Microsoft.FSharp.Core;
 
-public static class RealtimeAdapter
+public static partial class RealtimeAdapter
 {
     /// <summary>
     ///     Messages asking to show a realtime notification through a V3 or a V4 toolbox add-on

@@ -20,7 +20,7 @@ namespace Bootstrap
         /// </summary>
         static AppStateBootstrap()
         {
-            DataStorePath = PathUtil.tryCombine(AppPath.appDataDirectory, "datastore");
+            DataStorePath = PathUtil.Combine(AppPath.appDataDirectory, "datastore");
             ResolvedDataStorePath = OptionModule.Bind<string, string>(new PhobosClass.AppStateDbPathResolver(), PhobosClass.datastorePath);
             ResolvedEventDataStorePath = OptionModule.Bind<string, string>(new PhobosClass.EventDbPathResolver(), PhobosClass.datastorePath);
 

@@ -1,6 +1,6 @@
 namespace Bootstrap
 {
-    using FSharpx.Option;
+    using static FSharpx.Option;
     using System.Diagnostics;
 
     internal static class MaybeHolder

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Common;
+using Common.Utilities.FSharp;
 using datastore;
 using Microsoft.FSharp.Core;
 using NLog;

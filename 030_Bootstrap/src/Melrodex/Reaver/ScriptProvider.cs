@@ -1,10 +1,8 @@
 using System;
 using reaver;
-using reaver_indicators;
 
 namespace Melrodex.Reaver
 {
-    using dsext = DataStore.Extensions;
     using Microsoft.FSharp.Core;
 
     public static class ScriptProvider
@@ -17,6 +15,10 @@ namespace Melrodex.Reaver
         public class ScriptProviderImpl : IScriptProvider
         {
             internal string scriptSource;
+
+        public ScriptProviderImpl(string scriptSource) { this.scriptSource = scriptSource; }
+
+        public override string script() => scriptSource;
         }
     }
 }

@@ -2,7 +2,6 @@ using Microsoft.FSharp.Core;
 using NLog;
 using _Reaver.FS;
 using PhobosTelemetry;
-using Argu;
 
 public static class Logger
 {
