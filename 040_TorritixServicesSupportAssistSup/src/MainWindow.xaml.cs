@@ -6,7 +6,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistInstaller
     using Torritix.Services.SupportAssist.SupportAssistInstaller.Resources;
     using Torritix.Services.SupportAssist.SupportAssistInstaller.Utility;
     using Torritix.Services.SupportAssist.SupportAssistInstaller.ViewModel;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using System;
     using System.ComponentModel;
     using System.Linq;
@@ -201,6 +201,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistInstaller
                 Logger.Info("All prerequisite product check passed");
                 this.InitializeExternalComponent();
             }
+            else if (!ApplicationInfo.IsUIVisible)
+            {
+                // A hidden run has no error screen to close: it ends with the check's exit code.
+                this.ExitApplication();
+            }
         }
 
         /// <summary>
@@ -369,6 +374,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistInstaller
         /// <param name="worker">Type of backgroundworker to be initialized</param>
         private void StartBackgroundWorker(BackgroundWorker worker)
         {
+            // Removed first: a second retry reuses the retry worker, which would otherwise install twice.
+            worker.DoWork -= new DoWorkEventHandler(this.worker_DoWork);
+            worker.RunWorkerCompleted -= new RunWorkerCompletedEventHandler(this.worker_RunWorkerCompleted);
             worker.DoWork += new DoWorkEventHandler(this.worker_DoWork);
             worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.worker_RunWorkerCompleted);
             worker.WorkerSupportsCancellation = true;
@@ -381,8 +389,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistInstaller
         /// <param name="sender">The sender.</param>
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Unhooks the status events when either worker finishes. The progress event stays
-            // attached.
+            // Unhooks the package events when either worker finishes.
             RemovePropertyChanged();
         }
 
@@ -855,6 +862,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistInstaller
         private void RemovePropertyChanged()
         {
             Logger.Info("Releasing all the held Resources");
+            AutoUpgradeHelper.SupportAssistInstallerPackage.OnProgress -= new AutoUpgradeHelper.SupportAssistInstallerPackage.OnDownloadProgress(this.SupportAssistInstallerPackage_OnProgress);
             AutoUpgradeHelper.SupportAssistInstallerPackage.OnDownload -= new AutoUpgradeHelper.SupportAssistInstallerPackage.OnDownloadStatus(this.SupportAssistInstallerPackage_OnDownload);
             AutoUpgradeHelper.SupportAssistInstallerPackage.OnInstall -= new AutoUpgradeHelper.SupportAssistInstallerPackage.OnInstallStatus(this.SupportAssistInstallerPackage_OnInstall);
             InstallSupportAssist.OnFailure -= this.InstallSupportAssist_OnFailure;
