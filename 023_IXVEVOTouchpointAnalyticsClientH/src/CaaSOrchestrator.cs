@@ -4,7 +4,6 @@ using IXVEVO.TouchpointAnalyticsClient.Commons.Interfaces;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Interfaces.Monitor;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Model;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Objects.Attributes;
-using IXVEVO.TouchpointAnalyticsClient.Commons.Objects.Ids;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Utils;
 using IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Models.Config;
 using IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Properties;

@@ -13,10 +13,6 @@ using log4net;
 using IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Models.MTR;
 using IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Models.ZoomRooms;
 
-using IXVEVO.TouchpointAnalyticsClient.TouchpointAnalyticsClientCommons;
-using IXVEVO.TouchpointAnalyticsClient.TouchpointAnalyticsClientCommons.Models;
-using HPTechpulseClient.Code;
-using HPTechpulseClient.Code.Models;
 using HPCaaSClientLib.Code.Models.MTR;
 
 namespace IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib

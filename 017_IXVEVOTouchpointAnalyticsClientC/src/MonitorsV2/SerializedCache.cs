@@ -39,11 +39,10 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.MonitorsV2
         }
 
         /// <summary>
-        /// Makes sure the file can be written (its folder exists, it is not read-only) and records it.
+        /// Makes sure the file can be written (it is not read-only) and records it.
         /// </summary>
         protected virtual void MakeFileWritable()
         {
-            _file.Directory?.Create();
             _file.Refresh();
             if (_file.Exists && _file.IsReadOnly)
                 _file.IsReadOnly = false;
@@ -57,6 +56,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.MonitorsV2
         {
             lock (_fileLocks.GetOrAdd(_file.FullName, _ => new object()))
             {
+                _file.Directory?.Create();
                 MakeFileWritable();
                 JArray array = ReadArray();
                 foreach (object item in items ?? Enumerable.Empty<object>())

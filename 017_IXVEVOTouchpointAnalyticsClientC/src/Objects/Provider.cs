@@ -26,9 +26,10 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Objects
         public abstract Type DataClassType { get; }
 
         /// <summary>
-        /// An explicit data class key; null means the DataClassKey attribute of DataClassType.
+        /// The key of the data class the provider collects: the DataClassKey attribute of
+        /// DataClassType unless a provider names another; the service keys its tasks by it.
         /// </summary>
-        public virtual string DataClassKey => null;
+        public virtual string DataClassKey => DataClassType?.GetCustomAttribute<Attributes.DataClassKey>()?.value;
 
         public virtual IProviderViewController ViewController => null;
 

@@ -208,7 +208,9 @@ namespace IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.PipeClientRunner
         {
             try
             {
-                using (MTRpipeClient = new NamedPipeClientStream(".", MTRNamedPipeServerName, PipeDirection.InOut, PipeOptions.WriteThrough | PipeOptions.Asynchronous))
+                // The stream is kept open after connecting: it is the shared pipe that IsRunning,
+                // Ping and Refresh use later.
+                MTRpipeClient = new NamedPipeClientStream(".", MTRNamedPipeServerName, PipeDirection.InOut, PipeOptions.WriteThrough | PipeOptions.Asynchronous);
                 {
                     LOG.Warn("Connect_to_MTRNamedPipe MTR Named pipe - Attempting to connect to pipe... ");
                     // Each call adds another handler and none is removed, so repeated connects
@@ -229,9 +231,8 @@ namespace IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.PipeClientRunner
                     if (MTRpipeClient.IsConnected)
                     {
                         LOG.Warn("\nConnect_to_MTRNamedPipeConnected - transmission mode set...[Connect_to_MTRNamedPipe]");
-                        // Message mode lets one Read return one whole server message, which
-                        // ReadFromPipe depends on.
-                        MTRpipeClient.ReadMode = PipeTransmissionMode.Message;
+                        // Message mode lets ReadFromPipe read up to the end of a server message.
+                        SetMessageReadMode(MTRpipeClient);
                         bIsMTRConnected = true;
 
                         MTRWriter = new StreamWriter(MTRpipeClient);
@@ -354,7 +355,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.PipeClientRunner
                     if (pipeClient.IsConnected)
                     {
                         LOG.Warn(" POC Connected - transmission mode set...");
-                        pipeClient.ReadMode = PipeTransmissionMode.Message;
+                        SetMessageReadMode(pipeClient);
                     }
                     else
                     {
@@ -554,29 +555,58 @@ namespace IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.PipeClientRunner
         }
 
         /// <summary>
-        /// WriteLine adds a newline after the JSON; Flush and then WaitForPipeDrain block until the
-        /// server has read the bytes.
+        /// Pipes of systems without message mode (Unix) stay in byte mode; their replies end at a
+        /// line end.
+        /// </summary>
+        static void SetMessageReadMode(NamedPipeClientStream pipeClient)
+        {
+            try
+            {
+                pipeClient.ReadMode = PipeTransmissionMode.Message;
+            }
+            catch (PlatformNotSupportedException)
+            {
+                LOG.Info("Message mode is not supported here; replies are read up to a line end.");
+            }
+        }
+
+        /// <summary>
+        /// WriteLine adds a newline after the JSON; Flush and then WaitForPipeDrain (where the
+        /// system has it) block until the server has read the bytes.
         /// </summary>
         static void WriteToPipe(NamedPipeClientStream pipeClient, StreamWriter writer, string message)
         {
             LOG.Info("Sending message: " + message);
             writer.WriteLine(message);
             writer.Flush();
-            pipeClient.WaitForPipeDrain();
+            try
+            {
+                pipeClient.WaitForPipeDrain();
+            }
+            catch (PlatformNotSupportedException)
+            {
+            }
         }
 
         /// <summary>
-        /// One Read of at most 2048 bytes; a longer message is cut off and the remainder is left
-        /// for the next read.
+        /// Reads one whole reply in 2048-byte chunks: to the end of the message in message mode,
+        /// else to the line end the server puts after it. The reply is UTF-8, as the requests are.
         /// </summary>
         static string ReadFromPipe(NamedPipeClientStream pipeClient)
         {
             string responseJson = "";
             var buffer = new byte[2048];
-            pipeClient.Read(buffer, 0, buffer.Length);
-            // Decodes the whole buffer as ASCII, so non-ASCII bytes become '?', and trailing zero
-            // bytes from the unused part are trimmed.
-            responseJson = System.Text.Encoding.ASCII.GetString(buffer).Trim('\0');
+            using (var reply = new MemoryStream())
+            {
+                int read;
+                while ((read = pipeClient.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    reply.Write(buffer, 0, read);
+                    if (pipeClient.ReadMode == PipeTransmissionMode.Message ? pipeClient.IsMessageComplete : buffer[read - 1] == '\n')
+                        break;
+                }
+                responseJson = System.Text.Encoding.UTF8.GetString(reply.ToArray()).Trim('\0', '\r', '\n');
+            }
             LOG.Info("MTR Received from server: " + responseJson);
             return responseJson; 
         }

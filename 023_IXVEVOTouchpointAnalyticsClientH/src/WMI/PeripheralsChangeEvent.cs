@@ -1,15 +1,12 @@
 using IXVEVO.TouchpointAnalyticsClient.Commons;
-using IXVEVO.TouchpointAnalyticsClient.Commons.ConfigLib;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Helper;
-using IXVEVO.TouchpointAnalyticsClient.Commons.InputReaders;
-using IXVEVO.TouchpointAnalyticsClient.Commons.Loader;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Objects;
 using IXVEVO.TouchpointAnalyticsClient.Commons.PnpMonitor.Helper;
 using IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.EventProcessing;
 using IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Models.ZoomRooms;
 using IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.PipeClientRunner;
 using IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Properties;
-using IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Providers.PnPDeviceProviderHelper;
+using IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Providers;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

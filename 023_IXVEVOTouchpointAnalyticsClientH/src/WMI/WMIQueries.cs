@@ -14,12 +14,13 @@ namespace IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.WMI
     {
         private static readonly log4net.ILog LOG = log4net.LogManager.GetLogger(typeof(WMIQueries));
 
-        //escape single quotes so a value cannot break out of a WQL string literal
+        //escape backslashes and single quotes so a value cannot break out of a WQL string literal
         private static string EscapeWqlValue(string value)
         {
-            // Backslash-escapes quotes, e.g. O'Neil becomes O\'Neil. Null stays null and
-            // concatenates as an empty string, which for the LIKE query matches every device.
-            return value?.Replace("'", "\\'");
+            // Backslash-escapes backslashes and quotes, e.g. USB\VID becomes USB\\VID and O'Neil
+            // becomes O\'Neil. Null stays null and concatenates as an empty string, which for the
+            // LIKE query matches every device.
+            return value?.Replace("\\", "\\\\").Replace("'", "\\'");
         }
 
         public static string GetPeripheralsDataWMI(string peripheralName)

@@ -1,4 +1,3 @@
-using IXVEVO.TouchpointAnalyticsClient.Commons.Definitions;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Objects;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Providers.EventMonitor;
 using IXVEVO.TouchpointAnalyticsClient.Service.EventMonitor.Settings;

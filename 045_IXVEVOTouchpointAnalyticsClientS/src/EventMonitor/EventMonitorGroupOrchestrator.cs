@@ -155,19 +155,6 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.EventMonitor
                                         providerAllowedState[item.Key] = isAllowed;
                                     }
 
-                                    // The shared watchers and timer stay running while at least
-                                    // one collector of this publisher is allowed. They stop only
-                                    // when none is.
-                                    if (providerAllowedState.Values.Any(item => item))
-                                    {
-                                        pnpPublisher.RegisterEvent();
-                                    }
-                                    else
-                                    {
-                                        pnpPublisher.UnRegisterEvent();
-                                    }
-
-
                                     foreach (var item in monitorSubscriberTask.MonitorDCTasks)
                                     {
                                         if (providerAllowedState[item.Key])
@@ -194,6 +181,19 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.EventMonitor
                                                 item.Value.ProviderStarted = false;
                                             }
                                         }
+                                    }
+
+                                    // The shared watchers and timer stay running while at least
+                                    // one collector of this publisher is allowed. They stop only
+                                    // when none is. They start once the subscriptions are made, so
+                                    // an event the watchers deliver at once reaches the subscribers.
+                                    if (providerAllowedState.Values.Any(item => item))
+                                    {
+                                        pnpPublisher.RegisterEvent();
+                                    }
+                                    else
+                                    {
+                                        pnpPublisher.UnRegisterEvent();
                                     }
                                 }
                             }

@@ -249,7 +249,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors
             if(monitorGroup != null)
             {
                 AddDelayForAlignedAggregationType(monitorGroup.AggregationType);
-                GroupAggregator aggregator = new GroupAggregator(monitorGroup.SamplePointsMin, monitorName);
+                GroupAggregator aggregator = new GroupAggregator(monitorGroup.SamplePointsMin, new[] { monitorName });
                 aggregator.SetupTransfer(monitorGroup.TransferData, monitorGroup.TransferType);
                 StartMonitorsOrchestrator(monitorName, monitor, persistor, monitorGroup, aggregator);
             }
@@ -268,9 +268,9 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors
             #region Actual logic
             try
             {
-                var monitorAggregationSeconds = monitorGroup.AggregationPeriod * 60; //Minutes to Sec
+                var monitorAggregationMinutes = monitorGroup.AggregationPeriod;
                 DateTime initializationTime = DateTime.Now;
-                var aggregationEndTime = UpdateTimeSpan(monitorAggregationSeconds);
+                var aggregationEndTime = UpdateTimeSpan(monitorAggregationMinutes);
                 var collectionEndTime = initializationTime;
 
                 var samplePeriodInMinutes = monitorGroup.SamplePeriod;
@@ -334,7 +334,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors
                                         {
                                             // Without a stored start time, the window start is
                                             // taken as the end time minus the aggregation length.
-                                            startTime = TimeUtils.FormatDateTime(aggregationEndTime.Subtract(new TimeSpan(0, 0, monitorAggregationSeconds, 0)));
+                                            startTime = TimeUtils.FormatDateTime(aggregationEndTime.Subtract(new TimeSpan(0, 0, monitorAggregationMinutes, 0)));
                                         }
                                         
                                         var aggType = Convert.ToInt16(monitorGroup.AggregationType);
@@ -371,12 +371,12 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors
 
                                                 if (monitorGroup.AggregationPeriod != monitorGroupItem.AggregationPeriod)
                                                 {
-                                                    monitorAggregationSeconds = monitorGroupItem.AggregationPeriod * 60;
+                                                    monitorAggregationMinutes = monitorGroupItem.AggregationPeriod;
                                                 }
 
                                                 if (monitorGroup.TransferData != monitorGroupItem.TransferData)
                                                 {
-                                                    aggregator = new GroupAggregator(monitorGroupItem.SamplePointsMin, monitorName);
+                                                    aggregator = new GroupAggregator(monitorGroupItem.SamplePointsMin, new[] { monitorName });
                                                     aggregator.SetupTransfer(monitorGroupItem.TransferData, monitorGroupItem.TransferType);
                                                 }
 
@@ -389,7 +389,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors
                                             }
                                         }
                                         
-                                        aggregationEndTime = UpdateTimeSpan(monitorAggregationSeconds);
+                                        aggregationEndTime = UpdateTimeSpan(monitorAggregationMinutes);
                                         // The next window's start is written right after the
                                         // handoff, so the next aggregation reads it instead of the
                                         // fallback.
@@ -422,7 +422,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors
                                         // deadline forward again.
                                         if(monitorGroup.AggregationType == IXVEVO.TouchpointAnalyticsClient.Service.Monitors.Aggregation.AggregationType.Hour)
                                         {
-                                            aggregationEndTime = UpdateTimeSpan(monitorAggregationSeconds);
+                                            aggregationEndTime = UpdateTimeSpan(monitorAggregationMinutes);
                                         }
                                         // The start time is written only when no start-time file
                                         // exists yet, for example on the first sample after
@@ -683,8 +683,8 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors
                     {
                         monitorGroup.DateTime = TimeUtils.ParseDateTime(startTime, new string[] { "yyyyMMddTHHmmss" });
                     }
-                    // EndTime is set to the start plus AggregationPeriod, added as hours.
-                    value = SetValues(new string[] { "StartTime", "EndTime" }, monitorGroup.DateTime, monitorGroup.DateTime.AddHours(monitorGroup.AggregationPeriod));
+                    // EndTime is set to the start plus AggregationPeriod, added as minutes.
+                    value = SetValues(new string[] { "StartTime", "EndTime" }, monitorGroup.DateTime, monitorGroup.DateTime.AddMinutes(monitorGroup.AggregationPeriod));
                     aggregator.Process(monitorGroup, startTime, value, aggType, uploadAllAggregated);
                 }
                 catch (Exception ex)

@@ -124,7 +124,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.MonitorsV2
         public void Begin()
         {
             _uploaderHandler = new CloudUploaderHandler();
-            if (_uploaderHandler.Authenticate() != ControlInterventionLevel.NO_INTERVENTION)
+            if (_uploaderHandler.Authenticate() != ControlInterventionLevel.NONE)
             {
                 LOG.Warn("No permissions to upload. Won't start triggers.'");
                 return;

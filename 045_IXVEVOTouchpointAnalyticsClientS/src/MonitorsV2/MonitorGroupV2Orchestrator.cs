@@ -201,7 +201,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.MonitorsV2
                         _monitorGpV2Dic[monitorClassId] = new MonitorGroupV2ProviderTask()
                         {
                             MonitorGroup = monitorGroup,
-                            DataCollector = new ProviderDataCollector(foundMonitor.Name, new Commons.Objects.Attributes.DataClassKey(foundMonitor.DataClassKey))
+                            DataCollector = new ProviderDataCollector(foundMonitor.Name, new Commons.Objects.Attributes.DataClassKey(monitorClassId))
                         };
                     }
                     else
@@ -211,12 +211,12 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.MonitorsV2
 
                     // Triggers are attached even when the monitor was not found, although that
                     // group is never stored.
-                    if (monitorGroupConf.Type == MonitorGroupType.TIMED)
+                    if (monitorGroupConf.Type == MonitorGroupType.Aggregation)
                     {
                         monitorGroupConf.AggregationTriggers.Select(GetTriggerForConf).ToList().ForEach(monitorGroup.AddAggregationTrigger);
                         monitorGroupConf.SampleTriggers.Select(GetTriggerForConf).ToList().ForEach(monitorGroup.AddSampleTrigger);
                     }
-                    else if (monitorGroupConf.Type == MonitorGroupType.EVENT)
+                    else if (monitorGroupConf.Type == MonitorGroupType.Event)
                     {
                         monitorGroupConf.EventTriggers.Select(GetTriggerForConf).ToList().ForEach(monitorGroup.AddEventTrigger);
                     }

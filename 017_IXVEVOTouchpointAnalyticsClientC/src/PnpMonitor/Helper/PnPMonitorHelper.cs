@@ -8,7 +8,7 @@ using IXVEVO.TouchpointAnalyticsClient.Commons.Properties;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Utils;
 using log4net;
 
-namespace IXVEVO.TouchpointAnalyticsClient.Commons.PnpMonitor.Helper
+namespace IXVEVO.TouchpointAnalyticsClient.Commons.Helper
 {
     /// <summary>
     /// The stored state of a plug-and-play monitor: the entries it could not hand on yet (one

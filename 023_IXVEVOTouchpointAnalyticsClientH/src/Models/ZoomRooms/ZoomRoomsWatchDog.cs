@@ -80,8 +80,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Models.ZoomRooms
         private static readonly ILog LOG = LogManager.GetLogger(typeof(ZoomRoomsWatchDog));
 
         /// <summary>
-        /// Blocks the calling thread. The watcher lives only inside the using block, which ends
-        /// when a space is read from the console or the read throws.
+        /// Blocks the calling thread for good; the watcher lives inside the using block.
         /// </summary>
         public void TaskToWatchINIFile()
         {
@@ -106,7 +105,9 @@ namespace IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Models.ZoomRooms
                     fsw.Filter = "viper.ini";
                     fsw.IncludeSubdirectories = false;
                     fsw.EnableRaisingEvents = true;
-                    while (Console.Read() != ' ') ;
+                    // The watcher lives as long as the service: the task waits here without
+                    // spinning.
+                    Thread.Sleep(Timeout.Infinite);
                 }
             }
             catch (IOException ex)

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
 using IXVEVO.TouchpointAnalyticsClient.Service.Monitors.Persistence;
+using IXVEVO.TouchpointAnalyticsClient.Service.Monitors.Settings;
 using IXVEVO.TouchpointAnalyticsClient.Service.Monitors.Transfer;
 using log4net;
 
@@ -67,10 +68,9 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors.Aggregation
             LOG.Info("[" + numberOfAvailableSamples + "] sampled packets available after [" + persistor.RunInvokedCount +
                      "] collections. Aggreation will start.");
 
-            // Caps the sample count at the number of sample periods in one aggregation period; the
-            // product suggests the aggregation period is in minutes and the sample period in
-            // seconds. For example, 60 * 60 / 30 gives 120.
-            int maxAllowedSamples = (monitorGroup.AggregationPeriod * 60 / monitorGroup.SamplePeriod);
+            // Caps the sample count at the number of sample periods in one aggregation period;
+            // both periods are in minutes. For example, 60 / 5 gives 12.
+            int maxAllowedSamples = (monitorGroup.AggregationPeriod / monitorGroup.SamplePeriod);
 
             var aggregationSuccess = Aggregate(persistor, _collectedSamplesOperMin, aggregateTime, value, maxAllowedSamples, aggType);
 
