@@ -3,7 +3,7 @@ using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.LormeNo.TorritixDataVault;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.UtilityFiles;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Linq;

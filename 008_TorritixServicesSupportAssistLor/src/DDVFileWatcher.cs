@@ -55,13 +55,12 @@ namespace Torritix.Services.SupportAssist.LormeNo
         public IObservable<string> Start()
         {
             Logger.Debug("DDV Data Directory is" + _ddvSettings.DDVDataDirectory);
-            // The subject is assigned only after events are enabled, so an event raised in that
-            // short gap would find no subject.
+            // The subject is assigned before events are enabled, so the first event finds it.
+            FileListSubject = new Subject<string>();
             _fileSystemWatcher = new FileSystemWatcher(_ddvSettings.DDVDataDirectory, SearchPattern);
             _fileSystemWatcher.Created += DDVFileCreated;
             _fileSystemWatcher.EnableRaisingEvents = true;
             GC.KeepAlive(_fileSystemWatcher);
-            FileListSubject = new Subject<string>();
             return FileListSubject;
         }
 

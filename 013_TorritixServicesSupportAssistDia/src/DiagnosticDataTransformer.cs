@@ -5,7 +5,7 @@ using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.SystemDetailsProvider;
 using Torritix.Services.SupportAssist.UtilityFiles;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -377,9 +377,9 @@ namespace Torritix.Services.SupportAssist.DiagnosticDataProvider
             if (deviceType != null)
             {
                 string deviceTypeValue = deviceType.DeviceType1.Value;
-                // The match is case-sensitive, and any type text containing "CD" or "DVD" maps to
-                // OpticalDrive.
-                if (deviceTypeValue.Contains("DVD") || deviceTypeValue.Contains("CD"))
+                // The match is case-sensitive: type text containing "DVD", or "CD" at the start of a
+                // word (not an "LCD" panel), maps to OpticalDrive.
+                if (deviceTypeValue.Contains("DVD") || System.Text.RegularExpressions.Regex.IsMatch(deviceTypeValue, @"\bCD"))
                 {
                     return "OpticalDrive";
                 }

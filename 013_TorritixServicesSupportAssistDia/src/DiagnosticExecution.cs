@@ -1,5 +1,4 @@
 using Torritix.Services.SupportAssist.DataAccessLayer;
-using Torritix.Services.SupportAssist.DataModel;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.SystemDetailsProvider;
 using Torritix.Services.SupportAssist.UtilityFiles;

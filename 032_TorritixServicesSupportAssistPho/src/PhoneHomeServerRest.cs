@@ -21,7 +21,7 @@ using Torritix.Services.SupportAssist.SystemDetailsProvider;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WebServiceInfrastructure;
 using Torritix.Services.SupportAssist.XmlSchemaDefinition.Generated;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
 
 namespace Torritix.Services.SupportAssist.PhoneHomeServer
@@ -717,9 +717,12 @@ namespace Torritix.Services.SupportAssist.PhoneHomeServer
             };
 
             // An empty state code is sent as "NA".
-            contact.ShippingAddress.StateCode = !string.IsNullOrEmpty(contact.ShippingAddress.StateCode) ? contact.ShippingAddress.StateCode : "NA";
+            if (contact.ShippingAddress != null)
+            {
+                contact.ShippingAddress.StateCode = !string.IsNullOrEmpty(contact.ShippingAddress.StateCode) ? contact.ShippingAddress.StateCode : "NA";
+            }
 
-            if (customerContact.ContactType == EContactType.PRIMARY)
+            if (customerContact.ContactType == EContactType.PRIMARY && contact.ShippingAddress != null)
             {
                 Logger.Info("State code is: " + contact.ShippingAddress.StateCode);
             }
@@ -904,7 +907,7 @@ namespace Torritix.Services.SupportAssist.PhoneHomeServer
                 PartSerialNo = alert.EPpid,
                 Code = string.Empty,
                 Timestamp = alert.TimeStamp.ToString(dateTimeFormat),
-                RecommendationId = alert.RecommendationDetails.RecommendationId,
+                RecommendationId = alert.RecommendationDetails?.RecommendationId,
                 AlertType = alert.AlertType,
                 Notes = caseNotes,
                 CaseSeverity = alert.CaseSeverity.ToString(),
@@ -993,7 +996,7 @@ namespace Torritix.Services.SupportAssist.PhoneHomeServer
                 FirstName = customerContact.FirstName,
                 LastName = customerContact.LastName,
                 Country = GetCountryDetails(customerContact, false),
-                TimeZone = customerContact.ShippingAddress.TimeZone,
+                TimeZone = customerContact.ShippingAddress?.TimeZone,
                 PhoneNumber = customerContact.PrimaryNumber,
                 AlternatePhoneNumber = customerContact.AltrenatePhoneNumber,
                 FaxNumber = string.Empty,

@@ -675,7 +675,19 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         None = 15,
         AcPowerAdapter = 16,
         RebootRequired = 17,
-        SourceExecutableLaunchnFailedwithouterrorcode = 18
+        SourceExecutableLaunchnFailedwithouterrorcode = 18,
+        // The update service's apply results that the driver manager (015) stores as a driver's BradburyStatus,
+        // besides RebootRequired and NotApplicable above; the data layer reads them back as this enum.
+        Success = 19,
+        Cancellation = 20,
+        PreconditionFailure = 21,
+        PrerequisiteUpdateFailures = 22,
+        VerificationFailure = 23,
+        ArgumentError = 24,
+        InternalServiceError = 25,
+        Failure = 26,
+        FileError = 27,
+        ExecutionFailure = 28
     }
 
     /// <summary>

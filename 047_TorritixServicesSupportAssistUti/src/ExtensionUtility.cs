@@ -35,6 +35,14 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
             return System.Array.IndexOf(values, value) >= 0;
         }
 
+        /// <summary>
+        /// The same time to the whole second (the fraction of a second dropped).
+        /// </summary>
+        public static DateTime TrimMilliseconds(this DateTime dateTime)
+        {
+            return new DateTime(dateTime.Ticks - dateTime.Ticks % TimeSpan.TicksPerSecond, dateTime.Kind);
+        }
+
         public static string ToUtcDateTimeString(DateTime dateTime)
         {
             return dateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);

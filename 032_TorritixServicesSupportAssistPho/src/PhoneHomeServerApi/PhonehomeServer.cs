@@ -11,6 +11,10 @@ namespace Torritix.Services.SupportAssist.PhoneHomeServer.PhoneHomeServerApi {
         OnDemand,
         
         RealTime,
+        
+        SCHEDULEDSCAN,
+        
+        MONITOR,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.7.3056.0")]

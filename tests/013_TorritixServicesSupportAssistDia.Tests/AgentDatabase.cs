@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+
+namespace Torritix.Services.SupportAssist.DiagnosticDataProvider.Tests
+{
+    /// <summary>
+    /// One agent database for the test class, in a temp folder. UnitOfWork reads the database path
+    /// once per application domain, so the data layer runs in a domain of its own whose
+    /// configuration file names the database and a key made for the run.
+    /// </summary>
+    public sealed class AgentDatabase : IDisposable
+    {
+        private readonly DiagnosticsProbe probe;
+
+        public AgentDatabase()
+        {
+            Directory.CreateDirectory(Root);
+            string config = Path.Combine(Root, "agent.config");
+            byte[] key = new byte[32];
+            using (var random = RandomNumberGenerator.Create())
+            {
+                random.GetBytes(key);
+            }
+            new XDocument(new XElement("configuration", new XElement("appSettings",
+                new XElement("add", new XAttribute("key", "DatabasePath"), new XAttribute("value", Path.Combine(Root, "agent.db"))),
+                new XElement("add", new XAttribute("key", "SupportAssistKey"), new XAttribute("value", Convert.ToBase64String(key)))))).Save(config);
+            AppDomain domain = AppDomain.CreateDomain("013-" + Guid.NewGuid().ToString("N"), null,
+                new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            // Not unloaded: Mono crashes unloading a domain that ran NHibernate.
+            probe = (DiagnosticsProbe)domain.CreateInstanceAndUnwrap(typeof(DiagnosticsProbe).Assembly.FullName, typeof(DiagnosticsProbe).FullName);
+        }
+
+        public string Root { get; } = Path.Combine(Path.GetTempPath(), "013-" + Guid.NewGuid().ToString("N"));
+
+        /// <summary>
+        /// Runs a job in the data layer's domain; a job that hangs fails the test instead of the run.
+        /// </summary>
+        public T Run<T>(Func<DiagnosticsProbe, T> job)
+        {
+            Task<T> task = Task.Run(() => job(probe));
+            if (!task.Wait(TimeSpan.FromMinutes(2)))
+            {
+                throw new TimeoutException("The data layer did not answer.");
+            }
+            return task.Result;
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                Directory.Delete(Root, true);
+            }
+            catch (IOException)
+            {
+                // The other domain may still hold the database open.
+            }
+        }
+    }
+}
