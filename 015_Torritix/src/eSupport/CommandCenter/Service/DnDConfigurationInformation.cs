@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Xml;
 using System.Windows.Forms;
+using eSupport.Common.Client.Core;
 using Torritix.Services.SupportAssist.DriverManager;
 using Torritix.Services.SupportAssist.Logger;
 
@@ -174,7 +175,7 @@ namespace eSupport.CommandCenter.Service
                     eSupport.Common.Client.Core.DorreRaConfig.DSDHTTPSSwitch = DefineConfig(configNode, HTTPSSwitch, "OFF");
                     eSupport.Common.Client.Core.DorreRaConfig.PostTag = DefineConfig(configNode, PostTag, "https://vendor.example/support/home/servicetag-support/{0}?oscode={1}");
 
-                    eSupport.Common.Client.Drivers.Updates.Core.DorreRaConfig.DriversDownloadLocation = Common.Client.Drivers.Updates.Core.DorreRaConfig.DriversDownloadLocation;
+                    eSupport.Common.Client.Core.DorreRaConfig.DriversDownloadLocation = eSupport.Common.Client.Core.DorreRaConfig.DriversDownloadLocation;
                 }
             }
             catch (Exception ex)

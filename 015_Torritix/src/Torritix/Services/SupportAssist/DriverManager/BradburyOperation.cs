@@ -14,7 +14,9 @@ using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using eSupport.Common.Client.Core;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
+using Unity.Resolution;
 using Newtonsoft.Json;
 using HashAlgorithm = Torritix.Obviria.Update.HashAlgorithm;
 using UpdateDependency = Torritix.Obviria.Update.UpdateDependency;
@@ -639,7 +641,7 @@ namespace Torritix.Services.SupportAssist.DriverManager
                     SavedFolder = FilePath.Length >= 3 ? System.IO.Path.Combine(downloadPath, FilePath[0], FilePath[1]) : downloadPath,
                     ErrorMessage = null,
                     DriverTitle = driver.DriverTitle,
-                    DownloadedMB = "0 - " + (driverSize * 0.000001).ToString(),
+                    DownloadedMB = "0 - " + Math.Round(driverSize / 1024.0 / 1024.0, 2).ToString(),
                     DownloadedTimeElapsed = null,
                     InstallationStatus = null
                 };

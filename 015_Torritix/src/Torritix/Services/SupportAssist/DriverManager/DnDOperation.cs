@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Torritix.Services.SupportAssist.Logger;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.DataAccessLayer;
 using eSupport.Common.Client.DownloadManager.Exceptions;
 using Torritix.Services.SupportAssist.UtilityFiles;
@@ -14,15 +14,13 @@ using File = eSupport.Common.Client.DownloadManager.File;
 using Newtonsoft.Json;
 using System.IO;
 using eSupport.Common.Client.Drivers.Models;
-using Torritix.Services.SupportAssist.WebRequests;
-using eSupport.Common.Client.Drivers.Http;
-using Torritix.Services.SupportAssist.InventoryCollector;
+using eSupport.Common.Client.Drivers.InventoryCollector;
 using Torritix.Services.SupportAssist.SecurityUtility;
 using Torritix.Services.SupportAssist.CommonUtilities;
-using Torritix.Services.SupportAssist.DomainModel.ApplicationSettings;
-using Torritix.Services.SupportAssist.DriverManager.Fallback;
-using Torritix.Services.SupportAssist.DriverManager.Modules;
 using eSupport.Common.Client.Drivers;
+using eSupport.CommandCenter.Service;
+using DriversDataNotFoundException = eSupport.Common.Client.Core.DriversDataNotFoundException;
+using InvalidFileException = eSupport.Common.Client.Core.InvalidFileException;
 
 namespace Torritix.Services.SupportAssist.DriverManager
 {
@@ -469,7 +467,9 @@ namespace Torritix.Services.SupportAssist.DriverManager
             {
                 serviceResponse = ResponseMethods.GetServiceResponse();
                 Logger.Info("Restart system Initiated");
-                Process.Start("ShutDown", "-r");
+                // Through the service's launcher; it answers -1 when the process could not be started.
+                if (DriverManagerUnityResolver.UnityContainer.Resolve<IServiceWindowLauncher>().StartProcess(null, "ShutDown", "-r", false) < 0)
+                    throw new InvalidOperationException("The restart could not be started.");
             }
             catch (Exception ex)
             {
@@ -504,6 +504,10 @@ namespace Torritix.Services.SupportAssist.DriverManager
                     args = args.Replace("*", "+");
 
                     serviceResponse.data = eSupport.Common.Client.DownloadManager.DownloadManager.DLMCommand(string.Format("{0}${1}", action, args), isTriggeredBySA);
+                    if (action.ToUpper() == "PROGRESS" || action.ToUpper() == "GETPROGRESS")
+                    {
+                        serviceResponse.data = ToInstallationStatuses(serviceResponse.data.ToString());
+                    }
 
                     if (driverDetails != null && driverDetails.Count > 0)
                     {
@@ -537,6 +541,38 @@ namespace Torritix.Services.SupportAssist.DriverManager
             }
         }
         #endregion
+
+        /// <summary>
+        /// The download manager reports its downloaders' states (Downloading, Done, Installed, ...); the driver
+        /// manager and its callers read a file's progress as these install states.
+        /// </summary>
+        private static readonly Dictionary<string, EDriverInstallationStatus> DlmStatuses = new Dictionary<string, EDriverInstallationStatus>
+        {
+            { "NotStarted", EDriverInstallationStatus.DOWNLOADING },
+            { "Starting", EDriverInstallationStatus.DOWNLOADING },
+            { "Downloading", EDriverInstallationStatus.DOWNLOADING },
+            { "Done", EDriverInstallationStatus.READY_TO_INSTALL },
+            { "Installing", EDriverInstallationStatus.INSTALLING },
+            { "Installed", EDriverInstallationStatus.INSTALLATION_COMPLETE },
+            { "InstallError", EDriverInstallationStatus.INSTALLATION_FAILED },
+            { "Cancelled", EDriverInstallationStatus.DOWNLOAD_CANCELLED },
+            { "Error", EDriverInstallationStatus.DOWNLOAD_FAILED },
+            { "InvalidFile", EDriverInstallationStatus.DOWNLOAD_FAILED }
+        };
+
+        private static string ToInstallationStatuses(string progress)
+        {
+            Newtonsoft.Json.Linq.JObject message = Newtonsoft.Json.Linq.JObject.Parse(progress);
+            foreach (Newtonsoft.Json.Linq.JToken file in (message["FileProgress"] as Newtonsoft.Json.Linq.JArray) ?? new Newtonsoft.Json.Linq.JArray())
+            {
+                EDriverInstallationStatus status;
+                if (DlmStatuses.TryGetValue((string)file["Status"] ?? string.Empty, out status))
+                {
+                    file["Status"] = status.ToString();
+                }
+            }
+            return message.ToString(Formatting.None);
+        }
 
         #region dlmcommandInternal
         /// <summary>

@@ -5,7 +5,7 @@ using Torritix.Services.SupportAssist.Persistence.IoTEntities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.DomainModel;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.ApplicationSettings;
@@ -16,7 +16,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Web;
-using Torritix.Services.SupportAssist.UpdateClient.Core;
 using Torritix.Services.SupportAssist.SecurityUtility;
 using System.Globalization;
 using eSupport.Common.Client.Core;
@@ -25,7 +24,8 @@ using Torritix.Services.SupportAssist.DriverManager.Core;
 using System.Net.Mime;
 using System.Windows.Forms;
 using InstallHelper = eSupport.Common.Client.Core.InstallHelper;
-using Torritix.Services.SupportAssist.Notification;
+using DriverDetails = Torritix.Services.SupportAssist.DomainModel.DriverDetails;
+using DeviceDetails = Torritix.Services.SupportAssist.DomainModel.DeviceDetails;
 
 namespace Torritix.Services.SupportAssist.DriverManager
 {
@@ -93,7 +93,7 @@ namespace Torritix.Services.SupportAssist.DriverManager
                     {
                         ischeckSystemSupport = true;
                         DriverManagerState.Handler = EDriverScanSupport.Supported.ToString();
-                        DataAccess.SaveAppSettingValue(EAppSetting.ProductScanEnabled, EDriverScanSupport.Supported.ToString());
+                        DataAccess.SaveAppSettingValue(EAppSetting.ProductScanEnabled, EDriverScanSupport.Supported.ToString(), false);
                         _Logger.Info($"System is supported by TorritixUpdate/Bradbury. Value is - {EDriverScanSupport.Supported.ToString()}");                        
                     }
                     else if (!ApplicationConfiguration.AppSettings.IsCommercial)
@@ -101,7 +101,7 @@ namespace Torritix.Services.SupportAssist.DriverManager
                         _Logger.Info("System not supported by TorritixUpdate/Bradbury. Checking if suppoted by DnD");
                         ischeckSystemSupport = true;
                         DriverManagerState.Handler = EDriverScanSupport.SupportedByDND.ToString();
-                        DataAccess.SaveAppSettingValue(EAppSetting.ProductScanEnabled, EDriverScanSupport.SupportedByDND.ToString());
+                        DataAccess.SaveAppSettingValue(EAppSetting.ProductScanEnabled, EDriverScanSupport.SupportedByDND.ToString(), false);
                         _Logger.Info($"System is supported by DnD. Value saved is - {EDriverScanSupport.SupportedByDND.ToString()}");
                         
                     }
@@ -110,7 +110,7 @@ namespace Torritix.Services.SupportAssist.DriverManager
                         _Logger.Info("System not supported by TorritixUpdate/Bradbury");
                         ischeckSystemSupport = false;
                         DriverManagerState.Handler = EDriverScanSupport.NotSupported.ToString();
-                        DataAccess.SaveAppSettingValue(EAppSetting.ProductScanEnabled, EDriverScanSupport.NotSupported.ToString());
+                        DataAccess.SaveAppSettingValue(EAppSetting.ProductScanEnabled, EDriverScanSupport.NotSupported.ToString(), false);
                     }
                 }
                 DriverManagerState.CurrentStage = EDriverStage.None.ToString();
@@ -177,7 +177,7 @@ namespace Torritix.Services.SupportAssist.DriverManager
                         supporthandler = DriverManagerState.Handler;
                     }                  
 
-                    DataAccess.SaveAppSettingValue(EAppSetting.ProductScanEnabled, supporthandler);
+                    DataAccess.SaveAppSettingValue(EAppSetting.ProductScanEnabled, supporthandler, false);
                 }
                 DriverManagerState.CurrentOperation = EDriverOperation.ScanDrivers.ToString();
                 DriverManagerState.CurrentStage = EDriverStage.Scanning.ToString();
@@ -747,7 +747,7 @@ namespace Torritix.Services.SupportAssist.DriverManager
             DriverManagerState.Handler = EDriverScanSupport.SupportedByDND.ToString();
             DriverManagerState.ScanType = EDriverScanType.Undefined.ToString();
             DriverManagerState.CurrentStage = EDriverStage.None.ToString();
-            DriverManagerState.CurrentOperation = EDriverOperation.ScanProgress.ToString();
+            DriverManagerState.CurrentOperation = EDriverOperation.CreateIso.ToString();
             dndAPI = DriverManagerUnityResolver.UnityContainer.Resolve<IDnDOperation>();
             response = dndAPI.CreateIso(files);
             response.ICsource = EDriverScanHandler.DND.ToString();

@@ -7,6 +7,10 @@ namespace Torritix.Services.SupportAssist.DriverManager
         /// <summary>
         /// NA is the default ICSource argument throughout IDriverManager.
         /// </summary>
-        NA
+        NA,
+        /// <summary>
+        /// The agent's own handlers (039) ask on behalf of the application.
+        /// </summary>
+        API
     }
 }

@@ -58,7 +58,7 @@ namespace Torritix.Services.SupportAssist.DriverManager
         /// failure variant a file name with a log path.
         /// </summary>
         void LogBradburyStatusToEsupport(string exitCode, List<DriverDetails> driverDetails);
-        void LogBradburyStatusToEsupport(string exitCode, string installFileName, string log);
+        void LogBradburyStatusToEsupport(string exitCode, string installFileName, string log = "");
         void LogBradburyStatusToEsupportOnFailure(string exitCode, string installFileName, string logPath);
     }
 }

@@ -1,3 +1,5 @@
+using eSupport.Common.Client.OSInformation;
+
 namespace Torritix.Services.SupportAssist.DriverManager
 {
     /// <summary>

@@ -3,7 +3,6 @@ using Torritix.Obviria.ServiceShell.Core;
 using Torritix.Obviria.ServiceShell.Core.Channels;
 using Torritix.Obviria.Update;
 using Torritix.Obviria.UpdateClient;
-using Torritix.Services.SupportAssist.DriverManager.CoreLogic;
 using Torritix.Services.SupportAssist.Logger;
 using System.ServiceModel;
 using System.Threading;
@@ -18,7 +17,7 @@ namespace Torritix.Services.SupportAssist.DriverManager
         #region Private Members
         private static readonly ILogger Logger = LogManager.GetLogger(typeof(BradburyOperation));
         public readonly ApplicationInfo _applicationInfo;
-        private UpdateClient.UpdateClient _updateClient;
+        private UpdateClient _updateClient;
         #endregion
         #region Constructor
         /// <summary>
@@ -28,7 +27,7 @@ namespace Torritix.Services.SupportAssist.DriverManager
         public InstanceHandler(ApplicationInfo applicationInfo)
         {
             _applicationInfo = applicationInfo;
-            _updateClient = new UpdateClient.UpdateClient(_applicationInfo);
+            _updateClient = new UpdateClient(_applicationInfo);
         }
         #endregion Constructor
 
@@ -38,7 +37,7 @@ namespace Torritix.Services.SupportAssist.DriverManager
         /// </summary>
         ///<param name="action">This parameter contains all the data which needs to sent to torritix service shel</param>
         ///<param name="tryCount">This parameter is used to perform the retry scenario if initial execution fails</param>
-        public void ExecuteClient(Action<UpdateClient.UpdateClient> action, int tryCount = 3)
+        public void ExecuteClient(Action<UpdateClient> action, int tryCount = 3)
         {
             // Every attempt builds and disposes its own client, so a channel faulted by a failed
             // attempt is never reused by the next one.
@@ -54,7 +53,7 @@ namespace Torritix.Services.SupportAssist.DriverManager
                 var retryInterval = TimeSpan.FromSeconds(tryIntervalSeconds);
                 try
                 {
-                    using (_updateClient = new UpdateClient.UpdateClient(_applicationInfo))
+                    using (_updateClient = new UpdateClient(_applicationInfo))
                     {
                         action(_updateClient);
                     }

@@ -2,7 +2,7 @@ using System;
 using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.UtilityFiles;
-using Microsoft.Practices.Unity;
+using Unity;
 using eSupport.Common.Client.Core;
 using eSupport.Common.Client.Drivers.Scan.Exceptions;
 using eSupport.Common.Client.DownloadManager.Exceptions;

@@ -1,7 +1,6 @@
 using System;
 using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.DomainModel;
-using Torritix.Services.SupportAssist.DriverManager.CoreLogic;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.UtilityFiles;

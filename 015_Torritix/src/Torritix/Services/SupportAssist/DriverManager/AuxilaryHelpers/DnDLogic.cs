@@ -5,11 +5,9 @@ using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using eSupport.Common.Client.Core;
-using Microsoft.Practices.Unity;
+using Unity;
 using eSupport.Common.Client.Drivers.Scan.Exceptions;
 using eSupport.Common.Client.DownloadManager.Exceptions;
-using eSupport.Common.Client.DownloadManager.Model;
-using eSupport.Common.Client.DomainModel.Common;
 
 namespace Torritix.Services.SupportAssist.DriverManager.AuxilaryHelpers
 {
