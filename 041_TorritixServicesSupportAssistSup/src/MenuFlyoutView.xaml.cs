@@ -1,7 +1,7 @@
 using Torritix.Services.SupportAssist.SupportAssistUI.Interfaces;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.SupportAssistUI.UnityConfiguration;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Windows;
 using System.Windows.Controls.Primitives;

@@ -1,12 +1,11 @@
 using Torritix.Services.SupportAssist.DomainModel;
-using Torritix.Services.SupportAssist.DomainModel.Interfaces;
 using Torritix.Services.SupportAssist.SupportAssistInfrastructure;
 using Torritix.Services.SupportAssist.SupportAssistShared.Resources;
 using Torritix.Services.SupportAssist.SupportAssistUI.UnityConfiguration;
 using Torritix.Services.SupportAssist.SupportAssistUI.Utility;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.WebsocketConnection;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -278,10 +277,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI
                 return;
             }
 
-            // The keys are names of SupportAssistUIText members, looked up here through the
-            // SupportAssistClient resource manager. This relies on both resource sets using the
-            // same names.
-            ResourceManager rm = SupportAssistClient.ResourceManager;
+            // The keys are names of SupportAssistUIText members, looked up in its resources.
+            ResourceManager rm = SupportAssistUIText.ResourceManager;
             PrimaryBtn.Content = rm.GetString(btn1Key);
             SecondaryBtn.Content = rm.GetString(btn2Key);
             TbPassiveDriverScanTxt.Text = rm.GetString(messageKey);

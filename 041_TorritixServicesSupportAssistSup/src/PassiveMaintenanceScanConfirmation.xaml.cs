@@ -1,10 +1,9 @@
-using Torritix.Services.SupportAssist.DomainModel.Interfaces;
 using Torritix.Services.SupportAssist.SupportAssistInfrastructure;
 using Torritix.Services.SupportAssist.SupportAssistUI.UnityConfiguration;
 using Torritix.Services.SupportAssist.SupportAssistUI.Utility;
 using Torritix.Services.SupportAssist.WebsocketConnection;
 using Torritix.Services.SupportAssist.Logger;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
 using System;
 using System.Windows;
@@ -226,8 +225,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI
             // this is 0.
             PassiveMaintenanceScanConfirmationDetails passiveMaintenanceScanDetailsPopup = new PassiveMaintenanceScanConfirmationDetails(_remainingTimeInSeconds);
             passiveMaintenanceScanDetailsPopup.Show();
-            // The timer is not stopped here. It keeps ticking after the close and can still call
-            // ProceedScan when it reaches zero.
+            // The details pop-up goes on with the countdown, so this one's timer stops here.
+            _dispatcherTimer.Stop();
             CloseUserInterface();
         }
 

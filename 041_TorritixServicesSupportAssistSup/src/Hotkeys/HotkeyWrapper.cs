@@ -325,7 +325,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI.Hotkeys
                     return;
                 }
                 Process[] process = Process.GetProcessesByName("TechnicianToolkit");
-                if (process == null)
+                if (process.Length == 0)
                     return;
 
                 // The first process found with that name is brought forward.
@@ -359,7 +359,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI.Hotkeys
 
             if (process.Length != 0)
             {
-                Logger.Info("No Toolkit process running");
+                Logger.Info("Toolkit process running");
                 return true;
             }
             return false;

@@ -8,14 +8,16 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI.Hotkeys
     public class KeyboardEventArgs
     {
         /// <summary>
-        /// One flag sets both Ctrl sides. Alt, Shift and Win stay false, so events built here
-        /// report at most Ctrl.
+        /// Each flag sets both sides of its modifier.
         /// </summary>
-        internal KeyboardEventArgs(bool isControlPressed, Keys pressedKey)
+        internal KeyboardEventArgs(bool isControlPressed, Keys pressedKey, bool isAltPressed = false, bool isShiftPressed = false, bool isWinPressed = false)
         {
             Key = pressedKey;
             isLCtrlPressed = isControlPressed;
             isRCtrlPressed = isControlPressed;
+            isLAltPressed = isRAltPressed = isAltPressed;
+            isLShiftPressed = isRShiftPressed = isShiftPressed;
+            isLWinPressed = isRWinPressed = isWinPressed;
         }
 
         public Keys Key { get; private set; }

@@ -1,7 +1,6 @@
 using Torritix.Services.SupportAssist.CommonUtilities;
-using Capabilities = Torritix.Services.SupportAssist.DomainModel.Capabilities;
 using Torritix.Services.SupportAssist.SupportAssistUI.UnityConfiguration;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Torritix.Services.SupportAssist.SupportAssistUI.Notification
 {

@@ -49,9 +49,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI.Notification
             {
                 // Arguments after arg[0] are read by position as key=value pairs: queueid,
                 // titleid, descriptionid, snoozingduration, persistanceduration, isshowntouser.
-                // Keys compare case-insensitively. An empty value or a different key returns
-                // without showing anything.
-                if (arg == null || arg.Length < 2)
+                // Keys compare case-insensitively. Fewer arguments, an empty value or a different
+                // key returns without showing anything.
+                if (arg == null || arg.Length < 7)
                 {
                     return;
                 }
@@ -98,6 +98,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI.Notification
                 int.TryParse(snoozingDuration.Value, out snoozeDuration);
                 int.TryParse(persistanceDuration.Value, out persistDuration);
                 bool.TryParse(IsShownToUser.Value, out bool isShownTouser);
+                NotificationInfo = new NotificationModel { TitleId = title.Value, DescriptionID = description.Value, SnoozingDuration = snoozeDuration, PersistanceDuration = persistDuration, IsShownToUser = isShownTouser };
 
                 // Tag holds the queue id that click handling reports back.
                 NotifyIcon = new NotifyIcon
@@ -131,6 +132,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI.Notification
 
                     Thread.Sleep(10000);
                     DisposeNotificationFromTray();
+                    return;
                 }
                 // If Snooze duration have value.
                 else
@@ -175,10 +177,10 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI.Notification
         /// <param name="e"></param>
         private void TimerEventProcessor(Object sender, EventArgs e)
         {
-            //Check wheather snoozing period is ended.
+            //Check wheather the persistance period (days from the first showing) is over.
             //If Yes then stop the timer.
             if (
-                    PreWin10NotificationCommand.CurrentDateTime > DateTime.Now.AddDays(NotificationInfo.PersistanceDuration)
+                    DateTime.Now > PreWin10NotificationCommand.CurrentDateTime.AddDays(NotificationInfo.PersistanceDuration)
                 )
             {
                 reminder.Stop();

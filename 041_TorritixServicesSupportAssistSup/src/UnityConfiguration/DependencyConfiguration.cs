@@ -1,6 +1,8 @@
 using System;
 using System.Net;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
+using Unity.Lifetime;
 using Torritix.Services.SupportAssist.ApplicationSettings;
 using Torritix.Services.SupportAssist.CommonUtilities;
 using Torritix.SupportAssist.WebSocketClient;
@@ -73,7 +75,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI.UnityConfiguration
                         // This assignment replaces the whole protocol set for every connection in
                         // the process, so only TLS 1.2 is offered from here on.
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                        Microsoft.Practices.Unity.UnityContainer container = new Microsoft.Practices.Unity.UnityContainer();
+                        Unity.UnityContainer container = new Unity.UnityContainer();
 
                         //Common Types
                         container.RegisterType<IKeyProvider, SupportAssistKeyProvider>("SupportAssist");
@@ -107,7 +109,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI.UnityConfiguration
             }
         }
 
-        private static void ConfigureBusinessLineSpecificTypes(IAppSettings appSettings, ref Microsoft.Practices.Unity.UnityContainer container)
+        private static void ConfigureBusinessLineSpecificTypes(IAppSettings appSettings, ref Unity.UnityContainer container)
         {
             // Commercial takes precedence when both flags are set. Only when neither is set are
             // consumer types used.
@@ -130,7 +132,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI.UnityConfiguration
         /// Registers the consumer types.
         /// </summary>
         /// <param name="container">The container.</param>
-        private static void RegisterConsumerTypes(ref Microsoft.Practices.Unity.UnityContainer container)
+        private static void RegisterConsumerTypes(ref Unity.UnityContainer container)
         {
             Logger.Debug("Registering consumer dependency types");
             container.RegisterType<IClickFeedPath, ConsumerClickFeedPath>(new ContainerControlledLifetimeManager());
@@ -141,7 +143,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI.UnityConfiguration
         /// Registers the commercial types.
         /// </summary>
         /// <param name="container">The container.</param>
-        private static void RegisterCommercialTypes(ref Microsoft.Practices.Unity.UnityContainer container)
+        private static void RegisterCommercialTypes(ref Unity.UnityContainer container)
         {
             Logger.Debug("Registering commercial dependency types");
             container.RegisterType<IClickFeedPath, CommercialClickFeedPath>(new ContainerControlledLifetimeManager());
@@ -152,7 +154,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI.UnityConfiguration
         /// Registers the ProManage types.
         /// </summary>
         /// <param name="container">The container.</param>
-        private static void RegisterProManageTypes(ref Microsoft.Practices.Unity.UnityContainer container)
+        private static void RegisterProManageTypes(ref Unity.UnityContainer container)
         {
             Logger.Debug("Registering Promanage dependency types");
             container.RegisterType<IClickFeedPath, CommercialClickFeedPath>(new ContainerControlledLifetimeManager());

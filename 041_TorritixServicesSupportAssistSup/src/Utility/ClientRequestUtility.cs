@@ -21,10 +21,10 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI.Utility
             ClientRequest clientResponse =
                 JsonConvert.DeserializeObject<ClientRequest>(
                     WebSocketClientMessageWrapper.Instance.SendRequest(clientRequest));
-            // An empty Response list gives null. Otherwise only the first entry's Value is
-            // returned and any further entries are ignored.
+            // No reply, or an empty or missing Response list, gives null. Otherwise only the first
+            // entry's Value is returned and any further entries are ignored.
             return
-                !clientResponse.Response.Any()
+                clientResponse?.Response == null || !clientResponse.Response.Any()
                    ? null
                    : clientResponse.Response[0].Value;
 

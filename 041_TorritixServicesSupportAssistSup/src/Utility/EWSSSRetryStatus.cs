@@ -11,5 +11,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI.Utility
         None,
         Restart,
         Completed,
+        /// <summary>
+        /// Starting state of a connection that has had no error yet (the pop-ups' error handlers move it on).
+        /// </summary>
+        Init,
     }
 }

@@ -4,7 +4,7 @@ using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.SupportAssistUI.UnityConfiguration;
 using Torritix.Services.SupportAssist.SupportAssistUI.Utility;
 using Torritix.Services.SupportAssist.UtilityFiles;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -117,12 +117,14 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI.ViewModel
                     isLanguageAvailable = ApplicationConstant.SupportedLanguages.Any(x => x.Equals(language));
                 }
                 // An unsupported command-line language falls back to the launch argument. That
-                // value must contain a hyphen or indexing [1] throws. A supported value such as
-                // "fr" with no hyphen also throws on [1].
+                // value must contain a hyphen or indexing [1] throws.
                 ApplicationInfo.Language = isLanguageAvailable ? language.Split('-')[0] : launchArgument.Language.Split('-')[0];
-                // A culture from the command line is uppercased, for example "de-at" gives "AT".
-                // The launch-argument culture is used as given.
-                ApplicationInfo.Culture = isLanguageAvailable ? language.Split('-')[1].ToUpper() : launchArgument.Language.Split('-')[1];
+                // A culture from the command line is uppercased, for example "de-at" gives "AT"; a
+                // supported language without one, such as "fr", takes its default culture. The
+                // launch-argument culture is used as given.
+                ApplicationInfo.Culture = isLanguageAvailable
+                    ? (language.Contains('-') ? language.Split('-')[1].ToUpper() : ApplicationConstant.DefaultCultureLookup.First(x => x.Language == language).Culture)
+                    : launchArgument.Language.Split('-')[1];
             }
             else
             {
@@ -144,6 +146,14 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI.ViewModel
             // An unparsable or missing port leaves 0.
             Int32.TryParse(launchArgument.WSPort, out int port);
             ApplicationInfo.WSPort = port;
+        }
+
+        /// <summary>
+        /// Merges the styles of the launch's platform into the application's resources (the start calls it
+        /// once the launch arguments are applied).
+        /// </summary>
+        public void MergePlatformStyles()
+        {
             var rd = new ResourceDictionary();
             // Only the "alienware" platform, in any case, gets its own styles. Every other value,
             // including the default, gets the standard styles.

@@ -59,9 +59,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI.ViewModel
         {
             get
             {
-                var currentCultureDetails = ApplicationInfo.Language + "-" + ApplicationInfo.Culture;
-                ApplicationInfo.Language = currentCultureDetails;
-                return currentCultureDetails;
+                return ApplicationInfo.Language + "-" + ApplicationInfo.Culture;
             }
         }
 
@@ -130,7 +128,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI.ViewModel
                     Language = lang.Language,
                     Culture = lang.Culture,
                     DisplayText = lang.DisplayText,
-                    IsCurrentLanguage = CurentLanguage.Contains(lang.Language = (lang.Language + "-" + lang.Culture))
+                    IsCurrentLanguage = CurentLanguage.Contains(lang.Language + "-" + lang.Culture)
                 };
             });
         }
