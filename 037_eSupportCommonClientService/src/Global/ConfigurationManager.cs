@@ -8,9 +8,10 @@ using Newtonsoft.Json;
 using eSupport.Common.Client.Service.ResponseModels;
 using System.Globalization;
 using Microsoft.Win32;
-using eSupport.Common.Client.Service.RequestModels;
+using Torritix.Services.SupportAssist.DetectAdminService;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.DomainModel;
+using SystemInformation = eSupport.Common.Client.Service.ResponseModels.SystemInformation;
 
 namespace eSupport.Common.Client.Service.Global
 {
@@ -146,9 +147,9 @@ namespace eSupport.Common.Client.Service.Global
          /// service takes the message. Any failure is logged, and an empty or partly filled result
          /// is returned.
          /// </summary>
-         public static Common.Client.Drivers.Updates.Models.ProductDeviceUpdates GetDeviceDriverInfoFromSA()
+         public static Common.Client.Drivers.Models.ProductDeviceUpdates GetDeviceDriverInfoFromSA()
          {
-             Common.Client.Drivers.Updates.Models.ProductDeviceUpdates productDeviceUpdates = new Common.Client.Drivers.Updates.Models.ProductDeviceUpdates();
+             Common.Client.Drivers.Models.ProductDeviceUpdates productDeviceUpdates = new Common.Client.Drivers.Models.ProductDeviceUpdates();
              try
              {
                  Torritix.Services.SupportAssist.DomainModel.BaseModel message = Torritix.Services.SupportAssist.DetectAdminService.Helper.DetectUtility.FormBaseModelMessage(Torritix.Services.SupportAssist.DetectAdminService.Helper.DetectUtility.DriverInfoForDashboard.MessageID, Torritix.Services.SupportAssist.DetectAdminService.Helper.DetectUtility.DriverInfoForDashboard.Command);
@@ -181,9 +182,9 @@ namespace eSupport.Common.Client.Service.Global
          /// Combines the local inventory scan (product, tag, OS) with one ProductDevice per driver
          /// from the service. Each device always carries exactly one DriverFile.
          /// </summary>
-         private static Common.Client.Drivers.Updates.Models.ProductDeviceUpdates GetDriverDetailsForDashboard(List<Torritix.Services.SupportAssist.DomainModel.DriverDetails> drivers)
+         private static Common.Client.Drivers.Models.ProductDeviceUpdates GetDriverDetailsForDashboard(List<Torritix.Services.SupportAssist.DomainModel.DriverDetails> drivers)
          {
-             Common.Client.Drivers.Updates.Models.ProductDeviceUpdates productDeviceUpdates = new Common.Client.Drivers.Updates.Models.ProductDeviceUpdates();
+             Common.Client.Drivers.Models.ProductDeviceUpdates productDeviceUpdates = new Common.Client.Drivers.Models.ProductDeviceUpdates();
              // The inventory scan runs outside the try block, so a failure there propagates to the
              // caller's catch and its empty ProductDeviceUpdates is returned.
              var inventory = Common.Client.Drivers.InventoryCollector.InternalIC.Scan(false);
@@ -192,14 +193,14 @@ namespace eSupport.Common.Client.Service.Global
              productDeviceUpdates.OSCode = inventory.OS.Code;
              productDeviceUpdates.OSLocale = inventory.OS.Locale;
              productDeviceUpdates.ProductScanEnabled = inventory.ScanEnabled;
-             var productDevices = new List<Common.Client.Drivers.Updates.Models.ProductDevice>();
+             var productDevices = new List<Common.Client.Drivers.Models.ProductDevice>();
              try
              {
                  // A null driver list throws here. The catch then leaves Updates and
                  // TorritixUpdate unset while the inventory fields stay filled.
                  foreach (var driver in drivers)
                  {
-                     Common.Client.Drivers.Updates.Models.ProductDevice device = new Common.Client.Drivers.Updates.Models.ProductDevice();
+                     Common.Client.Drivers.Models.ProductDevice device = new Common.Client.Drivers.Models.ProductDevice();
                      device.ScanPnpId = driver.ScanPnpId;
                      device.CatalogPnpId = driver.CatalogPnpId;
                      device.DriverTorritixVersion = driver.DriverTorritixVersion;
@@ -220,8 +221,8 @@ namespace eSupport.Common.Client.Service.Global
                      device.CatalogVersion = driver.CatalogVersion;
                      device.RebootRequired = driver.RebootRequired;
                      device.DriverImportanceLevel = driver.DriverImportanceLevel;
-                     device.DriverFiles = new List<Common.Client.Drivers.Updates.Models.DriverFile>();
-                     Common.Client.Drivers.Updates.Models.DriverFile file = new Common.Client.Drivers.Updates.Models.DriverFile();
+                     device.DriverFiles = new List<Common.Client.Drivers.Models.DriverFile>();
+                     Common.Client.Drivers.Models.DriverFile file = new Common.Client.Drivers.Models.DriverFile();
                      file.Id = driver.DriverUniqeID;
                      file.Type = driver.Type;
                      file.Size = driver.DriverSize;
@@ -250,9 +251,9 @@ namespace eSupport.Common.Client.Service.Global
          /// the flag and the decoded version and stops the search. With no match, or no
          /// Installer\Products key, a default object is returned.
          /// </summary>
-         private static Common.Client.Drivers.Updates.Models.TorritixUpdate HasTorritixUpdate()
+         private static Common.Client.Drivers.Models.TorritixUpdate HasTorritixUpdate()
          {
-             Common.Client.Drivers.Updates.Models.TorritixUpdate torritixUpdate = new Common.Client.Drivers.Updates.Models.TorritixUpdate();
+             Common.Client.Drivers.Models.TorritixUpdate torritixUpdate = new Common.Client.Drivers.Models.TorritixUpdate();
              RegistryKey installerProducts = Registry.ClassesRoot.OpenSubKey(@"Installer\Products", RegistryKeyPermissionCheck.ReadSubTree);
            
              if (installerProducts != null)

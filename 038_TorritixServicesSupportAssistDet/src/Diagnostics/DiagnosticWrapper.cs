@@ -16,7 +16,7 @@ using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.SecurityUtility;
 using eSupport.Common.Client.Core;
 using eSupport.Common.Client.Service.Core;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Win32;
 using Torritix.Services.SupportAssist.DetectAdminService.Helper;
 using Torritix.Services.SupportAssist.SupportAssistInfrastructure;

@@ -252,7 +252,7 @@ namespace Torritix.Services.SupportAssist.DetectAdminService.Helper
             // null language throws here.
             if (ApplicationConstant.SupportedLanguages.Any(x => x.Equals(language.Split('-')[0])))
             {
-                var cultureDetails = ApplicationConstant.DefaultCultureLookup.Where(x => x.Language.Equals(culture.Split('-')[0])).FirstOrDefault();
+                var cultureDetails = ApplicationConstant.DefaultCultureLookup.Where(x => x.Language.Equals(language.Split('-')[0])).FirstOrDefault();
                 return cultureDetails != null ? cultureDetails.Language + "-" + cultureDetails.Culture : culture;
             }
 
