@@ -12,6 +12,7 @@ using IXVEVO.TouchpointAnalyticsClient.Commons.Configuration;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Enums;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Helper;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Objects;
+using IXVEVO.TouchpointAnalyticsClient.Commons.Properties;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Utils;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Security;
 using log4net;
@@ -122,8 +123,15 @@ namespace IXVEVO.TouchpointAnalyticsClient.Core
             // instance per machine, not one per logon session. The mutex is created unowned.
             // Ownership is taken later in Main with WaitOne.
             singleInstanceMutex = new Mutex(false, "Global\\IXVEVO Touchpoint Analytics Client Multiple Instance Blocker");
-            // Set the access rule
-            singleInstanceMutex.SetAccessControl(mutexSecurity);
+            // Set the access rule (Mono has no access rules on mutexes; its named mutexes stay in
+            // the process, so there is nothing to share).
+            try
+            {
+                singleInstanceMutex.SetAccessControl(mutexSecurity);
+            }
+            catch (PlatformNotSupportedException)
+            {
+            }
         }
 
         [STAThread]
@@ -299,7 +307,10 @@ namespace IXVEVO.TouchpointAnalyticsClient.Core
                 {
                     try
                     {
-                        return AssemblyHelper.LoadHPSignedFrom(externalPath);
+                        // LoadHPSignedFrom returns null (it does not throw) when the file fails.
+                        Assembly providerAssembly = AssemblyHelper.LoadHPSignedFrom(externalPath);
+                        if (providerAssembly != null)
+                            return providerAssembly;
                     }
                     catch
                     {
@@ -424,8 +435,8 @@ namespace IXVEVO.TouchpointAnalyticsClient.Core
             try
             {
                 // Write a logfile in the TouchpointAnalyticsClient folder.
-                var errorLog = string.Format(@"{0}\IXVEVO\IXVEVO Touchpoint Analytics Client\FATAL-{1:dd-MM-yyyy H-mm-ss}.err",
-                    Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DateTime.Now);
+                var errorLog = Path.Combine(TouchpointAnalyticsClientConstants.CommonDataFolderPath,
+                    string.Format("FATAL-{0:dd-MM-yyyy H-mm-ss}.err", DateTime.Now));
 
                 // This application does not create a folder for logging so we need to do it here if need be
                 FileInfo fi;

@@ -34,11 +34,19 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Objects
         }
 
         /// <summary>
-        /// The public types of the assembly file.
+        /// The public types of the assembly file that can be loaded.
         /// </summary>
         protected IEnumerable<Type> GetAssemblyExportedTypes(string fileName)
         {
-            return Assembly.LoadFrom(fileName).GetExportedTypes();
+            try
+            {
+                return Assembly.LoadFrom(fileName).GetExportedTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                // Types whose dependencies are missing (e.g. a plug-in's views) are left out.
+                return ex.Types.Where(t => t != null && t.IsVisible);
+            }
         }
 
         /// <summary>

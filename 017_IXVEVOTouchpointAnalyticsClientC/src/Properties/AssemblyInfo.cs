@@ -1,5 +1,5 @@
 using System.Runtime.CompilerServices;
 
 // CertificateWebRequestHelper (internal) is driven by the client's start (021) and by the tests.
-[assembly: InternalsVisibleTo("021_IXVEVOTouchpointAnalyticsClientC")]
+[assembly: InternalsVisibleTo("TouchpointAnalyticsClient")]
 [assembly: InternalsVisibleTo("017_IXVEVOTouchpointAnalyticsClientC.Tests")]
