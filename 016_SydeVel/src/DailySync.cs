@@ -10,7 +10,7 @@ using JobProcessorAgent = FSharpx.Control.AutoCancelAgent<JobProcessor.JobProces
 using InitSettingsAgent = FSharpx.Control.AutoCancelAgent<SydeVel.MessageInitSettings.InitSettingsData>;
 using TTLAgent = FSharpx.Control.AutoCancelAgent<SydeVel.LifetimeState.TTLAction>;
 using InitSettingsData = SydeVel.MessageInitSettings.InitSettingsData;
-using Settings = SydeVel.MessageTypeHelpers.Validated.Incoming.Init.Settings;
+using InitSettingsRecord = SydeVel.MessageTypeHelpers.Validated.Incoming.Init.Settings;
 using MainState = SydeVel.MessageHandler.MainState;
 using PhobosMsgs = SydeVel.MessageHandler.PhobosMsgs;
 using RegistrationResponse = SydeVel.Workers.Helpers.RegistrationResponse;
@@ -253,7 +253,7 @@ public static class DailySync
     {
         return AsyncBuilder.Delay(Fun<Unit, FSharpAsync<Unit>>(unitVar =>
         {
-            FSharpOption<IPhobos> phobosOption = state.PhobosMBP.PostAndReply(
+            FSharpOption<IPhobos> phobosOption = state.phobos.PostAndReply(
                 Fun<FSharpAsyncReplyChannel<FSharpOption<IPhobos>>, PhobosMsgs>(rc => PhobosMsgs.NewGetPhobos(rc)), null);
             // Without a phobos reference the chain ends here with nothing rescheduled, so no
             // further daily sync happens until a new RegisterTime message arrives.
@@ -267,12 +267,12 @@ public static class DailySync
             if (currentTimeUtc >= syncTimeUtc)
             {
                 Logger.Log.Info("Daily sync time has been reached {0}. Starting daily sync.", humanReadableSyncTime(syncTimeUtc));
-                state.TelemetryMBP.Post(TelemetryMsgs.IssueOutOfBandGetRequest);
+                state.telemetry.agent.Post(TelemetryMsgs.IssueOutOfBandGetRequest);
                 // The idle check runs before the client-connection query, so both values reflect
                 // roughly the same moment when deciding whether to run.
                 return AsyncBuilder.Bind(Helpers.asyncIdleCheck(p), Fun<bool, FSharpAsync<Unit>>(isSystemIdle =>
                 {
-                    bool clientsConnected = state.DataMonitorMBP.PostAndReply(
+                    bool clientsConnected = state.torritixSender.PostAndReply(
                         Fun<FSharpAsyncReplyChannel<bool>, TorritixChannel.TorritixServerData>(r => TorritixChannel.TorritixServerData.NewClientConnectionStatus(r)), null);
                     if (clientsConnected || !isSystemIdle)
                     {
@@ -288,7 +288,7 @@ public static class DailySync
                     // startDailySync is curried four deep and InvokeFast applies all four
                     // arguments at once; the argument order must match telemetrySend, job
                     // processor, init settings, TTL agent.
-                    FSharpFunc<TelemetrySend, JobProcessorAgent>.InvokeFast(startDailySync(p, dsMBP), telemetrySend, state.JobProcMBP, state.InitSettingsMBP, state.TTLAgent);
+                    FSharpFunc<TelemetrySend, JobProcessorAgent>.InvokeFast(startDailySync(p, dsMBP), telemetrySend, state.jobProcessor, state.jobInitSettings, state.enumTTL);
                     return AsyncBuilder.Zero();
                 }));
             }
@@ -322,7 +322,7 @@ public static class DailySync
         //Because we depend on both enumeration and notifications completing, we'll make daily sync as a job that block notifications
         CancellationTokenSource cancel = new CancellationTokenSource();
         var job = new JobProcessor.ZENRILINJob(Guid.NewGuid(), null, cancel, true, JobProcessor.JobType.DailySync, startAsyncTimer);
-        return Helpers.registerJob(job, state.JobProcMBP);
+        return Helpers.registerJob(job, state.jobProcessor);
     }
 
     private static FSharpAsync<Unit> checkDailySyncTimeReached(FSharpMailboxProcessor<DailySyncMsg> inbox, MainState state)
@@ -337,7 +337,7 @@ public static class DailySync
 
                     // Capturing the agent now makes the telemetry function keep posting to this
                     // instance even if state later refers to another.
-                    var telemetryAgent = state.TelemetryMBP; //hold object to call (incase it changes or falls out of scope)
+                    var telemetryAgent = state.telemetry.agent; //hold object to call (incase it changes or falls out of scope)
                     TelemetrySend telemetrySend = Fun<TelemetryMsgs, Unit>(arg00 =>
                     {
                         telemetryAgent.Post(arg00);
@@ -350,7 +350,7 @@ public static class DailySync
                     {
                         //Queue the job up to start
                         Logger.Log.Debug("Registering the DailySync timer job");
-                        state.JobProcMBP.Post(JobProcessor.JobProcessorInfo<object>.NewStartJob(success.Item));
+                        state.jobProcessor.Post(JobProcessor.JobProcessorInfo<object>.NewStartJob(success.Item));
                     }
                     else
                     {
@@ -362,7 +362,7 @@ public static class DailySync
                             : ((RegistrationResponse.RegistrationSuccessDelayed)response).Item.Item1;
                         string message = "Failed to start daily sync due to blocking job: " + jobId;
                         Logger.Log.Info(message);
-                        state.TelemetryMBP.Post(TelemetryMsgs.NewPushClientEvent(
+                        state.telemetry.agent.Post(TelemetryMsgs.NewPushClientEvent(
                             new Tuple<string, FSharpOption<string>, FSharpOption<string>>("blocked_dailysync", null, FSharpOption<string>.Some(message))));
                     }
 
@@ -381,29 +381,29 @@ public static class DailySync
                     //set new sync time
                     string message = "Daily sync time reached, setting new sync time to " + humanReadableSyncTime(syncTimeUtc);
                     Logger.Log.Info(message);
-                    state.TelemetryMBP.Post(TelemetryMsgs.NewPushClientEvent(
+                    state.telemetry.agent.Post(TelemetryMsgs.NewPushClientEvent(
                         new Tuple<string, FSharpOption<string>, FSharpOption<string>>("syncreached_dailysync", null, FSharpOption<string>.Some(message))));
 
                     // Settings are read and rewritten with every field copied, changing only the
                     // last one, the stored sync time; any field added to Settings must be copied
                     // here too.
-                    Settings oldSettings = state.InitSettingsMBP.PostAndReply(
-                        Fun<FSharpAsyncReplyChannel<Settings>, InitSettingsData>(c => InitSettingsData.NewGetSettings(c)), null);
-                    state.InitSettingsMBP.Post(InitSettingsData.NewSetSettings(new Settings( //Update settings correctly.
-                        oldSettings.Seed,
-                        oldSettings.MachineSerial,
-                        oldSettings.SystemSKU,
-                        oldSettings.OSRelease,
-                        oldSettings.OSVersion,
-                        oldSettings.OSBuild,
-                        oldSettings.OEMModel,
-                        oldSettings.OEMVendor,
-                        oldSettings.AutoClientSidePush,
-                        oldSettings.AutoDataCleanup,
-                        oldSettings.DeviceDataRetentionDays,
-                        oldSettings.TelemetryEnabled,
-                        oldSettings.AutoJobSubmission,
-                        JsonHelper.JsonSetting<string>.NewValue(syncTimeUtc.ToString())),
+                    InitSettingsRecord oldSettings = state.jobInitSettings.PostAndReply(
+                        Fun<FSharpAsyncReplyChannel<InitSettingsRecord>, InitSettingsData>(c => InitSettingsData.NewGetSettings(c)), null);
+                    state.jobInitSettings.Post(InitSettingsData.NewSetSettings(new InitSettingsRecord( //Update settings correctly.
+                        oldSettings.Context,
+                        oldSettings.Locale,
+                        oldSettings.ProxyType,
+                        oldSettings.ProxyPort,
+                        oldSettings.ProxyURL,
+                        oldSettings.ProxyUser,
+                        oldSettings.ProxyPassword,
+                        oldSettings.Upload,
+                        oldSettings.Download,
+                        oldSettings.NotificationLow,
+                        oldSettings.NotificationMedium,
+                        oldSettings.NotificationHigh,
+                        oldSettings.Entitlement,
+                        JsonHelper.JsonSetting<string>.NewValue(syncTimeUtc.ToString("o", System.Globalization.CultureInfo.InvariantCulture))),
                         p));
 
                     //Register the new dailysync time
@@ -422,23 +422,23 @@ public static class DailySync
                     DateTime newUtcTimeToReschedule = utcTimeToReschedule.AddMinutes(15.0);
                     Logger.Log.Info("Rescheduling daily sync for {0}", humanReadableSyncTime(newUtcTimeToReschedule));
 
-                    Settings oldSettings = state.InitSettingsMBP.PostAndReply(
-                        Fun<FSharpAsyncReplyChannel<Settings>, InitSettingsData>(c => InitSettingsData.NewGetSettings(c)), null);
-                    state.InitSettingsMBP.Post(InitSettingsData.NewSetSettings(new Settings( //Update settings correctly.
-                        oldSettings.Seed,
-                        oldSettings.MachineSerial,
-                        oldSettings.SystemSKU,
-                        oldSettings.OSRelease,
-                        oldSettings.OSVersion,
-                        oldSettings.OSBuild,
-                        oldSettings.OEMModel,
-                        oldSettings.OEMVendor,
-                        oldSettings.AutoClientSidePush,
-                        oldSettings.AutoDataCleanup,
-                        oldSettings.DeviceDataRetentionDays,
-                        oldSettings.TelemetryEnabled,
-                        oldSettings.AutoJobSubmission,
-                        JsonHelper.JsonSetting<string>.NewValue(newUtcTimeToReschedule.ToString())),
+                    InitSettingsRecord oldSettings = state.jobInitSettings.PostAndReply(
+                        Fun<FSharpAsyncReplyChannel<InitSettingsRecord>, InitSettingsData>(c => InitSettingsData.NewGetSettings(c)), null);
+                    state.jobInitSettings.Post(InitSettingsData.NewSetSettings(new InitSettingsRecord( //Update settings correctly.
+                        oldSettings.Context,
+                        oldSettings.Locale,
+                        oldSettings.ProxyType,
+                        oldSettings.ProxyPort,
+                        oldSettings.ProxyURL,
+                        oldSettings.ProxyUser,
+                        oldSettings.ProxyPassword,
+                        oldSettings.Upload,
+                        oldSettings.Download,
+                        oldSettings.NotificationLow,
+                        oldSettings.NotificationMedium,
+                        oldSettings.NotificationHigh,
+                        oldSettings.Entitlement,
+                        JsonHelper.JsonSetting<string>.NewValue(newUtcTimeToReschedule.ToString("o", System.Globalization.CultureInfo.InvariantCulture))),
                         p));
 
                     //Register the new dailysync time

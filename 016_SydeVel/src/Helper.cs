@@ -10,7 +10,6 @@ using NLog;
 using _Reaver.FS;
 using datastore;
 using PhobosTelemetry;
-using Common.Torritix.Warranty;
 
 /// <summary>
 /// Provides Helper method

@@ -4,7 +4,7 @@ using FSharp.Data.Runtime.BaseTypes;
 using FSharpx.Control;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
-using PhobosCommunicator;
+using static PhobosCommunicator;
 using PhobosInterface;
 using PhobosTelemetry;
 using System;
@@ -20,7 +20,7 @@ public static class RunZENRILIN
     internal static FSharpAsync<Helper.returnCode> HandleUnhandledException(TelemetryHelper.TelemetryAutoCancelAgent telemetry, Exception exn)
     {
         Logger.Log.Error(exn, "Unhandled exception");
-        telemetry.Post(TelemetryHelper.TelemetryMsgs.NewPushExceptionDetails(new System.Tuple<System.Exception, string>(exn, "Unhandled exception")));
+        telemetry.agent.Post(TelemetryHelper.TelemetryMsgs.NewPushExceptionDetails(new System.Tuple<System.Exception, string>(exn, "Unhandled exception")));
         return ExtraTopLevelOperators.DefaultAsyncBuilder.Return(Helper.returnCode.Client_Run_Error);
     }
 
@@ -42,7 +42,7 @@ public static class RunZENRILIN
             var guid = JsonRuntime.GetNonOptionalValue(securityGuid.Path, JsonRuntime.ConvertGuid(securityGuid.JsonOpt), securityGuid.JsonOpt);
             // Started detached with no cancellation token, so failures in the socket are not
             // covered by the TryWith below.
-            FSharpAsync.Start(Communication.WebSocketClient.startWebSocket(messageArg, certificatePath, port, guid, FuncConvert.FromAction<TelemetryHelper.TelemetryMsgs>(arg00 => telemetry.Post(arg00))), FSharpOption<CancellationToken>.None);
+            FSharpAsync.Start(Communication.WebSocketClient.startWebSocket(messageArg, certificatePath, port, guid, FuncConvert.FromAction<TelemetryHelper.TelemetryMsgs>(arg00 => telemetry.agent.Post(arg00))), FSharpOption<CancellationToken>.None);
         });
 
         // Delay keeps all startup work from running until the returned async is started.
@@ -75,7 +75,7 @@ public static class RunZENRILIN
                 if (downloadsOptIn == null || downloadsOptIn.Value)
                 {
                     // Bound to loopback only, on whichever free port is found at startup.
-                    NotificationWebserver.NotificationWebserver.startWebserver(p, IPAddress.Loopback, TCPUtil.getAvailableTCPPort(), FuncConvert.FromAction<TelemetryHelper.TelemetryMsgs>(arg00 => telemetry.Post(arg00)));
+                    NotificationWebserver.NotificationWebserver.startWebserver(p, IPAddress.Loopback, TCPUtil.getAvailableTCPPort(), FuncConvert.FromAction<TelemetryHelper.TelemetryMsgs>(arg00 => telemetry.agent.Post(arg00)));
                 }
                 else
                 {
@@ -113,9 +113,9 @@ public static class RunZENRILIN
                     {
                         // The lines after Start run only once it returns, so success is logged and
                         // reported only after the pipe server stops.
-                        Communication.NamedPipeServer.Start<Unit>("Torritix-SupportAssist-HardwareModule", newPipeDataConnection, FuncConvert.FromAction<TelemetryHelper.TelemetryMsgs>(arg00 => telemetry.Post(arg00)), state, p, telemetry);
+                        Communication.NamedPipeServer.Start<Unit>("Torritix-SupportAssist-HardwareModule", newPipeDataConnection, FuncConvert.FromAction<TelemetryHelper.TelemetryMsgs>(arg00 => telemetry.agent.Post(arg00)), state, p, telemetry);
                         Logger.Log.Info("ZENRILIN has shutdown gracefully");
-                        telemetry.Post(TelemetryHelper.TelemetryMsgs.NewPushClientEvent(new Tuple<string, FSharpOption<string>, FSharpOption<string>>("complete_process", FSharpOption<string>.None, FSharpOption<string>.Some("success"))));
+                        telemetry.agent.Post(TelemetryHelper.TelemetryMsgs.NewPushClientEvent(new Tuple<string, FSharpOption<string>, FSharpOption<string>>("complete_process", FSharpOption<string>.None, FSharpOption<string>.Some("success"))));
                         return builder.Return(Helper.returnCode.Success);
                     }));
 

@@ -6,7 +6,7 @@ using FSharpx.Control;
 using FSharp.Data.Runtime;
 using JobProcessor;
 using PhobosInterface;
-using SystemInformationRecords;
+using static SystemInformationRecords;
 using ValidatedOutgoing = SydeVel.MessageTypeHelpers.Validated.Outgoing;
 using IJsonDocument = FSharp.Data.Runtime.BaseTypes.IJsonDocument;
 

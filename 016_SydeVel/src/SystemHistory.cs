@@ -80,9 +80,9 @@ public static partial class SystemHistory
 
         IJsonDocument[] hardwareScans = Enumerable.Select(scriptHistory.HardwareScans, parseHardwareScan.Invoke).ToArray();
 
-        // In the format, "T" and "Z" are copied as literal characters. EndTime is formatted as it
-        // stands and is not converted to UTC first.
-        string lastScanTime = scriptHistory.EndTime.ToString("yyyy-MM-ddTHH:mm:ssZ");
+        // In the format, "T" and "Z" are copied as literal characters, so EndTime is converted to
+        // UTC first.
+        string lastScanTime = scriptHistory.EndTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture);
 
         FSharpOption<string> _temp = Scripts.Scripts.mapScriptNameToScriptKey(scriptHistory.ScriptName);
 
@@ -141,10 +141,10 @@ public static partial class SystemHistory
         }
         else
         {
-            // Unmatched values are logged as a warning and still return a string, so a record is
-            // sent and the message is not dropped.
+            // Unmatched values are logged as a warning and sent as the engine gave them, so a
+            // record is sent and the message is not dropped.
             Logger.Log.Warn("Device \"OveralResult\" parsed with unknown type: {0}", overallResult);
-            return "TODO";
+            return overallResult ?? "";
         }
     }
     public static FSharpFunc<AutoCancelAgent<JobProcessorInfo<object>>, SydeVel.Workers.Helpers.RegistrationResponse> 
@@ -175,7 +175,7 @@ public static partial class SystemHistory
 
                 // The time format matches parseScan's, so the outer DateTime and the inner
                 // ScanDateTimeFinished hold the same text for one scan.
-                string scanTime = systemScan.EndTime.ToString("yyyy-MM-ddTHH:mm:ssZ");
+                string scanTime = systemScan.EndTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture);
 
                 string status = mapScanStatus(systemScan.Status);
 
@@ -201,7 +201,7 @@ public static partial class SystemHistory
 
                             // The same jobId given to the job below goes into the message, so the
                             // client can match the reply to the job it asked for.
-                            torritixSender.Invoke(aqa(parseSystemScan, systemScans, jobId));
+                            torritixSender.Invoke(createHardwareScansMessage(parseSystemScan, systemScans, jobId, null));
 
                             return ExtraTopLevelOperators.DefaultAsyncBuilder.Return<Unit>(null);
                         }
@@ -230,7 +230,7 @@ public static partial class SystemHistory
             {
                 // The event time uses the same format string as the scan times, so the client
                 // parses both alike.
-                string eventTime = appCrash.timeStamp().ToString("yyyy-MM-ddTHH:mm:ssZ");
+                string eventTime = appCrash.timeTriggered().ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture);
 
                 return JsonRuntime.CreateRecord(new Tuple<string, object>[]{new Tuple<string, object>("EventTitle",appCrash.title()), new Tuple<string, object>("EventDetail",appCrash.message()), new Tuple<string, object>("DateTime",eventTime)}, "");
             };
@@ -314,7 +314,7 @@ public static partial class SystemHistory
                             // phobos, and any filtering by dateTime happens there.
                             IEnumerable<SystemInformationRecords.SystemAlert> systemEvents = phobos.GetSystemEvents(dateTime);
 
-                            torritixSender.Invoke(aqg(systemEvents, jobId));
+                            torritixSender.Invoke(createAppCrashMessage(systemEvents, jobId, null));
 
                             return ExtraTopLevelOperators.DefaultAsyncBuilder.Return<Unit>(null);
                         }

@@ -206,6 +206,23 @@ public static partial class PhobosClass
       return result;
     }
 
+    /// <summary>
+    /// The engine's system information: its device tree (None before an enumeration), its alerts,
+    /// and the enumeration TTL in seconds from the engine setting "phobos"/"enumeration.ttl".
+    /// </summary>
+    SystemInformationRecords.FullSysInfo PhobosInterface.IPhobos.RequestFullSysInfo()
+    {
+      reaver.optionalDevice tree = this.reaver.deviceTree();
+      FSharpOption<long> ttl = null;
+      Common.optionalString ttlSetting = this.reaver.setting("phobos", "enumeration.ttl");
+      if (ttlSetting.isPresent() && long.TryParse(ttlSetting.get(), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out long seconds))
+      {
+        ttl = FSharpOption<long>.Some(seconds);
+      }
+      return new SystemInformationRecords.FullSysInfo(tree.isPresent() ? FSharpOption<DeviceAndTestRecords.Device>.Some(DeviceAndTestRecords.convertDevice(tree.get())) : null,
+        System.Linq.Enumerable.ToList(this.reaver.alerts()), ttl);
+    }
+
     bool PhobosInterface.IPhobos.AbortDiagnosticScript()
     {
       bool result = Diagnostics.abortDiagnostic(this.reaver, telemetrySend);

@@ -1,10 +1,14 @@
 // Stand-in for the native "datastore" library: the app-state key/value store (one SQLite table).
+using System;
 using System.IO;
 
 namespace datastore
 {
-    public class AppStateDataStore
+    public class AppStateDataStore : IDisposable
     {
+        /// <summary>Each call opens and closes the file, so there is nothing to release.</summary>
+        public void Dispose() { }
+
         private readonly SqliteFile file;
 
         private AppStateDataStore(string path)

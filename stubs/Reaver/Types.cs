@@ -8,7 +8,9 @@ namespace reaver
     public enum TestRunTipType
     {
         Unknown = 0, Text, URL, Script, AppLauncher, PCDR_Help, HelpAndSupport, HTML, Inventory, InventoryXml,
-        AppLauncherandRefreshSysInfo, DevicePropertyPageLauncher, RMA
+        AppLauncherandRefreshSysInfo, DevicePropertyPageLauncher, RMA,
+        /// <summary>A tip whose extended text is a proxy guid, resolved to a link by the host.</summary>
+        proxy
     }
 
     public enum TestRunEventType

@@ -25,7 +25,7 @@ namespace Communication
 
         private static readonly FSharpx.Option.MaybeBuilder maybeBuilder = new FSharpx.Option.MaybeBuilder();
 
-        private static readonly ResultBuilder.ResultBuilder resultBuilder = new ResultBuilder.ResultBuilder();
+        private static readonly ResultBuilder.Builder resultBuilder = new ResultBuilder.Builder();
 
         public static FSharpx.Option.MaybeBuilder maybe {
             get { return maybeBuilder; }
@@ -149,7 +149,7 @@ namespace Communication
 #pragma warning restore 168
         } // verifySignature
         
-        public static ResultBuilder.ResultBuilder result {
+        public static ResultBuilder.Builder result {
             get { return resultBuilder; }
         }
 
@@ -262,7 +262,7 @@ namespace Communication
             // Connected a new client, give the client the new state object
             var coreSeqNumSync = SequenceNumber.CoreSeqNumberMBP();
             FSharpFunc<IJsonDocument, CallbackReturn> callback = FuncConvert.FromFunc<IJsonDocument, CallbackReturn>(json => {
-                var tupledResult = MessageHandler.handleMessage(authValidState, state.serverState, phobos, json, coreSeqNumSync, state, telemetrySend, telemetry);
+                var tupledResult = MessageHandler.handleMessage(authValidState, state.torritixSendingFunc, phobos, json, coreSeqNumSync, state, telemetrySend, telemetry);
                 var result = tupledResult.Item1;
                 var nextCoreSeqState = tupledResult.Item2;
                 // The next sequence state is posted after every message so that the following
@@ -274,7 +274,7 @@ namespace Communication
 
             // Registration hands the callback, the client guid and its sequence agent to the
             // connection agent; messages reach the callback only after this post.
-            state.nextConnectedClient.Post(TorritixClientData.NewRegisterTorritixReceiver(new Tuple<FSharpFunc<IJsonDocument, CallbackReturn>, Guid, FSharpx.Control.AutoCancelAgent<SequenceNumber.CoreSeqMsg>>(callback, guid, coreSeqNumSync)));
+            state.torritixReceiver.Post(TorritixClientData.NewRegisterTorritixReceiver(new Tuple<FSharpFunc<IJsonDocument, CallbackReturn>, Guid, FSharpx.Control.AutoCancelAgent<SequenceNumber.CoreSeqMsg>>(callback, guid, coreSeqNumSync)));
         }
     }
 }

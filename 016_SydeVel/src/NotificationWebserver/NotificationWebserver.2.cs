@@ -75,12 +75,12 @@ namespace NotificationWebserver
                 if (thisV1 != null)
                 {
                     Version1Notification otherV1 = (Version1Notification)other;
-                    return thisV1.item.CompareTo((object)otherV1.item, comp);
+                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, thisV1.item, otherV1.item);
                 }
 
                 Version2Notification thisV2 = (Version2Notification)this;
                 Version2Notification otherV2 = (Version2Notification)other;
-                return thisV2.item.CompareTo((object)otherV2.item, comp);
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, thisV2.item, otherV2.item);
             }
 
             public int GetHashCode(IEqualityComparer comp)
@@ -92,7 +92,7 @@ namespace NotificationWebserver
                     // The seed is the tag. For Version1, (0 << 6) + (0 >> 2) is 0, so the result
                     // is -1640531527 plus the item's hash.
                     hash = 0;
-                    hash = -1640531527 + (v1.item.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, v1.item) + ((hash << 6) + (hash >> 2)));
                     return hash;
                 }
 
@@ -101,7 +101,7 @@ namespace NotificationWebserver
                 // result 64 higher than in the Version1 case. The sums wrap on overflow unless
                 // checked arithmetic is enabled.
                 hash = 1;
-                hash = -1640531527 + (v2.item.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, v2.item) + ((hash << 6) + (hash >> 2)));
                 return hash;
             }
 
@@ -131,12 +131,12 @@ namespace NotificationWebserver
                 if (thisV1 != null)
                 {
                     Version1Notification otherV1 = (Version1Notification)other;
-                    return thisV1.item.Equals((object)otherV1.item, comp);
+                    return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, thisV1.item, otherV1.item);
                 }
 
                 Version2Notification thisV2 = (Version2Notification)this;
                 Version2Notification otherV2 = (Version2Notification)other;
-                return thisV2.item.Equals((object)otherV2.item, comp);
+                return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, thisV2.item, otherV2.item);
             }
 
             public bool Equals(TorritixNotifications obj)
@@ -269,7 +269,7 @@ namespace NotificationWebserver
             {
                 // Each mailbox starts with two empty maps and its own fresh Guid. No branch of the
                 // handler changes the Guid, so it stays fixed for the mailbox's lifetime.
-                return asf<Unit>(inbox, MapModule.Empty<string, string>(), MapModule.Empty<string, string>(), Guid.NewGuid());
+                return htmlMessageLoop<Unit>(inbox, MapModule.Empty<string, string>(), MapModule.Empty<string, string>(), Guid.NewGuid());
             }
         }
 
@@ -299,31 +299,31 @@ namespace NotificationWebserver
                     case NotificationWebServerHtmlMsgs.AddNotificationHtml addHtml:
                         // Map.Add replaces the value of an existing key, so adding the same page
                         // name twice keeps the later HTML.
-                        return asf<TResult>(inbox, notificationDictionary.Add(addHtml.Item.Item1, addHtml.Item.Item2), updatedHtmlDictionary, secGuid);
+                        return htmlMessageLoop<TResult>(inbox, notificationDictionary.Add(addHtml.Item.Item1, addHtml.Item.Item2), updatedHtmlDictionary, secGuid);
 
                     case NotificationWebServerHtmlMsgs.GetNotificationHtml getHtml:
                         // The reply is the immutable map as it stands now. Later adds produce new
                         // maps and do not change what the caller holds.
                         getHtml.Item.Reply(notificationDictionary);
-                        return asf<TResult>(inbox, notificationDictionary, updatedHtmlDictionary, secGuid);
+                        return htmlMessageLoop<TResult>(inbox, notificationDictionary, updatedHtmlDictionary, secGuid);
 
                     case NotificationWebServerHtmlMsgs.UpdateNotificationHtml updateHtml:
                         // The updated versions are kept in a separate map from the originals, so
                         // updating a page leaves its entry in the first map untouched.
-                        return asf<TResult>(inbox, notificationDictionary, updatedHtmlDictionary.Add(updateHtml.Item.Item1, updateHtml.Item.Item2), secGuid);
+                        return htmlMessageLoop<TResult>(inbox, notificationDictionary, updatedHtmlDictionary.Add(updateHtml.Item.Item1, updateHtml.Item.Item2), secGuid);
 
                     case NotificationWebServerHtmlMsgs.GetUpdatedNotificationHtml getUpdatedHtml:
                         getUpdatedHtml.Item.Reply(updatedHtmlDictionary);
-                        return asf<TResult>(inbox, notificationDictionary, updatedHtmlDictionary, secGuid);
+                        return htmlMessageLoop<TResult>(inbox, notificationDictionary, updatedHtmlDictionary, secGuid);
 
                     case NotificationWebServerHtmlMsgs.GetSecurityGuid getGuid:
                         getGuid.Item.Reply(secGuid);
-                        return asf<TResult>(inbox, notificationDictionary, updatedHtmlDictionary, secGuid);
+                        return htmlMessageLoop<TResult>(inbox, notificationDictionary, updatedHtmlDictionary, secGuid);
 
                     default:
                         // Any message not matched above empties both maps but keeps the security
                         // Guid.
-                        return asf<TResult>(inbox, MapModule.Empty<string, string>(), MapModule.Empty<string, string>(), secGuid);
+                        return htmlMessageLoop<TResult>(inbox, MapModule.Empty<string, string>(), MapModule.Empty<string, string>(), secGuid);
                 }
             }
         }

@@ -6,6 +6,7 @@ using Suave;
 using Suave.Http;
 using System;
 using System.IO;
+using Common.Utilities.FSharp;
 using WebPart = Microsoft.FSharp.Core.FSharpFunc<Suave.Http.HttpContext, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.FSharpOption<Suave.Http.HttpContext>>>;
 
 namespace NotificationWebserver
@@ -49,7 +50,7 @@ namespace NotificationWebserver
       // given.
       var existingNotificationsMap = notificationWsHtmlMBP.PostAndReply(
         FSharpFunc<FSharpAsyncReplyChannel<FSharpMap<string, string>>, NotificationWebServerHtmlMsgs>.FromConverter(
-          replyChannel => NotificationWebServerHtmlMsgs.NewGetNotificationsHtmlMap(replyChannel)),
+          replyChannel => NotificationWebServerHtmlMsgs.NewGetNotificationHtml(replyChannel)),
         null);
 
       return

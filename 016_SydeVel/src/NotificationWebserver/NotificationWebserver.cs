@@ -3,7 +3,7 @@ using static Torritix.Notification.V1;
 using FSharp.Data.Runtime;
 using FSharp.Data.Runtime.BaseTypes;
 using FSharpx.Control;
-using PhobosCommunicator;
+using static PhobosCommunicator;
 using PhobosInterface;
 using PhobosTelemetry;
 using System;
@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Net;
 using System.Threading;
-using Logger = PhobosLogger.PhobosLogger;
 using HttpContext = Suave.Http.HttpContext;
 using HttpRequest = Suave.Http.HttpRequest;
 using Microsoft.FSharp.Core;
@@ -126,7 +125,7 @@ namespace NotificationWebserver
     /// </summary>
     internal static FSharpAsync<T> htmlMessageLoop<T>(FSharpMailboxProcessor<NotificationWebServerHtmlMsgs> inbox, FSharpMap<string, string> notificationDictionary, FSharpMap<string, string> updatedHtmlDictionary, Guid secGuid)
     {
-      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<T>((FSharpFunc<Unit, FSharpAsync<T>>) new vr<T>(inbox, notificationDictionary, updatedHtmlDictionary, secGuid));
+      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<T>((FSharpFunc<Unit, FSharpAsync<T>>) new MailboxReceiveStep<T>(inbox, notificationDictionary, updatedHtmlDictionary, secGuid));
     }
     /// <summary>
     /// A mailbox processor used for lifetime controls of the notification webserver
@@ -347,18 +346,6 @@ namespace NotificationWebserver
       // here for the click path.
       FSharpFunc<HttpRequest, FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>> f = (FSharpFunc<HttpRequest, FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>>) new xy(phobos, securityGuid, telemetry);
       return (FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>) new xz(f);
-    }
-    /// <summary>
-    /// Uses the given securityGuid value to process all HttpRequests (over all HttpMethods) made to the associated notification callback url. It then sends an event to Phobos in attempt to have it process the given notificaion.
-    /// </summary>
-    /// <param name="phobos">A handle to a phobos agent used to send a message with click data</param>
-    /// <param name="securityGuid">The guid value that a request must contain in the notification url in order to be accepted.</param>
-    /// <returns>An object of FSharpOption that HttpRequests can be tested against. An operation will run when the request matches the notification url callback, otherwise the request is left to be handled by other provided WebParts.</returns>
-    internal static FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>> handleGetCallbackRequest(IPhobos phobos, Guid securityGuid)
-    {
-      // Callbacks follow the same guid-gated path as clicks, but without telemetry.
-      FSharpFunc<HttpRequest, FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>> f = (FSharpFunc<HttpRequest, FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>>) new yl(phobos, securityGuid);
-      return (FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>) new ym(f);
     }
   }
 }

@@ -252,20 +252,20 @@ namespace SydeVel
         {
             Telemetry.Context osLevel;
             // Only the exact, case-sensitive string "SYSTEM" maps to the System context. Any other
-            // given value maps to Self, and a setting that was not supplied as a value falls back
+            // given value maps to User, and a setting that was not supplied as a value falls back
             // to System.
-            JsonHelper.JsonSetting<string> settings2 = settings.OsLogLevel;
+            JsonHelper.JsonSetting<string> settings2 = settings.Context;
             if (settings2 is JsonHelper.JsonSetting<string>.Value)
             {
                 JsonHelper.JsonSetting<string>.Value e = (JsonHelper.JsonSetting<string>.Value)settings2;
-                // string.Equals is ordinal here, so "system" or "System" counts as Self.
+                // string.Equals is ordinal here, so "system" or "System" counts as User.
                 if (string.Equals(e.item, "SYSTEM"))
                 {
                     osLevel = Telemetry.Context.System;
                 }
                 else
                 {
-                    osLevel = Telemetry.Context.Self;
+                    osLevel = Telemetry.Context.User;
                 }
             }
             else
@@ -276,7 +276,7 @@ namespace SydeVel
             FSharpOption<string> proxyType;
             // The proxy type is reduced to a label: tag 1 becomes "Direct" and every other case
             // becomes "Manual". A missing setting is reported as None, not as a default label.
-            JsonHelper.JsonSetting<MessageTypeHelpers.MessageProxyType> settings3 = settings.MessageProxyType;
+            JsonHelper.JsonSetting<MessageTypeHelpers.MessageProxyType> settings3 = settings.ProxyType;
             if (settings3 is JsonHelper.JsonSetting<MessageTypeHelpers.MessageProxyType>.Value)
             {
                 JsonHelper.JsonSetting<MessageTypeHelpers.MessageProxyType>.Value e = (JsonHelper.JsonSetting<MessageTypeHelpers.MessageProxyType>.Value)settings3;
@@ -300,14 +300,14 @@ namespace SydeVel
             Telemetry.JsonInitAckSettings ansSet = new Telemetry.JsonInitAckSettings
             (
                 osLevel,
-                Telemetry.TelemetryHelper.jsonSettingStringToOptional(settings.OsLogBackDays),
+                Telemetry.TelemetryHelper.jsonSettingStringToOptional(settings.Locale),
                 PhobosTelemetry.TelemetryHelper.optionStringToOptional(proxyType),
-                Telemetry.TelemetryHelper.jsonSettingBoolToOptional(settings.Encrypted),
-                Telemetry.TelemetryHelper.jsonSettingBoolToOptional(settings.SendTopSecretDataToCache),
-                Telemetry.TelemetryHelper.jsonSettingBoolToOptional(settings.BackupAll),
-                Telemetry.TelemetryHelper.jsonSettingBoolToOptional(settings.RestoreAll),
-                Telemetry.TelemetryHelper.jsonSettingBoolToOptional(settings.ServiceTagCheck),
-                Telemetry.TelemetryHelper.jsonSettingStringToOptional(settings.ScanPath)
+                Telemetry.TelemetryHelper.jsonSettingBoolToOptional(settings.Upload),
+                Telemetry.TelemetryHelper.jsonSettingBoolToOptional(settings.Download),
+                Telemetry.TelemetryHelper.jsonSettingBoolToOptional(settings.NotificationLow),
+                Telemetry.TelemetryHelper.jsonSettingBoolToOptional(settings.NotificationMedium),
+                Telemetry.TelemetryHelper.jsonSettingBoolToOptional(settings.NotificationHigh),
+                Telemetry.TelemetryHelper.jsonSettingStringToOptional(settings.Entitlement)
             );
 
             // Wrapped in the PushJSONInitAckSettings case so the telemetry sender can tell this

@@ -3,7 +3,7 @@ using FSharp.Data.Runtime;
 using FSharp.Data.Runtime.BaseTypes;
 using FSharpx.Control;
 using Microsoft.FSharp.Core;
-using SydeVel.Workers.Helpers;
+using static SydeVel.Workers.Helpers;
 
 namespace SydeVel
 {

@@ -2,13 +2,13 @@ using System;
 using Microsoft.FSharp.Core;
 using FSharp.Data.Runtime;
 using FSharp.Data.Runtime.BaseTypes;
-using Validated = MessageTypeHelpers.Validated;
-using Incoming = MessageTypeHelpers.Validated.Incoming;
-using Outgoing = MessageTypeHelpers.Validated.Outgoing;
+using Validated = SydeVel.MessageTypeHelpers.Validated;
+using Incoming = SydeVel.MessageTypeHelpers.Validated.Incoming;
+using Outgoing = SydeVel.MessageTypeHelpers.Validated.Outgoing;
 
 namespace SydeVel
 {
-  public static class MessageBuilder
+  public static partial class MessageBuilder
   {
     /// <summary>
     /// Builds an ack that echoes the caller's messageId and command, with status and error details
@@ -127,10 +127,10 @@ namespace SydeVel
       // the JsonMessage constructor exactly, or values land in the wrong fields.
       var body = MessageTypeHelpers.Validated.Outgoing.transformJsonMessage(new MessageTypeHelpers.Validated.Outgoing.JsonMessage(
             jobId,
-            basic.DiagFlags, basic.HardrvExitCode, basic.HardrvSMARTData, basic.HardrvScanExitCode, basic.MemoryDetail,
-            basic.MemoryExitCode, basic.OSDetail, basic.OSExitCode, basic.OSMaxRecommendRevision, basic.OSMaxUpdateDate, basic.OSMinRecommendRevision, basic.OSMinUpdateDate, basic.OSRecommendRevision,
-            basic.OSUpdateDate, basic.Presetup, basic.ProcessorDetail, basic.ProcessorExitCode, basic.RandomTestsCount, basic.RandomTestsExitCode, basic.RestartMsg, basic.RestorePoints, basic.ScriptsDetails,
-            basic.ScriptsExecCount, basic.ScriptsExitCode, basic.Warranty, basic.WarrantyExitCode));
+            basic.avz, basic.awa, basic.awb, basic.awc, basic.awd,
+            basic.awe, basic.awf, basic.awg, basic.awh, basic.awi, basic.awj, basic.awk, basic.awl,
+            basic.awm, basic.awn, basic.awo, basic.awp, basic.awq, basic.awr, basic.aws, basic.awt,
+            basic.awu, basic.awv, basic.aww, basic.awx, basic.awy));
       var statusErrorAck = Workers.Helpers.getStatusErrorAck(status);
       FSharpOption<bool> ack = statusErrorAck.Item1;
       FSharpOption<IJsonDocument> errorDetails = statusErrorAck.Item2;
@@ -158,7 +158,7 @@ namespace SydeVel
     /// Builds the HwDeviceList ack; the header's Command names which device-list request is being
     /// answered.
     /// </summary>
-    public static IJsonDocument buildHwDeviceListAckMessage(FSharpOption<Incoming.HwDeviceList.Command> command, FSharpOption<Guid> jobId, Workers.Helpers.AckStatus status, int sequenceNumber)
+    public static IJsonDocument buildHwDeviceListAckMessage(FSharpOption<Incoming.HwDeviceList.HwDeviceCommand> command, FSharpOption<Guid> jobId, Workers.Helpers.AckStatus status, int sequenceNumber)
     {
       var metaData = JsonRuntime.CreateRecord(new[]
       {
@@ -176,10 +176,10 @@ namespace SydeVel
       // argument order in step with the JsonMessage constructor.
       var body = MessageTypeHelpers.Validated.Outgoing.transformJsonMessage(new MessageTypeHelpers.Validated.Outgoing.JsonMessage(
             jobId,
-            basic.DiagFlags, basic.HardrvExitCode, basic.HardrvSMARTData, basic.HardrvScanExitCode, basic.MemoryDetail,
-            basic.MemoryExitCode, basic.OSDetail, basic.OSExitCode, basic.OSMaxRecommendRevision, basic.OSMaxUpdateDate, basic.OSMinRecommendRevision, basic.OSMinUpdateDate, basic.OSRecommendRevision,
-            basic.OSUpdateDate, basic.Presetup, basic.ProcessorDetail, basic.ProcessorExitCode, basic.RandomTestsCount, basic.RandomTestsExitCode, basic.RestartMsg, basic.RestorePoints, basic.ScriptsDetails,
-            basic.ScriptsExecCount, basic.ScriptsExitCode, basic.Warranty, basic.WarrantyExitCode));
+            basic.avz, basic.awa, basic.awb, basic.awc, basic.awd,
+            basic.awe, basic.awf, basic.awg, basic.awh, basic.awi, basic.awj, basic.awk, basic.awl,
+            basic.awm, basic.awn, basic.awo, basic.awp, basic.awq, basic.awr, basic.aws, basic.awt,
+            basic.awu, basic.awv, basic.aww, basic.awx, basic.awy));
       var statusErrorAck = Workers.Helpers.getStatusErrorAck(status);
       FSharpOption<bool> ack = statusErrorAck.Item1;
       FSharpOption<IJsonDocument> errorDetails = statusErrorAck.Item2;
@@ -233,10 +233,10 @@ namespace SydeVel
       // argument order in step with the JsonMessage constructor.
       var body = MessageTypeHelpers.Validated.Outgoing.transformJsonMessage(new MessageTypeHelpers.Validated.Outgoing.JsonMessage(
             jobId,
-            basic.DiagFlags, basic.HardrvExitCode, basic.HardrvSMARTData, basic.HardrvScanExitCode, basic.MemoryDetail,
-            basic.MemoryExitCode, basic.OSDetail, basic.OSExitCode, basic.OSMaxRecommendRevision, basic.OSMaxUpdateDate, basic.OSMinRecommendRevision, basic.OSMinUpdateDate, basic.OSRecommendRevision,
-            basic.OSUpdateDate, basic.Presetup, basic.ProcessorDetail, basic.ProcessorExitCode, basic.RandomTestsCount, basic.RandomTestsExitCode, basic.RestartMsg, basic.RestorePoints, basic.ScriptsDetails,
-            basic.ScriptsExecCount, basic.ScriptsExitCode, basic.Warranty, basic.WarrantyExitCode));
+            basic.avz, basic.awa, basic.awb, basic.awc, basic.awd,
+            basic.awe, basic.awf, basic.awg, basic.awh, basic.awi, basic.awj, basic.awk, basic.awl,
+            basic.awm, basic.awn, basic.awo, basic.awp, basic.awq, basic.awr, basic.aws, basic.awt,
+            basic.awu, basic.awv, basic.aww, basic.awx, basic.awy));
       var statusErrorAck = Workers.Helpers.getStatusErrorAck(status);
       FSharpOption<bool> ack = statusErrorAck.Item1;
       FSharpOption<IJsonDocument> errorDetails = statusErrorAck.Item2;
@@ -263,7 +263,7 @@ namespace SydeVel
     /// <summary>
     /// Builds the PcDrSettings ack; the header's Command is reduced to "Set" or "Get".
     /// </summary>
-    public static IJsonDocument buildPcDrSettingsAckMessage(FSharpOption<Incoming.PcDrSettings.Command> command, FSharpOption<Guid> jobId, Workers.Helpers.AckStatus status, int sequenceNumber)
+    public static IJsonDocument buildPcDrSettingsAckMessage(FSharpOption<Incoming.PcDrSettings.PcDrSettingsOperation> command, FSharpOption<Guid> jobId, Workers.Helpers.AckStatus status, int sequenceNumber)
     {
       var metaData = JsonRuntime.CreateRecord(new[]
       {
@@ -281,10 +281,10 @@ namespace SydeVel
       // argument order in step with the JsonMessage constructor.
       var body = MessageTypeHelpers.Validated.Outgoing.transformJsonMessage(new MessageTypeHelpers.Validated.Outgoing.JsonMessage(
             jobId,
-            basic.DiagFlags, basic.HardrvExitCode, basic.HardrvSMARTData, basic.HardrvScanExitCode, basic.MemoryDetail,
-            basic.MemoryExitCode, basic.OSDetail, basic.OSExitCode, basic.OSMaxRecommendRevision, basic.OSMaxUpdateDate, basic.OSMinRecommendRevision, basic.OSMinUpdateDate, basic.OSRecommendRevision,
-            basic.OSUpdateDate, basic.Presetup, basic.ProcessorDetail, basic.ProcessorExitCode, basic.RandomTestsCount, basic.RandomTestsExitCode, basic.RestartMsg, basic.RestorePoints, basic.ScriptsDetails,
-            basic.ScriptsExecCount, basic.ScriptsExitCode, basic.Warranty, basic.WarrantyExitCode));
+            basic.avz, basic.awa, basic.awb, basic.awc, basic.awd,
+            basic.awe, basic.awf, basic.awg, basic.awh, basic.awi, basic.awj, basic.awk, basic.awl,
+            basic.awm, basic.awn, basic.awo, basic.awp, basic.awq, basic.awr, basic.aws, basic.awt,
+            basic.awu, basic.awv, basic.aww, basic.awx, basic.awy));
       var statusErrorAck = Workers.Helpers.getStatusErrorAck(status);
       FSharpOption<bool> ack = statusErrorAck.Item1;
       FSharpOption<IJsonDocument> errorDetails = statusErrorAck.Item2;
@@ -301,7 +301,7 @@ namespace SydeVel
         // reported as "Get".
         switch (command.Value.Tag)
         {
-          case Incoming.PcDrSettings.Command.Tags.Set_PcDrSettings: commandResult = "Set"; break;
+          case 1 /* Set */: commandResult = "Set"; break;
           default: commandResult = "Get"; break;
         }
       }
@@ -328,7 +328,7 @@ namespace SydeVel
     /// Exposes the FSharpx Choice computation builder so that C# callers can reach it through this
     /// class.
     /// </summary>
-    public static FSharpx.Choice.EitherBuilder either { get { return FSharpx.Choice.either; } }
+    public static FSharpx.Choice.EitherBuilder either { get { return FSharpx.Choice.choose; } }
 
   }
 }

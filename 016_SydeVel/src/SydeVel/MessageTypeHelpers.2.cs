@@ -25,7 +25,7 @@ namespace SydeVel
                     [Serializable]
                     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
                     [DebuggerDisplay("{__DebugDisplay(),nq}")]
-                    [CompilationMapping(SourceConstructFlags.UnionType)]
+                    [CompilationMapping(SourceConstructFlags.SumType)]
                     public sealed class PcDrSettingsOperation : IEquatable<PcDrSettingsOperation>, IStructuralEquatable, IComparable<PcDrSettingsOperation>, IComparable, IStructuralComparable
                     {
                         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -197,7 +197,7 @@ namespace SydeVel
                     [Serializable]
                     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
                     [DebuggerDisplay("{__DebugDisplay(),nq}")]
-                    [CompilationMapping(SourceConstructFlags.UnionType)]
+                    [CompilationMapping(SourceConstructFlags.SumType)]
                     public sealed class Check : IEquatable<Check>, IStructuralEquatable, IComparable<Check>, IComparable, IStructuralComparable
                     {
                         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -314,7 +314,7 @@ namespace SydeVel
                     [Serializable]
                     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
                     [DebuggerDisplay("{__DebugDisplay(),nq}")]
-                    [CompilationMapping(SourceConstructFlags.UnionType)]
+                    [CompilationMapping(SourceConstructFlags.SumType)]
                     public sealed class SystemHistoryQuery : IEquatable<SystemHistoryQuery>, IStructuralEquatable, IComparable<SystemHistoryQuery>, IComparable, IStructuralComparable
                     {
                         [DebuggerBrowsable(DebuggerBrowsableState.Never)]

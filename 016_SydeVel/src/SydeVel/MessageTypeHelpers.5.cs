@@ -72,7 +72,7 @@ namespace SydeVel
                             // The device category is compared first. The optional filter only
                             // breaks ties, and under F# generic comparison None orders before
                             // Some.
-                            int result = thisInfo.item1.CompareTo(otherInfo.item1, comp);
+                            int result = comp.Compare(thisInfo.item1, otherInfo.item1);
                             if (result != 0)
                             {
                                 return result;
@@ -96,7 +96,7 @@ namespace SydeVel
                                 // The previous value is shifted left by 6 and right by 2 before it
                                 // is added. Swapping the order of these two lines would change
                                 // every stored hash.
-                                hash = -1640531527 + (getSysInfo.item1.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+                                hash = -1640531527 + (comp.GetHashCode(getSysInfo.item1) + ((hash << 6) + (hash >> 2)));
                                 return hash;
                             }
 
@@ -136,7 +136,7 @@ namespace SydeVel
                             GetSysInfo otherInfo = (GetSysInfo)other;
                             // Both fields must match. The filter option goes through the supplied
                             // comparer, so None equals only None.
-                            return thisInfo.item1.Equals(otherInfo.item1, comp) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, thisInfo.item2, otherInfo.item2);
+                            return comp.Equals(thisInfo.item1, otherInfo.item1) && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, thisInfo.item2, otherInfo.item2);
                         }
 
                         public bool Equals(HwDeviceCommand obj)

@@ -3,7 +3,6 @@ namespace Telemetry
   using AddOn.Interfaces;
   using Argu;
   using Common;
-  using Common.Torritix.Warranty;
   using Common.Utilities;
   using Common.Utilities.FSharp;
   using Microsoft.FSharp.Core;

@@ -16,6 +16,7 @@ namespace PhobosInterface
         void AppStateDatastoreEntryRemove(IEnumerable<string> keysToRemove);
         IEnumerable<Tuple<string, FSharpOption<string>>> AppStateDatastoreEntryQuery(IEnumerable<string> keysToQuery);
         bool CheckSystemInformationPresent();
+        SystemInformationRecords.FullSysInfo RequestFullSysInfo();
         bool AbortDiagnosticScript();
         bool SetLanguage(string language);
         bool QueryAuthentication();

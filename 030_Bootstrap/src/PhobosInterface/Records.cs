@@ -85,6 +85,10 @@ namespace PhobosInterface
     /// <summary>The kind of system enumeration asked for.</summary>
     public enum PhobosEnumerationType
     {
+        Complete = 0,
+        Full = 1,
+        Granular = 2,
+        HardwareList = 3
     }
 
     [Serializable]

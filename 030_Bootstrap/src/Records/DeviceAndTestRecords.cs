@@ -45,6 +45,8 @@ public static class DeviceAndTestRecords
         public string LocalizedName { get; }
         public IEnumerable<Value> Values { get; }
         public IEnumerable<DevicePropertyCategory> Categories { get; }
+        /// <summary>Nested properties (the engine reports none).</summary>
+        public IEnumerable<DeviceProperty> Properties { get; } = new List<DeviceProperty>();
     }
 
     /// <summary>A device and everything below it; equality is structural over all of it.</summary>

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
-using DeviceAndTestRecords;
+using static DeviceAndTestRecords;
 
 namespace SydeVel.JsonProtobufTransform
 {

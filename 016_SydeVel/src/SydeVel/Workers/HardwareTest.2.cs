@@ -8,8 +8,6 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using FSharpx.Control;
 using FSharp.Data.Runtime.BaseTypes;
-using Logger = Common.Logging.Logger;
-using Common.Helper;
 using PhobosInterface;
 
 namespace SydeVel.Workers

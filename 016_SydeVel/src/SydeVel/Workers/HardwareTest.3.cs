@@ -495,7 +495,7 @@ namespace SydeVel.Workers
         }
 
         [Serializable]
-        internal sealed partial class TestResultPairer : FSharpFunc<reaver.ITestResult, Tuple<string, string>>
+        internal sealed partial class TestResultPairer : FSharpFunc<ScriptObserverRecords.TestResult, Tuple<string, string>>
         {
             internal TestResultPairer()
             {

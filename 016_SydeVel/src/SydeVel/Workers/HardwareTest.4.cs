@@ -4,14 +4,14 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using DeviceAndTestRecords;
+using static DeviceAndTestRecords;
 using FSharp.Data.Runtime.BaseTypes;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Core.CompilerServices;
 using Microsoft.FSharp.Collections;
 using PhobosInterface;
-using ScriptObserverRecords;
+using static ScriptObserverRecords;
 
 #nullable disable
 namespace SydeVel.Workers
@@ -29,6 +29,8 @@ namespace SydeVel.Workers
       internal rk()
       {
       }
+
+      public override IEnumerable<TestRunEvent> Invoke(TestRunCompletion completion) => completion.Events;
     }
 
     [Serializable]
@@ -127,7 +129,7 @@ namespace SydeVel.Workers
       {
       }
 
-      public override string Invoke(HardwareTest.CompletedTest mptr) => mptr.arb;
+      public override string Invoke(HardwareTest.CompletedTest mptr) => mptr.deviceId;
     }
 
     [Serializable]
@@ -236,6 +238,8 @@ namespace SydeVel.Workers
       public string deviceGuid;
 
       internal ru(string deviceGuid) => this.deviceGuid = deviceGuid;
+
+      public override HardwareTest.QueuedTest Invoke(TestRunSpec spec) => new HardwareTest.QueuedTest(this.deviceGuid, spec.Name, spec.Key);
     }
 
     [Serializable]
@@ -286,7 +290,7 @@ namespace SydeVel.Workers
       {
       }
 
-      public override string Invoke(HardwareTest.CompletedTest completedTest) => completedTest.arb;
+      public override string Invoke(HardwareTest.CompletedTest completedTest) => completedTest.deviceId;
     }
 
     [Serializable]
@@ -331,7 +335,7 @@ namespace SydeVel.Workers
       {
       }
 
-      public override string Invoke(HardwareTest.RunningTest runningTest) => runningTest.arj;
+      public override string Invoke(HardwareTest.RunningTest runningTest) => runningTest.deviceId;
     }
 
     [Serializable]
@@ -375,7 +379,7 @@ namespace SydeVel.Workers
       {
       }
 
-      public override string Invoke(HardwareTest.QueuedTest queuedTest) => queuedTest.aro;
+      public override string Invoke(HardwareTest.QueuedTest queuedTest) => queuedTest.deviceId;
     }
 
     [Serializable]

@@ -1,5 +1,5 @@
 using JobProcessor;
-using ScriptObserverRecords;
+using static ScriptObserverRecords;
 using FSharpx.Control;
 using System;
 using System.Collections;
@@ -11,7 +11,7 @@ using FSharp.Data.Runtime.BaseTypes;
 using PhobosInterface;
 using Phobos.Reaver.ScriptObserver;
 using Microsoft.FSharp.Control;
-using ProxyGuidRecords;
+using static ProxyGuidRecords;
 
 namespace SydeVel.Workers
 {

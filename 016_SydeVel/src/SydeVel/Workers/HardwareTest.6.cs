@@ -1,8 +1,6 @@
 using System;
 using System.Threading;
 using SydeVel;
-using SydeVel.Controllers;
-using SydeVel.Resources;
 using FSharp.Data;
 using FSharp.Data.Runtime.BaseTypes;
 using Microsoft.FSharp.Core;
@@ -11,9 +9,7 @@ using FSharpx.Control;
 using System.Diagnostics;
 using Microsoft.FSharp.Collections;
 using Phobos.Reaver.ScriptObserver;
-using SydeVel.JobProcessor;
 using Phobos.Reaver.JobProcessing;
-using SydeVel.Model;
 
 namespace SydeVel.Workers
 {

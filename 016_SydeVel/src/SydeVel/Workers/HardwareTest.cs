@@ -10,9 +10,8 @@ using FSharp.Data.Runtime.BaseTypes;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
-using ProxyGuidRecords;
-using ScriptObserverRecords;
-using reaver = ScriptObserverRecords.reaver;
+using static ProxyGuidRecords;
+using static ScriptObserverRecords;
 
 namespace SydeVel.Workers {
 
@@ -30,7 +29,7 @@ namespace SydeVel.Workers {
 
         int aqj(HardwareTest.Tip @this, HardwareTest.Tip obj, Unit unitVar1) {
             int compareTo_result;
-            compareTo_result = string.CompareOrdinal(@this.name, obj.name) ;
+            compareTo_result = string.CompareOrdinal(@this.key, obj.key) ;
             if (compareTo_result < 0) {
                 return compareTo_result;
             } else {
@@ -38,7 +37,7 @@ namespace SydeVel.Workers {
                     return compareTo_result;
                 } else {
                     int compareTo_result1;
-                    compareTo_result1 = string.CompareOrdinal(@this.assetBID, obj.assetBID) ;
+                    compareTo_result1 = string.CompareOrdinal(@this.text, obj.text) ;
                     if (compareTo_result1 < 0) {
                         return compareTo_result1;
                     } else {
@@ -54,7 +53,7 @@ namespace SydeVel.Workers {
                                     return compareTo_result2;
                                 } else {
                                     int compareTo_result3;
-                                    compareTo_result3 = string.CompareOrdinal(@this.messageID, obj.messageID) ;
+                                    compareTo_result3 = string.CompareOrdinal(@this.textExtended, obj.textExtended) ;
                                     if (compareTo_result3 < 0) {
                                         return compareTo_result3;
                                     } else {
@@ -63,8 +62,8 @@ namespace SydeVel.Workers {
                                         } else {
                                             TipTypeEnum compareTo_tupledArg;
                                             TipTypeEnum compareTo_tupledArg2;
-                                            compareTo_tupledArg = @this.type;
-                                            compareTo_tupledArg2 = obj.type;
+                                            compareTo_tupledArg = @this.tipType;
+                                            compareTo_tupledArg2 = obj.tipType;
                                             if (compareTo_tupledArg < compareTo_tupledArg2) {
                                                 return -(1);
                                             } else {
@@ -95,7 +94,7 @@ namespace SydeVel.Workers {
 
         int aqk(HardwareTest.Tip @this, HardwareTest.Tip objTemp, Unit unitVar0) {
             int compareTo_result;
-            compareTo_result = string.CompareOrdinal(@this.name, objTemp.name) ;
+            compareTo_result = string.CompareOrdinal(@this.key, objTemp.key) ;
             if (compareTo_result < 0) {
                 return compareTo_result;
             } else {
@@ -103,7 +102,7 @@ namespace SydeVel.Workers {
                     return compareTo_result;
                 } else {
                     int compareTo_result1;
-                    compareTo_result1 = string.CompareOrdinal(@this.assetBID, objTemp.assetBID) ;
+                    compareTo_result1 = string.CompareOrdinal(@this.text, objTemp.text) ;
                     if (compareTo_result1 < 0) {
                         return compareTo_result1;
                     } else {
@@ -119,7 +118,7 @@ namespace SydeVel.Workers {
                                     return compareTo_result2;
                                 } else {
                                     int compareTo_result3;
-                                    compareTo_result3 = string.CompareOrdinal(@this.messageID, objTemp.messageID) ;
+                                    compareTo_result3 = string.CompareOrdinal(@this.textExtended, objTemp.textExtended) ;
                                     if (compareTo_result3 < 0) {
                                         return compareTo_result3;
                                     } else {
@@ -128,8 +127,8 @@ namespace SydeVel.Workers {
                                         } else {
                                             TipTypeEnum compareTo_tupledArg;
                                             TipTypeEnum compareTo_tupledArg2;
-                                            compareTo_tupledArg = @this.type;
-                                            compareTo_tupledArg2 = objTemp.type;
+                                            compareTo_tupledArg = @this.tipType;
+                                            compareTo_tupledArg2 = objTemp.tipType;
                                             if (compareTo_tupledArg < compareTo_tupledArg2) {
                                                 return -(1);
                                             } else {
@@ -162,7 +161,7 @@ namespace SydeVel.Workers {
 
         int aql(HardwareTest.CompletedTest @this, HardwareTest.CompletedTest obj, Unit unitVar2) {
             int compareTo_result;
-            compareTo_result = string.CompareOrdinal(@this.assetBID, obj.assetBID) ;
+            compareTo_result = string.CompareOrdinal(@this.customerErrorCode, obj.customerErrorCode) ;
             if (compareTo_result < 0) {
                 return compareTo_result;
             } else {
@@ -170,7 +169,7 @@ namespace SydeVel.Workers {
                     return compareTo_result;
                 } else {
                     int compareTo_result1;
-                    compareTo_result1 = string.CompareOrdinal(@this.testName, obj.testName) ;
+                    compareTo_result1 = string.CompareOrdinal(@this.name, obj.name) ;
                     if (compareTo_result1 < 0) {
                         return compareTo_result1;
                     } else {
@@ -178,7 +177,7 @@ namespace SydeVel.Workers {
                             return compareTo_result1;
                         } else {
                             int compareTo_result2;
-                            compareTo_result2 = string.CompareOrdinal(@this.testResult, obj.testResult) ;
+                            compareTo_result2 = string.CompareOrdinal(@this.result, obj.result) ;
                             if (compareTo_result2 < 0) {
                                 return compareTo_result2;
                             } else {
@@ -186,7 +185,7 @@ namespace SydeVel.Workers {
                                     return compareTo_result2;
                                 } else {
                                     int compareTo_result3;
-                                    compareTo_result3 = string.CompareOrdinal(@this.testResultKey, obj.testResultKey) ;
+                                    compareTo_result3 = string.CompareOrdinal(@this.resultKey, obj.resultKey) ;
                                     if (compareTo_result3 < 0) {
                                         return compareTo_result3;
                                     } else {
@@ -217,7 +216,7 @@ namespace SydeVel.Workers {
 
         int aqm(IComparer comp, HardwareTest.CompletedTest @this, HardwareTest.CompletedTest objTemp, Unit unitVar3) {
             int compareTo_result;
-            compareTo_result = string.CompareOrdinal(@this.assetBID, objTemp.assetBID) ;
+            compareTo_result = string.CompareOrdinal(@this.customerErrorCode, objTemp.customerErrorCode) ;
             if (compareTo_result < 0) {
                 return compareTo_result;
             } else {
@@ -225,7 +224,7 @@ namespace SydeVel.Workers {
                     return compareTo_result;
                 } else {
                     int compareTo_result1;
-                    compareTo_result1 = string.CompareOrdinal(@this.testName, objTemp.testName) ;
+                    compareTo_result1 = string.CompareOrdinal(@this.name, objTemp.name) ;
                     if (compareTo_result1 < 0) {
                         return compareTo_result1;
                     } else {
@@ -233,7 +232,7 @@ namespace SydeVel.Workers {
                             return compareTo_result1;
                         } else {
                             int compareTo_result2;
-                            compareTo_result2 = string.CompareOrdinal(@this.testResult, objTemp.testResult) ;
+                            compareTo_result2 = string.CompareOrdinal(@this.result, objTemp.result) ;
                             if (compareTo_result2 < 0) {
                                 return compareTo_result2;
                             } else {
@@ -241,7 +240,7 @@ namespace SydeVel.Workers {
                                     return compareTo_result2;
                                 } else {
                                     int compareTo_result3;
-                                    compareTo_result3 = string.CompareOrdinal(@this.testResultKey, objTemp.testResultKey) ;
+                                    compareTo_result3 = string.CompareOrdinal(@this.resultKey, objTemp.resultKey) ;
                                     if (compareTo_result3 < 0) {
                                         return compareTo_result3;
                                     } else {
@@ -284,7 +283,7 @@ namespace SydeVel.Workers {
             // -1640531527 + 5 + 0 + 0 = -1640531522. Fields are folded from tips back to
             // hardwareName, so changing their order changes every hash value.
             hashResult =  -1640531527 + ( LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Tip[]>(comp, @this.tips) + ( ( hashResult << 6 ) + ( hashResult >> 2 ) )) ;
-            matchValue =  @this.testResultKey ;
+            matchValue =  @this.resultKey ;
             // A null string field adds 0 to the hash rather than throwing; the other string fields
             // below follow the same rule.
             if (matchValue != null) {
@@ -293,28 +292,28 @@ namespace SydeVel.Workers {
                 num =  0 ;
             }
             hashResult =  -1640531527 + ( num + ( ( hashResult << 6 ) + ( hashResult >> 2 ) )) ;
-            matchValue =  @this.testResult ;
+            matchValue =  @this.result ;
             if (matchValue != null) {
                 num2 =  matchValue.GetHashCode() ;
             } else {
                 num2 =  0 ;
             }
             hashResult =  -1640531527 + ( num2 + ( ( hashResult << 6 ) + ( hashResult >> 2 ) )) ;
-            matchValue =  @this.testName ;
+            matchValue =  @this.name ;
             if (matchValue != null) {
                 num3 =  matchValue.GetHashCode() ;
             } else {
                 num3 =  0 ;
             }
             hashResult =  -1640531527 + ( num3 + ( ( hashResult << 6 ) + ( hashResult >> 2 ) )) ;
-            matchValue =  @this.assetBID ;
+            matchValue =  @this.customerErrorCode ;
             if (matchValue != null) {
                 num4 =  matchValue.GetHashCode() ;
             } else {
                 num4 =  0 ;
             }
             hashResult =  -1640531527 + ( num4 + ( ( hashResult << 6 ) + ( hashResult >> 2 ) )) ;
-            matchValue =  @this.testRunID ;
+            matchValue =  @this.key ;
             if (matchValue != null) {
                 num5 =  matchValue.GetHashCode() ;
             } else {
@@ -322,8 +321,8 @@ namespace SydeVel.Workers {
             }
             hashResult =  -1640531527 + ( num5 + ( ( hashResult << 6 ) + ( hashResult >> 2 ) )) ;
             // index is an int and is mixed in directly, without calling GetHashCode.
-            hashResult =  -1640531527 + ( @this.index + ( ( hashResult << 6 ) + ( hashResult >> 2 ) )) ;
-            matchValue =  @this.hardwareName ;
+            hashResult =  -1640531527 + ( @this.duration + ( ( hashResult << 6 ) + ( hashResult >> 2 ) )) ;
+            matchValue =  @this.deviceId ;
             if (matchValue != null) {
                 num6 =  matchValue.GetHashCode() ;
             } else {
@@ -349,13 +348,13 @@ namespace SydeVel.Workers {
             matchValue =  obj as HardwareTest.CompletedTest ;
             if (!( matchValue == (object) null )) {
                 obj2 =  matchValue ;
-                if (string.Equals( @this.hardwareName , obj2.hardwareName )) {
-                    if (@this.index == obj2.index) {
-                        if (string.Equals( @this.testRunID , obj2.testRunID )) {
-                            if (string.Equals( @this.assetBID , obj2.assetBID )) {
-                                if (string.Equals( @this.testName , obj2.testName )) {
-                                    if (string.Equals( @this.testResult , obj2.testResult )) {
-                                        if (string.Equals( @this.testResultKey , obj2.testResultKey )) {
+                if (string.Equals( @this.deviceId , obj2.deviceId )) {
+                    if (@this.duration == obj2.duration) {
+                        if (string.Equals( @this.key , obj2.key )) {
+                            if (string.Equals( @this.customerErrorCode , obj2.customerErrorCode )) {
+                                if (string.Equals( @this.name , obj2.name )) {
+                                    if (string.Equals( @this.result , obj2.result )) {
+                                        if (string.Equals( @this.resultKey , obj2.resultKey )) {
                                             return  LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Tip[]>(comp, @this.tips, obj2.tips) ;
                                         } else {
                                             return  false ;
@@ -398,7 +397,7 @@ namespace SydeVel.Workers {
                 return n;
             } else {
                 int compareTo_result;
-                compareTo_result = string.CompareOrdinal(@this.testRunID, obj.testRunID) ;
+                compareTo_result = string.CompareOrdinal(@this.key, obj.key) ;
                 if (compareTo_result < 0) {
                     return compareTo_result;
                 } else {
@@ -406,7 +405,7 @@ namespace SydeVel.Workers {
                         return compareTo_result;
                     } else {
                         int compareTo_result1;
-                        compareTo_result1 = string.CompareOrdinal(@this.assetBID, obj.assetBID) ;
+                        compareTo_result1 = string.CompareOrdinal(@this.deviceId, obj.deviceId) ;
                         if (compareTo_result1 < 0) {
                             return compareTo_result1;
                         } else {
@@ -416,8 +415,8 @@ namespace SydeVel.Workers {
                                 int compareTo_result2;
                                 int compareTo_tupledArg;
                                 int compareTo_tupledArg2;
-                                compareTo_tupledArg = @this.numTips;
-                                compareTo_tupledArg2 = obj.numTips;
+                                compareTo_tupledArg = @this.progressMax;
+                                compareTo_tupledArg2 = obj.progressMax;
                                 if (compareTo_tupledArg < compareTo_tupledArg2) {
                                     compareTo_result2 = -1;
                                 } else {
@@ -436,8 +435,8 @@ namespace SydeVel.Workers {
                                         int compareTo_result3;
                                         int compareTo_tupledArg3;
                                         int compareTo_tupledArg4;
-                                        compareTo_tupledArg3 = @this.index;
-                                        compareTo_tupledArg4 = obj.index;
+                                        compareTo_tupledArg3 = @this.progressCurrent;
+                                        compareTo_tupledArg4 = obj.progressCurrent;
                                         if (compareTo_tupledArg3 < compareTo_tupledArg4) {
                                             compareTo_result3 = -1;
                                         } else {
@@ -471,7 +470,7 @@ namespace SydeVel.Workers {
                 return n;
             } else {
                 int compareTo_result;
-                compareTo_result = string.CompareOrdinal(@this.testRunID, objTemp.testRunID) ;
+                compareTo_result = string.CompareOrdinal(@this.key, objTemp.key) ;
                 if (compareTo_result < 0) {
                     return compareTo_result;
                 } else {
@@ -479,7 +478,7 @@ namespace SydeVel.Workers {
                         return compareTo_result;
                     } else {
                         int compareTo_result1;
-                        compareTo_result1 = string.CompareOrdinal(@this.assetBID, objTemp.assetBID) ;
+                        compareTo_result1 = string.CompareOrdinal(@this.deviceId, objTemp.deviceId) ;
                         if (compareTo_result1 < 0) {
                             return compareTo_result1;
                         } else {
@@ -489,8 +488,8 @@ namespace SydeVel.Workers {
                                 int compareTo_result2;
                                 int compareTo_tupledArg;
                                 int compareTo_tupledArg2;
-                                compareTo_tupledArg = @this.numTips;
-                                compareTo_tupledArg2 = objTemp.numTips;
+                                compareTo_tupledArg = @this.progressMax;
+                                compareTo_tupledArg2 = objTemp.progressMax;
                                 if (compareTo_tupledArg < compareTo_tupledArg2) {
                                     compareTo_result2 = -1;
                                 } else {
@@ -509,8 +508,8 @@ namespace SydeVel.Workers {
                                         int compareTo_result3;
                                         int compareTo_tupledArg3;
                                         int compareTo_tupledArg4;
-                                        compareTo_tupledArg3 = @this.index;
-                                        compareTo_tupledArg4 = objTemp.index;
+                                        compareTo_tupledArg3 = @this.progressCurrent;
+                                        compareTo_tupledArg4 = objTemp.progressCurrent;
                                         if (compareTo_tupledArg3 < compareTo_tupledArg4) {
                                             compareTo_result3 = -1;
                                         } else {
@@ -540,7 +539,7 @@ namespace SydeVel.Workers {
             FSharpList<string> unresolvedGuids, IEnumerable<TestRunTip> tips) {
             return
                 Microsoft.FSharp.Collections.SeqModule.Fold<TestRunTip, FSharpList<string>>(
-                    new HardwareTest.qo(resolvedGuids), unresolvedGuids, tips);
+                    new HardwareTest.ProxyGuidResolver(resolvedGuids), unresolvedGuids, tips);
         }
 
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
@@ -548,7 +547,7 @@ namespace SydeVel.Workers {
             FSharpList<string> unresolvedGuids, IEnumerable<TestRunEvent> events) {
             return
                 Microsoft.FSharp.Collections.SeqModule.Fold<TestRunEvent, FSharpList<string>>(
-                    new HardwareTest.qp(resolvedGuids), unresolvedGuids, events);
+                    new HardwareTest.EventGuidResolver(resolvedGuids), unresolvedGuids, events);
         }
 
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
@@ -556,7 +555,7 @@ namespace SydeVel.Workers {
             FSharpList<string> unresolvedGuids, IEnumerable<TestRunCompletion> completedTests) {
             return
                 Microsoft.FSharp.Collections.SeqModule.Fold<TestRunCompletion, FSharpList<string>>(
-                    new HardwareTest.qq(resolvedGuids), unresolvedGuids, completedTests);
+                    new HardwareTest.CompletionGuidResolver(resolvedGuids), unresolvedGuids, completedTests);
         }
 
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
@@ -564,7 +563,7 @@ namespace SydeVel.Workers {
             FSharpMap<string, string> resolvedGuids, FSharpList<string> unresolvedGuids) {
             return
                 Microsoft.FSharp.Collections.SeqModule.Fold<MultipassTestRunsProgress, FSharpList<string>>(
-                    new HardwareTest.qr(resolvedGuids), unresolvedGuids,
+                    new HardwareTest.ProgressGuidResolver(resolvedGuids), unresolvedGuids,
                     ( scriptProgress.MultipassTestRuns ));
         }
 
@@ -573,7 +572,7 @@ namespace SydeVel.Workers {
             FSharpMap<string, string> resolvedGuids, FSharpList<string> unresolvedGuids) {
             return
                 Microsoft.FSharp.Collections.SeqModule.Fold<MultipassTestRunsCompletion, FSharpList<string>>(
-                    new HardwareTest.qs(resolvedGuids), unresolvedGuids,
+                    new HardwareTest.MultipassCompletionGuidResolver(resolvedGuids), unresolvedGuids,
                     ( scriptCompletion.MultipassTestRuns ));
         }
 
@@ -618,7 +617,7 @@ namespace SydeVel.Workers {
                     // Each resolved pair returned by the proxy is folded into the existing map, so
                     // earlier resolutions are kept and the returned map only grows.
                     return Microsoft.FSharp.Collections.SeqModule.Fold<Tuple<string, string>, FSharpMap<string, string>>(
-                        new HardwareTest.qv(), resolvedGuids,
+                        new HardwareTest.GuidMapAccumulator(), resolvedGuids,
                         ( matchValue3.Value ));
                 }
             }
@@ -670,17 +669,17 @@ namespace SydeVel.Workers {
         /// </summary>
         [CompilationArgumentCounts(new int[] { 1, 1 })]
         public static FSharpOption<string> transformTipToString(FSharpMap<string, string> resolvedProxyGuids, Tip tip) {
-            switch (tip.type) {
+            switch (tip.tipType) {
                 case TipTypeEnum.TEXT:
                     return FSharpOption<string>.Some(tip.title);
                 case TipTypeEnum.URL:
                     return
-                        Microsoft.FSharp.Core.OptionModule.Map<string, string>(new HardwareTest.qy(tip),
-                            resolvedProxyGuids.TryFind(tip.messageID));
+                        Microsoft.FSharp.Core.OptionModule.Map<string, string>(new HardwareTest.TipLinkFormatter(tip),
+                            resolvedProxyGuids.TryFind(tip.textExtended));
                 case TipTypeEnum.HTML:
                     return FSharpOption<string>.Some(tip.title);
                 default:
-                    Logger.Log.Debug("Unsupported tip type {0}", tip.type);
+                    Logger.Log.Debug("Unsupported tip type {0}", tip.tipType);
                     return null;
             }
         }
@@ -693,8 +692,8 @@ namespace SydeVel.Workers {
         [CompilationArgumentCounts(new int[] { 1, 1 })]
         public static string transformTipsToHtmlList(Tip[] tips, FSharpMap<string, string> resolvedProxyGuids) {
             string result;
-            result =  string.Join("", Microsoft.FSharp.Collections.SeqModule.Map<string, string>(new HardwareTest.qz(), Microsoft.FSharp.Collections.SeqModule.Choose<Tip, string>(new HardwareTest.ra(resolvedProxyGuids),
-                Microsoft.FSharp.Collections.SeqModule.DistinctBy<Tip, string>(new HardwareTest.rb(), tips)))) ;
+            result =  string.Join("", Microsoft.FSharp.Collections.SeqModule.Map<string, string>(new HardwareTest.ListItemWrapper(), Microsoft.FSharp.Collections.SeqModule.Choose<Tip, string>(new HardwareTest.TipStringConverter(resolvedProxyGuids),
+                Microsoft.FSharp.Collections.SeqModule.DistinctBy<Tip, string>(new HardwareTest.TipTextSelector(), tips)))) ;
             if (result.Length > 0) {
                 return StringUtil.String.wrap("<ul>", "</ul>", result);
             } else {
@@ -710,7 +709,7 @@ namespace SydeVel.Workers {
             IJsonDocument[] matchValue;
             matchValue =
                 Microsoft.FSharp.Collections.SeqModule.ToArray<IJsonDocument>(
-                    Microsoft.FSharp.Collections.SeqModule.Map<QueuedTest, IJsonDocument>(new HardwareTest.rg(), queuedTests));
+                    Microsoft.FSharp.Collections.SeqModule.Map<QueuedTest, IJsonDocument>(new HardwareTest.QueuedTestJsonConverter(), queuedTests));
             return
                 JsonRuntime.CreateRecord(new Tuple<string, object>[] {
                     new Tuple<string, object>("DeviceID", deviceId),
@@ -721,7 +720,7 @@ namespace SydeVel.Workers {
             IJsonDocument[] matchValue;
             matchValue =
                 Microsoft.FSharp.Collections.SeqModule.ToArray<IJsonDocument>(
-                    Microsoft.FSharp.Collections.SeqModule.Map<RunningTest, IJsonDocument>(new HardwareTest.rh(), runningTests));
+                    Microsoft.FSharp.Collections.SeqModule.Map<RunningTest, IJsonDocument>(new HardwareTest.RunningTestJsonConverter(), runningTests));
             return
                 JsonRuntime.CreateRecord(new Tuple<string, object>[] {
                     new Tuple<string, object>("DeviceID", deviceId),
@@ -735,7 +734,7 @@ namespace SydeVel.Workers {
         public static Tip[] aggregateTestCompletedTips(IEnumerable<TestRunCompletion> trc) {
             return
                 Microsoft.FSharp.Collections.SeqModule.ToArray<Tip>(
-                    Microsoft.FSharp.Collections.SeqModule.Map<TestRunTip, Tip>(new HardwareTest.ri(),
+                    Microsoft.FSharp.Collections.SeqModule.Map<TestRunTip, Tip>(new HardwareTest.TestRunTipConverter(),
                         Microsoft.FSharp.Collections.SeqModule.Collect<TestRunEvent, IEnumerable<TestRunTip>, TestRunTip>(
                             new HardwareTest.rj(),
                             Microsoft.FSharp.Collections.SeqModule.Collect<TestRunCompletion, IEnumerable<TestRunEvent>, TestRunEvent>(

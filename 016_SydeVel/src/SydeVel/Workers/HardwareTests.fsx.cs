@@ -9,9 +9,9 @@ using Microsoft.FSharp.Control;
 using FSharp.Data.Runtime;
 using FSharp.Data.Runtime.BaseTypes;
 using PhobosInterface;
-using ScriptObserverRecords;
+using static ScriptObserverRecords;
 using FSharpx.Control;
-using Outgoing = MessageTypeHelpers.Validated.Outgoing;
+using Outgoing = SydeVel.MessageTypeHelpers.Validated.Outgoing;
 
 namespace SydeVel.Workers
 {

@@ -1,7 +1,7 @@
 namespace SydeVel.Workers {
     using FSharp.Data.Runtime;
     using FSharp.Data.Runtime.BaseTypes;
-    using Logger;
+    using static Logger;
     using Microsoft.FSharp.Collections;
     using Microsoft.FSharp.Control;
     using Microsoft.FSharp.Core;
@@ -9,7 +9,7 @@ namespace SydeVel.Workers {
     using System.Collections.Generic;
     using System.Diagnostics;
     using static Helpers;
-    using static JobProcessor;
+    using JobProcessor;
 
     /// <summary>
     /// This module contains functions relevant to the HwDiagList module which returns information
@@ -255,7 +255,7 @@ namespace SydeVel.Workers {
                 this.jobId = jobId;
             }
             public override FSharpAsync<Unit> Invoke(Unit unit) {
-                AsyncBuilder builder = ExtraTopLevelOperators.DefaultAsyncBuilder;
+                FSharpAsyncBuilder builder = ExtraTopLevelOperators.DefaultAsyncBuilder;
                 Log.Info("HwDiagList async worker started");
                 FSharpAsync<Unit> work;
                 // System information is checked before any script work. Without it no diagnostics
@@ -268,7 +268,7 @@ namespace SydeVel.Workers {
                     Log.Warn("Attempted to start HwDiagList without system information present");
                     // This call runs synchronously inside Invoke, before the returned async is
                     // combined. It receives the same job id as a successful reply would.
-                    asb(torritixSender, jobId, null);
+                    sendSystemInformationMissing(torritixSender, jobId, null);
                     work = builder.Zero();
                 }
                 // Both branches produce an FSharpAsync<Unit>, and the trailing ReturnUnit makes

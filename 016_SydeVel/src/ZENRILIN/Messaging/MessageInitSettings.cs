@@ -1,17 +1,16 @@
 using System;
 using SydeVel;
-using SydeVel.MessageTypeHelpers;
-using SydeVel.MessageTypeHelpers.MessageConstants;
+using static SydeVel.MessageTypeHelpers;
 
 
-namespace ZENRILIN.Messaging
+namespace SydeVel
 {
     /// <summary>
     /// Holds the all-unspecified Init settings used as the starting point for incoming Init
     /// handling, so each option stays distinguishable from an explicit value until a message or
     /// configuration sets it.
     /// </summary>
-    static class MessageInitSettings
+    public static partial class MessageInitSettings
     {
         [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
         readonly internal static SydeVel.MessageTypeHelpers.Validated.Incoming.Init.Settings DefaultSettings;

@@ -31,7 +31,7 @@ namespace ZENRILIN.WindowsService
             {
                 // Post only queues the event; shutdownProcess below gives telemetry time to send
                 // it before it stops.
-                telemetry.Post(TelemetryHelper.TelemetryMsgs.NewPushClientEvent(new Tuple<string, FSharpOption<string>, FSharpOption<string>>("stop_service", null, null)));
+                telemetry.agent.Post(TelemetryHelper.TelemetryMsgs.NewPushClientEvent(new Tuple<string, FSharpOption<string>, FSharpOption<string>>("stop_service", null, null)));
             }
             this.shutdownProcess();
             base.OnStop();
@@ -46,7 +46,7 @@ namespace ZENRILIN.WindowsService
 
             if(!Helper.Win32.isInOobe())
             {
-                telemetry.Post(TelemetryHelper.TelemetryMsgs.NewPushClientEvent(new Tuple<string, FSharpOption<string>, FSharpOption<string>>("shutdown_service", null, null)));
+                telemetry.agent.Post(TelemetryHelper.TelemetryMsgs.NewPushClientEvent(new Tuple<string, FSharpOption<string>, FSharpOption<string>>("shutdown_service", null, null)));
             }
             this.shutdownProcess();
             base.OnShutdown();
@@ -86,13 +86,13 @@ namespace ZENRILIN.WindowsService
             if (!Helper.Win32.isInOobe())
             {
                 // Each worker gets at most 5000 ms to reply; TryPostAndReply returns None on
-                // timeout, so a stalled worker cannot hold up service stop. The reply channel is
-                // never passed into the Shutdown message.
-                this.state.ana.TryPostAndReply<Unit>(FSharpFunc<FSharpAsyncReplyChannel<Unit>, MessageHandler.PhobosMsgs>.FromConverter(rc => MessageHandler.PhobosMsgs.Shutdown), FSharpOption<int>.Some(5000));
+                // timeout, so a stalled worker cannot hold up service stop. The phobos agent
+                // replies once Phobos is terminated and disposed.
+                this.state.phobos.TryPostAndReply<Unit>(FSharpFunc<FSharpAsyncReplyChannel<Unit>, MessageHandler.PhobosMsgs>.FromConverter(rc => MessageHandler.PhobosMsgs.NewDispose(rc)), FSharpOption<int>.Some(5000));
 
                 // The message handler is shut down before telemetry, so the stop or shutdown event
                 // posted earlier is still queued ahead of telemetry's own Shutdown.
-                this.telemetry.TryPostAndReply<Unit>(FSharpFunc<FSharpAsyncReplyChannel<Unit>, TelemetryHelper.TelemetryMsgs>.FromConverter(rc => TelemetryHelper.TelemetryMsgs.Shutdown), FSharpOption<int>.Some(5000));
+                this.telemetry.agent.TryPostAndReply<Unit>(FSharpFunc<FSharpAsyncReplyChannel<Unit>, TelemetryHelper.TelemetryMsgs>.FromConverter(rc => TelemetryHelper.TelemetryMsgs.Shutdown), FSharpOption<int>.Some(5000));
             }
             Logger.Log.Debug("shutdownProcess complete");
         }
@@ -103,7 +103,7 @@ namespace ZENRILIN.WindowsService
     /// Installer for the Windows service.
     /// </summary>
     [System.ComponentModel.RunInstaller(true)]
-    public class ProjectInstaller : System.Configuration.Install.Installer, IDisposable
+    public partial class ProjectInstaller : System.Configuration.Install.Installer, IDisposable
     {
         internal ServiceProcessInstaller processInstaller;
         internal ServiceInstaller serviceInstaller;

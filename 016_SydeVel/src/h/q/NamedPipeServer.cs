@@ -1,4 +1,4 @@
-using FSharpx.Option;
+using static FSharpx.Option;
 
 namespace h.q
 {
@@ -9,7 +9,7 @@ namespace h.q
     internal static class NamedPipeServer
     {
         internal static readonly MaybeBuilder Maybe = new MaybeBuilder();
-        internal static readonly ResultBuilder.ResultBuilder Result = new ResultBuilder.ResultBuilder();
+        internal static readonly ResultBuilder.Builder Result = new ResultBuilder.Builder();
         /// <summary>
         /// Module start-up state value; defaults to zero until assigned.
         /// </summary>

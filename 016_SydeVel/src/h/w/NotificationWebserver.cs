@@ -14,7 +14,7 @@ namespace h.w
         /// argument is the F# None for the optional cancellation token, so neither agent has its
         /// own token to stop it. This one handles the page-content messages.
         /// </summary>
-        internal static readonly FSharpMailboxProcessor<global::NotificationWebserver.NotificationWebserver.NotificationWebServerHtmlMsgs> asm = FSharpMailboxProcessor<global::NotificationWebserver.NotificationWebserver.NotificationWebServerHtmlMsgs>.Start(new global::NotificationWebserver.NotificationWebserver.vo(), null);
+        internal static readonly FSharpMailboxProcessor<global::NotificationWebserver.NotificationWebserver.NotificationWebServerHtmlMsgs> asm = FSharpMailboxProcessor<global::NotificationWebserver.NotificationWebserver.NotificationWebServerHtmlMsgs>.Start(new global::NotificationWebserver.NotificationWebserver.MailboxStartFunction(), null);
         /// <summary>
         /// Second mailbox, for connection-details messages. It starts in the same type initializer
         /// as asm, so the two never exist apart. A failure in either start surfaces as a
