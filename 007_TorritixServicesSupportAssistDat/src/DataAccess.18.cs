@@ -29,15 +29,15 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
 
                 UnitOfWork.BeginTransaction();
 
-                // Each ScanOnly record inside the range starts one history entry. Both ends of the
+                // Each Scan record inside the range starts one history entry. Both ends of the
                 // range are inclusive, and the Unix timestamp is converted again for each bound on
                 // every record.
-                foreach (CleanFile data in UnitOfWork.CleanFile.GetAll().Where(x => ExtensionUtility.ConvertToSystemDateTimeFromUnixTimeStamp(x.ModifiedTimeUnixFormat) >= startDate && ExtensionUtility.ConvertToSystemDateTimeFromUnixTimeStamp(x.ModifiedTimeUnixFormat) <= endDate && x.ScanType == ScanType.ScanOnly.ToString()))
+                foreach (CleanFile data in UnitOfWork.CleanFile.GetAll().Where(x => ExtensionUtility.ConvertToSystemDateTimeFromUnixTimeStamp(x.ModifiedTimeUnixFormat) >= startDate && ExtensionUtility.ConvertToSystemDateTimeFromUnixTimeStamp(x.ModifiedTimeUnixFormat) <= endDate && x.ScanType == ScanType.Scan.ToString()))
                 {
                     // SingleOrDefault throws if two rows share a ScanningID and type. The catch
                     // block below then rolls back and returns only the entries built so far.
-                    CleanFile cleanDataScan = UnitOfWork.CleanFile.GetAll().Where(x => x.ScanningID == data.ScanningID && x.ScanType == ScanType.ScanOnly.ToString()).SingleOrDefault();
-                    CleanFile fixDataScan = UnitOfWork.CleanFile.GetAll().Where(x => x.ScanningID == data.ScanningID && x.ScanType == ScanType.FixOnly.ToString()).SingleOrDefault();
+                    CleanFile cleanDataScan = UnitOfWork.CleanFile.GetAll().Where(x => x.ScanningID == data.ScanningID && x.ScanType == ScanType.Scan.ToString()).SingleOrDefault();
+                    CleanFile fixDataScan = UnitOfWork.CleanFile.GetAll().Where(x => x.ScanningID == data.ScanningID && x.ScanType == ScanType.Fix.ToString()).SingleOrDefault();
 
                     // A null here means there is no scan or fix record at all, which the branches
                     // below treat differently from a record that has no detail rows.

@@ -342,7 +342,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
 
                     if (hashDbDetails != null)
                     {
-                        baseHashDb = new AntiVirusHashDb() { DbType = EHashEbType.Base, LastUpdatedDate = hashDbDetails.LastUpdatedDateUnixFormat.ConvertToSystemDateTimeFromUnixTimeStamp(), Version = hashDbDetails.Version, Path = hashDbDetails.Path };
+                        baseHashDb = new AntiVirusHashDb() { DbType = EHashEbType.Base, LastUpdatedDate = hashDbDetails.LastUpdatedDateUnixFormat.ConvertToSystemDateTimeFromUnixTimeStamp(), Version = hashDbDetails.Version, Path = hashDbDetails.Path, IsSREShared = hashDbDetails.IsSREShared == true };
                     }
                 }
 
@@ -380,7 +380,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
 
                     if (hashDbDetails != null)
                     {
-                        updateHashDb = new AntiVirusHashDb() { DbType = EHashEbType.Update, LastUpdatedDate = hashDbDetails.LastUpdatedDateUnixFormat.ConvertToSystemDateTimeFromUnixTimeStamp(), Version = hashDbDetails.Version, Path = hashDbDetails.Path };
+                        updateHashDb = new AntiVirusHashDb() { DbType = EHashEbType.Update, LastUpdatedDate = hashDbDetails.LastUpdatedDateUnixFormat.ConvertToSystemDateTimeFromUnixTimeStamp(), Version = hashDbDetails.Version, Path = hashDbDetails.Path, IsSREShared = hashDbDetails.IsSREShared == true };
                     }
                 }
 

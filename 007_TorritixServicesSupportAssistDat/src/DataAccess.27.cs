@@ -253,10 +253,12 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                     scanDetails = existingScanDetails.Select(existingScanDetail => new ScheduleScan()
                     {
                         IsAutoScanEnabled = existingScanDetail.IsAutoScanEnabled,
-                        FrequencyType = existingScanDetail.FrequencyType == EScanScheduled.Weekly.ToString() ? EScanScheduled.Weekly : EScanScheduled.Daily,
+                        // Every stored name is read back as it was saved (Monthly, DriverDownloadScheduleScan, ...):
+                        // only Weekly/HardwareScan/SoftwareScan were, so the other schedules never came due.
+                        FrequencyType = GetFrequencyType(existingScanDetail.FrequencyType),
                         FrequencyPeriod = existingScanDetail.FrequencyPeriod,
                         FrequencyTime = existingScanDetail.FrequencyTime,
-                        ScanName = existingScanDetail.ScanName == EScheduleScanName.HardwareScan.ToString() ? EScheduleScanName.HardwareScan : existingScanDetail.ScanName == EScheduleScanName.SoftwareScan.ToString() ? EScheduleScanName.SoftwareScan : EScheduleScanName.SupportRequest
+                        ScanName = Enum.TryParse(existingScanDetail.ScanName, out EScheduleScanName scanName) ? scanName : EScheduleScanName.SupportRequest
                     }).ToList();
                 }
                 Logger.Info("Get Schedule Scan details");

@@ -36,7 +36,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
         AppSettings GetAppSetting(EAppSetting appSetting);
         bool IsBatchProcessed(string batchId);
         DomainModel.Proxy GetProxy();
-        bool SaveProxyDetails(DomainModel.Proxy proxy, bool isPasswordEncrypted);
+        bool SaveProxyDetails(DomainModel.Proxy proxy, bool isPasswordEncrypted = false);
         bool SaveTokens(DomainModel.MyAccountToken tokens, bool isencrypted);
         void SaveDDVLastTimeStamp(DateTime ddvLastTimeStamp);
         DateTime GetDDVLastTimeStamp();
@@ -55,7 +55,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
         /// </summary>
         bool SaveWarranty(DomainModel.Warranty warranty, bool isElevatedFlagUpdateNeeded = false);
         void SaveWarrantyList(List<DomainModel.Warranty> warrantyList);
-        bool SaveAppSettingValue(EAppSetting appSetting, string value, bool needsEncryption);
+        bool SaveAppSettingValue(EAppSetting appSetting, string value, bool isEncrypted = false);
         bool SaveProfileId(string profileId);
         string GetProfileId();
         DomainModel.MyAccountToken GetTokens();
@@ -72,7 +72,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
         /// omitted (null), true or false. Treating null as false would merge the first and last.
         /// The other trailing flags default to false when omitted.
         /// </summary>
-        bool SaveAlertDetails(IEnumerable<DomainModel.Alert> alertDetails, bool isAlertProcessedToServer, string batchId, bool isEnqued, bool isManualAlert = false, bool? isSkip = null, bool isExpiredWarranty = false);
+        bool SaveAlertDetails(IEnumerable<DomainModel.Alert> alertDetails, bool isAlertProcessedToServer, string batchId, bool isEnqued = false, bool isManualAlert = false, bool? isSkip = null, bool isExpiredWarranty = false);
         List<DomainModel.Alert> GetAlertDetails();
         List<DomainModel.BSoDAlert> GetBSoDDetailsHistory(DateTime startDate, DateTime endDate);
         bool SaveFusDetails(DomainModel.FusDetails fusDetails, string batchId);
@@ -326,7 +326,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
         DomainModel.ScanResult GetTechDirectCleanFilesLastScanRecord();
         List<AlertDetails> GetCriticalAlerts();
         string GetAppSettingExtensionValue(EAppExtensionSetting appExtensionSetting);
-        bool SaveAppSettingExtensionValue(EAppExtensionSetting appExtensionSetting, string value, bool needsEncryption);
+        bool SaveAppSettingExtensionValue(EAppExtensionSetting appExtensionSetting, string value, bool needsEncryption = false);
         bool DeleteAppSettingExtensionValue(EAppExtensionSetting appExtensionSetting);
         IList<DomainModel.AntiVirusDetails> GetPupsAvailableToFix();
         bool UpdateElevatedStatus(bool isElevated);

@@ -3,7 +3,7 @@ using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.SecurityUtility;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.Eventing.Reader;
@@ -19,6 +19,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
     public class AppxHelper : IAppxHelper
     {
         private static readonly ILogger Logger = LogManager.GetLogger(typeof(AppxHelper));
+
+        private EventLogWatcher _appxEventWatcher;
        
 
         [Dependency]
@@ -40,9 +42,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
                 // Keeps only AppModel-Runtime events whose second data field is this app's package
                 // family name.
                 string uninstallEvent = string.Format("*[EventData[Data[1]='{0}']]", "TorritixInc.TorritixSupportAssistforPCs_htrsf667h5kn2");
-                // The watcher lives only in this local, and nothing here keeps a reference to it
-                // or disposes it.
-                EventLogWatcher watcher = new EventLogWatcher(new EventLogQuery("Microsoft-Windows-AppModel-Runtime/Admin", PathType.LogName, uninstallEvent));
+                // The watcher is kept in a field, so it keeps raising events for the service's life.
+                EventLogWatcher watcher = _appxEventWatcher = new EventLogWatcher(new EventLogQuery("Microsoft-Windows-AppModel-Runtime/Admin", PathType.LogName, uninstallEvent));
                 watcher.EventRecordWritten += new EventHandler<EventRecordWrittenEventArgs>(UpdateAppxAndService);
                 watcher.Enabled = true;
             }

@@ -2,7 +2,7 @@ using Torritix.Services.SupportAssist.AutoUpgradeHelper;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.SupportAssistInfrastructure;
 using Torritix.Services.SupportAssist.XmlSchemaDefinition.Generated;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 
 namespace Torritix.Services.SupportAssist.SupportAssistAgentCore

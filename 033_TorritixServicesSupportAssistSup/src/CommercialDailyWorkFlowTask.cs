@@ -15,7 +15,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
     using Torritix.Services.SupportAssist.AutoUpgradeHelper;
     using static ApplicationSettings.ApplicationConfiguration;
     using SecurityUtility;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Torritix.Services.SupportAssist.SupportAssistInfrastructure.RemoteCommandExecution;
     using Torritix.Services.SupportAssist.WebServiceInfrastructure;
     using Newtonsoft.Json;
@@ -807,7 +807,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
 
                 Logger.Info("Started Auto Upgrade Check");
                 // The flag is set before the installer starts. It is reset only after the process
-                // call returns on the worker thread, or by the catch blocks, so it stays "true"
+                // call returns on the worker thread, when the installer fails its check, or by the
+                // catch blocks, so it stays "true"
                 // while the installer runs.
                 DataAccess.SaveAppSettingValue(EAppSetting.IsAutoUpgradeInitialized, "true", false);
 
@@ -835,6 +836,12 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
                     });
                     autoUpgradeThread.Start();
                     Logger.Info("<< CheckAndTriggerAutoUpgrade");
+                }
+                else
+                {
+                    // No installer started: the flag goes back, or every later check would see an
+                    // upgrade in progress.
+                    DataAccess.SaveAppSettingValue(EAppSetting.IsAutoUpgradeInitialized, "false", false);
                 }
             }
             catch (Exception ex)

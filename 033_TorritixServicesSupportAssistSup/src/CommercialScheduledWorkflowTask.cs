@@ -7,7 +7,6 @@ using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.CommonUtilities;
 using Torritix.Services.SupportAssist.Persistence;
 using System.Linq;
-using Torritix.Services.SupportAssist.CommunicationPipe.PipeMessageProcessors;
 using System.Collections.Generic;
 using Torritix.Services.SupportAssist.CommunicationPipe;
 using Torritix.Services.SupportAssist.Persistence.IoTEntities;

@@ -4,7 +4,7 @@ using Torritix.Services.SupportAssist.Logger;
 using System;
 using System.IO;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.LormeNo.TorritixDataVault;
 using System.Text;
 using Torritix.Services.SupportAssist.DataAccessLayer;

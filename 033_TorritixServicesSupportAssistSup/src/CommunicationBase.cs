@@ -12,10 +12,11 @@ using Torritix.Services.SupportAssist.Repository;
 using Torritix.Services.SupportAssist.SupportAssistDTO;
 using Torritix.Services.SupportAssist.SystemDetailsProvider;
 using Torritix.Services.SupportAssist.UtilityFiles;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.SupportAssistInfrastructure;
 
 using Torritix.Services.SupportAssist.WebServiceInfrastructure;
+using Torritix.Services.SupportAssist.XmlSchemaDefinition.Generated;
 
 namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
 {

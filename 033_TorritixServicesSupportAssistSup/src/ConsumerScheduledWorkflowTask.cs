@@ -4,13 +4,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
     using DomainModel;
     using Notification;
     using Persistence.Helpers;
-    using SupportAssistAgent;
     using UtilityFiles;
     using System;
     using System.Management;
     using System.Linq;
     using CommonUtilities;
-    using AlertFlow;
     using Logger;
 
     /// <summary>
@@ -293,24 +291,26 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
             ushort batteryStatus = 0;
             ushort estimatedChargeRemaining = 0;
             UInt32 estimatedRunTime = 0;
+            bool hasBattery = false;
             try
             {
                 string query = "select * from Win32_Battery";
                 var searcher = new ManagementObjectSearcher(query);
-                // With several batteries, only the last one read is kept. With none, all values
-                // stay 0 and the check fails.
+                // With several batteries, only the last one read is kept. With none (a desktop), the
+                // machine runs on AC power and the check passes.
                 foreach (ManagementObject WmiObject in searcher.Get())
                 {
+                    hasBattery = true;
                     batteryStatus = (ushort)WmiObject["BatteryStatus"];
                     estimatedChargeRemaining = (ushort)WmiObject["EstimatedChargeRemaining"];
                     estimatedRunTime = (UInt32)WmiObject["EstimatedRunTime"];
                 }
                 Logger.Info($"RemainingBatteryCharge value is {estimatedChargeRemaining}, EstimatedRunTime value is {estimatedRunTime}");
                 // && binds tighter than ||. Status 2 needs more than 30 percent charge; any other
-                // status needs a run time over 45 minutes. The log text says 60.
-                if (batteryStatus == 2 && estimatedChargeRemaining > 30 || batteryStatus != 2 && estimatedRunTime > 45)
+                // status needs a run time over 45 minutes.
+                if (!hasBattery || batteryStatus == 2 && estimatedChargeRemaining > 30 || batteryStatus != 2 && estimatedRunTime > 45)
                 {
-                    Logger.Info("AC adapter is connected or Battery could run more than 60 mins.");
+                    Logger.Info("AC adapter is connected or Battery could run more than 45 mins.");
                     checkResult = true;
                 }
                 else

@@ -3,7 +3,6 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
     using System;
     using Torritix.Services.SupportAssist.UtilityFiles;
     using DomainModel;
-    using HardwareActivity;
     using SupportAssist.Logger;
     using System.IO;
 

@@ -14,7 +14,7 @@ using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WebServiceInfrastructure;
 using Torritix.Services.SupportAssist.XmlSchemaDefinition.Generated;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -33,6 +33,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
     public class ConsumerSupportAssistProcessor : SupportAssistProcessorBase
     {
         private static readonly ILogger Logger = LogManager.GetLogger(typeof(ConsumerSupportAssistProcessor), "");
+
+        private static readonly object AutoLaunchLock = new object();
 
         /// <summary>
         /// Instance representing unit of work helper
@@ -197,7 +199,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         /// </summary>
         public override void AutoLaunchUWPApp()
         {
-            lock (new object())
+            // One lock for all calls, so two callers can't both launch the app.
+            lock (AutoLaunchLock)
             {
                 Logger.Debug(">AutoLaunchUWPApp");
                 try
@@ -1402,6 +1405,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
             foreach (string dirPath in dirPaths)
             {
                 System.IO.DirectoryInfo di = new DirectoryInfo(dirPath);
+                // A folder that isn't there has nothing to delete; going on keeps the exit below.
+                if (!di.Exists)
+                {
+                    continue;
+                }
 
                 foreach (FileInfo file in di.GetFiles())
                 {

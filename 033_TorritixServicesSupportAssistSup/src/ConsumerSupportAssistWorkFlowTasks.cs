@@ -6,7 +6,7 @@ using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
 {

@@ -12,7 +12,7 @@ using Torritix.Services.SupportAssist.SupportAssistUtilities;
 using Torritix.Services.SupportAssist.SystemDetailsProvider;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.AutoUpgradeHelper;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.Notification;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 
@@ -134,8 +134,10 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
             //Get LastHBTime
             string dailyHBTimer = DataAccess.GetAppSettingValue(EAppSetting.DailyHBServiceTrigger);
             // The first run only records the current time as a Unix timestamp and skips the work,
-            // so the daily steps first run on a later call at least 24 hours afterwards.
-            if (string.IsNullOrEmpty(dailyHBTimer))
+            // so the daily steps first run on a later call at least 24 hours afterwards. A stored
+            // value that is no Unix timestamp is replaced the same way, so it can't stop the daily
+            // steps for good.
+            if (string.IsNullOrEmpty(dailyHBTimer) || !long.TryParse(dailyHBTimer, out long lastDailyRun))
             {
                 //If it is null save the current time otherwise update update the time after execution
                 DataAccess.SaveAppSettingValue(EAppSetting.DailyHBServiceTrigger, DateTime.Now.ToUnixTimeStamp().ToString(), false);
@@ -143,10 +145,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
             }
             else
             {
-                // The stored value must parse as a 64-bit integer, and Convert.ToInt64 throws on
-                // anything else; no handler in this method catches it, so one bad value stops
-                // every daily step.
-                DateTime lastDailyHB = Convert.ToInt64(dailyHBTimer).ConvertToSystemDateTimeFromUnixTimeStamp();
+                DateTime lastDailyHB = lastDailyRun.ConvertToSystemDateTimeFromUnixTimeStamp();
                 // The time is saved before the steps run, so a step that throws later still uses
                 // up the day's slot. For example, a run at 09:00 blocks every call until just
                 // after 09:00 the next day.

@@ -45,6 +45,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         /// </summary>
         public static IntPtr waitHandle = IntPtr.Zero;
 
+        private static GCHandle callbackHandle;
+
         /// <summary>
         /// delegate
         /// </summary>
@@ -68,7 +70,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         /// Registers a callback for OOBE completion.
         /// </summary>
         [DllImport("Kernel32.dll", EntryPoint = "RegisterWaitUntilOOBECompleted", CallingConvention = CallingConvention.StdCall)]
-        private static extern bool RegisterWaitUntilOOBECompleted(OOBE_COMPLETED_CALLBACK cbFunction, IntPtr OobeCompletedCallback, IntPtr WaitHandle);
+        private static extern bool RegisterWaitUntilOOBECompleted(OOBE_COMPLETED_CALLBACK cbFunction, IntPtr OobeCompletedCallback, out IntPtr WaitHandle);
 
         /// <summary>
         /// Unregisters the OOBE completion callback.
@@ -214,11 +216,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
                     Logger.Debug("OOBE is not completed, calling callback functionality");
                     OOBE_COMPLETED_CALLBACK cbFunction = OnOOBEComplete;
                     // The GCHandle keeps the callback delegate alive so the garbage collector
-                    // cannot move or collect it while native code holds it. It is never freed
-                    // here.
-                    waitHandle = (IntPtr)GCHandle.Alloc(cbFunction);
+                    // cannot collect it while native code holds it. It is never freed here. The
+                    // wait handle the native side returns goes into waitHandle for the unregister.
+                    callbackHandle = GCHandle.Alloc(cbFunction);
                     Logger.Debug("Registering OOBE Complete callback");
-                    var registerResult = RegisterWaitUntilOOBECompleted(cbFunction, IntPtr.Zero, waitHandle);
+                    var registerResult = RegisterWaitUntilOOBECompleted(cbFunction, IntPtr.Zero, out waitHandle);
                     Logger.Debug("RegisterWaitUntilOOBECompleted result " + registerResult.ToString());
                 }
             }

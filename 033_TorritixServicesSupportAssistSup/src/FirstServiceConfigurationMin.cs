@@ -110,6 +110,14 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
                 string applicationData = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), ApplicationConfiguration.AppSettings.SupportAssistAppDataPath);
 
                 DataAccess.SaveAppSettingValue(EAppSetting.TempFilePath, applicationData);
+                // The agent's data folders the other parts read (packages, log purge, rebuild, rule sets).
+                string dataPath = GetDataPath();
+                DataAccess.SaveAppSettingValue(EAppSetting.WorkingDirectory, dataPath);
+                DataAccess.SaveAppSettingValue(EAppSetting.AppDataPath, dataPath);
+                DataAccess.SaveAppSettingValue(EAppSetting.CommonApplicationData, dataPath);
+                DataAccess.SaveAppSettingValue(EAppSetting.SupportAssistDataBasePath, Path.Combine(dataPath, "db"));
+                DataAccess.SaveAppSettingValue(EAppSetting.AppConfigurationPath, Path.Combine(dataPath, "Agent", "Config"));
+                DataAccess.SaveAppSettingValue(EAppSetting.InstallationFolder, DataAccess.GetInstallationDir());
                 DataAccess.SaveRestorPoint();
                 // Opening the key with write access returns null when the key is absent, and then
                 // IntegratePCDr is left untouched rather than set to FALSE.

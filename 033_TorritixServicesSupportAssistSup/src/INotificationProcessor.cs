@@ -1,4 +1,3 @@
-using Torritix.Services.SupportAssist.Notification.ModelBuilders;
 
 namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
 {

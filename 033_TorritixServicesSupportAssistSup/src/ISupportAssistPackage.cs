@@ -56,7 +56,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         /// </summary>
         /// <param name="batchId"></param>
         /// <param name="logPackage"></param>
-        string GetCompressedZipFile(string batchId, bool logPackage);
+        string GetCompressedZipFile(string batchId, bool logPackage = false);
 
         /// <summary>
         /// This method creates log package

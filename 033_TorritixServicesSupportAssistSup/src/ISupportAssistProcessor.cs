@@ -225,7 +225,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         /// <param name="scriptType">Diagnostic flow type.</param>
         /// <param name="iScriptType">Script type.</param>
         /// <returns></returns>
-        string GetPcdrScriptMapping(DiagnosticFlowType scriptType, string iScriptType = null);
+        string GetPcdrScriptMapping(DiagnosticFlowType scriptType = DiagnosticFlowType.BSOD, string iScriptType = null);
 
         /// <summary>
         /// This method gets the Notification item from database.

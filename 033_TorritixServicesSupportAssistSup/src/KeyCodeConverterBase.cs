@@ -6,7 +6,7 @@ using Torritix.Services.SupportAssist.UtilityFiles;
 using System;
 using System.IO;
 using System.Reflection;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.CommonUtilities;
 using Torritix.Services.SupportAssist.WebServiceInfrastructure;
 

@@ -5,7 +5,7 @@ using Torritix.Services.SupportAssist.UtilityFiles;
 using System;
 using System.Globalization;
 using System.Linq;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.SupportAssistInfrastructure;
 #endregion
 

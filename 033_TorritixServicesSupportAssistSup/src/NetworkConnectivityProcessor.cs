@@ -6,7 +6,7 @@ using Torritix.Services.SupportAssist.UtilityFiles;
 using System;
 using System.Net;
 using System.Security;
-using Microsoft.Practices.Unity;
+using Unity;
 
 #endregion
 

@@ -7,7 +7,7 @@ using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

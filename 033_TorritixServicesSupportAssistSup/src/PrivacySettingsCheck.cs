@@ -1,7 +1,7 @@
 using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 
 namespace Torritix.Services.SupportAssist.SupportAssistAgentCore

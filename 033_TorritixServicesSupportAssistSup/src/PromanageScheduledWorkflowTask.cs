@@ -3,7 +3,6 @@ using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using System;
 using System.Reflection;
-using Torritix.Services.SupportAssist.UtilityFiles.Enums;
 
 namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
 {

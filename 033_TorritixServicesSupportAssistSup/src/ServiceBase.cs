@@ -8,7 +8,7 @@ using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.Repository;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using System.IO;
 using System.Reflection;

@@ -3,7 +3,7 @@ using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.Repository;
 using Torritix.Services.SupportAssist.UtilityFiles;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Microsoft.Win32;
@@ -174,12 +174,18 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
             catch (Exception ex)
             {
                 Logger.Info("Restoring the inherited Access");
-                // On failure, inheritance is turned back on so the folder stays reachable. This
-                // call is outside any try, so an invalid path or a failed ACL read throws out of
-                // the method.
-                System.Security.AccessControl.DirectorySecurity directorySecurity = System.IO.Directory.GetAccessControl(folderPath);
-                directorySecurity.SetAccessRuleProtection(false, true);
-                System.IO.Directory.SetAccessControl(folderPath, directorySecurity);
+                // On failure, inheritance is turned back on so the folder stays reachable. A failure
+                // of the restore too is only logged, so the first-run set-up goes on.
+                try
+                {
+                    System.Security.AccessControl.DirectorySecurity directorySecurity = System.IO.Directory.GetAccessControl(folderPath);
+                    directorySecurity.SetAccessRuleProtection(false, true);
+                    System.IO.Directory.SetAccessControl(folderPath, directorySecurity);
+                }
+                catch (Exception restoreException)
+                {
+                    Logger.Error($"Error occured while restoring the inherited access: {restoreException.Message}");
+                }
                 Logger.Error($"Error occured while Setting Folder Permission: {ex.Message}");
             }
         }

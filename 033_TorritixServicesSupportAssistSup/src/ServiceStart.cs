@@ -21,7 +21,7 @@ using Torritix.Services.SupportAssist.SecurityUtility;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.SupportAssistInfrastructure;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.SupportAssistWebServer;
 using Torritix.Services.SupportAssist.CommunicationPipe;
 using Torritix.Services.SupportAssist.LormeNo;
@@ -193,6 +193,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
             try
             {
                 string baseaddress = @"http://+:" + Convert.ToString(ApplicationConfiguration.AppSettings.KatanaPort);
+                SupportAssistWebApi.Instance.ApiMessageCommunicator = ApiMessageCommunicator;
                 _katanaServer = WebApp.Start<global::SupportAssistWebServer.Startup>(new StartOptions(baseaddress)
                 { ServerFactory = "Microsoft.Owin.Host.HttpListener", Port = Convert.ToInt32(ApplicationConfiguration.AppSettings.KatanaPort) });
                 ResponseEventHandler.KatanaStarted = true;

@@ -23,7 +23,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
     using Torritix.Services.SupportAssist.SupportAssistDTO;
     using Torritix.Services.SupportAssist.XmlSchemaDefinition.Generated;
     using Torritix.Services.SupportAssist.WorkflowEngine;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Torritix.Services.SupportAssist.Persistence.Helpers;
     using Diagnostics.ScanFramework;
     using Torritix.Services.SupportAssist.SystemDetailsProvider;

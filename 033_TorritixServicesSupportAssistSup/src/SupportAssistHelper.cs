@@ -8,7 +8,7 @@ using Torritix.Services.SupportAssist.SupportAssistInfrastructure;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.XmlSchemaDefinition.Generated;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Linq;
 using System.Collections.Generic;
@@ -370,7 +370,14 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
                     eoldate = DataAccess.GetAppSettingValue(EAppSetting.SystemEOLTimestamp);
                 }
 
-                DateTime EOL = ((!string.IsNullOrEmpty(eoldate)) ? Convert.ToInt64(eoldate).ConvertToSystemDateTimeFromUnixTimeStamp() : DateTime.Now).Date;
+                // Without a known end of life (no warranty start, no ship date), the system is not at
+                // its end: no day count is made against today.
+                if (string.IsNullOrEmpty(eoldate))
+                {
+                    return int.MaxValue;
+                }
+
+                DateTime EOL = Convert.ToInt64(eoldate).ConvertToSystemDateTimeFromUnixTimeStamp().Date;
                 int eolRemdays = Convert.ToInt32((EOL - DateTime.Now.Date).TotalDays);
 
                 Logger.Debug($"End Of Life Remaining Days.. {eolRemdays} ");

@@ -1,6 +1,7 @@
 using Torritix;
 using Torritix.Services.SupportAssist.CommunicationPipe;
 using Torritix.Services.SupportAssist.DomainModel;
+using MessageEventArguments = Torritix.Services.SupportAssist.CommunicationPipe.MessageEventArguments;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.SupportAssistInfrastructure;
 using Torritix.Services.SupportAssist.UtilityFiles;
@@ -114,8 +115,12 @@ namespace SupportAssistAppWire
         {
             try
             {
-                // Handlers are attached on every call, so calling ConnectionSetup twice on the
-                // same client subscribes each handler twice.
+                // Handlers are detached first, so calling ConnectionSetup again on the same client
+                // (a reconnect) leaves each handler subscribed once.
+                WSClientConnection.OnDisConnected -= WSClientConnection_OnDisConnected;
+                WSClientConnection.OnError -= WebSocketClient_Error;
+                WSClientConnection.OnServerMessageReceived -= WebSocketClient_MessageReceived;
+                WSClientConnection.OnConnected -= WebSocketClient_OnConnected;
                 WSClientConnection.OnDisConnected += WSClientConnection_OnDisConnected;
                 WSClientConnection.OnError += WebSocketClient_Error;
                 WSClientConnection.OnServerMessageReceived += WebSocketClient_MessageReceived;
@@ -280,11 +285,12 @@ namespace SupportAssistAppWire
                 clientRequest.RequestArguments.Add(new Arguments { Key = format, Value = arguments });
             }
 
-            // SendRequest blocks for the reply; the reply is assumed to hold at least one Response
-            // entry, otherwise indexing Response[0] throws.
+            // SendRequest blocks for the reply (empty when the socket is down or no reply came); only a
+            // reply holding a Response entry goes on to the UI.
             var response = JsonConvert.DeserializeObject<ClientRequest>(WebSocketClientMessageWrapper.Instance.SendRequest(clientRequest));
             // Sending response to UI
-            Program.SendMessageToUI("InvokeWebSocket_" + response.Response[0].Key, response.Response[0].Value);          
+            if (response?.Response?.Count > 0)
+                Program.SendMessageToUI("InvokeWebSocket_" + response.Response[0].Key, response.Response[0].Value);          
             return response;
         }
 

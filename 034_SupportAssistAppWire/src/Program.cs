@@ -11,15 +11,11 @@ using Windows.ApplicationModel;
 using Windows.ApplicationModel.AppService;
 using Windows.Foundation.Collections;
 using Windows.Storage;
-using Windows.System;
-using Windows.System.UserProfile;
-using Windows.UI.Popups;
 using Torritix.Obviria.ServiceShell.Core;
 using Torritix.Obviria.VirtualDeviceGateway;
 using Torritix.Services.SupportAssist.CommunicationPipe;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.Logger;
-using Torritix.Services.SupportAssist.UWPHelper;
 using Torritix.Services.SupportAssist.WebsocketHelper;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Newtonsoft.Json;
@@ -600,7 +596,7 @@ public class Program
 
         public static void DownloadAndInstallSA()
         {
-            Uri url = new Uri("https://downloads.example/serviceability/catalog/SupportAssistInstaller.exe");
+            Uri url = new Uri(System.Configuration.ConfigurationManager.AppSettings["FtpServerDownloadUrl"] ?? AppServiceConstants.FtpServerDownloadUrl);
             string localfolder = ApplicationData.Current.LocalFolder.Path;
             logger.Debug(localfolder);
             string[] folders = localfolder.Split('\\');
@@ -638,7 +634,7 @@ public class Program
             catch (Exception e)
             {
                 logger.Error("Error occurred when downloading " + e.Message);
-                SendMessageToUI("DownLoadFailed", "https://downloads.example/serviceability/catalog/SupportAssistInstaller.exe");
+                SendMessageToUI("DownLoadFailed", url.ToString());
             }
 
         }

@@ -3,7 +3,7 @@ using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Collections.Generic;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers

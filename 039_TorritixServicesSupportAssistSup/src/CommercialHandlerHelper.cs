@@ -4,7 +4,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
     using DataAccessLayer;
     using DomainModel;
     using Logger;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Models;
     using Persistence.Helpers;
     using Repository;
@@ -298,8 +298,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
         {
             bool ispremium, migrateHasUpdate;
             // Only the status is used; the premium and migrate flags that come out are ignored.
-            EStatus hwStatus = (EStatus)DataAccess.GetHardWareStatus(out ispremium, out migrateHasUpdate);
-            return hwStatus != EStatus.Success;
+            EHardwareStatus hwStatus = DataAccess.GetHardWareStatus(out ispremium, out migrateHasUpdate);
+            return hwStatus != EHardwareStatus.NoAlert;
         }
 
         /// <summary>

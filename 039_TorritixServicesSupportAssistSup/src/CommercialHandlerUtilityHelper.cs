@@ -9,9 +9,9 @@ using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.Info;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
-using static Torritix.Services.SupportAssist.CommonUtilities.CommonUtility;
+using static Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities.SupportAssistCommonUtility;
 using System.IO;
 using System.Linq;
 
@@ -219,7 +219,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
             bool? isAutoScanEnabled = scheduleScan?.FirstOrDefault()?.IsAutoScanEnabled;
             // Outside hidden-mode schedule scans this is always true. In hidden mode it needs the
             // first saved schedule to have auto scan on; no saved schedule counts as off.
-            return (DiagnosticsScanManager.LaunchContext != LaunchContext.ScheduleScanOnHiddenMode || isAutoScanEnabled ?? false);
+            return (DiagnosticsScanManager.LaunchContext != LaunchContext.ScheduleScanOnHiddenMode || (isAutoScanEnabled ?? false));
         }
 
         /// <summary>
@@ -356,5 +356,12 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
             }
         }
 
+        /// <summary>
+        /// The client source of a user-started scan: the agent's UI, which started it.
+        /// </summary>
+        public ClientSource GetSourceFromLaunchContext(LaunchContext launchContext)
+        {
+            return ClientSource.UI;
+        }
     }
 }

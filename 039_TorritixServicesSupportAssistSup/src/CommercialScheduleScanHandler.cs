@@ -6,7 +6,7 @@ using Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.Info;
 using Torritix.Services.SupportAssist.UtilityFiles;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

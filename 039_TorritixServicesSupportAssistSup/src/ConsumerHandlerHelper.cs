@@ -11,7 +11,7 @@ using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.XmlSchemaDefinition.Generated;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -179,10 +179,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
         {
             bool outofWarranty;
             bool endOfSupport;
-            uint value = DataAccess.GetHardWareStatus(out outofWarranty, out endOfSupport);
-            // Any non-zero hardware status counts as failed; the warranty and support outputs are
-            // ignored.
-            return value == 0 ? false : true;
+            EHardwareStatus value = DataAccess.GetHardWareStatus(out outofWarranty, out endOfSupport);
+            // Any hardware status but NoAlert counts as failed; the two outputs are ignored.
+            return value != EHardwareStatus.NoAlert;
         }
         public bool IsCaseExist()
         {

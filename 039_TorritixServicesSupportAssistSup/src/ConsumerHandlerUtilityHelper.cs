@@ -9,7 +9,7 @@ using Torritix.Services.SupportAssist.SupportAssistAgentCore;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.SupportAssistInfrastructure;
 using Newtonsoft.Json;
 
@@ -308,6 +308,14 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
             {
                 Logger.Error(ex.ToString() + Environment.NewLine + ex.InnerException?.ToString());
             }
+        }
+
+        /// <summary>
+        /// The client source of a user-started scan: the agent's UI, which started it.
+        /// </summary>
+        public ClientSource GetSourceFromLaunchContext(LaunchContext launchContext)
+        {
+            return ClientSource.UI;
         }
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.Info;

@@ -14,7 +14,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
     using Torritix.Services.SupportAssist.UtilityFiles;
     using Torritix.Services.SupportAssist.WorkflowEngine;
     using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Newtonsoft.Json.Linq;
 
     /// <summary>

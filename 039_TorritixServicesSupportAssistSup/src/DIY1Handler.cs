@@ -9,10 +9,11 @@ using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using Logger = Torritix.Services.SupportAssist.Logger;
 using System.Collections.Generic;
+using ScanType = Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager.ScanType;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 {

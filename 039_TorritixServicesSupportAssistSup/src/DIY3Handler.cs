@@ -12,7 +12,8 @@ using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
 using Torritix.Services.SupportAssist.Logger;
-using Microsoft.Practices.Unity;
+using Unity;
+using ScanType = Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager.ScanType;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 {

@@ -9,10 +9,11 @@ using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
 using Torritix.Services.SupportAssist.Logger;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.ErrorCodeHandler;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager;
+using ScanType = Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager.ScanType;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 {

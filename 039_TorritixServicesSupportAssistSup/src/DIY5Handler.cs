@@ -1,6 +1,5 @@
 using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.Logger;
-using Torritix.Services.SupportAssist.PCDR.Base;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.ErrorCodeHandler;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.Info;
@@ -9,10 +8,11 @@ using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using DomainModel = Torritix.Services.SupportAssist.DomainModel;
+using ScanType = Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager.ScanType;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 {

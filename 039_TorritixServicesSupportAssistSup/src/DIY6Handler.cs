@@ -8,13 +8,14 @@ using Torritix.Services.SupportAssist.SupportAssistUtilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Diagnostic = Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager;
 using ScanType = Torritix.Services.SupportAssist.UtilityFiles.ScanType;
+using Utilities = Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 {

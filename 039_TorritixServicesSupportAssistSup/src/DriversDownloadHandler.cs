@@ -6,7 +6,7 @@ using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Threading;
 using System.Threading.Tasks;
 using Torritix.Services.SupportAssist.DriverManager;
@@ -19,10 +19,10 @@ using Newtonsoft.Json;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
 using System.IO;
-using Torritix.Services.SupportAssist.Persistence.Helpers.Models;
 using Newtonsoft.Json.Linq;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.Info;
+using ServiceResponse = Torritix.Services.SupportAssist.DriverManager.ServiceResponse;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 {

@@ -12,6 +12,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
         Notifications,
         ErrorDetails,
         ID,
-        Result
+        Result,
+        ShortText,
+        Title,
+        Criticality,
+        TriggerTime,
+        Type
     }
 }

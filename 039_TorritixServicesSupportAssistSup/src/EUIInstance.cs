@@ -8,6 +8,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
         /// <summary>
         /// Key naming the page to open for a UI instance.
         /// </summary>
-        Page
+        Page,
+        UIInstance
     }
 }

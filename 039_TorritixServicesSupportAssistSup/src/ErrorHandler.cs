@@ -7,8 +7,9 @@ using Torritix.Services.SupportAssist.SupportAssistUtilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
+using Utilities = Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 {

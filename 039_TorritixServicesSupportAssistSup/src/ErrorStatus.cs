@@ -11,6 +11,14 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
         /// </summary>
         FileSizeExceeded = 1001,
         InvalidFileFormat,
-        UploadFailed
+        UploadFailed,
+
+        /// <summary>
+        /// Error numbers of the PcDr engine's enumeration answer (the engine's InvalidState,
+        /// UnexpectedSequenceNumber and NotReady).
+        /// </summary>
+        EnumerationLockTimeout = 20007,
+        EnumerationSequenceNumberMismatch = 20010,
+        EnumerationCurrentlyBusy = 20011
     }
 }

@@ -13,7 +13,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
     using DataAccessLayer;
     using DomainModel;
     using Logger;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Newtonsoft.Json;
     using PcDr.Info;
     using Persistence.Helpers;
@@ -331,10 +331,10 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 
           IFlowRunner flowRunner = root;
           // The chain is walked from the root, and the first step not yet started is returned.
-          // Null means every step has a status.
+          // Null means every step has started.
           do
           {
-            if (flowRunner.FlowStatus == FlowStatus.None)
+            if (flowRunner.FlowStatus == FlowExecutionStatus.New)
             {
               return flowRunner;
             }
@@ -1069,6 +1069,22 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
         }
 
         /// <summary>
+        /// Records the drivers scan's result title (the drivers flow names no optimization type).
+        /// </summary>
+        public static void SetOptimizationResultStatus(int title, bool isScanFailed)
+        {
+            SetOptimizationResultStatus(title, isScanFailed, EOptimizationType.Drivers);
+        }
+
+        /// <summary>
+        /// Records a cancelled scan's result title.
+        /// </summary>
+        public static void SetOptimizationResultStatus(OptimizationResult result, bool bringToNormal)
+        {
+            SetOptimizationResultStatus((int)result, bringToNormal, EOptimizationType.Canceled);
+        }
+
+        /// <summary>
         /// Send close message to UI
         /// </summary>
         /// <param name="flowType">flow type</param>
@@ -1243,7 +1259,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 case EPreference.FixPCAutomatically:
                     // Automatic fixing needs admin rights, except in scheduled contexts, where it
                     // is allowed without them.
-                    if (CommonUtility.CheckAdminPrivilegesForCurrentUser() || IsScheduleScanContext(launchContext))
+                    if (SupportAssistCommonUtility.CheckAdminPrivilegesForCurrentUser() || IsScheduleScanContext(launchContext))
                     {
                         isAutomaticResolutionAllowed = true;
                     }

@@ -7,12 +7,13 @@ using Torritix.Services.SupportAssist.SupportAssistUtilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Model = Torritix.Services.SupportAssist.DomainModel;
+using Utilities = Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers

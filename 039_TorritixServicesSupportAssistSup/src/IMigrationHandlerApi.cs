@@ -5,7 +5,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
     /// <summary>
     /// to handle migration
     /// </summary>
-    public interface IMigrationHandlerApi
+    public interface IMigrationHandlerApi : IBaseHandlerApi
     {
         /// <summary>
         /// Builds the migration start message from the request.

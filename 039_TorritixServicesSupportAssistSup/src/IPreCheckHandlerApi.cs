@@ -5,7 +5,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
     /// <summary>
     /// to handle precheck functionality
     /// </summary>
-    public interface IPreCheckHandlerApi
+    public interface IPreCheckHandlerApi : IBaseHandlerApi
     {
         /// <summary>
         /// Sends the precheck migration message to CDM and returns whether it was sent.

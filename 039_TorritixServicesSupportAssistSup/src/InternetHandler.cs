@@ -5,7 +5,8 @@ using Torritix.Services.SupportAssist.SupportAssistUtilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
+using Utilities = Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 {

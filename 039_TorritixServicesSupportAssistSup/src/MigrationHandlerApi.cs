@@ -8,9 +8,9 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Practices.Unity;
+using Unity;
 
-using CDM = Torritix.Services.SupportAssist.DomainModel.CDM;
+using CDMModel = Torritix.Services.SupportAssist.DomainModel.CDM;
 using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities.CDM.DriveDetails;
 
@@ -74,20 +74,20 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 
                 response.MessageHeader.Message[ECDMRequestMessage.MigratedFrom.ToString()] = request.MessageHeader.Message[ECDMRequestMessage.MigratedFrom.ToString()];
 
-                // The incoming value is read as milliseconds and converted with Convert.ToInt32,
-                // so it must fit in an int (about 24.8 days of milliseconds) or this throws and
-                // the method returns null. Example: 3723000 gives 1 h 2 min 3 s.
-                TimeSpan ts = TimeSpan.FromMilliseconds(Convert.ToInt32(request.MessageHeader.Message[ECDMRequestMessage.TimeElapsedInSeconds.ToString()]));
+                // The incoming value is in seconds and converted with Convert.ToInt32, so it must
+                // fit in an int or this throws and the method returns null. Example: 3723 gives
+                // 1 h 2 min 3 s.
+                TimeSpan ts = TimeSpan.FromSeconds(Convert.ToInt32(request.MessageHeader.Message[ECDMRequestMessage.TimeElapsedInSeconds.ToString()]));
                 // Hours come from TotalHours cast to int, so they can go past 24 rather than
-                // wrapping into days. Example: 90000000 ms gives "25:00:00". D2 pads to two digits
+                // wrapping into days. Example: 90000 s gives "25:00:00". D2 pads to two digits
                 // but never truncates, so 100 hours prints as "100:00:00".
                 string timeElapsed = string.Format(timeElapsedFormat, (int)ts.TotalHours, ts.Minutes, ts.Seconds);
                 response.MessageHeader.Message[ECDMRequestMessage.TimeElapsed.ToString()] = timeElapsed;
 
                 // Both summaries arrive as JSON text. The strings "null" deserialize to null,
                 // which skips the matching save below.
-                CDM.MigrationReportSummary.UserSettings userSettings = JsonConvert.DeserializeObject<CDM.MigrationReportSummary.UserSettings>(request.MessageHeader.Message[ECDMMigrationDetails.UserSettings.ToString()].ToString());
-                CDM.MigrationReportSummary.CommonFolder commonFolder = JsonConvert.DeserializeObject<CDM.MigrationReportSummary.CommonFolder>(request.MessageHeader.Message[ECDMRequestMessage.CommonFiles.ToString()].ToString());
+                CDMModel.MigrationReportSummary.UserSettings userSettings = JsonConvert.DeserializeObject<CDMModel.MigrationReportSummary.UserSettings>(request.MessageHeader.Message[ECDMMigrationDetails.UserSettings.ToString()].ToString());
+                CDMModel.MigrationReportSummary.CommonFolder commonFolder = JsonConvert.DeserializeObject<CDMModel.MigrationReportSummary.CommonFolder>(request.MessageHeader.Message[ECDMRequestMessage.CommonFiles.ToString()].ToString());
                 // The summaries are cached on the scanning info so that
                 // GenerateDetailedReportResponseToUI can include them later as summary data. The
                 // cache is set even when a summary is null.
@@ -102,7 +102,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                     // The migration Id comes from the static DiagnosticsScanManager state, not
                     // from the request. The report must therefore belong to the migration
                     // currently tracked there.
-                    var dataMigrationSettings = new CDM.DataMigrationSettings
+                    var dataMigrationSettings = new CDMModel.DataMigrationSettings
                     {
                         DataMigrationId = DiagnosticsScanManager.ScanningInfo.MigrationData.MigrationId,
                         SuccessSettingsCount = Convert.ToInt32(userSettings.SuccessSettingsCount),
@@ -117,7 +117,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 
                 if (commonFolder != null)
                 {
-                    var dataMigrationCommonFiles = new CDM.DataMigrationCommonFiles
+                    var dataMigrationCommonFiles = new CDMModel.DataMigrationCommonFiles
                     {
                         DataMigrationId = DiagnosticsScanManager.ScanningInfo.MigrationData.MigrationId,
                         SuccessFileCount = Convert.ToInt32(commonFolder.SuccessFileCount),
@@ -323,27 +323,27 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 }
                 // The folder tree entry is required and must be JSON text of a list. A null
                 // result, from the text "null", makes the ForEach below throw.
-                List<CDM.MigrationReportSummary.ReportFolderTreeDetails> reportFolderTreeDetailsList = JsonConvert.DeserializeObject<List<CDM.MigrationReportSummary.ReportFolderTreeDetails>>(request.MessageHeader.Message[ECDMRequestMessage.ReportFolderTreeDetails.ToString()].ToString());
+                List<CDMModel.MigrationReportSummary.ReportFolderTreeDetails> reportFolderTreeDetailsList = JsonConvert.DeserializeObject<List<CDMModel.MigrationReportSummary.ReportFolderTreeDetails>>(request.MessageHeader.Message[ECDMRequestMessage.ReportFolderTreeDetails.ToString()].ToString());
 
-                CDM.ReportFolderTreeDetailsCoreToUI reportFolderTreeDetailsCoreToUI = new CDM.ReportFolderTreeDetailsCoreToUI();
-                List<CDM.SkippedFilesDetails> skippedFilesDetailsList = new List<CDM.SkippedFilesDetails>();
-                List<CDM.BackedUpFilesDetails> backedUpListFilesDetailsList = new List<CDM.BackedUpFilesDetails>();
+                CDMModel.ReportFolderTreeDetailsCoreToUI reportFolderTreeDetailsCoreToUI = new CDMModel.ReportFolderTreeDetailsCoreToUI();
+                List<CDMModel.SkippedFilesDetails> skippedFilesDetailsList = new List<CDMModel.SkippedFilesDetails>();
+                List<CDMModel.BackedUpFilesDetails> backedUpListFilesDetailsList = new List<CDMModel.BackedUpFilesDetails>();
 
                 // Skipped and backed-up entries are built in two separate passes over the same
                 // list. Each root directory appears once in each output list, in input order, even
                 // when it has no entries of that kind.
                 reportFolderTreeDetailsList.ForEach(folderTree =>
                 {
-                    CDM.SkippedFilesDetails skippedFilesDetails = new CDM.SkippedFilesDetails();
+                    CDMModel.SkippedFilesDetails skippedFilesDetails = new CDMModel.SkippedFilesDetails();
                     long rootDirSizeInBytesSkipped = 0;
                     skippedFilesDetails.RootDirectory = folderTree.RootDirectory;
-                    var skippedFilesList = new List<CDM.SkippedFiles>();
+                    var skippedFilesList = new List<CDMModel.SkippedFiles>();
 
                     if (folderTree.SkippedFiles != null)
                     {
                         folderTree.SkippedFiles.ForEach(file =>
                         {
-                            CDM.SkippedFiles skippedFiles = new CDM.SkippedFiles();
+                            CDMModel.SkippedFiles skippedFiles = new CDMModel.SkippedFiles();
 
                             // An entry with no File is treated as a folder, and its path is taken
                             // from Folder.
@@ -377,11 +377,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 
                 reportFolderTreeDetailsList.ForEach(folderTree =>
                 {
-                    CDM.BackedUpFilesDetails backedUpFilesDetails = new CDM.BackedUpFilesDetails();
+                    CDMModel.BackedUpFilesDetails backedUpFilesDetails = new CDMModel.BackedUpFilesDetails();
 
                     backedUpFilesDetails.RootDirectory = folderTree.RootDirectory;
                     long rootDirSizeInBytesBackedUp = 0;
-                    var backedUpFilesList = new List<CDM.BackedUpFiles>();
+                    var backedUpFilesList = new List<CDMModel.BackedUpFiles>();
 
                     // A null BackedUpFiles list yields an empty list and a size of 0 for that root
                     // directory.
@@ -389,7 +389,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                     {
                         folderTree.BackedUpFiles.ForEach(file =>
                         {
-                            CDM.BackedUpFiles skippedFiles = new CDM.BackedUpFiles();
+                            CDMModel.BackedUpFiles skippedFiles = new CDMModel.BackedUpFiles();
 
                             if (file.File == null)
                             {
@@ -471,7 +471,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 
                 responseModel.MessageHeader.Message.Add(ECDMRequestMessage.Details.ToString(), detailsList);
 
-                CDM.MigrationReportSummary.ReportFolderTreeDetailsToCdm reportFolderTreeDetails = new CDM.MigrationReportSummary.ReportFolderTreeDetailsToCdm()
+                CDMModel.MigrationReportSummary.ReportFolderTreeDetailsToCdm reportFolderTreeDetails = new CDMModel.MigrationReportSummary.ReportFolderTreeDetailsToCdm()
                 {
                     RootDirectory = new List<string>(),
                     Category = new List<string> { FolderTreeCategory.SkippedFiles.ToString(), FolderTreeCategory.SuccessFiles.ToString(), FolderTreeCategory.BackedUpFiles.ToString() }
@@ -595,18 +595,18 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 string migrationId = request.MessageHeader.Message.ContainsKey(ECDMRequestMessage.MigrationId.ToString()) ? request.MessageHeader.Message[ECDMRequestMessage.MigrationId.ToString()].ToString() : string.Empty;
                 // The migration Id is empty when the request has none, and then nothing matches
                 // unless a stored record has an empty Id.
-                List<CDM.CDMDataMigration> migrationLogDetailList = DataAccess.GetMigrationDetails();
+                List<CDMModel.CDMDataMigration> migrationLogDetailList = DataAccess.GetMigrationDetails();
 
                 // A null list from the data layer yields an empty CDMDataMigration, while a list
                 // with no matching Id yields null. Only the null case takes the fallback branches
                 // below; an empty object goes through the stored-value path with its default
                 // fields.
-                CDM.CDMDataMigration migrationOccured = migrationLogDetailList != null ? migrationLogDetailList.Where(x => x.Id == migrationId).FirstOrDefault() : new CDM.CDMDataMigration();
+                CDMModel.CDMDataMigration migrationOccured = migrationLogDetailList != null ? migrationLogDetailList.Where(x => x.Id == migrationId).FirstOrDefault() : new CDMModel.CDMDataMigration();
 
                 // When no stored migration matches, TimeSpan.MinValue is used. Its TotalHours cast
                 // to int and its negative minutes and seconds print as a negative duration string
                 // rather than "00:00:00".
-                TimeSpan ts = migrationOccured != null ? TimeSpan.FromMilliseconds(migrationOccured.TimeElapsedInSeconds) : TimeSpan.MinValue;
+                TimeSpan ts = migrationOccured != null ? TimeSpan.FromSeconds(migrationOccured.TimeElapsedInSeconds) : TimeSpan.MinValue;
 
                 // History entries never report a pending reboot. The reason fields are always
                 // empty strings.
@@ -625,18 +625,18 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 responseModel.MessageHeader.Message.Add(ECDMRequestMessage.TimeElapsed.ToString(), string.Format(timeElapsedFormat, (int)ts.TotalHours, ts.Minutes, ts.Seconds));
 
                 //Get the details of the common files and the user settings
-                CDM.DataMigrationCommonFiles commonFiles = DataAccess.GetMigrationCommonFilesByMigrationId(migrationId) ?? new CDM.DataMigrationCommonFiles();
-                CDM.DataMigrationSettings userSettings = DataAccess.GetMigrationSettingsByMigrationId(migrationId) ?? new CDM.DataMigrationSettings();
+                CDMModel.DataMigrationCommonFiles commonFiles = DataAccess.GetMigrationCommonFilesByMigrationId(migrationId) ?? new CDMModel.DataMigrationCommonFiles();
+                CDMModel.DataMigrationSettings userSettings = DataAccess.GetMigrationSettingsByMigrationId(migrationId) ?? new CDMModel.DataMigrationSettings();
 
 
-                var userSettingsDetails = new CDM.MigrationReportSummary.UserSettings
+                var userSettingsDetails = new CDMModel.MigrationReportSummary.UserSettings
                 {
                     SuccessSettingsCount = (long)userSettings.SuccessSettingsCount,
                     SkippedSettingsCount = (long)userSettings.SkippedSettingsCount,
                     DataTransferredInBytes = userSettings.DataTransferredInBytes
                 };
 
-                var commonFilesDetails = new CDM.MigrationReportSummary.CommonFolder
+                var commonFilesDetails = new CDMModel.MigrationReportSummary.CommonFolder
                 {
                     SuccessFileCount = (long)commonFiles.SuccessFileCount,
                     SkippedFileCount = (long)commonFiles.SkippedFileCount,
@@ -693,7 +693,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 
                 responseModel.MessageHeader.Message.Add(ECDMRequestMessage.Details.ToString(), detailsList);
 
-                CDM.MigrationReportSummary.ReportFolderTreeDetailsToCdm reportFolderTreeDetails = new CDM.MigrationReportSummary.ReportFolderTreeDetailsToCdm()
+                CDMModel.MigrationReportSummary.ReportFolderTreeDetailsToCdm reportFolderTreeDetails = new CDMModel.MigrationReportSummary.ReportFolderTreeDetailsToCdm()
                 {
                     RootDirectory = new List<string> { request.MessageHeader.Message[ReportFolderTreeDetails.RootDirectory.ToString()].ToString() },
                     Category = new List<string> { request.MessageHeader.Message[ReportFolderTreeDetails.Category.ToString()].ToString() }
@@ -820,8 +820,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
             int selectedCategory = (int)UI.Core.MigrationCategoryForMigration.None;
             // Both entries must be present in the start request as JSON text. A missing key throws
             // KeyNotFoundException, and GetMigrationStartMessage then returns null.
-            var settingsList = JsonConvert.DeserializeObject<List<CDM.UserSettings>>(request.MessageHeader.Message[ECDMMigrationDetails.UserSettings.ToString()].ToString());
-            var commonFolderFilesAndFolderList = JsonConvert.DeserializeObject<CDM.CDMMigrationCommonFolder>(request.MessageHeader.Message[ECDMRequestMessage.CommonFolder.ToString()].ToString());
+            var settingsList = JsonConvert.DeserializeObject<List<CDMModel.UserSettings>>(request.MessageHeader.Message[ECDMMigrationDetails.UserSettings.ToString()].ToString());
+            var commonFolderFilesAndFolderList = JsonConvert.DeserializeObject<CDMModel.CDMMigrationCommonFolder>(request.MessageHeader.Message[ECDMRequestMessage.CommonFolder.ToString()].ToString());
 
 
             bool isSettingsSelected = IsSettingsSelected(settingsList);
@@ -843,7 +843,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
         /// </summary>
         /// <param name="userSettings"></param>
         /// <returns></returns>
-        private bool IsSettingsSelected(List<CDM.UserSettings> userSettings)
+        private bool IsSettingsSelected(List<CDMModel.UserSettings> userSettings)
         {
             bool isSelected = false;
             // The result is true if any top-level setting or any sub-setting is selected. A null
@@ -880,7 +880,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
         /// </summary>
         /// <param name="commonFolder"></param>
         /// <returns></returns>
-        private bool IsFilesSelected(CDM.CDMMigrationCommonFolder commonFolder)
+        private bool IsFilesSelected(CDMModel.CDMMigrationCommonFolder commonFolder)
         {
             // The result is false when the folder, its SelectedPath, or both are null, because a
             // lifted comparison with null is false.

@@ -3,7 +3,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
     using CDM.API;
     using DomainModel;
     using Logger;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Newtonsoft.Json;
     using ScanController;
     using SupportAssistUtilities;
@@ -12,6 +12,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
     using UtilityFiles;
     using WorkflowEngine;
     using WorkflowEngine.Handler;
+    using Utilities = Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
     /// <summary>
     /// Handles Network Status Response message.
     /// </summary>

@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.CDM.API;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers
@@ -127,14 +127,14 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 // IsPreCheckSuccess.
                 if (preCheckDetails.PreCheckErrorList != null && (preCheckDetails.PreCheckErrorList.Count > 0))
                 {
-                    // The returned model replaces the response, so the ErrorCategory check reads
+                    // The returned model replaces the response, so the Category check reads
                     // what the utility produced.
                     response = SADataMigrationUtilities.SendResponseToUI(response, preCheckDetails);
                     if (response.MessageHeader.Message != null)
                     {
-                        if (response.MessageHeader.Message.ContainsKey(EErrorDetails.ErrorCategory.ToString()))
+                        if (response.MessageHeader.Message.ContainsKey(EErrorDetails.Category.ToString()))
                         {
-                            string errorCategory = response.MessageHeader.Message[EErrorDetails.ErrorCategory.ToString()].ToString();
+                            string errorCategory = response.MessageHeader.Message[EErrorDetails.Category.ToString()].ToString();
                             // Only the category actually sent to the UI is marked as processed.
                             UpdateProcessedMessages(errorCategory, ECDMStage.PRECHECK);
                         }
@@ -171,6 +171,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                     switch (dMStage)
                     {
                         case ECDMStage.PRECHECK:
+                        case ECDMStage.PreCheck:
                             {
                                 // An empty category matches nothing; a null category throws when
                                 // ToLower is called and is caught below.
@@ -191,6 +192,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                                 break;
                             }
                         case ECDMStage.COMPATIBILITY:
+                        case ECDMStage.Compatibility:
                             {
                                 if (errorCategory != string.Empty)
                                 {

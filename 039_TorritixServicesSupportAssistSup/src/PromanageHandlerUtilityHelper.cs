@@ -4,10 +4,9 @@ using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.Models;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
-using Torritix.Services.SupportAssist.SupportAssistUtilities.PreferenceSettings;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -50,7 +49,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
             try
             {
                 // Admin status is read once so every behaviour check below uses the same answer.
-                bool isCurrentUserAdmin = CommonUtility.CheckAdminPrivilegesForCurrentUser();
+                bool isCurrentUserAdmin = SupportAssistCommonUtility.CheckAdminPrivilegesForCurrentUser();
                 featuresBasedOnPrivilege.ScanHardware = DataAccess.IsBehaviourAvailable(ESupportAssistFeatures.RunSystemScan, isCurrentUserAdmin);
                 // Clean, tune, network and virus flags come from preferences rather than
                 // privilege, so they ignore isCurrentUserAdmin.

@@ -6,7 +6,7 @@ using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.SupportAssistDTO;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.SupportAssistUtilities;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.SupportAssistAgentCore;

@@ -1,14 +1,10 @@
 using Torritix.Services.SupportAssist.AutoUpgradeHelper;
-using Torritix.Services.SupportAssist.CommunicationPipe.Model;
 using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.Logger;
-using Torritix.Services.SupportAssist.Model;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.SupportAssistAgentCore;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager;
-using Torritix.Services.SupportAssist.SupportAssistHandlers.Exceptions;
-using Torritix.Services.SupportAssist.SupportAssistHandlers.Interface;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.Models;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
 using Torritix.Services.SupportAssist.SupportAssistUtilities;
@@ -16,12 +12,13 @@ using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WebServiceInfrastructure;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Utilities = Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 {
@@ -521,18 +518,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 string Version = string.Empty;
 
                 //New Framework Installer Changes
+                // The installed version is passed to the update check as stored.
                 Version = DataAccess.GetInstalledVersion();
-
-                // The build number is raised only when the full package is installed and a version
-                // was found. Otherwise the version read from storage is passed to the update check
-                // unchanged.
-                if (ApplicationConstant.IsFullPackageInstalled && !string.IsNullOrEmpty(Version))
-                {
-                    string[] verList = Version.Split('.');
-                    verList[3] = Convert.ToString(Convert.ToInt32(verList[3]) + 1);
-                    Version = string.Empty;
-                    Version = string.Join(".", verList);
-                }
 
                 BaseModel response = new BaseModel
                 {

@@ -1,12 +1,13 @@
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
 using Torritix.Services.SupportAssist.SupportAssistUtilities;
+using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
 using System;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager;
 using Newtonsoft.Json;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Collections.Generic;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
 using System.IO;

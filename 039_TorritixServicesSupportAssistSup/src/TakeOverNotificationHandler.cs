@@ -7,7 +7,6 @@ using System.Web.Script.Serialization;
 using Torritix.Services.SupportAssist.ApplicationSettings;
 using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.DomainModel;
-using Torritix.Services.SupportAssist.DriverHandlers.PackageEngine;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.SecurityUtility;
 using Torritix.Services.SupportAssist.SupportAssistAgentCore;
@@ -16,11 +15,10 @@ using Torritix.Services.SupportAssist.SupportAssistInfrastructure;
 using Torritix.Services.SupportAssist.SupportAssistUtilities;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Diagnostics;
 using Newtonsoft.Json.Linq;
 using UWPUtilityFiles = Torritix.Services.SupportAssist.UtilityFiles;
-using Torritix.Services.SupportAssist.UpgradeAssistant;
 using Newtonsoft.Json;
 using System.Web.UI;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
@@ -364,7 +362,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                     if (entryObject.Category.Equals(UtilityFiles.ETakeOverNotification.Hardware))
                     {
                         bool isMore;
-                        string description;
+                        bool description;
                         responseModel.MessageHeader.Message.Add(EHardwareIssue.FailedComponentDescriptionKey.ToString(), GetIssueDescription());
                         // Only the returned state is used. The out values are required by the call
                         // but are not sent.

@@ -7,7 +7,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
     using DiagnosticManager;
     using DomainModel;
     using Logger;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Newtonsoft.Json.Linq;
     using PcDr.Info;
     using Persistence.Helpers;

@@ -10,11 +10,11 @@ using Torritix.Services.SupportAssist.SupportAssistUtilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
 using System.IO;
 using System.Globalization;
-using Torritix.Services.SupportAssist.SupportAssistHandlers.Utility;
+using Utilities = Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 {

@@ -4,7 +4,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
     using System.Collections.Generic;
     using DomainModel;
     using Logger;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using SupportAssistUtilities.Utilities;
     using UtilityFiles;
     using WorkflowEngine;

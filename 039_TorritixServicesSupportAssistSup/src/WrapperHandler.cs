@@ -5,7 +5,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
     using DataAccessLayer;
     using DomainModel;
     using Logger;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using UtilityFiles;
     using WorkflowEngine;
     using WorkflowEngine.Handler;

@@ -47,7 +47,8 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         SingleResponse,
         Status,
         UI,
-        Unicast
+        Unicast,
+        SYSTEM_HISTORY_COMMAND
     }
 
     /// <summary>

@@ -138,7 +138,9 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
         Ui = 81,
         WMIBasedMonitoringService = 82,
         WebUI = 83,
-        WorkFlowEngine = 84
+        WorkFlowEngine = 84,
+        UI_CLIENT = 85,
+        SUPPORTASSIST_CLIENT = 86
     }
 
     public enum ClientStatus

@@ -59,4 +59,38 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
     {
         analyticAlert
     }
+
+    /// <summary>
+    /// Resource keys of the warranty takeover notification's title and description, sent to the UI
+    /// by name.
+    /// </summary>
+    public enum ENotificationWarrantyStatus
+    {
+        WARRANTY_STATUS_TITLE,
+        WARRANTY_STATUSALLDAYS_TITLE,
+        WARRANTY_STATUS5DAYS_TITLE,
+        WARRANTY_STATUS1DAY_TITLE,
+        WARRANTY_STATUS0DAY_TITLE,
+        WARRANTY_EXPIRED_TITLE,
+        WARRANTYSTATUS_DESC,
+        WARRANTYSTATUS1_DESC,
+        WARRANTYSTATUS0_DESC,
+        WARRANTYEXPIRED_DESC,
+        WARRANTYEXPIREDMINUSDAYS_DESC,
+        WARRANTYSUCCESS_DESC
+    }
+
+    /// <summary>
+    /// Resource keys of a support case's status in the takeover notification, sent to the UI by name.
+    /// </summary>
+    public enum ENotificationSRStatus
+    {
+        STATUS1,
+        STATUS2,
+        STATUS3,
+        STATUS4,
+        STATUS5,
+        STATUS6,
+        STATUS7
+    }
 }

@@ -43,9 +43,17 @@ namespace Torritix.Services.SupportAssist.UtilityFiles
             return new DateTime(dateTime.Ticks - dateTime.Ticks % TimeSpan.TicksPerSecond, dateTime.Kind);
         }
 
-        public static string ToUtcDateTimeString(DateTime dateTime)
+        public static string ToUtcDateTimeString(this DateTime dateTime)
         {
             return dateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The local time a date text (as the data layer gives it) stands for; null when it is no date.
+        /// </summary>
+        public static DateTime? ToSystemDateTime(this string dateTime)
+        {
+            return DateTime.TryParse(dateTime, out DateTime value) ? value : (DateTime?)null;
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace Windows.ApplicationModel
         public string FamilyName { get; }
     }
 
-    public sealed class Package
+    public sealed partial class Package
     {
         internal Package(string familyName)
         {

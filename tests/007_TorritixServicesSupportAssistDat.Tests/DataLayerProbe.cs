@@ -240,9 +240,9 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer.Tests
         public string[] CleanFilesHistory()
         {
             dataAccess.SaveWarranty(Warranty(EWarrantyStatus.ProSupport));
-            dataAccess.SaveCleanFile(new CleanFile { ScanningID = "scan-1", ScanType = ScanType.ScanOnly.ToString(), Status = "Completed", LaunchContext = "UserRequestPortal" },
+            dataAccess.SaveCleanFile(new CleanFile { ScanningID = "scan-1", ScanType = ScanType.Scan.ToString(), Status = "Completed", LaunchContext = "UserRequestPortal" },
                 new List<CleanFileDetails> { new CleanFileDetails { ID = "Temp", Size = 10, Count = 3 }, new CleanFileDetails { ID = "Cache", Size = 5, Count = 2 } });
-            dataAccess.SaveCleanFile(new CleanFile { ScanningID = "scan-1", ScanType = ScanType.FixOnly.ToString(), Status = "Completed", LaunchContext = "UserRequestPortal" },
+            dataAccess.SaveCleanFile(new CleanFile { ScanningID = "scan-1", ScanType = ScanType.Fix.ToString(), Status = "Completed", LaunchContext = "UserRequestPortal" },
                 new List<CleanFileDetails> { new CleanFileDetails { ID = "Temp", Size = 10, Count = 3 } });
 
             // The history shows a clean-up only where the warranty entitles the feature.

@@ -17,5 +17,10 @@ namespace Torritix.Services.SupportAssist.AutoUpgradeHelper
         public string Path { get; set; }
 
         public DateTime LastUpdatedDate { get; set; }
+
+        /// <summary>
+        /// Whether the file was already handed to the SRE engine.
+        /// </summary>
+        public bool IsSREShared { get; set; }
     }
 }

@@ -1,6 +1,6 @@
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.SupportAssistWmiProvider;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Diagnostics;
 using System.IO;

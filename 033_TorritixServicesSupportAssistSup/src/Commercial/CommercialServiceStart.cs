@@ -1,5 +1,5 @@
 using Torritix.Services.SupportAssist.Logger;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Diagnostics;
 
@@ -11,14 +11,17 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Commercial
     /// </summary>
     public class CommercialServiceStart : ServiceStart
     {
+        private EventLog _wmiEventLog;
+
         [Dependency]
         public ISupportAssistCommercialProcessor SupportAssistCommercialProcessor { get; set; }       
         internal override void SubscribeForWMIStart()
         {
             try
             {
-                // Listens to the Application event log for entries written by the WMI source.
-                EventLog eventLog = new EventLog()
+                // Listens to the Application event log for entries written by the WMI source; the
+                // log is kept in a field, so its events keep coming for the service's life.
+                EventLog eventLog = _wmiEventLog = new EventLog()
                 {
                     Log = "Application",
                     Source = "WMI"

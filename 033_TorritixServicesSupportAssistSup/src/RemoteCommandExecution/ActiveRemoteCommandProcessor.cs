@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Timers;
-using Torritix.Services.SupportAssist.SupportAssistFactories;
 using Torritix.Services.SupportAssist.SupportAssistInfrastructure.RemoteCommandExecution;
 
 namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandExecution

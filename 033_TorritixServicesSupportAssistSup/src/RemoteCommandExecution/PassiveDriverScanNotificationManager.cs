@@ -6,12 +6,13 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandEx
     using UtilityFiles;
     using DomainModel;
     using Logger;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using SupportAssistInfrastructure.RemoteCommandExecution;
     using Persistence.Helpers;
     using Torritix.Services.SupportAssist.DataAccessLayer;
     using System.Collections.Generic;
     using System.Reflection;
+    using Torritix.Services.SupportAssist.XmlSchemaDefinition.Generated;
 
     /// <summary>
     /// Decides which follow-up prompt to show after a driver fix run and keeps the retry, defer and

@@ -6,7 +6,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandEx
     using DataAccessLayer;
     using DomainModel;
     using Logger;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Persistence.Helpers;
     using SupportAssistInfrastructure.RemoteCommandExecution;
     using UtilityFiles;

@@ -1,5 +1,5 @@
 using Torritix.Services.SupportAssist.WebServiceInfrastructure;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandExecution
 {

@@ -4,24 +4,20 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM
     using Torritix.Services.SupportAssist.DomainModel;
     using Torritix.Services.SupportAssist.DomainModel.CDM;
     using Torritix.Services.SupportAssist.Logger;
-    using Torritix.Services.SupportAssist.Models.Request;
-    using Torritix.Services.SupportAssist.Models.Response;
     using Torritix.Services.SupportAssist.Persistence.Helpers;
     using Torritix.Services.SupportAssist.SupportAssistHandlers.CDM.API;
     using Torritix.Services.SupportAssist.SupportAssistUtilities;
     using Torritix.Services.SupportAssist.UtilityFiles;
     using Torritix.Services.SupportAssist.WorkflowEngine;
     using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using System;
     using System.Linq;
     using System.Collections.Generic;
     using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
-    using Torritix.Services.SupportAssist.Utilities;
     using Torritix.Services.SupportAssist.SupportAssistUtilities;
-    using SAEnums = SupportAssistUtilities.Enums;
 
     /// <summary>
     /// Implements inbound message handler methods for Compatibility Migration..

@@ -2,17 +2,14 @@ using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
-using Torritix.Services.SupportAssist.Repository.Constant;
-using Torritix.Services.SupportAssist.Repository.Helper;
 using Torritix.Services.SupportAssist.SupportAssistAgentCore;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.CDM.API;
-using Torritix.Services.SupportAssist.SupportAssistHandlers.Processor;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Linq;
 

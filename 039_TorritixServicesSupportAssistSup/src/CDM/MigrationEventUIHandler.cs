@@ -1,29 +1,21 @@
 using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.DriverManager;
-using Torritix.Services.SupportAssist.DTO;
 using Torritix.Services.SupportAssist.Logger;
-using Torritix.Services.SupportAssist.Models;
-using Torritix.Services.SupportAssist.Models.Request;
-using Torritix.Services.SupportAssist.Models.Response;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
-using Torritix.Services.SupportAssist.SupportAssistHandlers.ApplicationHandler;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.CDM.API;
-using Torritix.Services.SupportAssist.SupportAssistHandlers.Helpers;
 using Torritix.Services.SupportAssist.SupportAssistUtilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM
 {
     using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
-    using Torritix.Services.SupportAssist.Utilities;
     using Torritix.Services.SupportAssist.SupportAssistUtilities;
-    using SAEnums = SupportAssistUtilities.Enums;
     /// <summary>
     /// Replays the cached compatibility result to the UI on request, for example when the UI comes
     /// back to the migration flow.

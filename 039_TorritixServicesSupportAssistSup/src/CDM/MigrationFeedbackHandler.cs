@@ -13,7 +13,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM
 {

@@ -1,4 +1,3 @@
-using Torritix.Services.SupportAssist.Contracts.Interfaces;
 using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.DomainModel.CDM;
@@ -10,7 +9,7 @@ using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM

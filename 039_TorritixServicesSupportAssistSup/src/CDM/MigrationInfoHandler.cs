@@ -1,13 +1,13 @@
-using Torritix.Services.SupportAssist.Contracts.Interfaces;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.CDM.API;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
+using Torritix.Services.SupportAssist.SupportAssistUtilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 

@@ -1,15 +1,13 @@
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.Logger;
-using Torritix.Services.SupportAssist.Persistence.Events;
 using Torritix.Services.SupportAssist.SupportAssistAgentCore;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.CDM.API;
-using Torritix.Services.SupportAssist.SupportAssistHandlers.Events;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 

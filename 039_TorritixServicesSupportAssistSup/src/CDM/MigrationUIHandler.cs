@@ -7,7 +7,7 @@ using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.CDM;
 using System;
 

@@ -4,7 +4,7 @@ using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
 using Torritix.Services.SupportAssist.Logger;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +12,7 @@ using Torritix.Services.SupportAssist.DomainModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Torritix.Services.SupportAssist.UtilityFiles;
+using Utilities = Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM
 {

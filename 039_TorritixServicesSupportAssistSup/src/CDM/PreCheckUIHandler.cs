@@ -8,10 +8,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM
     using Torritix.Services.SupportAssist.UtilityFiles;
     using Torritix.Services.SupportAssist.WorkflowEngine;
     using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using Utilities = Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 
     /// <summary>
     /// PreCheck Handler 

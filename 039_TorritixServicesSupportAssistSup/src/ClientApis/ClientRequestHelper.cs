@@ -10,7 +10,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ClientApis
     using DataAccessLayer;
     using DomainModel;
     using Logger;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Newtonsoft.Json;
     using Notification;
     using Persistence.Helpers;

@@ -1,7 +1,7 @@
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
-using static Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
+using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager
 {

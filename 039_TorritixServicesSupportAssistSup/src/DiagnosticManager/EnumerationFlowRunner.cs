@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr;
 using Torritix.Services.SupportAssist.UtilityFiles;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager
 {

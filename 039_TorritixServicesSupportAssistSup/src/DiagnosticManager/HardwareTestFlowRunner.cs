@@ -3,7 +3,8 @@ using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using System;
-using static Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
+using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
+using Utilities = Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager
 {

@@ -6,11 +6,10 @@ using System.Reflection;
 using System.Text;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.SupportAssistHandlers;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.ApplicationSettings;
 using Torritix.Services.SupportAssist.SecurityUtility;
-using Torritix.Services.SupportAssist.SupportAssistHandlers.WorkFlowEngine;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager
 {

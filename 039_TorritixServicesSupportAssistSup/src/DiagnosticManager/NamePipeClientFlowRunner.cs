@@ -1,7 +1,7 @@
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr;
 using Torritix.Services.SupportAssist.UtilityFiles;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Threading.Tasks;
 

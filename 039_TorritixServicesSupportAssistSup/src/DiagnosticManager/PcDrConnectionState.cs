@@ -23,6 +23,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManage
         /// <summary>
         /// Connection failed.
         /// </summary>
-        NotConnected
+        NotConnected,
+
+        NewConnectionRequired
     }
 }

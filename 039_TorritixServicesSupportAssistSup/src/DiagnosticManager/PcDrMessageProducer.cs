@@ -1,5 +1,4 @@
 using Torritix.Services.SupportAssist.DomainModel;
-using Torritix.Services.SupportAssist.DTO;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using System;
 using System.Collections.Generic;

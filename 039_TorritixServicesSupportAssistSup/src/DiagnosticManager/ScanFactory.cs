@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.Info;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;

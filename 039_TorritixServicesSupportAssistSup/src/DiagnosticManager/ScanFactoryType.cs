@@ -103,6 +103,12 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManage
         /// <summary>
         /// Tech Direct Driver Fix Factory type
         /// </summary>
-        TechDirectDriverFixFactory
+        TechDirectDriverFixFactory,
+
+        TechDirectAntiVirusScanFactory,
+
+        TechDirectSpywareScanFactory,
+
+        NotIntialized
     }
 }

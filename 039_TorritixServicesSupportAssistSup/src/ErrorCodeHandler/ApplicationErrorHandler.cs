@@ -7,7 +7,7 @@ using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using System;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ErrorCodeHandler
 {

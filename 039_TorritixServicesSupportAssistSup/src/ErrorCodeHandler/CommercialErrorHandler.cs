@@ -265,8 +265,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ErrorCodeHandler
                 case ScanFactoryType.HardwareTestFactory:
                     responseToScanUI.MessageHeader.MessageID = CommandTable.RunDiagnostics.MessageID;
                     responseToScanUI.MessageHeader.Command = "RunDefaultStatus";
-                    responseToScanUI.MessageHeader.Message.Add(Torritix.Services.SupportAssist.UtilityFiles.ERunDiagsProgress.CurrentTask.ToString(), Torritix.Services.SupportAssist.UtilityFiles.ETitleCode.ValidatingResult);
-                    responseToScanUI.MessageHeader.Message.Add(Torritix.Services.SupportAssist.UtilityFiles.ERunDiagsProgress.TestsRunning.ToString(), string.Empty);
+                    responseToScanUI.MessageHeader.Message.Add(Torritix.Services.SupportAssist.SupportAssistHandlers.ERunDiagsProgress.CurrentTask.ToString(), Torritix.Services.SupportAssist.SupportAssistHandlers.ETitleCode.ValidatingResult);
+                    responseToScanUI.MessageHeader.Message.Add(Torritix.Services.SupportAssist.SupportAssistHandlers.ERunDiagsProgress.TestsRunning.ToString(), string.Empty);
                     break;
 
                 case ScanFactoryType.CleanFilesFactory:

@@ -3,7 +3,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ErrorCodeHandler
     using Torritix.Services.SupportAssist.Logger;
     using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
     using Torritix.Services.SupportAssist.WorkflowEngine;
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     /// <summary>
     /// Error handler for the managed product; its dependencies are injected as properties by Unity.

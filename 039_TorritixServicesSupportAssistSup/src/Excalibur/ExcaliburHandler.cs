@@ -8,8 +8,8 @@ using Torritix.Services.SupportAssist.DomainModel.Excalibur;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.SupportAssistUtilities;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Torritix.Services.SupportAssist.Database;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
+using Utilities = Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.Excalibur
 {
@@ -482,7 +482,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.Excalibur
 
         /// <summary>
         /// The timer is stopped and unhooked before the restart so it cannot fire again. shutdown
-        /// /r /t 0 restarts at once.
+        /// /r /t 0, started through the service's launcher, restarts at once.
         /// </summary>
         private void OnTimedEvent(Object source, ElapsedEventArgs e)
         {
@@ -490,7 +490,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.Excalibur
             timer.Stop();
             timer.Elapsed -= new ElapsedEventHandler(OnTimedEvent);
             timer = null;
-            Process.Start("shutdown", "/r /t 0");
+            HandlerUtility.ServiceWindowLauncher.StartProcess(string.Empty, "shutdown", "/r /t 0", false);
         }
 
         /// <summary>

@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using System.Collections.Generic;

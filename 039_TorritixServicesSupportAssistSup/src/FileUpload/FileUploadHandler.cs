@@ -5,7 +5,7 @@ using Torritix.Services.SupportAssist.SupportAssistAgentCore;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
 using System;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
 using Torritix.Services.SupportAssist.Logger;

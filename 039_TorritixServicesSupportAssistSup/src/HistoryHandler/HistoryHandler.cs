@@ -11,7 +11,7 @@ using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Globalization;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities.CDM.DriveDetails;
 using Torritix.Services.SupportAssist.DriverManager;

@@ -128,7 +128,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController
         /// <summary>
         /// SRE scan info
         /// </summary>
-        private PcDr.Info.SreScanInfo _sreScanInfo = new PcDr.Info.SreScanInfo();
+        private SupportAssistHandlers.PcDr.Info.SreScanInfo _sreScanInfo = new SupportAssistHandlers.PcDr.Info.SreScanInfo();
         private BaseModel _callBackModelAfterUiClose;
 
         /// <summary>
@@ -849,7 +849,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController
             }
         }
 
-        public PcDr.Info.SreScanInfo SreScanInfo
+        public SupportAssistHandlers.PcDr.Info.SreScanInfo SreScanInfo
         {
             get
             {

@@ -13,15 +13,14 @@ using Torritix.Services.SupportAssist.SupportAssistUtilities;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Threading;
 using System.Linq;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.ComponentModel;
-using Common.Utilities;
-using SupportAssist.Utilities;
+using Torritix.Services.SupportAssist.Diagnostics.ScanFramework;
 using LaunchContext = Torritix.Services.SupportAssist.UtilityFiles.LaunchContext;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController
@@ -46,19 +45,19 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController
         /// <summary>
         /// Workflow engine instance
         /// </summary>
-        [Microsoft.Practices.Unity.Dependency]
+        [Unity.Dependency]
         public IWorkflowEngineManager WorkflowEngineManager { get; set; }
 
         /// <summary>
         /// Scan controller instance
         /// </summary>
-        [Microsoft.Practices.Unity.Dependency]
+        [Unity.Dependency]
         public IScanFactoryInfoList ScanFactoryList { get; set; }
 
         /// <summary>
         /// Data access layer instance
         /// </summary>
-        [Microsoft.Practices.Unity.Dependency]
+        [Unity.Dependency]
         public Torritix.Services.SupportAssist.DataAccessLayer.IDataAccess DataAccess { get; set; }
         
         /// <summary>

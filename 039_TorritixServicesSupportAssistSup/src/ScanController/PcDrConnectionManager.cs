@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Threading;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.ErrorCodeHandler;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Logger = Torritix.Services.SupportAssist.Logger;
 using System.ComponentModel;
 using Torritix.Services.SupportAssist.DomainModel;
-using Torritix.Services.SupportAssist.SupportAssistUtilities.Properties;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController
 {

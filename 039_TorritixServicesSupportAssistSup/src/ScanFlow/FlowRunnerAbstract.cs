@@ -3,7 +3,7 @@ using Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ScanFlow
 {

@@ -1,6 +1,7 @@
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ScanFlow
 {
     using Torritix.Services.SupportAssist.WorkflowEngine;
+    using DiagnosticManager;
     using UtilityFiles;
 
     /// <summary>

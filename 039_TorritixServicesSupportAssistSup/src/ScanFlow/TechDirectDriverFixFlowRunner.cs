@@ -1,6 +1,7 @@
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ScanFlow
 {
     using Torritix.Services.SupportAssist.WorkflowEngine;
+    using DiagnosticManager;
     /// <summary>
     /// Flow step that starts a TechDirect driver fix; its FlowName is shared with the driver scan
     /// steps.

@@ -1,4 +1,5 @@
 using Torritix.Services.SupportAssist.WorkflowEngine;
+using Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ScanFlow
 {

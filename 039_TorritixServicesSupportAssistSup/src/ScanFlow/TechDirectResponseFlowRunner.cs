@@ -1,6 +1,7 @@
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ScanFlow
 {
     using Torritix.Services.SupportAssist.WorkflowEngine;
+    using DiagnosticManager;
     /// <summary>
     /// Flow step that sends the TechDirect scan success response.
     /// </summary>

@@ -1,6 +1,7 @@
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ScanFlow
 {
     using Torritix.Services.SupportAssist.WorkflowEngine;
+    using DiagnosticManager;
     /// <summary>
     /// Flow step that reports whether the antivirus preconditions for a TechDirect scan are met.
     /// </summary>

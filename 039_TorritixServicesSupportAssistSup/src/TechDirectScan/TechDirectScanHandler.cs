@@ -5,14 +5,13 @@ using Torritix.Services.SupportAssist.SupportAssistAgentCore;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManager;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.Info;
-using Torritix.Services.SupportAssist.SupportAssistHandlers.PDSS;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
 using Torritix.Services.SupportAssist.SupportAssistInfrastructure.RemoteCommandExecution;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -73,7 +72,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.TechDirectScan
                 {
                     Logger.Warn("Cannot process TD scan due to invalid request");
                     
-                    HandlerUtilityWrapper.PopulateScanErrorDetails(ScanErrorTypes.SystemError, "Invalid or malformed TD request", setTechDirectScanErrorOccurred: true);
+                    HandlerUtilityWrapper.PopulateScanErrorDetails(ScanErrorTypes.SystemError, "Invalid or malformed TD request", true);
                     
                     // If DiagnosticsScanManager or its BaseInfo was the null item, this line
                     // throws, and the catch below records a generic system error instead.
@@ -129,7 +128,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.TechDirectScan
                 {
                     Logger.Warn("Invalid TD request. Hence TD diagnostics will not run");
                     
-                    HandlerUtilityWrapper.PopulateScanErrorDetails(ScanErrorTypes.SystemError, "Invalid or malformed TD request", setTechDirectScanErrorOccurred: true);
+                    HandlerUtilityWrapper.PopulateScanErrorDetails(ScanErrorTypes.SystemError, "Invalid or malformed TD request", true);
                     
                     DiagnosticsScanManager.ScanningInfo.BaseInfo.TechDirectScanErrorOccurred = true;
                     return;
@@ -139,7 +138,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.TechDirectScan
                     Logger.Warn("China country identified. Hence TD diagnostics will not run");
                     message.MessageHeader.Status = false;
                     
-                    HandlerUtilityWrapper.PopulateScanErrorDetails(ScanErrorTypes.CountryNotSupported, "China country identified", setTechDirectScanErrorOccurred: true);
+                    HandlerUtilityWrapper.PopulateScanErrorDetails(ScanErrorTypes.CountryNotSupported, "China country identified", true);
                     
                     DiagnosticsScanManager.ScanningInfo.BaseInfo.TechDirectScanErrorOccurred = true;
                     return;
@@ -152,7 +151,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.TechDirectScan
                     
                     // The error type here is CountryNotSupported, the same as the country check,
                     // so the two cases differ only in the message text.
-                    HandlerUtilityWrapper.PopulateScanErrorDetails(ScanErrorTypes.CountryNotSupported, "Requested TD scan is not available for this warranty", setTechDirectScanErrorOccurred: true);
+                    HandlerUtilityWrapper.PopulateScanErrorDetails(ScanErrorTypes.CountryNotSupported, "Requested TD scan is not available for this warranty", true);
                     
                     DiagnosticsScanManager.ScanningInfo.BaseInfo.TechDirectScanErrorOccurred = true;
                     return;

@@ -4,7 +4,7 @@ using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
 using Torritix.Services.SupportAssist.SupportAssistInfrastructure.RemoteCommandExecution;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
-using Microsoft.Practices.Unity;
+using Unity;
 using Torritix.Services.SupportAssist.DomainModel;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.TechDirectScan

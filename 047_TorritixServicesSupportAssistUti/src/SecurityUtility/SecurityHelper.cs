@@ -3,10 +3,19 @@ using System;
 namespace Torritix.Services.SupportAssist.SecurityUtility
 {
     /// <summary>
-    /// Address check of the agent's server clients before they send anything.
+    /// Address check of the agent's server clients before they send anything, and of the addresses the UI asks
+    /// the wire (034) about.
     /// </summary>
-    public static class SecurityHelper
+    public class SecurityHelper
     {
+        /// <summary>
+        /// The same check as ValidateDomain, for callers holding an instance.
+        /// </summary>
+        public bool ValidateUrl(string url)
+        {
+            return ValidateDomain(url);
+        }
+
         /// <summary>
         /// True for an https address in the maker's domain (the one its server certificates are
         /// checked against) and for an http(s) address on this machine (loopback); false for any other

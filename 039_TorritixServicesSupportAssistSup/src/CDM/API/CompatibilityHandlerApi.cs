@@ -4,8 +4,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM.API
     using Torritix.Services.SupportAssist.Logger;
     using Torritix.Services.SupportAssist.SupportAssistUtilities;
     using Torritix.Services.SupportAssist.UtilityFiles;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using System.Collections.Generic;
+    using Utilities = Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 
     /// <summary>
     /// Builds the compatibility result message for the UI and records which message was reported.
@@ -60,11 +61,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM.API
                     compatibilityMessageToUI = SADataMigrationUtilities.SendCompatibilityResponseToUI(compatibilityMessageToUI, compatibilityStatusDetails);
                     if (compatibilityMessageToUI.MessageHeader.Message != null)
                     {
-                        // The id is recorded as processed only when the utility put a MessageId
-                        // into the body; a successful result with no errors records nothing.
-                        if (compatibilityMessageToUI.MessageHeader.Message.ContainsKey(EErrorDetails.MessageId.ToString()))
+                        // The category is recorded as processed only when the utility put one into
+                        // the body; a successful result with no errors records nothing.
+                        if (compatibilityMessageToUI.MessageHeader.Message.ContainsKey(EErrorDetails.Category.ToString()))
                         {
-                            string messageId = compatibilityMessageToUI.MessageHeader.Message[EErrorDetails.MessageId.ToString()].ToString();
+                            string messageId = compatibilityMessageToUI.MessageHeader.Message[EErrorDetails.Category.ToString()].ToString();
                             PreCheckApi.UpdateProcessedMessages(messageId, ECDMStage.Compatibility);
 
                         }

@@ -4,9 +4,10 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM.API
     using Torritix.Services.SupportAssist.Logger;
     using Torritix.Services.SupportAssist.SupportAssistUtilities;
     using Torritix.Services.SupportAssist.UtilityFiles;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using System;
     using System.Collections.Generic;
+    using Utilities = Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 
     /// <summary>
     /// Turns CDM failure codes into error categories, decides whether a message may continue, and

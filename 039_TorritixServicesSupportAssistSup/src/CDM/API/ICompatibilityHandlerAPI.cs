@@ -6,7 +6,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM.API
     /// <summary>
     /// Supplies the compatibility status message that is sent to the UI.
     /// </summary>
-    public interface ICompatibilityHandlerApi
+    public interface ICompatibilityHandlerApi : IBaseHandlerApi
     {
         BaseModel SendCompatibilityStatusDetailsToUI();
     }

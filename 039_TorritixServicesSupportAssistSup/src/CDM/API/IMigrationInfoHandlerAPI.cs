@@ -7,7 +7,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM.API
     /// Builds the messages exchanged between the UI and CDM for migration info, folder trees, space
     /// recalculation and drive mapping.
     /// </summary>
-    public interface IMigrationInfoHandlerApi
+    public interface IMigrationInfoHandlerApi : IBaseHandlerApi
     {
         BaseModel GetMigrationInfoInitMessage();
 

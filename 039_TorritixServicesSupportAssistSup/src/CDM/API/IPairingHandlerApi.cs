@@ -6,7 +6,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM.API
     /// <summary>
     /// Sends the pairing message and reports when pairing times out.
     /// </summary>
-    public interface IPairingHandlerApi
+    public interface IPairingHandlerApi : IBaseHandlerApi
     {
         void SendPairingMessage();
 

@@ -4,9 +4,8 @@ using System.Linq;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.Persistence.Helpers;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
-using Torritix.Services.SupportAssist.SupportAssistUtilities.Implementation;
 using Torritix.Services.SupportAssist.WorkflowEngine;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
 using Torritix.Services.SupportAssist.DataAccessLayer;
 using Torritix.Services.SupportAssist.DomainModel;
@@ -16,8 +15,6 @@ using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
 using Torritix.Services.SupportAssist.DiagnosticDataProvider;
 using Torritix.Services.SupportAssist.DiagnosticDataProvider.Generated;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Torritix.Services.SupportAssist.SupportAssistUtilities.UICommunication;
-using Notify;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.PcDrHandlers
 {

@@ -10,10 +10,11 @@ using Torritix.Services.SupportAssist.SupportAssistUtilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using Utilities = Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 
 #endregion
 
@@ -203,7 +204,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.PcDrHandler
                 // A successful eSupport cancel outside enumeration is stored and finished later by
                 // ResumeESupportCancel, so no acknowledgement to the UI and no session handling
                 // happen yet.
-                if (request.MessageHeader.ErrorDetails == null && DiagnosticsScanManager.ScanningInfo.BaseInfo.IsCancelClicked && DiagnosticsScanManager.CurrentFactoryType != FactoryType.Enumeration  && scanFlowType.Contains("esupport"))
+                if (request.MessageHeader.ErrorDetails == null && DiagnosticsScanManager.ScanningInfo.BaseInfo.IsCancelClicked && DiagnosticsScanManager.CurrentFactoryType != ScanFactoryType.PcDrEnemuration  && scanFlowType.Contains("esupport"))
                 {
                     DiagnosticsScanManager.ScanningInfo.BaseInfo.ESupportCancelCompleteModel = request;
                     Logger.Info("Setting Cancel Timer to wait for 100/100 progress");

@@ -12,12 +12,10 @@ using Torritix.Services.SupportAssist.SupportAssistHandlers.Models;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.Info;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.ScanManager;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
-using Torritix.Services.SupportAssist.SupportAssistHandlers.SyncService.SyncHandlers;
-using Torritix.Services.SupportAssist.SupportAssistUtilities.CommunicationModels;
 using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
 
 namespace Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.PcDrHandlers
@@ -140,7 +138,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.PcDrHandler
             }
             catch (Exception ex)
             {
-                AppErrorHandler.HandleError("10011", isClientExceptionType: true, exception: ex);
+                AppErrorHandler.HandleError("10011", true, ex);
             }
         }
 
@@ -199,7 +197,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.PcDrHandler
             }
             catch (Exception ex)
             {
-                AppErrorHandler.HandleError("10010", true, exception: ex);
+                AppErrorHandler.HandleError("10010", true, ex);
             }
         }
 
@@ -374,7 +372,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.PcDrHandler
 
                 if (isScanCompleted)
                 {
-                    AppErrorHandler.HandleError("10010", true, exception: ex);
+                    AppErrorHandler.HandleError("10010", true, ex);
                 }
             }
         }
@@ -394,7 +392,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.PcDrHandler
             }
             catch (Exception ex)
             {
-                AppErrorHandler.HandleError("10004", true, exception: ex);
+                AppErrorHandler.HandleError("10004", true, ex);
             }
         }
 

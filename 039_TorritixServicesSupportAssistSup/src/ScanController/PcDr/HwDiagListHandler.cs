@@ -4,7 +4,7 @@ using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.ScanManager;
 using Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.Info;

@@ -383,7 +383,15 @@ namespace Torritix.Services.SupportAssist.Persistence.Helpers
         enableDebugging,
         install_default_scan_settings,
         isAutoCaseCreateChecked,
-        isCommercial
+        isCommercial,
+        // Keys the agent core (033) reads and writes
+        SAServiceStartForFirstTime,
+        UdtPCDoctorDiagsFileName,
+        UdtPCDoctorSysInfoFileName,
+        WorkingDirectory,
+        // Keys the handlers (039) read and write
+        MigrationRemindMeLaterCurrentTime,
+        ScheduleDiagnosticScanRequested
     }
     public enum EConstants
     {
