@@ -39,9 +39,9 @@ namespace IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Tests
             Assert.Equal(RoomDevice.SpeakerId, (string)payload["DevicePnPID"]);
             Assert.Equal(RoomDevice.SpeakerParent, (string)payload["ParentPnPID"]);
             Assert.Equal("detected", (string)payload["Detected"]);
-            // The plug event and the room agent's baseline race at start: before the baseline the module's
-            // speakers fill the conference-speaker slot, after it the default-speaker slot.
-            Assert.Contains((int)payload["PeripheralType"], new[] { (int)PeripheralType.ConfSpeaker, (int)PeripheralType.Speaker });
+            // The room agent chose the module's speakers as its default speakers (the built-in seed puts them in
+            // the conference-speaker slot).
+            Assert.Equal((int)PeripheralType.Speaker, (int)payload["PeripheralType"]);
             Assert.Equal("MTR", (string)payload["ApplicationType"]);
             Assert.Equal(@"MMDEVAPI\AudioEndpoints", (string)payload["HardwareID"]);
         }

@@ -30,7 +30,6 @@ namespace IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Tests
         public RoomDevice()
         {
             Root = Path.Combine(Path.GetTempPath(), "ta023-" + Guid.NewGuid().ToString("N"));
-            { var fa = new log4net.Appender.FileAppender { File = "/tmp/dbg023/" + Guid.NewGuid().ToString("N") + ".log", Layout = new log4net.Layout.PatternLayout("%date{HH:mm:ss.fff} [%thread] %-5level %logger{1} - %message%newline") }; fa.ActivateOptions(); log4net.Config.BasicConfigurator.Configure(fa); }
             Directory.CreateDirectory(Root);
             Environment.SetEnvironmentVariable("ProgramData", Path.Combine(Root, "data"));
             Environment.SetEnvironmentVariable("ProgramFiles", Path.Combine(Root, "pf"));

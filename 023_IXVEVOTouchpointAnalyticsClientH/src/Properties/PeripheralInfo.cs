@@ -157,6 +157,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Properties
             LOG.Info("IsPeripheralLIsted -Begin");
             try
             {
+                lock (DefaultPeripherals)
                 foreach (KeyValuePair<PeripheralType, string> item in PeripheralInfo.DefaultPeripherals)
                 {
                     LOG.Info(" " + item.ToString());
@@ -180,6 +181,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Properties
             LOG.Warn("Current Slot details:");
             try
             {
+                lock (DefaultPeripherals)
                 foreach (KeyValuePair<PeripheralType, string> item in PeripheralInfo.DefaultPeripherals)
                 {
                     LOG.Warn(item.Key.ToString() + " : " + item.Value.ToString());
@@ -296,6 +298,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Properties
             try
             {
                 string value;
+                lock (DefaultPeripherals)
                 if (DefaultPeripherals.TryGetValue(type, out value))
                 {	
                     if (peripheral.Equals(value))
@@ -315,7 +318,8 @@ namespace IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Properties
         }
         /// <summary>
         /// Empty until a baseline is set. Until then, IsPeripheralListed returns NotListed for
-        /// every name.
+        /// every name. Read by the WMI event threads while a start or the config timer sets the
+        /// baseline, so every use locks it.
         /// </summary>
         public static Dictionary<PeripheralType, string> DefaultPeripherals = new Dictionary<PeripheralType, string>();
     }

@@ -202,12 +202,15 @@ namespace IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.WMI
         /// <summary>
         /// Order matters: slots are seeded first, then the MTR baseline is taken, and then pending
         /// peripheral states are processed. Every exception is swallowed, so a failed start leaves
-        /// the agent running with no log entry.
+        /// the agent running with no log entry. Seeding and baseline are one step under the slots'
+        /// lock, so a WMI event arriving meanwhile is classified against the baseline, not the seed.
         /// </summary>
         public void Start()
         {
             try
             {
+                lock (PeripheralInfo.DefaultPeripherals)
+                {
                 DefaultSlotInitializer();
                 
                 //MTR Connection Generator
@@ -217,6 +220,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.WMI
                     MTRPipeClientRunner.GenerateMTRConnectionForEvent();
                     if (MTRPipeClientRunner.bIsMTRConnected)
                         PeripheralInfo.SetPeripheralBaseline(MTRPipeClientRunner._SubscribeResponse);
+                }
                 }
                 //Attempt to the Connection with TP api to verify the authentication
                 TechPulsePipeClientRunner.GenerateConnectionForEvent();
