@@ -99,7 +99,6 @@ namespace Torritix.Services.SupportAssist.DomainModel
         GetHardwareId,
         GetHotKeyStatus,
         GetLatestHashDbFileName,
-        GetNumberOfPassiveMaintenanceScanDefer,
         GetSessionId,
         GetSystemImage,
         GetToolkitStatus,
@@ -108,7 +107,6 @@ namespace Torritix.Services.SupportAssist.DomainModel
         LaunchMFEUWP,
         LaunchUI,
         OpenToolKitLogsAfterUpload,
-        Restart,
         SaveToolKitToTimeStamp,
         ScheduledScanReadyStatus,
         SendHotKeyStatus,
@@ -117,7 +115,6 @@ namespace Torritix.Services.SupportAssist.DomainModel
         SetTorritixConnectStatus,
         ToolkitDeployComplete,
         ToolkitReportSuccess,
-        TryPassiveDriverScanAgain,
         UIRunningAutoUpdateCheck
     }
 

@@ -1784,6 +1784,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         /// </summary>
         public void TriggerRunAllScan()
         {
+            ScanFlowAdapter.OnFlowExecutionCompleted += ScanFlowAdapter_OnFlowExecutionCompleted;
             try
             {
                 List<string> parameters = new List<string>();

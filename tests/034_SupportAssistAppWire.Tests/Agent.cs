@@ -1,22 +1,24 @@
-// Small servers speaking the formats of the agent's (033's) servers on this machine, until 033's own server classes
-// build: its named pipe (the format of 014's CommunicationPipeClientHelper: one JSON ClientRequest line, one reply
-// line), its websocket over TLS with a self-signed certificate for 127.0.0.1 (RFC 6455 text messages, each a JSON
-// BaseModel), and plain HTTP servers (the PCDR notification port, the installer's download server).
+// The agent's servers on this machine: 033's websocket server over TLS with a self-signed certificate for 127.0.0.1,
+// started by the tests; a small pipe server in the agent's pipe's place (the format of 014's
+// CommunicationPipeClientHelper: one JSON ClientRequest line, one reply line), since nothing in the agent answers
+// GetLaunchArguments and 033's pipe server replies with a ClientRequest where the wire reads the launch arguments
+// themselves; and plain HTTP servers (the PCDR notification port, the installer's download server).
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.IO;
 using System.IO.Pipes;
 using System.Net;
-using System.Net.Security;
 using System.Net.Sockets;
-using System.Security.Authentication;
 using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
+using Torritix.Services.SupportAssist.ApplicationSettings;
 using Torritix.Services.SupportAssist.CommunicationPipe;
+using Torritix.Services.SupportAssist.DomainModel;
+using Torritix.Services.SupportAssist.WebServiceInfrastructure;
+using Torritix.Services.SupportAssist.WorkflowEngine;
+using Torritix.Services.SupportAssist.WorkflowEngine.WorkFlowSession;
 
 namespace SupportAssistAppWire.Tests
 {
@@ -68,60 +70,61 @@ namespace SupportAssistAppWire.Tests
     }
 
     /// <summary>
-    /// The agent's websocket over TLS, one client at a time: Received holds the client's text messages, each answered
-    /// with the texts answer returns; Send pushes a message of the agent's own. Its certificate (CN and address
-    /// 127.0.0.1) is written to certificatePath and trusted in Mono's root store under trustFolder (Mono's
-    /// websocket client checks the server against the trusted roots only).
+    /// The agent's (033's) websocket server over TLS, started here, with the workflow engine the full agent sets on it
+    /// played by this class: Received holds the messages the server hands the engine, each answered with what answer
+    /// returns, sent as the engine routes replies (to the connection their target last sent from). Its certificate
+    /// (CN and address 127.0.0.1) is written where the server loads it (the agent's data folder, as its friendly
+    /// name .pfx), to certificatePath, and trusted in Mono's root store under trustFolder (Mono's websocket client
+    /// checks the server against the trusted roots only).
     /// </summary>
-    public sealed class AgentSocket : IDisposable
+    public sealed class AgentSocket : IWorkflowEngineManager, IDisposable
     {
-        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
-        private readonly object _sendLock = new object();
-        private readonly X509Certificate2 _certificate;
-        private TcpClient _client;
-        private Stream _stream;
+        private readonly Func<BaseModel, BaseModel> _answer;
+        private readonly WebSocketServerManager _server;
 
-        public AgentSocket(string trustFolder, string certificatePath, Func<string, IEnumerable<string>> answer)
+        public AgentSocket(string trustFolder, string certificatePath, Func<BaseModel, BaseModel> answer)
         {
-            _certificate = CreateCertificate(trustFolder, certificatePath);
-            _listener.Start();
-            new Thread(() => Serve(answer)) { IsBackground = true }.Start();
+            _answer = answer;
+            string data = Path.GetDirectoryName(certificatePath);
+            File.WriteAllBytes(Path.Combine(data, "agent.pfx"), CreateCertificate(trustFolder, certificatePath));
+            _server = new WebSocketServerManager { WorkflowEngineManager = this, AppSettings = new AppSettings { WssPort = "0", SupportAssistAppDataPath = data, FriendlyName = "agent" } };
+            _server.StartServer();
         }
 
-        public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+        public int Port => _server.Port;
 
-        public BlockingCollection<string> Received { get; } = new BlockingCollection<string>();
+        public BlockingCollection<BaseModel> Received { get; } = new BlockingCollection<BaseModel>();
 
-        public void Send(string text)
+        public IWorkflowSessionManager SessionManager => null;
+
+        public void Execute(BaseModel request)
         {
-            lock (_sendLock)
-            {
-                byte[] data = Encoding.UTF8.GetBytes(text);
-                var frame = new MemoryStream();
-                frame.WriteByte(0x81);
-                if (data.Length < 126)
-                {
-                    frame.WriteByte((byte)data.Length);
-                }
-                else
-                {
-                    frame.WriteByte(126);
-                    frame.WriteByte((byte)(data.Length >> 8));
-                    frame.WriteByte((byte)data.Length);
-                }
-                frame.Write(data, 0, data.Length);
-                _stream.Write(frame.ToArray(), 0, (int)frame.Length);
-                _stream.Flush();
-            }
+            Received.Add(request);
+            BaseModel reply = _answer(request);
+            if (reply != null)
+                SendResponse(reply);
+        }
+
+        public void SendResponse(BaseModel response)
+        {
+            _server.SendMessage(_server.GetSessionId(response.MetaData.Target), JsonConvert.SerializeObject(response));
+        }
+
+        public void SendAcknowledgementAsync(BaseModel request)
+        {
+        }
+
+        public void TerminateSession(BaseModel request)
+        {
         }
 
         public void Dispose()
         {
-            _listener.Stop();
-            _client?.Close();
+            _server.StopServer();
         }
 
-        private static X509Certificate2 CreateCertificate(string trustFolder, string certificatePath)
+        /// <summary>The certificate with its key as PKCS#12 (empty password).</summary>
+        private static byte[] CreateCertificate(string trustFolder, string certificatePath)
         {
             var key = new RSACryptoServiceProvider(2048);
             var builder = new Mono.Security.X509.X509CertificateBuilder(3)
@@ -147,10 +150,10 @@ namespace SupportAssistAppWire.Tests
             File.WriteAllText(Path.Combine(trustFolder, (hash[0] | hash[1] << 8 | hash[2] << 16 | hash[3] << 24).ToString("x8") + ".0"),
                 "-----BEGIN CERTIFICATE-----\n" + Convert.ToBase64String(certificate, Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----\n");
 
-            var pkcs12 = new Mono.Security.X509.PKCS12 { Password = "agent" };
+            var pkcs12 = new Mono.Security.X509.PKCS12 { Password = string.Empty };
             pkcs12.AddCertificate(new Mono.Security.X509.X509Certificate(certificate));
             pkcs12.AddPkcs8ShroudedKeyBag(key);
-            return new X509Certificate2(pkcs12.GetBytes(), "agent");
+            return pkcs12.GetBytes();
         }
 
         private static byte[] Combine(byte[] first, byte[] second)
@@ -159,110 +162,6 @@ namespace SupportAssistAppWire.Tests
             first.CopyTo(all, 0);
             second.CopyTo(all, first.Length);
             return all;
-        }
-
-        private void Serve(Func<string, IEnumerable<string>> answer)
-        {
-            while (true)
-            {
-                try
-                {
-                    _client = _listener.AcceptTcpClient();
-                }
-                catch (Exception)
-                {
-                    return; // stopped
-                }
-                try
-                {
-                    TcpClient client = _client;
-                    var tls = new SslStream(client.GetStream());
-                    tls.AuthenticateAsServer(_certificate, false, SslProtocols.Tls12, false);
-                    _stream = tls;
-                    Handshake();
-                    Receive(answer);
-                }
-                catch (Exception)
-                {
-                    // This connection broke or ended; wait for the next.
-                }
-            }
-        }
-
-        private void Handshake()
-        {
-            string key = null, line;
-            while (!string.IsNullOrEmpty(line = ReadLine()))
-            {
-                if (line.StartsWith("Sec-WebSocket-Key:", StringComparison.OrdinalIgnoreCase))
-                    key = line.Substring(18).Trim();
-            }
-            string accept;
-            using (var sha1 = SHA1.Create())
-                accept = Convert.ToBase64String(sha1.ComputeHash(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
-            byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n\r\n");
-            lock (_sendLock)
-                _stream.Write(reply, 0, reply.Length);
-        }
-
-        private void Receive(Func<string, IEnumerable<string>> answer)
-        {
-            while (true)
-            {
-                int opcode = ReadExactly(1)[0] & 0x0F;
-                long length = ReadExactly(1)[0] & 0x7F;
-                if (length == 126)
-                {
-                    byte[] shortLength = ReadExactly(2);
-                    length = (shortLength[0] << 8) | shortLength[1];
-                }
-                else if (length == 127)
-                {
-                    length = 0;
-                    foreach (byte b in ReadExactly(8))
-                        length = (length << 8) | b;
-                }
-                byte[] mask = ReadExactly(4);
-                byte[] payload = ReadExactly((int)length);
-                for (int i = 0; i < payload.Length; i++)
-                    payload[i] ^= mask[i % 4];
-                if (opcode == 8)
-                {
-                    lock (_sendLock)
-                        _stream.Write(new byte[] { 0x88, 0x00 }, 0, 2);
-                    return;
-                }
-                string text = Encoding.UTF8.GetString(payload);
-                Received.Add(text);
-                foreach (string reply in answer(text))
-                    Send(reply);
-            }
-        }
-
-        private string ReadLine()
-        {
-            var line = new StringBuilder();
-            int c;
-            while ((c = _stream.ReadByte()) >= 0 && c != '\n')
-            {
-                if (c != '\r')
-                    line.Append((char)c);
-            }
-            return line.ToString();
-        }
-
-        private byte[] ReadExactly(int count)
-        {
-            var data = new byte[count];
-            int read = 0;
-            while (read < count)
-            {
-                int n = _stream.Read(data, read, count - read);
-                if (n <= 0)
-                    throw new EndOfStreamException();
-                read += n;
-            }
-            return data;
         }
     }
 

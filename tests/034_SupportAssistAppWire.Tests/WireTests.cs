@@ -110,7 +110,7 @@ namespace SupportAssistAppWire.Tests
 
                 wire.Send("InvokeWebSocket", "GetNotificationData&42");
                 Assert.Equal("notification 42", wire.Next("InvokeWebSocket_GetNotificationData"));
-                BaseModel sent = JsonConvert.DeserializeObject<BaseModel>(socket.Received.Take());
+                BaseModel sent = socket.Received.Take();
                 Assert.Equal("session-1", sent.MetaData.SessionSignature);
                 Assert.Equal(ClientSource.UI, sent.MetaData.Source);
                 ClientRequest request = JsonConvert.DeserializeObject<ClientRequest>(sent.MessageHeader.Message["ClientRequest"].ToString());
@@ -119,14 +119,15 @@ namespace SupportAssistAppWire.Tests
 
                 // A reply with no entries gives the UI nothing, and the wire goes on.
                 wire.Send("InvokeWebSocket", "RunPassiveMaintenanceScan");
-                Assert.Contains("RunPassiveMaintenanceScan", socket.Received.Take());
+                Assert.Contains("RunPassiveMaintenanceScan", socket.Received.Take().MessageHeader.Message["ClientRequest"].ToString());
 
-                const string page = "{\"MessageHeader\":{\"MessageID\":\"UIHomePage\",\"Command\":\"GetNotifications\"}}";
+                const string page = "{\"MetaData\":{\"Source\":\"UI\"},\"MessageHeader\":{\"MessageID\":\"UIHomePage\",\"Command\":\"GetNotifications\"}}";
                 wire.Send("InvokeWebSocketUI", page);
-                Assert.Equal(page, socket.Received.Take());
-                const string push = "{\"MessageHeader\":{\"MessageID\":\"UIInstance\",\"Command\":\"Redirect\"}}";
-                socket.Send(push);
-                Assert.Equal(push, wire.Next("FromSocket"));
+                BaseModel atAgent = socket.Received.Take();
+                Assert.Equal("UIHomePage GetNotifications", atAgent.MessageHeader.MessageID + " " + atAgent.MessageHeader.Command);
+                var push = new BaseModel { MetaData = new MetaData { Target = ClientSource.UI }, MessageHeader = new MessageHeader { MessageID = "UIInstance", Command = "Redirect" } };
+                socket.SendResponse(push);
+                Assert.Equal(JsonConvert.SerializeObject(push), wire.Next("FromSocket"));
             }
         }
 
@@ -254,15 +255,16 @@ namespace SupportAssistAppWire.Tests
         /// <summary>The agent's websocket; the core answers client requests with the entries core returns.</summary>
         private static AgentSocket Socket(Wire wire, Func<ClientRequest, List<Arguments>> core)
         {
-            return new AgentSocket(Path.Combine(wire.Config, ".mono", "new-certs", "Trust"), Path.Combine(wire.Root, "agent.cer"), text =>
+            return new AgentSocket(Path.Combine(wire.Config, ".mono", "new-certs", "Trust"), Path.Combine(wire.Root, "agent.cer"), received =>
             {
-                BaseModel message = JsonConvert.DeserializeObject<BaseModel>(text);
-                if (message?.MessageHeader?.MessageID != "ClientRequest" || message.MessageHeader.Command != "GetApiResponse")
-                    return new string[0];
-                var request = JsonConvert.DeserializeObject<ClientRequest>(message.MessageHeader.Message["ClientRequest"].ToString());
+                if (received.MessageHeader.MessageID != "ClientRequest" || received.MessageHeader.Command != "GetApiResponse")
+                    return null;
+                var request = JsonConvert.DeserializeObject<ClientRequest>(received.MessageHeader.Message["ClientRequest"].ToString());
                 request.Response = core(request);
+                BaseModel message = JsonConvert.DeserializeObject<BaseModel>(JsonConvert.SerializeObject(received));
+                message.MetaData.Target = received.MetaData.Source;
                 message.MessageHeader.Message["ClientRequest"] = request;
-                return new[] { JsonConvert.SerializeObject(message) };
+                return message;
             });
         }
 

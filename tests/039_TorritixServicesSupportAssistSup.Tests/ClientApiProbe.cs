@@ -19,6 +19,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.Tests
         public string[] ClientApi()
         {
             dataAccess.SavePreferenceValue(EPreference.IsMinimized, "True");
+            Double<SupportAssistInfrastructure.RemoteCommandExecution.IPassiveMaintenanceScanManager>().Setup(m => m.GetPassiveMaintenanceScanRemainingDeferralCount()).Returns(2);
             ClientRequestHandler handler = container.Resolve<ClientRequestHandler>();
             engine.Take();
             var read = new List<string>();
@@ -26,6 +27,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.Tests
             {
                 new ClientRequest { RequestType = "SetProxyServerPort", RequestArguments = new List<Arguments> { new Arguments { Key = "Port", Value = "8080" } } },
                 new ClientRequest { RequestType = "GetPreferenceValue", RequestArguments = new List<Arguments> { new Arguments { Key = "Preference", Value = "isminimized" } } },
+                // The name the UI sends (PassiveMaintenanceScanConfirmation).
+                new ClientRequest { RequestType = "GetPassiveMaintenanceScanRemainingDeferralCount", RequestArguments = new List<Arguments>() },
                 new ClientRequest { RequestType = "NoSuchApi", RequestArguments = new List<Arguments>() },
             })
             {

@@ -23,6 +23,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.Tests
                 "Pipe SetProxyServerPort:  ",
                 // The preference is found whatever the letter case of its name.
                 "Pipe GetPreferenceValue:  GetPreferenceValue=True",
+                "Pipe GetPassiveMaintenanceScanRemainingDeferralCount:  GetPassiveMaintenanceScanRemainingDeferralCount=2",
                 // An unknown call gets the error reply naming it, then the empty reply.
                 "Pipe NoSuchApi: NoSuchApi ",
                 "Pipe NoSuchApi:  ",

@@ -18,8 +18,8 @@ using Xunit;
 namespace SupportAssistUI.Tests
 {
     /// <summary>
-    /// The UI's websocket to the agent, joined as the main window and the pop-ups join it, against a server
-    /// speaking the agent's format.
+    /// The UI's websocket to the agent, joined as the main window and the pop-ups join it, against the agent's
+    /// websocket server.
     /// </summary>
     [Collection("SupportAssistUI")]
     public class AgentConnectionTests
@@ -35,7 +35,7 @@ namespace SupportAssistUI.Tests
                 { "GetPassiveDriverScanNotificationStatus", new List<Arguments> { new Arguments { Key = "GetPassiveDriverScanNotificationStatus", Value = "RebootRequired" } } },
                 { "RunPassiveMaintenanceScan", new List<Arguments>() }
             };
-            using (var agent = new AgentWebSocketServer(request => new[] { Reply(request, answers) }))
+            using (var agent = new AgentEngine(request => Reply(request, answers)))
             {
                 WebSocketClient client = ConnectAsTheMainWindowDoes(agent.Url, new MessageCallWrapper(new ConsumerClickFeedPath()));
                 var requests = new ClientRequestUtility();
@@ -44,14 +44,14 @@ namespace SupportAssistUI.Tests
                 Assert.Equal("RebootRequired", requests.GetWebApiResponseByCommand("GetPassiveDriverScanNotificationStatus"));
                 Assert.Null(requests.GetWebApiResponseByCommand("RunPassiveMaintenanceScan"));
 
-                BaseModel first = JsonConvert.DeserializeObject<BaseModel>(agent.Received.First());
+                BaseModel first = agent.Received.First();
                 Assert.Equal("ClientRequest", first.MessageHeader.MessageID);
                 Assert.Equal("GetApiResponse", first.MessageHeader.Command);
                 Assert.Equal("session-signature", first.MetaData.SessionSignature);
                 Assert.Equal(ClientSource.SupportAssist, first.MetaData.Source);
                 Assert.Equal(MessageType.Request, first.MetaData.MessageType);
                 Assert.Equal("GetPassiveMaintenanceScanRemainingDeferralCount", JsonConvert.DeserializeObject<ClientRequest>(first.MessageHeader.Message["ClientRequest"].ToString()).RequestType);
-                Assert.Equal(new[] { 1, 2, 3 }, agent.Received.Select(r => JsonConvert.DeserializeObject<BaseModel>(r).MetaData.SequenceNumber - first.MetaData.SequenceNumber + 1));
+                Assert.Equal(new[] { 1, 2, 3 }, agent.Received.Select(r => r.MetaData.SequenceNumber - first.MetaData.SequenceNumber + 1));
 
                 client.Disconnect();
                 Assert.Null(requests.GetWebApiResponseByCommand("DeferPassiveMaintenanceScan"));
@@ -69,24 +69,25 @@ namespace SupportAssistUI.Tests
             bridge.IsSREStateChanged += (s, e) => seen.Add("sre " + e.Message);
             bridge.OnMessageCallFromUI += (s, e) => seen.Add("window " + e.Command + " " + e.Message);
 
-            using (var agent = new AgentWebSocketServer(request => new string[0]))
+            using (var agent = new AgentEngine(request => null))
             {
                 ConnectAsTheMainWindowDoes(agent.Url, bridge);
-
-                // What 039 sends a running UI when another start asks for it (HandleUIInstance ActivateUI).
-                agent.Send(Message("UIInstance", "Redirect", "Page", "ActivateUI"));
-                agent.Send(Message("Terminate", "Session", "Status", "Completed"));
-                agent.Send(Message("UIHomePage", "GetNotifications", "Count", "3"));
-                Assert.Equal(new[] { "redirect ActivateUI", "terminate", "page GetNotifications" }, Take(seen, 3));
 
                 string pageMessage = Message("Registration", "Register", "Name", "x");
                 bridge.SendMessageToCore(pageMessage);
                 bridge.SendMessageToCore("IsSRERunning|true");
                 bridge.SendMessageToCore("OpenUrlInBrowser|http://127.0.0.1/help");
-                Assert.True(agent.Received.TryTake(out string atAgent, Wait));
-                Assert.Equal(pageMessage, atAgent);
+                Assert.True(agent.Received.TryTake(out BaseModel atAgent, Wait));
+                Assert.Equal(pageMessage, JsonConvert.SerializeObject(atAgent));
                 Assert.Equal(new[] { "sre true", "window OpenUrlInBrowser http://127.0.0.1/help" }, Take(seen, 2));
                 Assert.Empty(agent.Received);
+
+                // What 039 sends a running UI when another start asks for it (HandleUIInstance ActivateUI), through the
+                // engine to the connection the UI's client last sent from.
+                agent.SendResponse(Message(atAgent.MetaData.Source, "UIInstance", "Redirect", "Page", "ActivateUI"));
+                agent.SendResponse(Message(atAgent.MetaData.Source, "Terminate", "Session", "Status", "Completed"));
+                agent.SendResponse(Message(atAgent.MetaData.Source, "UIHomePage", "GetNotifications", "Count", "3"));
+                Assert.Equal(new[] { "redirect ActivateUI", "terminate", "page GetNotifications" }, Take(seen, 3));
             }
         }
 
@@ -136,11 +137,10 @@ namespace SupportAssistUI.Tests
         /// <summary>
         /// The agent's answer to a client request (as 039's ClientRequestHandler builds it).
         /// </summary>
-        private static string Reply(string requestText, Dictionary<string, List<Arguments>> answers)
+        private static BaseModel Reply(BaseModel request, Dictionary<string, List<Arguments>> answers)
         {
-            BaseModel request = JsonConvert.DeserializeObject<BaseModel>(requestText);
             ClientRequest clientRequest = JsonConvert.DeserializeObject<ClientRequest>(request.MessageHeader.Message["ClientRequest"].ToString());
-            return JsonConvert.SerializeObject(new BaseModel
+            return new BaseModel
             {
                 MetaData = new MetaData { MessageType = MessageType.Response, Source = ClientSource.SupportAssistClient, Target = request.MetaData.Source, SequenceNumber = request.MetaData.SequenceNumber },
                 MessageHeader = new MessageHeader
@@ -150,16 +150,21 @@ namespace SupportAssistUI.Tests
                     Status = true,
                     Message = new Dictionary<string, object> { { "ClientRequest", new ClientRequest { Response = answers[clientRequest.RequestType] } } }
                 }
-            });
+            };
         }
 
         private static string Message(string messageId, string command, string key, string value)
         {
-            return JsonConvert.SerializeObject(new BaseModel
+            return JsonConvert.SerializeObject(Message(ClientSource.Unknown, messageId, command, key, value));
+        }
+
+        private static BaseModel Message(ClientSource target, string messageId, string command, string key, string value)
+        {
+            return new BaseModel
             {
-                MetaData = new MetaData { MessageType = MessageType.Information, Source = ClientSource.SupportAssistClient },
+                MetaData = new MetaData { MessageType = MessageType.Information, Source = ClientSource.SupportAssistClient, Target = target },
                 MessageHeader = new MessageHeader { MessageID = messageId, Command = command, Message = new Dictionary<string, object> { { key, value } } }
-            });
+            };
         }
 
         private static IEnumerable<string> Take(BlockingCollection<string> seen, int count)

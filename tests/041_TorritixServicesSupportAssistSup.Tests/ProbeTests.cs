@@ -6,7 +6,9 @@ using System.Linq;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Torritix.Services.SupportAssist.CommunicationPipe;
 using Torritix.Services.SupportAssist.DomainModel;
+using Torritix.Services.SupportAssist.UtilityFiles;
 using Xunit;
 
 namespace SupportAssistUI.Tests
@@ -21,10 +23,12 @@ namespace SupportAssistUI.Tests
         [Fact]
         public void LaunchArgumentsAndCommandLineSetTheUIUp_AndARunningUIIsHandedOffThroughTheWebApi()
         {
-            using (var webApi = new AgentWebApiServer())
+            var key = new byte[32];
+            new Random().NextBytes(key);
+            using (var agent = new AgentEngine(request => Reply(request), key))
             {
                 var launch = new LaunchArgs { IsUIRunning = "false", Language = "en-US", SessionSignature = "sig-1", WSPort = "9100", Platform = "" };
-                JObject started = JObject.Parse(RunProbe(launch, webApi.Port, "launch", "Action=Home", "Mode=Maximized", "Language=fr", "referrer=Desktop"));
+                JObject started = JObject.Parse(RunProbe(launch, agent.WebApiPort, key, "launch", "Action=Home", "Mode=Maximized", "Language=fr", "referrer=Desktop"));
                 Assert.Equal("fr", (string)started["Language"]);
                 Assert.Equal("FR", (string)started["Culture"]);
                 Assert.Equal("fr-FR", (string)started["UICulture"]);
@@ -38,16 +42,18 @@ namespace SupportAssistUI.Tests
 
                 // A UI is running: this start asks the agent to bring it up and ends without output.
                 launch.IsUIRunning = "true";
-                Assert.Equal(string.Empty, RunProbe(launch, webApi.Port, "launch", "Action=ScheduleScanConfirm").Trim());
-                Assert.True(webApi.Received.TryTake(out string request, TimeSpan.FromSeconds(10)));
-                Assert.Equal("/api/HandleUIInstance [\"ActivateUI\"]", request);
+                Assert.Equal(string.Empty, RunProbe(launch, agent.WebApiPort, key, "launch", "Action=ScheduleScanConfirm").Trim());
+                Assert.True(agent.Received.TryTake(out BaseModel request, TimeSpan.FromSeconds(10)));
+                Assert.Equal(ClientSource.WebUI, request.MetaData.Source);
+                ClientRequest call = JsonConvert.DeserializeObject<ClientRequest>(request.MessageHeader.Message["ClientRequest"].ToString());
+                Assert.Equal("HandleUIInstance ActivateUI", call.RequestType + " " + string.Join(",", call.RequestArguments.Select(a => a.Value)));
 
                 // A restart (language change) sets up again even while a UI runs.
                 launch.Language = "de-DE";
-                JObject restarted = JObject.Parse(RunProbe(launch, webApi.Port, "launch", "Action=Restart"));
+                JObject restarted = JObject.Parse(RunProbe(launch, agent.WebApiPort, key, "launch", "Action=Restart"));
                 Assert.Equal("de", (string)restarted["Language"]);
                 Assert.Equal("LANGUAGECHANGE", (string)restarted["LaunchSource"]);
-                Assert.Equal(0, webApi.Received.Count);
+                Assert.Equal(0, agent.Received.Count);
             }
         }
 
@@ -89,9 +95,21 @@ namespace SupportAssistUI.Tests
             }
         }
 
-        private static string RunProbe(LaunchArgs launch, int katanaPort, params string[] args)
+        private static string RunProbe(LaunchArgs launch, int katanaPort, byte[] key, params string[] args)
         {
-            return RunProbe(launch, katanaPort, new Dictionary<string, string>(), args);
+            return RunProbe(launch, katanaPort, new Dictionary<string, string> { { "UIPROBE_KEY", Convert.ToBase64String(key) } }, args);
+        }
+
+        /// <summary>
+        /// The agent's answer to a web API call (as 039's ClientRequestHandler gives it: an empty response).
+        /// </summary>
+        private static BaseModel Reply(BaseModel request)
+        {
+            return new BaseModel
+            {
+                MetaData = new MetaData { MessageType = MessageType.Response, Target = request.MetaData.Source, SequenceNumber = request.MetaData.SequenceNumber },
+                MessageHeader = new MessageHeader { MessageID = request.MessageHeader.MessageID, Command = request.MessageHeader.Command, Message = new Dictionary<string, object> { { "ClientRequest", new ClientRequest() } } }
+            };
         }
 
         /// <summary>

@@ -182,7 +182,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ClientApis
                case ClientApi.RunDiags:
                   RunDiags(clientRequestObj.RequestArguments);
                   break;
-               case ClientApi.Restart:
+               case ClientApi.RestartSystem:
                   ClientRequestHelper.RestartSystem();
                   break;
 
@@ -198,7 +198,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ClientApis
                   ClientRequestHelper.RunPassiveMaintenanceScan();
                   break;
 
-               case ClientApi.GetNumberOfPassiveMaintenanceScanDefer:
+               case ClientApi.GetPassiveMaintenanceScanRemainingDeferralCount:
                   var scanCount = ClientRequestHelper.GetPassiveMaintenanceScanRemainingDeferralCount();
                   response = GetResponseModel(request, new List<Arguments> { new Arguments { Key = "GetPassiveMaintenanceScanRemainingDeferralCount", Value = scanCount.ToString() } });
                   break;
@@ -211,7 +211,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ClientApis
                   ClientRequestHelper.DeferPassiveDriverScanNotification();
                   break;
 
-               case ClientApi.TryPassiveDriverScanAgain:
+               case ClientApi.RetryPassiveDriverScan:
                   ClientRequestHelper.RetryPassiveDriverScan();
                   break;
 

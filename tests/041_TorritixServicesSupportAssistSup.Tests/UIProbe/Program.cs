@@ -1,5 +1,5 @@
 // Runs one job of SupportAssistUI as its start does, without a window, and prints what it left as JSON:
-//   UIProbe launch <UI command line...>   env UIPROBE_LAUNCHARGS (LaunchArgs JSON), UIPROBE_KATANAPORT
+//   UIProbe launch <UI command line...>   env UIPROBE_LAUNCHARGS (LaunchArgs JSON), UIPROBE_KATANAPORT, UIPROBE_KEY
 //   UIProbe ie                              env UIPROBE_IEVERSION (the IE version the machine's registry gives)
 //   UIProbe notify <notification args...>  (needs DISPLAY)
 using System;
@@ -27,6 +27,12 @@ namespace UIProbe
             ApplicationConfiguration.AppSettings.KatanaPort = Environment.GetEnvironmentVariable("UIPROBE_KATANAPORT") ?? "1";
             ApplicationInfo.CommandLineArgs = new Torritix.Services.SupportAssist.SupportAssistUI.Utility.CommandLineArgs();
             DependencyConfiguration.Configure(ApplicationConfiguration.AppSettings);
+            // The key the agent's web API checks the calls' signatures with (the UI's SupportAssistKey setting).
+            string key = Environment.GetEnvironmentVariable("UIPROBE_KEY");
+            if (key != null)
+            {
+                DependencyConfiguration.UnityContainer.RegisterInstance<IKeyProvider>("SupportAssist", new SupportAssistKeyProvider { Key = Convert.FromBase64String(key) });
+            }
             switch (args[0])
             {
                 case "launch":
