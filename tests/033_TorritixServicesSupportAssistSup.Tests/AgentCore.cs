@@ -19,14 +19,22 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Tests
     /// per application domain, so the agent's classes run in a domain whose configuration names them
     /// (keys made for the run, the server addresses encrypted as the agent's settings give them).
     /// </summary>
-    public sealed class AgentCore : IDisposable
+    public class AgentCore : IDisposable
     {
         private static readonly object DomainLock = new object();
 
         private readonly HttpListener connectivityPage = new HttpListener();
-        private readonly AgentCoreProbe probe;
+        private readonly MarshalByRefObject probe;
 
-        public AgentCore()
+        public AgentCore() : this(false, typeof(AgentCoreProbe))
+        {
+        }
+
+        /// <summary>
+        /// commercial: the settings of the commercial edition (IsCommercial); probeType: the class that
+        /// runs the jobs in the agent's domain (constructed with the root and the connectivity page).
+        /// </summary>
+        protected AgentCore(bool commercial, Type probeType)
         {
             Root = Path.Combine(Path.GetTempPath(), "033-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Root);
@@ -46,7 +54,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Tests
                 { "DatabasePath", Path.Combine(Root, "agent.db") },
                 { "SupportAssistKey", Convert.ToBase64String(databaseKey) },
                 { "CodeAccessKey", Convert.ToBase64String(codeAccessKey) },
-                { "IsCommercial", "false" },
+                { "IsCommercial", commercial ? "true" : "false" },
                 { "IsPromanage", "false" },
                 { "PhoneHomeServer", encrypter.EncryptString(Server.BaseUrl + "soap", keyProvider) },
                 { "TechDirectServer", encrypter.EncryptString(Server.BaseUrl + "techdirect", keyProvider) },
@@ -62,7 +70,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Tests
                     new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
             }
             // Not unloaded: Mono crashes unloading a domain that ran NHibernate.
-            probe = (AgentCoreProbe)domain.CreateInstanceAndUnwrap(typeof(AgentCoreProbe).Assembly.FullName, typeof(AgentCoreProbe).FullName,
+            probe = (MarshalByRefObject)domain.CreateInstanceAndUnwrap(probeType.Assembly.FullName, probeType.FullName,
                 false, 0, null, new object[] { Root, ConnectivityUrl }, null, null);
         }
 
@@ -80,7 +88,12 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Tests
         /// </summary>
         public T Run<T>(Func<AgentCoreProbe, T> job)
         {
-            Task<T> task = Task.Run(() => job(probe));
+            return Run(() => job((AgentCoreProbe)probe));
+        }
+
+        protected T Run<T>(Func<T> job)
+        {
+            Task<T> task = Task.Run(job);
             if (!task.Wait(TimeSpan.FromMinutes(2)))
             {
                 throw new TimeoutException("The agent did not answer.");
@@ -115,6 +128,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Tests
             }) { IsBackground = true, Name = "ConnectivityPage" }.Start();
             return url;
         }
+
+        protected object Probe => probe;
 
         public void Dispose()
         {

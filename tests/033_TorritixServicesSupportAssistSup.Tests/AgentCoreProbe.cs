@@ -178,6 +178,20 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Tests
             ApplicationConstant.HardwareScheduleScanStatus = false;
         }
 
+        /// <summary>
+        /// The run-all scan a manual case starts and waits for: the message the workflow engine is asked to
+        /// run; the engine's run reports its end at once (as 039's DiagnosticsManager reports it).
+        /// </summary>
+        public string RunAllScanForManualCase()
+        {
+            var engine = new Mock<IWorkflowEngineManager>();
+            engine.Setup(e => e.Execute(It.IsAny<BaseModel>()))
+                .Callback(() => Diagnostics.ScanFramework.ScanFlowAdapter.SetFlowExecutionCompletedStatus("ScheduleScan", "FactoryExecutionCompleted"));
+            new ConsumerSupportAssistAlertProcessor { WorkflowEngineManager = engine.Object }.TriggerRunAllScan();
+            BaseModel run = (BaseModel)engine.Invocations.Single().Arguments[0];
+            return run.MessageHeader.MessageID + "/" + run.MessageHeader.Command + " IsManualCase=" + run.MessageHeader.Message["IsManualCase"];
+        }
+
         #endregion
 
         #region Alerts and packages

@@ -33,5 +33,12 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Tests
             // A scan that ran today doesn't run again the same day.
             Assert.Equal("executed=; flags=; defers=0,0,0; ranToday=3", agent.Run(probe => probe.ScheduledTask(uiRunning: false)));
         }
+
+        [Fact]
+        public void TheManualCasesRunAllScanWaitEndsWhenTheRunReportsItsEnd()
+        {
+            // Not after its hour: the run's end is heard (Run fails a job that takes over two minutes).
+            Assert.Equal("RunAllScan/ScheduleScan IsManualCase=True", agent.Run(probe => probe.RunAllScanForManualCase()));
+        }
     }
 }

@@ -319,7 +319,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandEx
                 {
                     caseDetails = SupportAssistAlertProcessor.CreateCase(out _, false);
 
-                    if (DataAccess.GetCriticalAlerts().Any())
+                    if (DataAccess.GetCriticalAlerts()?.Any() == true)
                     {
                         Logger.Warn("Case creation failed for critical alerts and Active Troubleshoot can not be initiated. Please try again later.");
                         remoteCommandExecutionStatusEnum = RemoteCommandExecutionStatus.SystemBusy;

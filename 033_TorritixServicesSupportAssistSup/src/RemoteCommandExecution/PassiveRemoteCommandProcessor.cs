@@ -334,7 +334,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandEx
 
                     // Critical alerts still stored after the case attempt block the session. If
                     // there are none, the checks carry on.
-                    if (criticalAlerts.Any())
+                    if (criticalAlerts != null && criticalAlerts.Any())
                     {
                         Logger.Warn($"Case creation failed for critical alerts and Passive Maintenance can not be initiated. Please try again later.");
 
