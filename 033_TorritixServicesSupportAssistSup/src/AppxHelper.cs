@@ -20,7 +20,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
     {
         private static readonly ILogger Logger = LogManager.GetLogger(typeof(AppxHelper));
 
-        private EventLogWatcher _appxEventWatcher;
+        // Held as IDisposable: a field of type EventLogWatcher keeps the class from loading where the
+        // framework has no event-log reader (Mono).
+        private IDisposable _appxEventWatcher;
        
 
         [Dependency]
@@ -43,15 +45,25 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
                 // family name.
                 string uninstallEvent = string.Format("*[EventData[Data[1]='{0}']]", "TorritixInc.TorritixSupportAssistforPCs_htrsf667h5kn2");
                 // The watcher is kept in a field, so it keeps raising events for the service's life.
-                EventLogWatcher watcher = _appxEventWatcher = new EventLogWatcher(new EventLogQuery("Microsoft-Windows-AppModel-Runtime/Admin", PathType.LogName, uninstallEvent));
-                watcher.EventRecordWritten += new EventHandler<EventRecordWrittenEventArgs>(UpdateAppxAndService);
-                watcher.Enabled = true;
+                _appxEventWatcher = WatchAppxEvents(uninstallEvent);
             }
             catch (Exception ex)
             {
                 Logger.Error(string.Format("An error occurred while subscribing to the event for appx install and UnInstall:{0}", ex));
 
             }
+        }
+
+        /// <summary>
+        /// In a method of its own, so that where the framework has no event-log reader (Mono) the
+        /// failure to load it is caught above.
+        /// </summary>
+        private IDisposable WatchAppxEvents(string uninstallEvent)
+        {
+            EventLogWatcher watcher = new EventLogWatcher(new EventLogQuery("Microsoft-Windows-AppModel-Runtime/Admin", PathType.LogName, uninstallEvent));
+            watcher.EventRecordWritten += new EventHandler<EventRecordWrittenEventArgs>(UpdateAppxAndService);
+            watcher.Enabled = true;
+            return watcher;
         }
         
         /// <summary>

@@ -183,6 +183,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         public void StartWebSocketServer()
         {
             WebSocketServerManager.StartServer();
+            // The detect service (038) waits for this before it sends its requests.
+            ResponseEventHandler.WebsocketStarted = true;
         }
 
         /// <summary>
