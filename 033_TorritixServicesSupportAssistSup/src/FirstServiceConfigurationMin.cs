@@ -95,7 +95,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
             {
                 // An existing proxy record is kept; a default of ConfigIE is written only when
                 // none is stored yet.
-                if (DataAccess.GetProxy() == null)
+                if (string.IsNullOrEmpty(DataAccess.GetProxy()?.ProxyType))
                 {
                     DataAccess.SaveProxyDetails(new Proxy { ProxyType = EProxyOption.ConfigIE.ToString() });
                 }

@@ -483,7 +483,8 @@ public class Program
                 communication = new CommunicationPipeClientHelper();
                 ClientRequest request = new ClientRequest() { RequestType = "GetLaunchArguments" };
                 request.RequestArguments = requestArgs;
-                result = communication.SendRequest(JsonConvert.SerializeObject(request));
+                // The agent answers with a ClientRequest whose one entry holds the launch arguments.
+                result = JsonConvert.DeserializeObject<ClientRequest>(communication.SendRequest(JsonConvert.SerializeObject(request)))?.Response?.FirstOrDefault()?.Value ?? string.Empty;
             }
             catch
             {

@@ -109,7 +109,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                     {
                         AckRequired = true,
                         Source = ClientSource.CoreSupportAgent,
-                        Target = ClientSource.SupportAssistUI,
+                        Target = ClientSource.PcDr,
                         Version = "1.0.0.0",
                         MessageType = Torritix.Services.SupportAssist.UtilityFiles.MessageType.Event,
                         SequenceNumber = WorkFlowSessionManager.GetSequenceNumer(ClientSource.CoreSupportAgent)
@@ -246,7 +246,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 MetaData = new MetaData
                 {
                     Source = ClientSource.CoreSupportAgent,
-                    Target = ClientSource.SupportAssistUI,
+                    Target = ClientSource.PcDr,
                     MessageType = Torritix.Services.SupportAssist.UtilityFiles.MessageType.Event,
                     AckRequired = true,
                     Version = "1.0.0.0"

@@ -87,7 +87,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI
                 string reply = pipe.SendRequest(JsonConvert.SerializeObject(new ClientRequest { RequestType = ClientApi.GetLaunchArguments.ToString() }));
                 if (!string.IsNullOrEmpty(reply) && !reply.StartsWith("error", StringComparison.OrdinalIgnoreCase))
                 {
-                    return JsonConvert.DeserializeObject<LaunchArgs>(reply);
+                    // A ClientRequest whose one entry holds the launch arguments.
+                    return JsonConvert.DeserializeObject<LaunchArgs>(JsonConvert.DeserializeObject<ClientRequest>(reply).Response[0].Value);
                 }
                 Logger.Error("The agent gave no launch arguments: " + reply);
             }

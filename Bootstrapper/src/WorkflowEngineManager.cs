@@ -6,6 +6,8 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.Logger;
+using Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController;
+using Torritix.Services.SupportAssist.SupportAssistUtilities.Utilities;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WebServiceInfrastructure;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
@@ -18,10 +20,12 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine
     /// The agent's workflow engine. A request goes to its handler as the command table names it: the
     /// MessageID is the handler's class name without "Handler", the Command its public method taking the
     /// BaseModel. An acknowledgement goes to the handler's Ack where the acknowledged command needs an
-    /// action. A message that no handler takes, and every answer, goes to the client its MetaData.Target
+    /// action. A message that no handler takes or that is meant for a connected client, and every answer,
+    /// goes to the client its MetaData.Target
     /// names: the local API clients (pipe, web API) through the API message communicator, the detect
     /// service (eSupport) through ResponseEventHandler, the others (UI, SRE, PcDr, CDM, ...) over the
-    /// websocket connection they last sent from.
+    /// websocket connection they last sent from (under any of their names, see the session manager).
+    /// The PcDr engine's Init tells the PcDr connection manager that the engine is there.
     /// </summary>
     public class WorkflowEngineManager : IWorkflowEngineManager
     {
@@ -47,6 +51,12 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine
                 return;
             }
             string messageId = request.MessageHeader.MessageID ?? string.Empty;
+            if (messageId == CommandTable.PcDrInitHanlder.MessageID && request.MessageHeader.Command == CommandTable.PcDrInitHanlder.Command)
+            {
+                // The PcDr engine's first message on the data connection it opened for the agent.
+                Run(() => Container.Resolve<IPcDrConnectionManager>().InitMessageReceived = true, request);
+                return;
+            }
             Handlers.TryGetValue(messageId, out Type handlerType);
             if (request.MetaData.MessageType == MessageType.Ack || request.MetaData.MessageType == MessageType.Acknowledgement)
             {
@@ -57,7 +67,9 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine
                 return;
             }
             MethodInfo method = handlerType?.GetMethod(request.MessageHeader.Command ?? string.Empty, new[] { typeof(BaseModel) });
-            if (method == null)
+            // A message for a connected client (the agent's requests to the backup service, SRE, the UI, ...) goes
+            // to it, not to the handler of its answer.
+            if (method == null || (request.MetaData.Target != ClientSource.SupportAssistAgent && !string.IsNullOrEmpty(Container.Resolve<IWebSocketServerManager>().GetSessionId(request.MetaData.Target))))
             {
                 Deliver(request);
                 return;
@@ -126,16 +138,23 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine
             }
         }
 
+        /// <summary>
+        /// Runs the handler on a task of its own: a scan step hands its message on and marks itself done
+        /// before the handler, which may resume the chain, takes it.
+        /// </summary>
         private static void Run(Action handle, BaseModel request)
         {
-            try
+            Task.Run(() =>
             {
-                handle();
-            }
-            catch (Exception ex)
-            {
-                Logger.Error("Handler of " + request.MessageHeader.MessageID + "/" + request.MessageHeader.Command + " failed", (ex as TargetInvocationException)?.InnerException ?? ex);
-            }
+                try
+                {
+                    handle();
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error("Handler of " + request.MessageHeader.MessageID + "/" + request.MessageHeader.Command + " failed", (ex as TargetInvocationException)?.InnerException ?? ex);
+                }
+            });
         }
 
         private void Deliver(BaseModel message)
@@ -152,8 +171,7 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine
                     ResponseEventHandler.Response = message;
                     return;
             }
-            var webSocket = Container.Resolve<IWebSocketServerManager>();
-            if (!webSocket.SendMessage(webSocket.GetSessionId(target), JsonConvert.SerializeObject(message)))
+            if (!Container.Resolve<IWebSocketServerManager>().SendMessage(SessionManager.GetWebSocketSessionId(target), JsonConvert.SerializeObject(message)))
             {
                 Logger.Info($"{target} is not connected: {message.MessageHeader?.MessageID}/{message.MessageHeader?.Command} not delivered");
             }

@@ -1,12 +1,9 @@
 // The agent's servers on this machine: 033's websocket server over TLS with a self-signed certificate for 127.0.0.1,
-// started by the tests; a small pipe server in the agent's pipe's place (the format of 014's
-// CommunicationPipeClientHelper: one JSON ClientRequest line, one reply line), since nothing in the agent answers
-// GetLaunchArguments and 033's pipe server replies with a ClientRequest where the wire reads the launch arguments
-// themselves; and plain HTTP servers (the PCDR notification port, the installer's download server).
+// started by the tests; 033's pipe server; and plain HTTP servers (the PCDR notification port, the installer's download server).
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
-using System.IO.Pipes;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -23,49 +20,52 @@ using Torritix.Services.SupportAssist.WorkflowEngine.WorkFlowSession;
 namespace SupportAssistAppWire.Tests
 {
     /// <summary>
-    /// The agent's pipe at the given path: each request is recorded and answered with what answer returns.
+    /// The agent's (033's) pipe server at the given path with the communicator the agent gives it, and the workflow
+    /// engine behind them played by this class: Received holds the client requests the communicator hands the engine,
+    /// each answered with the entries answer returns, as the agent's client API handler answers them.
     /// </summary>
-    public sealed class AgentPipe : IDisposable
+    public sealed class AgentPipeServer : IWorkflowEngineManager, IDisposable
     {
-        private volatile bool _stopped;
-        private NamedPipeServerStream _pipe;
+        private readonly Func<ClientRequest, List<Arguments>> _answer;
+        private readonly ApiMessageCommunicator _communicator;
 
-        public AgentPipe(string path, Func<ClientRequest, string> answer)
+        public AgentPipeServer(string path, Func<ClientRequest, List<Arguments>> answer)
         {
-            new Thread(() =>
-            {
-                while (!_stopped)
-                {
-                    using (var pipe = _pipe = new NamedPipeServerStream(path, PipeDirection.InOut))
-                    {
-                        try
-                        {
-                            pipe.WaitForConnection();
-                            var reader = new StreamReader(pipe, new UTF8Encoding(false));
-                            var writer = new StreamWriter(pipe, new UTF8Encoding(false)) { NewLine = "\n", AutoFlush = true };
-                            string line;
-                            while ((line = reader.ReadLine()) != null)
-                            {
-                                var request = JsonConvert.DeserializeObject<ClientRequest>(line);
-                                Received.Add(request);
-                                writer.WriteLine(answer(request));
-                            }
-                        }
-                        catch (Exception)
-                        {
-                            // The client went, or the pipe was closed.
-                        }
-                    }
-                }
-            }) { IsBackground = true }.Start();
+            _answer = answer;
+            _communicator = new ApiMessageCommunicator { WorkflowEngineManager = this };
+            CommunicationPipeServerHelper.Instance.PipeName = path;
+            CommunicationPipeServerHelper.Instance.InitializePipeServer(_communicator);
         }
 
         public BlockingCollection<ClientRequest> Received { get; } = new BlockingCollection<ClientRequest>();
 
+        public IWorkflowSessionManager SessionManager => null;
+
+        public void Execute(BaseModel request)
+        {
+            var asked = JsonConvert.DeserializeObject<ClientRequest>(request.MessageHeader.Message["ClientRequest"].ToString());
+            Received.Add(asked);
+            asked.Response = _answer(asked);
+            request.MetaData.Target = request.MetaData.Source;
+            request.MessageHeader.Message["ClientRequest"] = asked;
+            _communicator.ReceiveResponse(request);
+        }
+
+        public void SendResponse(BaseModel response)
+        {
+        }
+
+        public void SendAcknowledgementAsync(BaseModel request)
+        {
+        }
+
+        public void TerminateSession(BaseModel request)
+        {
+        }
+
         public void Dispose()
         {
-            _stopped = true;
-            _pipe?.Dispose();
+            CommunicationPipeServerHelper.Instance.StopPipeService();
         }
     }
 

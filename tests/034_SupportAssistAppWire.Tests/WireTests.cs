@@ -65,7 +65,7 @@ namespace SupportAssistAppWire.Tests
         public void TheUIGetsLaunchArgumentsFromTheAgentsPipe_OpensTheAgentsWebSocket_AndClosesTheWire()
         {
             using (var wire = new Wire())
-            using (var pipe = new AgentPipe(wire.PipePath, request => JsonConvert.SerializeObject(AgentLaunchArgs(wire))))
+            using (var pipe = new AgentPipeServer(wire.PipePath, request => LaunchArguments(wire)))
             using (var socket = Socket(wire, request => null))
             {
                 wire.Provide(Wire.UIPackage, "CommunicationService");
@@ -101,7 +101,7 @@ namespace SupportAssistAppWire.Tests
         public void TheBridgeCarriesTheUIsRequestsToTheAgentsCore_AndTheAgentsOtherMessagesToTheUI()
         {
             using (var wire = new Wire())
-            using (var pipe = new AgentPipe(wire.PipePath, request => JsonConvert.SerializeObject(AgentLaunchArgs(wire))))
+            using (var pipe = new AgentPipeServer(wire.PipePath, request => LaunchArguments(wire)))
             using (var socket = Socket(wire, request => request.RequestType == "GetNotificationData"
                 ? new List<Arguments> { new Arguments { Key = "GetNotificationData", Value = "notification " + request.RequestArguments[0].Value } }
                 : new List<Arguments>()))
@@ -136,7 +136,7 @@ namespace SupportAssistAppWire.Tests
         {
             using (var notifications = new LocalHttp((method, path, body) => Encoding.UTF8.GetBytes(method + " answered " + path)))
             using (var wire = new Wire())
-            using (var pipe = new AgentPipe(wire.PipePath, request => JsonConvert.SerializeObject(AgentLaunchArgs(wire))))
+            using (var pipe = new AgentPipeServer(wire.PipePath, request => LaunchArguments(wire)))
             using (var socket = Socket(wire, request => request.RequestType == "GetPcdrNotificationPortNumber"
                 ? new List<Arguments> { new Arguments { Key = "GetPcdrNotificationPortNumber", Value = notifications.Port.ToString() } }
                 : new List<Arguments>()))
@@ -246,10 +246,10 @@ namespace SupportAssistAppWire.Tests
             }
         }
 
-        private static LaunchArgs AgentLaunchArgs(Wire wire) => new LaunchArgs
+        /// <summary>The agent's answer to GetLaunchArguments: the launch arguments in JSON as its one entry.</summary>
+        private static List<Arguments> LaunchArguments(Wire wire) => new List<Arguments>
         {
-            SessionSignature = "session-1",
-            CertificatePath = Path.Combine(wire.Root, "agent.cer")
+            new Arguments { Key = "GetLaunchArguments", Value = JsonConvert.SerializeObject(new LaunchArgs { SessionSignature = "session-1", CertificatePath = Path.Combine(wire.Root, "agent.cer") }) }
         };
 
         /// <summary>The agent's websocket; the core answers client requests with the entries core returns.</summary>

@@ -115,22 +115,23 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent.Tests
         }
 
         /// <summary>
-        /// The agent's log file.
+        /// The agent's log file, after the backups it rolled over to (oldest first).
         /// </summary>
         public string Log
         {
             get
             {
                 string file = Path.Combine(App, "logs", "ApplicationLogs", "SupportAssistAgent.log");
-                if (!File.Exists(file))
+                var log = new StringBuilder();
+                foreach (string part in Enumerable.Range(1, 5).Reverse().Select(n => file + "." + n).Concat(new[] { file }).Where(File.Exists))
                 {
-                    return string.Empty;
+                    using (var stream = new FileStream(part, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                    using (var reader = new StreamReader(stream))
+                    {
+                        log.Append(reader.ReadToEnd());
+                    }
                 }
-                using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                using (var reader = new StreamReader(stream))
-                {
-                    return reader.ReadToEnd();
-                }
+                return log.ToString();
             }
         }
 

@@ -3,6 +3,7 @@ using Torritix.Services.SupportAssist.CommunicationPipe;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.Logger;
 using Torritix.Services.SupportAssist.SupportAssistAgentCore;
+using Torritix.Services.SupportAssist.SupportAssistInfrastructure.RemoteCommandExecution;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Torritix.Services.SupportAssist.WorkflowEngine;
 using Torritix.Services.SupportAssist.WorkflowEngine.Handler;
@@ -53,6 +54,12 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ClientApis
       /// </summary>
       [Dependency]
       public ISupportAssistProcessor SupportAssistProcessor { get; set; }
+
+      /// <summary>
+      /// Starts TechDirect's active troubleshoot session and tells how it runs.
+      /// </summary>
+      [Dependency]
+      public IActiveRemoteCommandProcessor ActiveRemoteCommandProcessor { get; set; }
       #endregion
 
       #region Interface Implementation Methods
@@ -171,6 +178,18 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ClientApis
 
                case ClientApi.GetSessionId:
                   response = GetResponseModel(request, ClientRequestHelper.GetSessionInfo());
+                  break;
+
+               case ClientApi.ExecutePendingActiveRemoteCommands:
+                  response = GetResponseModel(request, new List<Arguments> { new Arguments { Key = ClientApi.ExecutePendingActiveRemoteCommands.ToString(), Value = ActiveRemoteCommandProcessor.QueryAndExecuteActiveRemoteCommands().ToString() } });
+                  break;
+
+               case ClientApi.ActiveRemoteSessionRunStatus:
+                  response = GetResponseModel(request, new List<Arguments> { new Arguments { Key = ClientApi.ActiveRemoteSessionRunStatus.ToString(), Value = JsonConvert.SerializeObject(ActiveRemoteCommandProcessor.GetActiveRemoteSessionRunStatus()) } });
+                  break;
+
+               case ClientApi.GetLaunchArguments:
+                  response = GetResponseModel(request, ClientRequestHelper.GetLaunchArguments());
                   break;
 
                case ClientApi.GetPcdrNotificationPortNumber:

@@ -172,6 +172,29 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ClientApis
             sessionInfo.Add(new Arguments() { Key = ClientApi.GetSessionInfo.ToString(), Value = WorkFlowSessionManager.GetSessionSignature(ClientSource.UWPApp) });
             return sessionInfo;
         }
+
+        /// <summary>
+        /// The launch arguments of the UI that the agent launched (041's UI and 034 ask the pipe for them):
+        /// LaunchArgs in JSON as the one entry's value, the form of the other client API answers.
+        /// </summary>
+        public List<Arguments> GetLaunchArguments()
+        {
+            var settings = ApplicationSettings.ApplicationConfiguration.AppSettings;
+            var launchArgs = new LaunchArgs
+            {
+                // A SupportAssistUI besides the one asking.
+                IsUIRunning = (Process.GetProcessesByName("SupportAssistUI").Length > 1).ToString(),
+                SessionSignature = WorkFlowSessionManager.GetSessionSignature(ClientSource.UWPApp),
+                Language = SupportAssistProcessor.GetLanguage(),
+                Version = SupportAssistProcessor.GetInstalledVersion(),
+                Is10S = SupportAssistProcessor.Is10SModeEnabled().ToString(),
+                IsConsumer = (!settings.IsCommercial && !settings.IsPromanage).ToString(),
+                CommonAppDataPath = settings.SupportAssistAppDataPath,
+                WSPort = ApplicationConstant.WebSocketPort.ToString(),
+                CertificatePath = Path.Combine(settings.SupportAssistAppDataPath ?? string.Empty, settings.FriendlyName + ".pfx")
+            };
+            return new List<Arguments> { new Arguments { Key = ClientApi.GetLaunchArguments.ToString(), Value = JsonConvert.SerializeObject(launchArgs) } };
+        }
         /// <summary>
         /// The request carries a JSON ClientRequest under the "ClientRequest" key of the header
         /// message.

@@ -112,6 +112,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ClientApis
         List<Arguments> GetSessionInfo();
 
         /// <summary>
+        /// The launch arguments of the UI that the agent launched.
+        /// </summary>
+        List<Arguments> GetLaunchArguments();
+
+        /// <summary>
         /// Gets the notification data.
         /// </summary>
         /// <param name="request">The request.</param>

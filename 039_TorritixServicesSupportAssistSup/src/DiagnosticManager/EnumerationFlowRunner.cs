@@ -112,7 +112,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManage
 
         private void SendEnumerationInitializationMessage()
         {
-            var pcDrMessage = PcDrMessageProducer.GetDefaultModel(ClientSource.SRE, ClientSource.SRE, MessageType.Request,
+            var pcDrMessage = PcDrMessageProducer.GetDefaultModel(ClientSource.SRE, ClientSource.ServiceAgent, MessageType.Request,
                                                           false, "HwDiagList", "ResumeFactory");
             // Keeps the enumeration type recorded for this session; any type other than
             // HardwareList is sent as a full enumeration.

@@ -421,7 +421,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.TerminateHandler
                         if (!String.IsNullOrEmpty(SupportAssistProcessor.launchArguments))
                         {
                             Logger.Info("Launching ESupport SAC UI");
-                            SupportAssistProcessor.FormArgumentsAndLaunchUI(null);
+                            SupportAssistProcessor.LaunchUIProcess(SupportAssistProcessor.launchArguments);
                             SupportAssistProcessor.launchArguments = string.Empty;
                         }
                     }

@@ -84,7 +84,7 @@ namespace Torritix.Services.SupportAssist.DriverManager
                     return true;
                 }
                 if (driverScanType == EDriverScanType.Manual ||
-                 DriverScanPermission == EDriverScanSupport.Undefined.ToString() ||
+                 string.IsNullOrEmpty(DriverScanPermission) || DriverScanPermission == EDriverScanSupport.Undefined.ToString() ||
                  (driverScanType != EDriverScanType.Manual && !TorritixUpdateEnabled) ||
                   DriversDownloadUtility.IsBradburySupportRetryPreconditionsMet())
                 {
