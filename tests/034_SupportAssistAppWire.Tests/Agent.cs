@@ -1,4 +1,4 @@
-// The agent's servers on this machine: 033's websocket server over TLS with a self-signed certificate for 127.0.0.1,
+// The agent's servers on this machine: 033's websocket server over TLS with a self-signed certificate for 127.0.0.1 (AgentCertificate),
 // started by the tests; 033's pipe server; and plain HTTP servers (the PCDR notification port, the installer's download server).
 using System;
 using System.Collections.Concurrent;
@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
 using Torritix.Services.SupportAssist.ApplicationSettings;
@@ -86,7 +84,7 @@ namespace SupportAssistAppWire.Tests
         {
             _answer = answer;
             string data = Path.GetDirectoryName(certificatePath);
-            File.WriteAllBytes(Path.Combine(data, "agent.pfx"), CreateCertificate(trustFolder, certificatePath));
+            File.WriteAllBytes(Path.Combine(data, "agent.pfx"), AgentCertificate.Create(trustFolder, certificatePath));
             _server = new WebSocketServerManager { WorkflowEngineManager = this, AppSettings = new AppSettings { WssPort = "0", SupportAssistAppDataPath = data, FriendlyName = "agent" } };
             _server.StartServer();
         }
@@ -121,47 +119,6 @@ namespace SupportAssistAppWire.Tests
         public void Dispose()
         {
             _server.StopServer();
-        }
-
-        /// <summary>The certificate with its key as PKCS#12 (empty password).</summary>
-        private static byte[] CreateCertificate(string trustFolder, string certificatePath)
-        {
-            var key = new RSACryptoServiceProvider(2048);
-            var builder = new Mono.Security.X509.X509CertificateBuilder(3)
-            {
-                SerialNumber = Guid.NewGuid().ToByteArray(),
-                IssuerName = "CN=127.0.0.1",
-                SubjectName = "CN=127.0.0.1",
-                NotBefore = DateTime.UtcNow.AddDays(-1),
-                NotAfter = DateTime.UtcNow.AddDays(1),
-                SubjectPublicKey = key,
-                Hash = "SHA256"
-            };
-            builder.Extensions.Add(new Mono.Security.X509.Extensions.SubjectAltNameExtension(null, new[] { "127.0.0.1" }, new[] { "127.0.0.1" }, null));
-            byte[] certificate = builder.Sign(key);
-            File.WriteAllBytes(certificatePath, certificate);
-
-            // OpenSSL's hashed name of the subject: SHA-1 of its canonical DER (SET { SEQUENCE { CN, UTF8String } }).
-            byte[] canonical = new byte[] { 0x31, 0x12, 0x30, 0x10, 0x06, 0x03, 0x55, 0x04, 0x03, 0x0c, 0x09 };
-            byte[] hash;
-            using (var sha1 = SHA1.Create())
-                hash = sha1.ComputeHash(Combine(canonical, Encoding.ASCII.GetBytes("127.0.0.1")));
-            Directory.CreateDirectory(trustFolder);
-            File.WriteAllText(Path.Combine(trustFolder, (hash[0] | hash[1] << 8 | hash[2] << 16 | hash[3] << 24).ToString("x8") + ".0"),
-                "-----BEGIN CERTIFICATE-----\n" + Convert.ToBase64String(certificate, Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----\n");
-
-            var pkcs12 = new Mono.Security.X509.PKCS12 { Password = string.Empty };
-            pkcs12.AddCertificate(new Mono.Security.X509.X509Certificate(certificate));
-            pkcs12.AddPkcs8ShroudedKeyBag(key);
-            return pkcs12.GetBytes();
-        }
-
-        private static byte[] Combine(byte[] first, byte[] second)
-        {
-            var all = new byte[first.Length + second.Length];
-            first.CopyTo(all, 0);
-            second.CopyTo(all, first.Length);
-            return all;
         }
     }
 
