@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Mono.Data.Sqlite;
 using Torritix.Services.SupportAssist.ApplicationSettings;
 using Torritix.Services.SupportAssist.CommonUtilities;
 using Torritix.Services.SupportAssist.DomainModel;
@@ -402,7 +401,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer.Tests
         /// </summary>
         private string Stored(string sql, params object[] values)
         {
-            return Convert.ToString(Sql(sql, values, command => command.ExecuteScalar()), CultureInfo.InvariantCulture);
+            return Convert.ToString(TestDatabase.Scalar(db, sql, values), CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -410,22 +409,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer.Tests
         /// </summary>
         private void Execute(string sql, params object[] values)
         {
-            Sql(sql, values, command => command.ExecuteNonQuery());
-        }
-
-        private object Sql(string sql, object[] values, Func<SqliteCommand, object> run)
-        {
-            using (var connection = new SqliteConnection("Data Source=" + db))
-            using (SqliteCommand command = connection.CreateCommand())
-            {
-                connection.Open();
-                command.CommandText = sql;
-                for (int i = 0; i < values.Length; i++)
-                {
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                }
-                return run(command);
-            }
+            TestDatabase.Execute(db, sql, values);
         }
     }
 }

@@ -7,6 +7,7 @@ using DDVCollectorSvcApiLib2;
 using Torritix.Services.SupportAssist.ApplicationSettings;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.UtilityFiles;
+using Torritix.Services.SupportAssist.Tests;
 using Xunit;
 
 namespace Torritix.Services.SupportAssist.LormeNo.Tests
@@ -15,11 +16,11 @@ namespace Torritix.Services.SupportAssist.LormeNo.Tests
     /// The DDV jobs on files the tests write into a DDV data folder: the archive-folder watcher,
     /// alert files to alerts, the summary to stored device details, the collector's performance mode.
     /// </summary>
-    public class DdvTests : IClassFixture<AgentDatabase>
+    public class DdvTests : IClassFixture<AgentDatabase<DdvProbe>>
     {
-        private readonly AgentDatabase database;
+        private readonly AgentDatabase<DdvProbe> database;
 
-        public DdvTests(AgentDatabase database)
+        public DdvTests(AgentDatabase<DdvProbe> database)
         {
             this.database = database;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Torritix.Services.SupportAssist.Tests;
 using Xunit;
 
 namespace Torritix.Services.SupportAssist.DiagnosticDataProvider.Tests
@@ -8,7 +9,7 @@ namespace Torritix.Services.SupportAssist.DiagnosticDataProvider.Tests
     /// The diagnostics jobs on system-info and scan logs the tests write: alerts from failed tests,
     /// the aborted and scheduled flags, the manufacturer.
     /// </summary>
-    public class DiagnosticTests : IClassFixture<AgentDatabase>
+    public class DiagnosticTests : IClassFixture<AgentDatabase<DiagnosticsProbe>>
     {
         private const string SysInfo =
             "<DiagLog><SysInfo><Device index='0'><DeviceType>System</DeviceType><Description>Laptop</Description>" +
@@ -18,10 +19,10 @@ namespace Torritix.Services.SupportAssist.DiagnosticDataProvider.Tests
             "<Property name='ePPID'><Value></Value><Property name='Drive ePPID'><Value>CN0USB</Value></Property></Property></Device>" +
             "</Device></SysInfo></DiagLog>";
 
-        private readonly AgentDatabase database;
+        private readonly AgentDatabase<DiagnosticsProbe> database;
         private readonly DiagnosticDataTransformer transformer = new DiagnosticDataTransformer(new DiagnosticDataReader(), new NoDeviceDetails());
 
-        public DiagnosticTests(AgentDatabase database)
+        public DiagnosticTests(AgentDatabase<DiagnosticsProbe> database)
         {
             this.database = database;
         }

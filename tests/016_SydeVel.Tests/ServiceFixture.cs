@@ -12,7 +12,6 @@ using FSharp.Data.Runtime.BaseTypes;
 using FSharpx.Control;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
-using Mono.Data.Sqlite;
 using PhobosTelemetry;
 using SydeVel;
 using TorritixChannel;
@@ -246,17 +245,7 @@ static class Wait
 
 static class Sql
 {
-    public static void Run(string dbPath, string sql, params object[] args)
-    {
-        using (var connection = new SqliteConnection("Data Source=" + dbPath + ";Version=3;"))
-        {
-            connection.Open();
-            using (var command = new SqliteCommand(sql, connection))
-            {
-                for (int i = 0; i < args.Length; i++)
-                    command.Parameters.AddWithValue("@p" + i, args[i] is DateTime t ? (object)t.ToUniversalTime().Ticks : args[i]);
-                command.ExecuteNonQuery();
-            }
-        }
-    }
+    /// <summary>Runs a statement on the database; a date goes in as its UTC ticks.</summary>
+    public static void Run(string dbPath, string sql, params object[] args) =>
+        TestDatabase.Execute(dbPath, sql, args.Select(arg => arg is DateTime t ? (object)t.ToUniversalTime().Ticks : arg).ToArray());
 }

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Common;
-using Mono.Data.Sqlite;
 using Telemetry;
 
 /// <summary>A telemetry engine that keeps what it is given, to see what the host records.</summary>
@@ -109,17 +109,7 @@ static class Wait
 
 static class Sql
 {
-    public static void Run(string dbPath, string sql, params object[] args)
-    {
-        using (var connection = new SqliteConnection("Data Source=" + dbPath + ";Version=3;"))
-        {
-            connection.Open();
-            using (var command = new SqliteCommand(sql, connection))
-            {
-                for (int i = 0; i < args.Length; i++)
-                    command.Parameters.AddWithValue("@p" + i, args[i] is DateTime t ? (object)t.ToUniversalTime().Ticks : args[i]);
-                command.ExecuteNonQuery();
-            }
-        }
-    }
+    /// <summary>Runs a statement on the database; a date goes in as its UTC ticks.</summary>
+    public static void Run(string dbPath, string sql, params object[] args) =>
+        TestDatabase.Execute(dbPath, sql, args.Select(arg => arg is DateTime t ? (object)t.ToUniversalTime().Ticks : arg).ToArray());
 }

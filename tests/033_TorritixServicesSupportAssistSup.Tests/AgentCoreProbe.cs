@@ -6,7 +6,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
-using Mono.Data.Sqlite;
 using Moq;
 using Torritix.Services.SupportAssist.ApplicationSettings;
 using Torritix.Services.SupportAssist.AutoUpgradeHelper;
@@ -353,27 +352,12 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.Tests
 
         private string Stored(string sql, params object[] values)
         {
-            return Convert.ToString(Sql(sql, values, command => command.ExecuteScalar()), CultureInfo.InvariantCulture);
+            return Convert.ToString(TestDatabase.Scalar(db, sql, values), CultureInfo.InvariantCulture);
         }
 
         private void Execute(string sql, params object[] values)
         {
-            Sql(sql, values, command => command.ExecuteNonQuery());
-        }
-
-        private object Sql(string sql, object[] values, Func<SqliteCommand, object> run)
-        {
-            using (var connection = new SqliteConnection("Data Source=" + db))
-            using (SqliteCommand command = connection.CreateCommand())
-            {
-                connection.Open();
-                command.CommandText = sql;
-                for (int i = 0; i < values.Length; i++)
-                {
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                }
-                return run(command);
-            }
+            TestDatabase.Execute(db, sql, values);
         }
     }
 }

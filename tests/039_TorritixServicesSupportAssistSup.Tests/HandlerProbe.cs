@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Mono.Data.Sqlite;
 using Moq;
 using Torritix.Services.SupportAssist.ApplicationSettings;
 using Torritix.Services.SupportAssist.CommonUtilities;
@@ -123,25 +122,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.Tests
         /// </summary>
         private string[] Stored(string sql, params object[] values)
         {
-            using (var connection = new SqliteConnection("Data Source=" + ApplicationConfiguration.AppSettings.DatabasePath))
-            using (SqliteCommand command = connection.CreateCommand())
-            {
-                connection.Open();
-                command.CommandText = sql;
-                for (int i = 0; i < values.Length; i++)
-                {
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                }
-                var rows = new List<string>();
-                using (SqliteDataReader reader = command.ExecuteReader())
-                {
-                    while (reader.Read())
-                    {
-                        rows.Add(string.Join(":", Enumerable.Range(0, reader.FieldCount).Select(reader.GetValue)));
-                    }
-                }
-                return rows.ToArray();
-            }
+            return TestDatabase.Rows(ApplicationConfiguration.AppSettings.DatabasePath, sql, values);
         }
 
         private static List<string> Describe(IEnumerable<KeyValuePair<string, BaseModel>> messages) => messages.Select(RecordingEngine.Describe).ToList();

@@ -9,7 +9,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Xml.Linq;
-using Mono.Data.Sqlite;
 using Torritix.Services.SupportAssist.CommonUtilities;
 
 namespace Torritix.Services.SupportAssist.SupportAssistAgent.Tests
@@ -244,25 +243,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent.Tests
         /// </summary>
         public string[] Sql(string sql, params object[] values)
         {
-            using (var connection = new SqliteConnection("Data Source=" + Settings["DatabasePath"]))
-            using (SqliteCommand command = connection.CreateCommand())
-            {
-                connection.Open();
-                command.CommandText = sql;
-                for (int i = 0; i < values.Length; i++)
-                {
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                }
-                var rows = new List<string>();
-                using (SqliteDataReader reader = command.ExecuteReader())
-                {
-                    while (reader.Read())
-                    {
-                        rows.Add(string.Join(":", Enumerable.Range(0, reader.FieldCount).Select(reader.GetValue)));
-                    }
-                }
-                return rows.ToArray();
-            }
+            return TestDatabase.Rows(Settings["DatabasePath"], sql, values);
         }
 
         /// <summary>

@@ -4,16 +4,17 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 
-namespace Torritix.Services.SupportAssist.DiagnosticDataProvider.Tests
+namespace Torritix.Services.SupportAssist.Tests
 {
     /// <summary>
     /// One agent database for the test class, in a temp folder. UnitOfWork reads the database path
     /// once per application domain, so the data layer runs in a domain of its own whose
-    /// configuration file names the database and a key made for the run.
+    /// configuration file names the database and a key made for the run; the test project's probe
+    /// runs its jobs there. Shared by the test projects that link it.
     /// </summary>
-    public sealed class AgentDatabase : IDisposable
+    public sealed class AgentDatabase<TProbe> : IDisposable where TProbe : MarshalByRefObject
     {
-        private readonly DiagnosticsProbe probe;
+        private readonly TProbe probe;
 
         public AgentDatabase()
         {
@@ -27,18 +28,21 @@ namespace Torritix.Services.SupportAssist.DiagnosticDataProvider.Tests
             new XDocument(new XElement("configuration", new XElement("appSettings",
                 new XElement("add", new XAttribute("key", "DatabasePath"), new XAttribute("value", Path.Combine(Root, "agent.db"))),
                 new XElement("add", new XAttribute("key", "SupportAssistKey"), new XAttribute("value", Convert.ToBase64String(key)))))).Save(config);
-            AppDomain domain = AppDomain.CreateDomain("013-" + Guid.NewGuid().ToString("N"), null,
+            AppDomain domain = AppDomain.CreateDomain(Prefix + Guid.NewGuid().ToString("N"), null,
                 new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
             // Not unloaded: Mono crashes unloading a domain that ran NHibernate.
-            probe = (DiagnosticsProbe)domain.CreateInstanceAndUnwrap(typeof(DiagnosticsProbe).Assembly.FullName, typeof(DiagnosticsProbe).FullName);
+            probe = (TProbe)domain.CreateInstanceAndUnwrap(typeof(TProbe).Assembly.FullName, typeof(TProbe).FullName);
         }
 
-        public string Root { get; } = Path.Combine(Path.GetTempPath(), "013-" + Guid.NewGuid().ToString("N"));
+        /// <summary>The test project's part number, naming the domain and the folder.</summary>
+        private static string Prefix => typeof(TProbe).Assembly.GetName().Name.Substring(0, 3) + "-";
+
+        public string Root { get; } = Path.Combine(Path.GetTempPath(), Prefix + Guid.NewGuid().ToString("N"));
 
         /// <summary>
         /// Runs a job in the data layer's domain; a job that hangs fails the test instead of the run.
         /// </summary>
-        public T Run<T>(Func<DiagnosticsProbe, T> job)
+        public T Run<T>(Func<TProbe, T> job)
         {
             Task<T> task = Task.Run(() => job(probe));
             if (!task.Wait(TimeSpan.FromMinutes(2)))
