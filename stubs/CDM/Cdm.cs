@@ -44,7 +44,7 @@ namespace CDM
             socket.ConnectAsync(new Uri("ws://" + address + "/"), CancellationToken.None).Wait();
             Send("CDM", "Init", "Request", false, new JObject());
             string text;
-            while ((text = Receive()) != null)
+            while ((text = WebSocketText.Receive(socket)) != null)
             {
                 Console.WriteLine(text);
                 JObject message = JObject.Parse(text);
@@ -145,35 +145,6 @@ namespace CDM
             };
             byte[] bytes = Encoding.UTF8.GetBytes(model.ToString(Formatting.None));
             socket.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
-        }
-
-        private static string Receive()
-        {
-            var buffer = new byte[65536];
-            using (var message = new MemoryStream())
-            {
-                while (true)
-                {
-                    WebSocketReceiveResult result;
-                    try
-                    {
-                        result = socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None).Result;
-                    }
-                    catch (AggregateException)
-                    {
-                        return null;
-                    }
-                    if (result.MessageType == WebSocketMessageType.Close)
-                    {
-                        return null;
-                    }
-                    message.Write(buffer, 0, result.Count);
-                    if (result.EndOfMessage)
-                    {
-                        return Encoding.UTF8.GetString(message.ToArray());
-                    }
-                }
-            }
         }
     }
 }

@@ -144,7 +144,7 @@ namespace PcDrEngine
         private void ServeDataConnection(ClientWebSocket client)
         {
             string text;
-            while ((text = Receive(client)) != null)
+            while ((text = WebSocketText.Receive(client)) != null)
             {
                 JObject message = JObject.Parse(text);
                 string messageId = (string)message["MessageHeader"]?["MessageID"];
@@ -356,35 +356,6 @@ namespace PcDrEngine
             lock (this)
             {
                 socket.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, CancellationToken.None).Wait(TimeSpan.FromSeconds(30));
-            }
-        }
-
-        private static string Receive(ClientWebSocket client)
-        {
-            var buffer = new byte[65536];
-            using (var message = new MemoryStream())
-            {
-                while (true)
-                {
-                    WebSocketReceiveResult result;
-                    try
-                    {
-                        result = client.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None).Result;
-                    }
-                    catch (Exception)
-                    {
-                        return null;
-                    }
-                    if (result.MessageType == WebSocketMessageType.Close)
-                    {
-                        return null;
-                    }
-                    message.Write(buffer, 0, result.Count);
-                    if (result.EndOfMessage)
-                    {
-                        return Encoding.UTF8.GetString(message.ToArray());
-                    }
-                }
             }
         }
     }

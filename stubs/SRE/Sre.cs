@@ -47,7 +47,7 @@ namespace SRE
             socket.ConnectAsync(new Uri("ws://" + args[2] + "/"), CancellationToken.None).Wait();
             Send("SRE", "Init", "Request", new JObject());
             string text;
-            while ((text = Receive()) != null)
+            while ((text = WebSocketText.Receive(socket)) != null)
             {
                 Console.WriteLine(text);
                 JObject message = JObject.Parse(text);
@@ -148,38 +148,6 @@ namespace SRE
             };
             byte[] bytes = Encoding.UTF8.GetBytes(model.ToString(Formatting.None));
             socket.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
-        }
-
-        /// <summary>
-        /// The next text message; null when the agent closes.
-        /// </summary>
-        private static string Receive()
-        {
-            var buffer = new byte[65536];
-            using (var message = new MemoryStream())
-            {
-                while (true)
-                {
-                    WebSocketReceiveResult result;
-                    try
-                    {
-                        result = socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None).Result;
-                    }
-                    catch (AggregateException)
-                    {
-                        return null;
-                    }
-                    if (result.MessageType == WebSocketMessageType.Close)
-                    {
-                        return null;
-                    }
-                    message.Write(buffer, 0, result.Count);
-                    if (result.EndOfMessage)
-                    {
-                        return Encoding.UTF8.GetString(message.ToArray());
-                    }
-                }
-            }
         }
     }
 }
