@@ -169,8 +169,8 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                     x.RecommendationStatus.Equals(ERecommendationStatus.NotNeeded.ToString()) && !string.IsNullOrEmpty(x.ODEDiagnosticId) && !string.IsNullOrEmpty(x.EventSource)
                     && x.AlertStatus.Equals(EAlertStatus.NotProcessed.ToString()));
                 UnitOfWork.Complete();
-                // Alerts without a recommendation code still get an empty RecommendationDetails
-                // rather than null.
+                // Alerts without a recommendation code still get a RecommendationDetails with
+                // their diagnostic id, rather than null.
                 return alerts.Select(alert => new Alert(string.Empty)
                 {
                     TrapId = alert.TrapID,
@@ -189,7 +189,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                                 Message = alert.RecommendationMessage,
                                 Status = EnumUtility<ERecommendationStatus>.Parse(alert.RecommendationStatus),
                                 ODEDiagnosticId = alert.ODEDiagnosticId
-                            } : new RecommendationDetails()
+                            } : new RecommendationDetails() { ODEDiagnosticId = alert.ODEDiagnosticId }
                 }).ToList();
             }
             catch (Exception exception)

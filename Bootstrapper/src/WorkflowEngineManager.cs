@@ -74,7 +74,9 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine
                 Deliver(request);
                 return;
             }
-            Run(() => method.Invoke(Container.Resolve(handlerType), new object[] { request }), request);
+            // The service's own request (its stop asks SRE to shut down just before the servers close) is
+            // handled before Execute returns.
+            Run(() => method.Invoke(Container.Resolve(handlerType), new object[] { request }), request, request.MetaData.Source == ClientSource.ServiceAgent);
         }
 
         public void SendResponse(BaseModel response)
@@ -83,6 +85,12 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine
             {
                 Logger.Error("Answer without MetaData: " + response);
                 return;
+            }
+            // A client's request that its handler hands on (the UI's Terminate/ShutDownSRE, its troubleshooting
+            // steps) goes on to SRE, which carries them out.
+            if (response.MetaData.MessageType == MessageType.Request && response.MetaData.Target == ClientSource.SupportAssistAgent)
+            {
+                response.MetaData.Target = ClientSource.SRE;
             }
             Deliver(response);
         }
@@ -142,9 +150,9 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine
         /// Runs the handler on a task of its own: a scan step hands its message on and marks itself done
         /// before the handler, which may resume the chain, takes it.
         /// </summary>
-        private static void Run(Action handle, BaseModel request)
+        private static void Run(Action handle, BaseModel request, bool wait = false)
         {
-            Task.Run(() =>
+            Task task = Task.Run(() =>
             {
                 try
                 {
@@ -155,6 +163,10 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine
                     Logger.Error("Handler of " + request.MessageHeader.MessageID + "/" + request.MessageHeader.Command + " failed", (ex as TargetInvocationException)?.InnerException ?? ex);
                 }
             });
+            if (wait)
+            {
+                task.Wait();
+            }
         }
 
         private void Deliver(BaseModel message)

@@ -19,8 +19,8 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine.WorkFlowSession
         {
             new[] { ClientSource.UI, ClientSource.UIProcess, ClientSource.Ui, ClientSource.UIClient, ClientSource.UIInstance, ClientSource.UI_CLIENT, ClientSource.UISA,
                 ClientSource.SupportAssist, ClientSource.SupportAssistUI, ClientSource.SUPPORTASSISTUI, ClientSource.SUPPORT_ASSIST_UI, ClientSource.BASEUI, ClientSource.RegUI,
-                ClientSource.LocalSupportAssistUIService, ClientSource.MigrationUI, ClientSource.Core, ClientSource.DriverAgent },
-            new[] { ClientSource.SRE, ClientSource.Sre, ClientSource.SUPPORTASSIST, ClientSource.LocalSupportAssistSREService },
+                ClientSource.LocalSupportAssistUIService, ClientSource.MigrationUI, ClientSource.Core, ClientSource.DriverAgent, ClientSource.InitializationClient },
+            new[] { ClientSource.SRE, ClientSource.Sre, ClientSource.SUPPORTASSIST, ClientSource.LocalSupportAssistSREService, ClientSource.SREService },
             new[] { ClientSource.PcDr, ClientSource.PCDR, ClientSource.ESupportDiagnostics, ClientSource.DiagnosticHandler, ClientSource.PCDrHandler,
                 ClientSource.SUPPORTASSIST_CLIENT, ClientSource.Manageability },
             new[] { ClientSource.CDM, ClientSource.Cdm, ClientSource.ECDM, ClientSource.DELLDATAMANAGER, ClientSource.CDMInterface, ClientSource.EcdmPlugin,

@@ -5,12 +5,17 @@
 // the data connection it says PcDr/Init first, then answers with 016's message shapes (Source PcDr, Target
 // Core, MessageType Ack for the acks and New for the rest, the job id under JobID):
 // - HwDeviceList/GetSysInfo: an Ack, then HwDeviceList/GetSysInfoStatus at 100 with the device tree of this
-//   machine (the system with its processor, from /proc/cpuinfo, and its memory, from /proc/meminfo);
+//   machine (the system with its processor, from /proc/cpuinfo, and its memory, from /proc/meminfo), also
+//   written as the system-info log (a DiagLog with SysInfo) named by FullResultsLocation/FilteredResultsLocation;
 // - HwDiagList/GetDiagsInfo: an Ack, then HwDiagList/GetDiagsInfoStatus at 100 with one script ("quick") that
 //   tests both devices, in the categories Processor and Memory;
 // - HardwareTest/RunDiags: an Ack, then HardwareTest/RunDiagsProgress while the script's tests run (the
 //   processor test computes a checksum twice and compares, the memory test writes a pattern into 16 MB and
-//   reads it back) and at 100 with TestsCompleted and Scripts {Result, ResultKey};
+//   reads it back, the bsod test passes when the crash folder holds no crash report) and at 100 with
+//   TestsCompleted and Scripts {Result, ResultKey, FullResultsLocation: the scan log, a DiagLog with DiagInfo}.
+//   A script named as a test's key ("processor", "memory", "bsod") runs that test, any other both device tests;
+// - BSOD/Analyze: an Ack, then BSOD/Details with a BSOD for each crash report of the crash folder
+//   (PCDR_CRASH_FOLDER, else /var/crash);
 // - Terminate/Session: an Ack; the data connection ends.
 // As a program: PcDrEngine.exe [pipe name or path] serves the pipe until Enter.
 using System;
@@ -22,6 +27,7 @@ using System.Linq;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -163,11 +169,15 @@ namespace PcDrEngine
                     case "HwDeviceList/GetSysInfo":
                         string enumeration = Guid.NewGuid().ToString();
                         Send(Ack(messageId, command, enumeration));
+                        JObject system = SystemDevice();
+                        string sysInfo = Log(enumeration, new XElement("SysInfo", SysInfoDevice(system, 0)));
                         Send(Status(messageId, "GetSysInfoStatus", 100, new JObject
                         {
                             ["JobID"] = enumeration,
                             ["Duration"] = 0,
-                            ["Devices"] = new JArray(SystemDevice())
+                            ["FullResultsLocation"] = sysInfo,
+                            ["FilteredResultsLocation"] = sysInfo,
+                            ["Devices"] = new JArray(system)
                         }));
                         break;
                     case "HwDiagList/GetDiagsInfo":
@@ -184,7 +194,22 @@ namespace PcDrEngine
                     case "HardwareTest/RunDiags":
                         string job = Guid.NewGuid().ToString();
                         Send(Ack(messageId, command, job));
-                        RunDiags(job);
+                        RunDiags(job, (string)message["MessageHeader"]["Message"]?["Script"]);
+                        break;
+                    case "BSOD/Analyze":
+                        string analysis = Guid.NewGuid().ToString();
+                        Send(Ack(messageId, command, analysis));
+                        Send(Message(messageId, "Details", "New", new JObject
+                        {
+                            ["JobID"] = analysis,
+                            ["BSODs"] = new JArray(CrashReports().Select(f => new JObject
+                            {
+                                ["Key"] = Path.GetFileName(f),
+                                ["Message"] = "Crash report " + f,
+                                ["Date"] = File.GetLastWriteTime(f).ToString("o"),
+                                ["BugCheckParams"] = new JArray()
+                            })).ToString(Formatting.None)
+                        }));
                         break;
                     case "Terminate/Session":
                         Send(Ack(messageId, command, null));
@@ -197,11 +222,15 @@ namespace PcDrEngine
         /// <summary>
         /// Runs the script's tests, reporting each as it starts and all of them at the end.
         /// </summary>
-        private void RunDiags(string job)
+        private void RunDiags(string job, string script)
         {
             var watch = Stopwatch.StartNew();
-            var tests = new[] { Tuple.Create("Processor", "Processor checksum", (Func<bool>)ProcessorTest), Tuple.Create("Memory", "Memory pattern", (Func<bool>)MemoryTest) };
+            var all = new[] { Tuple.Create("Processor", "Processor checksum", (Func<bool>)ProcessorTest), Tuple.Create("Memory", "Memory pattern", (Func<bool>)MemoryTest),
+                Tuple.Create("Bsod", "Crash reports", (Func<bool>)(() => !CrashReports().Any())) };
+            var tests = all.Where(t => string.Equals(t.Item1, script, StringComparison.OrdinalIgnoreCase)).DefaultIfEmpty().ToArray();
+            tests = tests[0] == null ? all.Take(2).ToArray() : tests;
             var completed = new JArray();
+            var log = new XElement("DiagInfo");
             for (int i = 0; i < tests.Length; i++)
             {
                 JObject test = new JObject { ["Key"] = tests[i].Item1.ToLowerInvariant(), ["Name"] = tests[i].Item2, ["Progress"] = new JObject { ["Current"] = 0 } };
@@ -218,6 +247,10 @@ namespace PcDrEngine
                 test["ResultKey"] = result;
                 test["CustomerErrorCode"] = result == "PASS" ? string.Empty : "2000-0" + tests[i].Item1.Length;
                 completed.Add(new JObject { ["DeviceID"] = tests[i].Item1, ["Result"] = test["Result"], ["ResultKey"] = result, ["Tests"] = new JArray(test) });
+                log.Add(new XElement("TestRun", new XElement("Test", new XAttribute("GUID", (string)test["Key"])),
+                    new XElement("Device", new XAttribute("index", i + 1), new XElement("DeviceType", tests[i].Item1), new XElement("Description", tests[i].Item2)),
+                    new XElement("TestResult", new XAttribute("EnglishResult", result), (string)test["Result"]),
+                    new XElement("CustomerErrorCode", (string)test["CustomerErrorCode"])));
             }
             string overall = completed.All(d => (string)d["ResultKey"] == "PASS") ? "PASS" : "FAIL";
             Send(Status("HardwareTest", "RunDiagsProgress", 100, new JObject
@@ -231,9 +264,33 @@ namespace PcDrEngine
                     ["Duration"] = ((int)watch.Elapsed.TotalSeconds).ToString(),
                     ["Result"] = overall == "PASS" ? "Passed" : "Failed",
                     ["ResultKey"] = overall,
-                    ["FullResultsLocation"] = string.Empty
+                    ["FullResultsLocation"] = Log(job, log)
                 }
             }));
+        }
+
+        /// <summary>
+        /// Writes a log of the engine (a DiagLog) into the temp folder; its path.
+        /// </summary>
+        private static string Log(string job, XElement content)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "PcDrEngine", job + ".xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            new XElement("DiagLog", content).Save(path);
+            return path;
+        }
+
+        private static XElement SysInfoDevice(JObject device, int index)
+        {
+            return new XElement("Device", new XAttribute("index", index), new XElement("DeviceType", (string)device["Type"]), new XElement("Description", (string)device["Description"]),
+                new XElement("Property", new XAttribute("name", "Name"), new XElement("Value", (string)device["Name"])),
+                device["Devices"].Select((child, i) => SysInfoDevice((JObject)child, index * 10 + i + 1)));
+        }
+
+        private static string[] CrashReports()
+        {
+            string folder = Environment.GetEnvironmentVariable("PCDR_CRASH_FOLDER") ?? "/var/crash";
+            return Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
         }
 
         private static bool ProcessorTest()

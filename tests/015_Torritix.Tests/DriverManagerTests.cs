@@ -97,21 +97,22 @@ namespace Torritix.Services.SupportAssist.DriverManager.Tests
         {
             ScanThroughTheUpdateService();
             Call("ScanDrivers", EDriverScanType.Manual, EDriverScanSource.UiClient, ICSource.NA);
-            string files = Files("UiClient", 'A', 'B', 'C');
+            // C, whose file fails the hash check, is downloaded between B and D.
+            string files = Files("UiClient", 'A', 'B', 'C', 'D');
 
             JObject response = Call("DownloadAndInstallDriver", files, EDriverScanType.Manual, EDriverScanSource.UiClient, ICSource.NA);
 
             Assert.Null((string)response["Exception"]["Code"]);
-            Assert.Equal(new[] { "A=RestartRequired", "B=Installed", "C=DownloadFailed" }, Statuses(response["data"]));
+            Assert.Equal(new[] { "A=RestartRequired", "B=Installed", "C=DownloadFailed", "D=Installed" }, Statuses(response["data"]));
             JArray applied = JArray.Parse(File.ReadAllText(Path.Combine(machine.UpdateService, "applied.json")));
-            Assert.Equal(new[] { "System BIOS", "Audio driver" }, applied.Select(a => (string)a["Name"]));
+            Assert.Equal(new[] { "System BIOS", "Audio driver", "Control center" }, applied.Select(a => (string)a["Name"]));
             Assert.All(applied, a => Assert.True((bool)a["ExtendedParameters"]["SUSPEND_BITLOCKER"]));
             Assert.Equal(new[] { AgentMachine.ReleaseId('A') + "=RestartRequired/RebootRequired/Normal", AgentMachine.ReleaseId('B') + "=Installed/Success/Normal",
-                AgentMachine.ReleaseId('C') + "=DownloadFailed/FileError/Normal" }, machine.Run(p => p.InstallRecords("UiClient")));
+                AgentMachine.ReleaseId('C') + "=DownloadFailed/FileError/Normal", AgentMachine.ReleaseId('D') + "=Installed/Success/Normal" }, machine.Run(p => p.InstallRecords("UiClient")));
 
             JObject progress = Call("GetDriverInstallationProgress", files, EDriverScanSource.UiClient, "Progress", ICSource.NA);
             Assert.True((bool)progress["FinalResponse"]);
-            Assert.Equal(new[] { "A=RestartRequired", "B=Installed", "C=DownloadFailed" }, Statuses(progress["data"]));
+            Assert.Equal(new[] { "A=RestartRequired", "B=Installed", "C=DownloadFailed", "D=Installed" }, Statuses(progress["data"]));
         }
     
         [Fact]

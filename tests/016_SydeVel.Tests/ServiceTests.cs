@@ -125,6 +125,20 @@ public class ServiceTests
     }
 
     [Fact]
+    public void After_a_daily_sync_the_next_timer_is_registered_and_its_sync_runs()
+    {
+        var dailySync = DailySync.createDailySyncMBP(service.State);
+        int before = service.Telemetry.ClientEvents.Count(e => e == "syncreached_dailysync");
+        dailySync.Post(DailySync.DailySyncMsg.NewRegisterTime(DateTime.UtcNow.AddMinutes(-1)));
+        Assert.True(Wait.Until(() => service.Telemetry.ClientEvents.Count(e => e == "syncreached_dailysync") == before + 1, 60000));
+        // The next time comes (set to now, as the agent registers it after a sync).
+        dailySync.Post(DailySync.DailySyncMsg.NewRegisterTime(DateTime.UtcNow.AddMinutes(-1)));
+        Assert.True(Wait.Until(() => service.Telemetry.ClientEvents.Count(e => e == "syncreached_dailysync") == before + 2, 60000));
+        Assert.DoesNotContain("blocked_dailysync", service.Telemetry.ClientEvents);
+        ((IDisposable)dailySync).Dispose();
+    }
+
+    [Fact]
     public void The_notification_web_server_serves_stored_html_only_with_the_security_guid()
     {
         ushort port = TCPUtil.getAvailableTCPPort();

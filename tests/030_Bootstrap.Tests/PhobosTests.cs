@@ -52,7 +52,7 @@ public class PhobosTests : IClassFixture<PhobosFixture>, IDisposable
         if (Directory.Exists(env.AddonDir)) Directory.Delete(env.AddonDir, true);
         Directory.CreateDirectory(env.AddonDir);
         if (copyAddon) File.Copy(env.AddonAssembly, Path.Combine(env.AddonDir, "TestAddon.dll"));
-        phobos.AppStateDatastoreEntryRemove(new[] { AddonLoader.MasterManifestKey, "testaddon.ran", "testaddon.checkup.disposed", "testaddon.realtime.0" });
+        phobos.AppStateDatastoreEntryRemove(new[] { AddonLoader.MasterManifestKey, "testaddon.ran", "testaddon.checkup.disposed", "testaddon.reminder.disposed", "testaddon.realtime.0" });
     }
 
     [Fact]
@@ -259,6 +259,20 @@ public class PhobosTests : IClassFixture<PhobosFixture>, IDisposable
 
         phobos.CancelAddons();
         Assert.True(Wait.Until(() => AppState("testaddon.checkup.disposed")?.Value == "true"));
+    }
+
+    [Fact]
+    public void NotificationsOfTheV2ContractAreLoadedTriggeredAndCancelled()
+    {
+        PrepareAddonFolder();
+        phobos.ProcessAddons(false, CertStoreLocation.LocalMachine);
+        Assert.Equal("<p>reminder</p>", Assert.Single(phobos.QueryAllNotification(CertStoreLocation.LocalMachine).Value.V2).Html);
+
+        phobos.PushNotificationEvent("reminder", MapModule.Empty<string, string>());
+        Assert.True(Wait.Until(() => sent.OfType<PhobosCommunicationMessages.CompletionMessage>().Any(m => m.Item.Id == "reminder")));
+
+        phobos.CancelAddons();
+        Assert.True(Wait.Until(() => AppState("testaddon.reminder.disposed")?.Value == "true"));
     }
 
     [Fact]

@@ -16,9 +16,11 @@ using eSupport.Common.Client.Service;
 using eSupport.Common.Client.Service.Core;
 using Torritix.Services.SupportAssist.CommunicationPipe;
 using Torritix.Services.SupportAssist.DataAccessLayer;
+using Torritix.Services.SupportAssist.DetectAdminService.Diagnostics;
 using Torritix.Services.SupportAssist.DetectAdminService.Helper;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.UtilityFiles;
+using Torritix.Services.SupportAssist.WorkflowEngine.WorkFlowSession;
 using Newtonsoft.Json;
 using Unity;
 using MessageEventArguments = Torritix.Services.SupportAssist.DomainModel.MessageEventArguments;
@@ -56,7 +58,7 @@ namespace Torritix.Services.SupportAssist.DetectAdminService.Tests
                 { "DatabasePath", Path.Combine(root, "agent.db") },
                 { "SupportAssistKey", Convert.ToBase64String(databaseKey) },
                 { "CodeAccessKey", Convert.ToBase64String(codeAccessKey) },
-                { "WssPort", FreePort().ToString() },
+                { "WssPort", (WssPort = FreePort()).ToString() },
                 { "KatanaPort", FreePort().ToString() },
                 { "OwinHostName", "127.0.0.1" },
                 { "SupportAssistAppDataPath", Path.Combine(root, "appdata") },
@@ -99,6 +101,11 @@ namespace Torritix.Services.SupportAssist.DetectAdminService.Tests
         }
 
         public EngineProbe Probe { get; }
+
+        /// <summary>
+        /// The agent's websocket, where the PcDr engine opens its data connection.
+        /// </summary>
+        public int WssPort { get; }
 
         public string BaseUrl { get; }
 
@@ -256,6 +263,47 @@ namespace Torritix.Services.SupportAssist.DetectAdminService.Tests
             {
                 ResponseEventHandler.OnDiagResponse -= handler;
             }
+        }
+
+        /// <summary>
+        /// True once the PcDr engine's data connection is the agent's (waits up to 30 s).
+        /// </summary>
+        public bool PcDrConnected()
+        {
+            return SpinWait.SpinUntil(() => DependencyResolver.Container.Resolve<IWorkflowSessionManager>().IsClientConnected(ClientSource.PcDr), TimeSpan.FromSeconds(30));
+        }
+
+        /// <summary>
+        /// A diagnostics request of the page (HardwareDiags/command with the message) as DiagnosticWrapper
+        /// makes it once the check passed: the wrapper listens with its reply handler, IsWorkFlowEngineAvaialble
+        /// hands the message to a new BootStrapper, the wrapper waits for the reply. Then the wrapper's own
+        /// method (its request first where it takes one) builds the page's answer from the reply it kept: its
+        /// own hand-over stops at the check.
+        /// </summary>
+        public string AskThroughTheWrapper(string command, Dictionary<string, object> message, string method, params object[] arguments)
+        {
+            var wrapper = new DiagnosticWrapper();
+            BaseModel request = DetectUtility.FormBaseModelMessage(DetectUtility.GetSystemInfo.MessageID, command);
+            request.MessageHeader.Message = message;
+            var handler = (EventHandler<MessageEventArguments>)Delegate.CreateDelegate(typeof(EventHandler<MessageEventArguments>), wrapper,
+                typeof(DiagnosticWrapper).GetMethod("ApplicationConstant_OnDiagResponse", BindingFlags.NonPublic | BindingFlags.Instance));
+            var replied = (AutoResetEvent)typeof(DiagnosticWrapper).GetField("waitHandle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(wrapper);
+            ResponseEventHandler.OnDiagResponse += handler;
+            try
+            {
+                DetectUtility.ServiceInstance = Activator.CreateInstance(bootStrapperType);
+                bootStrapperType.GetMethod("WorkFlowEngineManagerExecute", new[] { typeof(BaseModel) }).Invoke(DetectUtility.ServiceInstance, new object[] { request });
+                if (!replied.WaitOne(TimeSpan.FromMinutes(1)))
+                {
+                    throw new TimeoutException("The engine did not answer HardwareDiags/" + command);
+                }
+            }
+            finally
+            {
+                ResponseEventHandler.OnDiagResponse -= handler;
+            }
+            MethodInfo reply = typeof(DiagnosticWrapper).GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            return (string)reply.Invoke(wrapper, reply.GetParameters()[0].ParameterType == typeof(BaseModel) ? new object[] { request }.Concat(arguments).ToArray() : arguments);
         }
 
         public bool Stop()

@@ -71,6 +71,7 @@ namespace Torritix.Services.SupportAssist.DetectAdminService.Tests
             JArray alerts = (JArray)JObject.Parse(Get("GetHardwareAlertsInformation"))["data"];
 
             JToken[] ordered = alerts.OrderBy(a => (string)a["ODEDiagnosticId"]).ToArray();
+            Assert.Equal(new[] { "ODE-1", "ODE-2", "ODE-3" }, ordered.Select(a => (string)a["ODEDiagnosticId"]));
             Assert.Equal(new[] { "ePSA", "PcDr", "DDV" }, ordered.Select(a => (string)a["Type"]));
             Assert.All(ordered, a => Assert.Equal(time.ToString("yyyy-MM-dd HH:mm:ssz"), (string)a["Date"]));
             // Each source's trap id goes where the page looks for it.
@@ -78,6 +79,22 @@ namespace Torritix.Services.SupportAssist.DetectAdminService.Tests
             Assert.Equal(("HardDrive", "SmartTest"), ((string)ordered[1]["Component"], (string)ordered[1]["TestName"]));
             Assert.Equal("{0F8A3C4E-1B2D-4E5F-9A8B-7C6D5E4F3A2B}", (string)ordered[2]["GUID"]);
             Assert.Null((string)ordered[2]["ErrorCode"]);
+        }
+
+        [Fact]
+        public void SystemInfoComesFromThePcDrEngineThroughTheWrapper()
+        {
+            using (var pcdr = new PcDrEngine.PcDrEngine(Path.Combine(Path.GetTempPath(), "038-pcdr-" + Guid.NewGuid().ToString("N"))))
+            {
+                // From just behind the engine's pipe check: its data connection to the agent's websocket.
+                pcdr.Connect(engine.WssPort, Guid.NewGuid().ToString());
+                Assert.True(engine.Run(p => p.PcDrConnected()));
+
+                string reply = engine.Run(p => p.AskThroughTheWrapper("GetSystemInfo", null, "GetSystemInfoFromCore"));
+
+                Assert.Contains("<SysInfoRetCode>0</SysInfoRetCode>", reply);
+                Assert.Contains("<Value>" + Environment.MachineName + "</Value>", reply);
+            }
         }
 
         private static DriverDetails Driver(string id, string released)

@@ -15,20 +15,20 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent.Tests
     public class DriversTests
     {
         /// <summary>
-        /// The UI's drivers page: a scan through the update service (its stand-in, with two packages on the
-        /// download server) reports its progress and stores the drivers found; the page installs both: each
-        /// is downloaded from the server, the one whose file fails the hash check is not applied, and the UI
-        /// gets each driver's status, which is stored too.
+        /// The UI's drivers page: a scan through the update service (its stand-in, with three packages on the
+        /// download server) reports its progress and stores the drivers found; the page asks to install all three: each
+        /// is downloaded from the server, the middle one, whose file fails the hash check, is not applied and
+        /// shows as failed, and the UI gets each driver's status, which is stored too.
         /// </summary>
         [Fact]
-        public void DriversAreScannedDownloadedAndOnlyTheVerifiedOneInstalled()
+        public void DriversAreScannedDownloadedAndOnlyTheVerifiedOnesInstalled()
         {
             using (var agent = new Agent())
             using (var server = new CatalogServer.CatalogServer(Path.Combine(agent.Root, "www")))
             {
                 string service = Path.Combine(agent.Root, "update-service");
                 Directory.CreateDirectory(service);
-                File.WriteAllText(Path.Combine(service, "catalog.json"), JsonConvert.SerializeObject(new { Supported = true, Updates = new[] { Package(server, 'B', "Audio driver", false), Package(server, 'C', "Touchpad driver", true) } }));
+                File.WriteAllText(Path.Combine(service, "catalog.json"), JsonConvert.SerializeObject(new { Supported = true, Updates = new[] { Package(server, 'B', "Audio driver", false), Package(server, 'C', "Touchpad driver", true), Package(server, 'D', "Dock driver", false) } }));
                 File.WriteAllText(Path.Combine(server.Root, "connected"), "yes");
                 agent.Variables["OBVIRIA_UPDATE_SERVICE"] = service;
                 agent.ServerSetting("ConnectivityTestUrl", server.BaseUrl + "connected");
@@ -45,16 +45,18 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent.Tests
                     // The drivers found, as the page selects them (its list, DNDDetails, reads the scans of
                     // another source: see the report).
                     string[] records = agent.Sql("SELECT RecordID FROM DriverDetails ORDER BY RecordID");
-                    Assert.Equal(2, records.Length);
+                    Assert.Equal(3, records.Length);
 
                     ui.Send("DriversDownload", "DownloadAutoInstallDrivers", new Dictionary<string, object> { { "DriversListToAction", new JArray(records.Select(r => new JObject { ["RecordID"] = r })) } });
-                    BaseModel installed = ui.Receive(m => m.MessageHeader.Command == "InstallationStatus" && m.MessageHeader.Message != null && m.MessageHeader.Message.ContainsKey("DriversInstallCompleted"), TimeSpan.FromMinutes(1));
+                    BaseModel installed = ui.Receive(m => m.MessageHeader.Command == "InstallationStatus" && m.MessageHeader.Message != null && m.MessageHeader.Message.ContainsKey("DriversInstallCompleted") && true.Equals(m.MessageHeader.Message["DriversInstallCompleted"]), TimeSpan.FromMinutes(1));
                     Assert.True(installed != null, string.Join(",", ui.Received) + agent.Tail());
-                    Assert.Equal(new[] { "Audio driver=Installed", "Touchpad driver=DownloadFailed" },
+                    Assert.Equal(new[] { "Audio driver=Installed", "Dock driver=Installed", "Touchpad driver=DownloadFailed" },
                         ((JArray)installed.MessageHeader.Message["FileProgress"]).Select(f => f["DriverTitle"] + "=" + f["Status"]).OrderBy(s => s));
                 }
-                Assert.Equal(new[] { "Installed:Success", "DownloadFailed:FileError" }, agent.Sql("SELECT InstallationStatus, InstallationErrorCode FROM DriverInstallDetails ORDER BY ID"));
-                Assert.Equal(new[] { "Audio driver" }, JArray.Parse(File.ReadAllText(Path.Combine(service, "applied.json"))).Select(a => (string)a["Name"]));
+                // The run's records are stored once the update service's apply call returns.
+                Agent.WaitFor(() => agent.Sql("SELECT ID FROM DriverInstallDetails").Length == 3, TimeSpan.FromSeconds(20));
+                Assert.Equal(new[] { "Installed:Success", "DownloadFailed:FileError", "Installed:Success" }, agent.Sql("SELECT InstallationStatus, InstallationErrorCode FROM DriverInstallDetails ORDER BY ID"));
+                Assert.Equal(new[] { "Audio driver", "Dock driver" }, JArray.Parse(File.ReadAllText(Path.Combine(service, "applied.json"))).Select(a => (string)a["Name"]));
                 agent.Stop();
             }
         }

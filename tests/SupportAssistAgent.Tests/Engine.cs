@@ -56,6 +56,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent.Tests
             }
         }
 
+        public bool HasExited => process.HasExited;
+
         public void Dispose()
         {
             if (!process.HasExited)

@@ -14,7 +14,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent.Tests
     public class ScheduledScanTests
     {
         /// <summary>
-        /// The feature-mapping rule set delivered to the agent's folder makes the DCM feature available at
+        /// The feature-mapping rule set shipped beside the agent makes the DCM feature available at
         /// the start, and the UI's settings enable the schedule; with the schedules the first start saved due weekly (installed 360
         /// weeks ago, so that a deferral's extra days keep them due), the workflow tick defers them while a
         /// UI runs (deferrals counted, no run kept), then runs them silently (the run time kept, the
@@ -27,8 +27,6 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent.Tests
             using (var agent = new Agent())
             {
                 agent.SetRegistry(@"SOFTWARE\Torritix\SupportAssistAgent", new Dictionary<string, string> { { "FirstServiceStart", "TRUE" }, { "IsUpgrade", "FALSE" } });
-                File.WriteAllText(Path.Combine(agent.App, "FeatureMapping.xml"), "<FeatureMapping><Mappings><Feature>DCM</Feature><WarrantyType>All</WarrantyType>" +
-                    "<ProjectType>All</ProjectType><ExcludeOS /><Platform>All</Platform><Architecture>All</Architecture><ExcludeCountry /><ExcludeLanguage /></Mappings></FeatureMapping>");
                 agent.Start();
                 using (var ui = new AgentClient(agent))
                 {

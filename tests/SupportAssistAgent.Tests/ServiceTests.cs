@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -43,6 +44,25 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent.Tests
                 Assert.Equal(0, agent.Stop());
                 Assert.Contains("Thread Shut Down Completed", agent.Log);
                 Assert.False(Agent.Accepts(agent.WssPort));
+            }
+        }
+
+        /// <summary>
+        /// The service's stop tells SRE to shut down, and SRE ends.
+        /// </summary>
+        [Fact]
+        public void TheStopEndsSRE()
+        {
+            using (var agent = new Agent())
+            {
+                agent.Start();
+                using (var sre = new Engine(agent, Path.Combine(agent.Root, "SRE", "Sre"), "SRE.exe"))
+                {
+                    Assert.True(Agent.WaitFor(() => agent.Log.Contains("SRE/Init"), TimeSpan.FromSeconds(30)), sre.Output + agent.Tail());
+                    agent.Stop();
+                    Assert.True(Agent.WaitFor(() => sre.HasExited, TimeSpan.FromSeconds(30)), sre.Output + agent.Tail());
+                    Assert.Contains("ShutDownSRE", sre.Output);
+                }
             }
         }
 

@@ -29,7 +29,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent.Tests
                 Servers.PointAt(agent, server);
                 agent.Settings["IsCommercial"] = "true";
                 agent.SetRegistry(@"SOFTWARE\Torritix\SupportAssistAgent", new Dictionary<string, string> { { "FirstServiceStart", "TRUE" }, { "IsUpgrade", "FALSE" } });
-                server.AddRemoteCommand("CleanFiles");
+                server.AddRemoteCommand("CleanFiles", DateTimeOffset.UtcNow.AddHours(1));
                 agent.Start();
                 using (var ui = new AgentClient(agent))
                 {
@@ -41,7 +41,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent.Tests
                     Assert.Equal("ClientInternalError", status["errorCode"]);
                     Assert.Contains("not enabled for the current entitlement", agent.Log);
 
-                    server.AddRemoteCommand("TunePerformance");
+                    server.AddRemoteCommand("TunePerformance", DateTimeOffset.UtcNow.AddHours(1));
                     string line = AgentClient.PipeRequest(agent, "ExecutePendingActiveRemoteCommands");
                     Assert.Equal("TechDirectRemoteCommandsExecutionIsDisabled", JsonConvert.DeserializeObject<ClientRequest>(line).Response.Single().Value);
                     Assert.Equal(new[] { "CleanFiles", "TunePerformance" }, server.CommandStatuses.Select(s => s["commandName"]));
@@ -53,6 +53,32 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent.Tests
                     Assert.NotNull(ui.Receive(m => m.MetaData.MessageType == MessageType.Ack && m.MessageHeader.MessageID == "TechDirectScan", TimeSpan.FromSeconds(30)));
                     Assert.True(Agent.WaitFor(() => agent.Log.Contains("started for Message: TechDirectScan and Command: Start"), TimeSpan.FromSeconds(30)), agent.Tail());
                 }
+                agent.Stop();
+            }
+        }
+
+        /// <summary>
+        /// A device the warranty service entitles (the stand-in, at the test's call) takes the command TechDirect
+        /// queued with a deadline ahead into its active session and starts the command's clean-files scan, whose
+        /// chain goes on to launch SRE (the launch's signature check can't pass under Mono, so the scan stops there).
+        /// </summary>
+        [Fact]
+        public void AnEntitledDevicesQueuedCommandStartsItsScan()
+        {
+            using (var server = new PhoneHomeServerStub())
+            using (var agent = new Agent())
+            {
+                Servers.PointAt(agent, server);
+                agent.ServerSetting("PhoneHomeServerWarrantyRest", server.BaseUrl + "rest/warranty");
+                server.Entitle("GBV0001234", "ProSupportPlus");
+                agent.Settings["IsCommercial"] = "true";
+                agent.SetRegistry(@"SOFTWARE\Torritix\SupportAssistAgent", new Dictionary<string, string> { { "FirstServiceStart", "TRUE" }, { "IsUpgrade", "FALSE" } });
+                server.AddRemoteCommand("CleanFiles", DateTimeOffset.UtcNow.AddMinutes(30));
+                agent.Start();
+                string line = AgentClient.PipeRequest(agent, "ExecutePendingActiveRemoteCommands");
+                Assert.Equal("CommandFound", JsonConvert.DeserializeObject<ClientRequest>(line).Response.Single().Value);
+                Assert.True(Agent.WaitFor(() => agent.Log.Contains("TechDirect Active scan CleanFiles started") && agent.Log.Contains("Running flow started for: LaunchSRE"), TimeSpan.FromSeconds(30)), agent.Tail());
+                Assert.DoesNotContain("is expired", agent.Log);
                 agent.Stop();
             }
         }

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PhoneHomeServer;
+using Torritix.Services.SupportAssist.CommonUtilities;
 using Torritix.Services.SupportAssist.CommunicationPipe;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.UtilityFiles;
@@ -91,6 +93,96 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent.Tests
                     Assert.True(applied != null, string.Join(",", ui.Received) + agent.Tail());
                     Assert.True(applied.MessageHeader.Status, agent.Tail());
                     Assert.Equal("J-7", applied.MessageHeader.Message["JobId"].ToString());
+                }
+                agent.Stop();
+            }
+        }
+
+        /// <summary>
+        /// The warranty page asks for the warranty list; the handler answers the UI under the name it gives it.
+        /// </summary>
+        [Fact]
+        public void TheWarrantyPageGetsItsAnswer()
+        {
+            using (var agent = new Agent())
+            {
+                agent.Start();
+                using (var ui = new AgentClient(agent))
+                {
+                    ui.Send("UIHomePage", "GetWarrantyInformation");
+                    BaseModel answer = Answer(ui, "UIHomePage", "GetWarrantyInformation");
+                    Assert.True(answer != null, string.Join(",", ui.Received) + agent.Tail());
+                    Assert.True(answer.MessageHeader.Message.ContainsKey("WarrantyList"));
+                }
+                agent.Stop();
+            }
+        }
+
+        /// <summary>
+        /// The UI's Terminate/ShutDownSRE is handed on to SRE, which ends.
+        /// </summary>
+        [Fact]
+        public void TheUIsShutDownSREEndsSRE()
+        {
+            using (var agent = new Agent())
+            {
+                agent.Start();
+                using (var sre = new Engine(agent, Path.Combine(agent.Root, "SRE", "Sre"), "SRE.exe"))
+                using (var ui = new AgentClient(agent))
+                {
+                    Assert.True(Agent.WaitFor(() => agent.Log.Contains("SRE/Init"), TimeSpan.FromSeconds(30)), sre.Output + agent.Tail());
+                    ui.Send("Terminate", "ShutDownSRE");
+                    Assert.True(Agent.WaitFor(() => sre.HasExited, TimeSpan.FromSeconds(30)), sre.Output + agent.Tail());
+                    Assert.Contains("ShutDownSRE", sre.Output);
+                }
+                agent.Stop();
+            }
+        }
+
+        /// <summary>
+        /// The installer's two pipe requests (040's GetExistingSettingsFromDB and CheckIfSAUIIsVisible): the stored
+        /// proxy and privacy setting as a client request, and whether a UI runs as the bare True/False it reads.
+        /// </summary>
+        [Fact]
+        public void TheInstallerGetsTheSettingsAndWhetherAUIRuns()
+        {
+            using (var agent = new Agent())
+            {
+                agent.SetRegistry(@"SOFTWARE\Torritix\SupportAssistAgent", new Dictionary<string, string> { { "FirstServiceStart", "TRUE" }, { "IsUpgrade", "FALSE" } });
+                agent.Start();
+                TestDatabase.Execute(agent.Settings["DatabasePath"], "INSERT INTO AppSettings (Key, Value, IsEncrypted) VALUES (@p0, @p1, 0)", "UserConsentForLoggingCompliance", "False");
+                ClientRequest settings = JsonConvert.DeserializeObject<ClientRequest>(AgentClient.PipeRequest(agent, "GetInstallerInitialSettings"));
+                Assert.Equal("ConfigIE", JObject.Parse(settings.Response.Single(a => a.Key == "UserProxy").Value)["ProxyType"].ToString());
+                Assert.Equal("False", settings.Response.Single(a => a.Key == "privacySetting").Value);
+
+                Assert.False(Convert.ToBoolean(AgentClient.PipeRequest(agent, "IsUIRunningAutoupdateCheck")));
+                using (new Engine(agent, Path.Combine(agent.Root, "UI", "SupportAssistUI"), "SRE.exe"))
+                {
+                    Assert.True(Agent.WaitFor(() => Convert.ToBoolean(AgentClient.PipeRequest(agent, "IsUIRunningAutoupdateCheck")), TimeSpan.FromSeconds(30)));
+                }
+                agent.Stop();
+            }
+        }
+
+        /// <summary>
+        /// A click on the tray notification (041 posts RedirectNotification QueueID=id to the web API) asks the UI
+        /// to redirect to that notification.
+        /// </summary>
+        [Fact]
+        public void ANotificationClickRedirectsTheUI()
+        {
+            using (var agent = new Agent())
+            {
+                agent.Start();
+                using (var ui = new AgentClient(agent, ClientSource.UISA))
+                {
+                    ui.Send("UIHomePage", "GetWarrantyInformation");
+                    Assert.NotNull(Answer(ui, "UIHomePage", "GetWarrantyInformation"));
+                    var keys = new SupportAssistKeyProvider { Key = Convert.FromBase64String(agent.Settings["SupportAssistKey"]) };
+                    new WebApiClient(keys, "127.0.0.1", agent.KatanaPort.ToString()).InvokeWebAPI(new SAWebApiCommand { ApiName = "RedirectNotification", ApiArg = new List<string> { "QueueID=7" } });
+                    BaseModel redirect = ui.Receive(m => m.MessageHeader.MessageID == "Notifications" && m.MessageHeader.Command == "Action", TimeSpan.FromSeconds(30));
+                    Assert.True(redirect != null, string.Join(",", ui.Received) + agent.Tail());
+                    Assert.Equal("7", redirect.MessageHeader.Message["Redirection"].ToString());
                 }
                 agent.Stop();
             }

@@ -108,9 +108,10 @@ namespace Phobos.Reaver.JobProcessing
 
     /// <summary>
     /// The job processor: it registers jobs, starts them, cancels them and reports their status.
-    /// A job is refused while another job of its kind is registered; a client's job registered while
-    /// one of the service's own jobs runs is delayed and started when that job ends. A job runs on
-    /// the thread pool with its own cancellation token.
+    /// A client's job is refused while another job of its kind is registered (the service's own jobs
+    /// are not: the daily sync registers the next day's timer while its sync job runs); a client's
+    /// job registered while one of the service's own jobs runs is delayed and started when that job
+    /// ends. A job runs on the thread pool with its own cancellation token.
     /// </summary>
     public static class JobProcessing
     {
@@ -183,7 +184,7 @@ namespace Phobos.Reaver.JobProcessing
 
         private static RegistrationResponse Register(Dictionary<Guid, Entry> jobs, ZENRILINJob job)
         {
-            Entry sameKind = jobs.Values.FirstOrDefault(e => e.Job.JobType == job.JobType);
+            Entry sameKind = job.IsInternal ? null : jobs.Values.FirstOrDefault(e => e.Job.JobType == job.JobType);
             if (sameKind != null)
             {
                 Logger.Log.Info("Job {0} of type {1} refused: job {2} of that type is registered", job.Id, job.JobType, sameKind.Job.Id);

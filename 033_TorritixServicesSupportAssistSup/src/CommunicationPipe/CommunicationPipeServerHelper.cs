@@ -1,16 +1,18 @@
 // Server side of the agent's named pipe (the wire format is described in 014's
 // CommunicationPipeClientHelper): each request line, a ClientRequest in JSON, is run through the
-// workflow engine by the API message communicator, and its reply (a ClientRequest in JSON, or a text
-// starting with "error") is written back as one line.
+// workflow engine by the API message communicator, and its reply (a ClientRequest in JSON, the bare value
+// for IsUIRunningAutoupdateCheck, or a text starting with "error") is written back as one line.
 namespace Torritix.Services.SupportAssist.CommunicationPipe
 {
     using System;
     using System.IO;
     using System.IO.Pipes;
+    using System.Linq;
     using System.Text;
     using System.Threading;
     using System.Threading.Tasks;
     using Newtonsoft.Json;
+    using Torritix.Services.SupportAssist.DomainModel;
     using Torritix.Services.SupportAssist.Logger;
     using Torritix.Services.SupportAssist.UtilityFiles;
     using Torritix.Services.SupportAssist.WebServiceInfrastructure;
@@ -117,6 +119,11 @@ namespace Torritix.Services.SupportAssist.CommunicationPipe
                     return "error: no request type";
                 }
                 ClientRequest reply = _communicator.SendRequest(request, ClientSource.Pipe);
+                if (reply != null && request.RequestType == ClientApi.IsUIRunningAutoupdateCheck.ToString())
+                {
+                    // The installer (040's CheckIfSAUIIsVisible) reads this reply as a bare True/False.
+                    return reply.Response?.FirstOrDefault()?.Value ?? "error: no value";
+                }
                 return reply == null ? "error: no reply to " + request.RequestType : JsonConvert.SerializeObject(reply);
             }
             catch (Exception ex)

@@ -60,6 +60,12 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ClientApis
       /// </summary>
       [Dependency]
       public IActiveRemoteCommandProcessor ActiveRemoteCommandProcessor { get; set; }
+
+      /// <summary>
+      /// The user's privacy choice, read by the installer.
+      /// </summary>
+      [Dependency]
+      public IPrivacySettingsCheck PrivacySettingsCheck { get; set; }
       #endregion
 
       #region Interface Implementation Methods
@@ -162,6 +168,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ClientApis
                   break;
 
                case ClientApi.GetUIInstanceRunningStatus:
+               case ClientApi.IsUIRunningAutoupdateCheck:
                   response = GetResponseModel(request, ClientRequestHelper.IsUIRunningAutoupdateCheck());
                   break;
 
@@ -186,6 +193,18 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ClientApis
 
                case ClientApi.ActiveRemoteSessionRunStatus:
                   response = GetResponseModel(request, new List<Arguments> { new Arguments { Key = ClientApi.ActiveRemoteSessionRunStatus.ToString(), Value = JsonConvert.SerializeObject(ActiveRemoteCommandProcessor.GetActiveRemoteSessionRunStatus()) } });
+                  break;
+
+               case ClientApi.GetInstallerInitialSettings:
+                  // The keys the installer reads: the stored proxy (JSON) and the privacy setting.
+                  response = GetResponseModel(request, new List<Arguments> { new Arguments { Key = "UserProxy", Value = SupportAssistProcessor.GetUserProxyAsString() }, new Arguments { Key = "privacySetting", Value = PrivacySettingsCheck.GetUploadSettings().ToString() } });
+                  break;
+
+               case ClientApi.RedirectNotification:
+                  // The UI posts QueueID=<id>; the notification command hands any other text on to RedirectNotification.
+                  clientRequestObj.RequestArguments[0].Value = GetKeyValueFromListByKey(clientRequestObj.RequestArguments, "QueueID=", '=');
+                  request.MessageHeader.Message[LOOKUP_MESSAGE] = JsonConvert.SerializeObject(clientRequestObj);
+                  ClientRequestHelper.GetNotificationData(request);
                   break;
 
                case ClientApi.GetLaunchArguments:

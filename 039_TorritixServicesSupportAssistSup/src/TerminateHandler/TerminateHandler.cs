@@ -256,6 +256,14 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.TerminateHandler
             }
         }
         /// <summary>
+        /// Prepares the software scan activity log (the detect service's log upload)
+        /// </summary>
+        /// <param name="request">Provides instance of <see cref="BaseModel"/></param>
+        public void SoftwareScanActivityLogPreparation(BaseModel request)
+        {
+            SupportAssistProcessor.SoftwareScanActivityLogPreparation(request);
+        }
+        /// <summary>
         /// Handles the notification that a client session was terminated
         /// </summary>
         /// <param name="request">Provides instance of <see cref="BaseModel"/></param>

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Addon.Interfaces.V2;
 using Addon.Interfaces.V3;
 using Addon.Interfaces.V4;
 using AddOn.Interfaces.V1;
@@ -22,7 +23,7 @@ namespace TestAddon
             }));
     }
 
-    public class CheckupNotification : ITorritixNotificationV1, IDisposable
+    public class CheckupNotification : ITorritixNotificationV1
     {
         private LoadParametersV1 host;
         public string Id => "checkup";
@@ -46,6 +47,29 @@ namespace TestAddon
         });
 
         public void Dispose() => host.appStateDataStoreAdapter.Value.AddEntry("testaddon.checkup.disposed", "true");
+    }
+
+    public class ReminderNotification : ITorritixNotificationV2
+    {
+        private LoadParametersV2 host;
+        public string Id => "reminder";
+        public int Version => 2;
+        public string Category => "health";
+
+        public Tuple<NotificationCriticalityV1, string> Load(LoadParametersV2 loadParameters)
+        {
+            host = loadParameters;
+            return Tuple.Create(NotificationCriticalityV1.Low, "reminder due");
+        }
+
+        public string Html() => "<p>reminder</p>";
+        public string Title() => "Reminder";
+        public string ShortText() => "A reminder";
+
+        public FSharpAsync<Unit> HandleCallbackAsync(IEnumerable<Tuple<string, string>> callbackParams) => Async.Run(() =>
+            host.phobosCommunicator.SendNotificationCompleteMessage(Id, Version, NotificationCompleteResultEnumV1.COMPLETED, DateTime.UtcNow));
+
+        public void Dispose() => host.appStateDataStoreAdapter.Value.AddEntry("testaddon.reminder.disposed", "true");
     }
 
     public class InventoryAddon : IAddonV1

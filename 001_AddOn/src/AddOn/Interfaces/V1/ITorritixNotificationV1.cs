@@ -18,9 +18,10 @@ namespace AddOn.Interfaces.V1
 
     /// <summary>
     /// A notification page: Load grades it, the page text is read when it is shown, and the page's
-    /// callbacks (name/value pairs) come back through HandleCallbackAsync.
+    /// callbacks (name/value pairs) come back through HandleCallbackAsync; the host disposes it when
+    /// it cancels the add-ons.
     /// </summary>
-    public interface ITorritixNotificationV1
+    public interface ITorritixNotificationV1 : IDisposable
     {
         string Id { get; }
         int Version { get; }

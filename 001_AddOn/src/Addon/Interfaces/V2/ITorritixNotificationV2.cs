@@ -9,7 +9,7 @@ namespace Addon.Interfaces.V2
     /// <summary>
     /// The V1 notification loaded with the V2 parameters (which add the host settings).
     /// </summary>
-    public interface ITorritixNotificationV2
+    public interface ITorritixNotificationV2 : IDisposable
     {
         string Id { get; }
         int Version { get; }

@@ -9,7 +9,7 @@ namespace Addon.Interfaces.V3
     /// <summary>
     /// A toolbox notification: the toast and page it shows, and the page's named callbacks.
     /// </summary>
-    public interface IToolboxCustomNotificationV3
+    public interface IToolboxCustomNotificationV3 : IDisposable
     {
         string Id { get; }
         int Version { get; }
@@ -30,7 +30,7 @@ namespace Addon.Interfaces.V3
     /// <summary>
     /// A realtime add-on: it sees each device change, may poll, and runs hidden when launched.
     /// </summary>
-    public interface IToolboxRealtimeAddonV3
+    public interface IToolboxRealtimeAddonV3 : IDisposable
     {
         string Id { get; }
         int Version { get; }

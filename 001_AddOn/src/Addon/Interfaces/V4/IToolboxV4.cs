@@ -9,7 +9,7 @@ namespace Addon.Interfaces.V4
     /// <summary>
     /// The V3 toolbox notification loaded with the V4 parameters.
     /// </summary>
-    public interface IToolboxCustomNotificationV4
+    public interface IToolboxCustomNotificationV4 : IDisposable
     {
         string Id { get; }
         int Version { get; }
@@ -30,7 +30,7 @@ namespace Addon.Interfaces.V4
     /// <summary>
     /// The V3 realtime add-on loaded with the V4 parameters; it sees the same V3 device changes.
     /// </summary>
-    public interface IToolboxRealtimeAddonV4
+    public interface IToolboxRealtimeAddonV4 : IDisposable
     {
         string Id { get; }
         int Version { get; }

@@ -1028,15 +1028,13 @@ namespace Torritix.Services.SupportAssist.DriverManager
                                 }
 
                                 // When the item changes, the previous item is marked Downloaded
-                                // unless the new item has already failed. In online scans it is
+                                // unless it has already failed. In online scans it is
                                 // also forced to 100 percent.
                                 if (PreviousItemName != operationProgress.ItemName)
                                 {
                                     if (AllDriversProgress.Where(x => x.DriverTitle == PreviousItemName).FirstOrDefault() != null)
                                     {
-                                        // This lookup assumes the new item name exists in the
-                                        // progress list.
-                                        if (AllDriversProgress.Where(x => x.DriverTitle == operationProgress.ItemName).FirstOrDefault().Status != EDriverInstallationStatus.DownloadFailed.ToString())
+                                        if (AllDriversProgress.Where(x => x.DriverTitle == PreviousItemName).FirstOrDefault().Status != EDriverInstallationStatus.DownloadFailed.ToString())
                                         {
                                             AllDriversProgress.Where(x => x.DriverTitle == PreviousItemName).FirstOrDefault().Status = EDriverInstallationStatus.Downloaded.ToString();
                                             if (DriverManagerState.Source == EDriverScanSource.OnlineScan.ToString())
@@ -1107,15 +1105,15 @@ namespace Torritix.Services.SupportAssist.DriverManager
                                 }
 
                                 // A change of item during applying marks the previous item
-                                // Installed, unless the current item is already DownloadFailed or
+                                // Installed, unless it is already DownloadFailed or
                                 // InstallationFailed.
                                 if (PreviousItemName != operationProgress.ItemName)
                                 {
                                     if (AllDriversProgress.Where(x => x.DriverTitle == PreviousItemName).FirstOrDefault() != null)
                                     {
-                                        if (AllDriversProgress.Where(x => x.DriverTitle == operationProgress.ItemName).FirstOrDefault().Status != EDriverInstallationStatus.DownloadFailed.ToString())
+                                        if (AllDriversProgress.Where(x => x.DriverTitle == PreviousItemName).FirstOrDefault().Status != EDriverInstallationStatus.DownloadFailed.ToString())
                                         {
-                                            if (AllDriversProgress.Where(x => x.DriverTitle == operationProgress.ItemName).FirstOrDefault().Status != EDriverInstallationStatus.InstallationFailed.ToString())
+                                            if (AllDriversProgress.Where(x => x.DriverTitle == PreviousItemName).FirstOrDefault().Status != EDriverInstallationStatus.InstallationFailed.ToString())
                                             {
                                                 AllDriversProgress.Where(x => x.DriverTitle == PreviousItemName).FirstOrDefault().Status = EDriverInstallationStatus.Installed.ToString();
                                             }
@@ -1126,7 +1124,7 @@ namespace Torritix.Services.SupportAssist.DriverManager
                                 }
                                 if (AllDriversProgress != null)
                                 {
-                                    if (AllDriversProgress.Where(x => x.DriverTitle == PreviousItemName).FirstOrDefault() != null)
+                                    if (AllDriversProgress.Where(x => x.DriverTitle == operationProgress.ItemName).FirstOrDefault() != null)
                                     {
                                         if (AllDriversProgress.Where(x => x.DriverTitle == operationProgress.ItemName).FirstOrDefault().Status != EDriverInstallationStatus.DownloadFailed.ToString())
                                         {
