@@ -1045,7 +1045,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
             try
             {
                 string isRemindMelaterClicked = DataAccess.GetAppSettingValue(EAppSetting.IsMigrationRemindMeLaterClicked);
-                string remindMeLaterDateTime = DataAccess.GetAppSettingValue(EAppSetting.MigrationRemindMeLaterDateTime);
+                string remindMeLaterDateTime = DataAccess.GetAppSettingValue(EAppSetting.MigrationRemindMeLaterTime);
 
                 // Both the flag and the timestamp must be present; otherwise nothing happens.
                 if (string.IsNullOrEmpty(isRemindMelaterClicked))

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Torritix.Services.SupportAssist.DomainModel;
 using Torritix.Services.SupportAssist.UtilityFiles;
 using Xunit;
@@ -52,6 +53,32 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent.Tests
                     Assert.True(passed.MessageHeader.Status);
                     Assert.Equal(true, passed.MessageHeader.Message["PrecheckStatus"]);
                 }
+                agent.Stop();
+            }
+        }
+
+        /// <summary>
+        /// The UI's "remind me later" on the migration offer is kept with the time it was made; once that
+        /// reminder's hour has passed (the test moves the click two days back), the workflow tick queues the
+        /// migration reminder notification and clears the click.
+        /// </summary>
+        [Fact]
+        public void RemindMeLaterQueuesTheMigrationReminderOnceItsTimeHasPassed()
+        {
+            using (var agent = new Agent())
+            {
+                agent.SetRegistry(@"SOFTWARE\Torritix\SupportAssistAgent", new Dictionary<string, string> { { "FirstServiceStart", "TRUE" }, { "IsUpgrade", "FALSE" } });
+                agent.Settings["WorkflowJobFrequency"] = "0.05";
+                agent.Start();
+                using (var ui = new AgentClient(agent, ClientSource.UIProcess))
+                {
+                    ui.Send("MigrationEntitlementUI", "RemindMeLater");
+                    Assert.True(Agent.WaitFor(() => agent.AppSetting("MigrationRemindMeLaterTime") != null, TimeSpan.FromSeconds(30)), agent.Tail());
+                }
+                agent.Sql("UPDATE AppSettings SET Value = @p0 WHERE Key = 'MigrationRemindMeLaterTime'", DateTimeOffset.UtcNow.AddDays(-2).ToUnixTimeSeconds().ToString());
+                string query = "SELECT q.QueueId FROM NotificationQueue q JOIN Notification n ON n.Id = q.NotificationType_id WHERE n.Name = 'MIGRATIONREMINDERLATER'";
+                Assert.True(Agent.WaitFor(() => agent.AppSetting("IsMigrationRemindMeLaterClicked") == "FALSE", TimeSpan.FromMinutes(2)), agent.Tail());
+                Assert.Single(agent.Sql(query));
                 agent.Stop();
             }
         }

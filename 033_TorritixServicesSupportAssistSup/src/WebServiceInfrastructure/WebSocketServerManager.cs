@@ -101,7 +101,8 @@ namespace Torritix.Services.SupportAssist.WebServiceInfrastructure
                 {
                     return; // stopped
                 }
-                Task serve = Task.Run(() => Serve(client));
+                // Each connection's loop blocks for its whole life: a thread of its own, not one of the pool's.
+                Task serve = Task.Factory.StartNew(() => Serve(client), TaskCreationOptions.LongRunning);
             }
         }
 

@@ -286,7 +286,6 @@ namespace Torritix.Services.SupportAssist.Persistence.Helpers
         MANUAL_OPENCASE,
         MarketPlace,
         MaxLogArchiveNumber,
-        MigrationRemindMeLaterDateTime,
         MigrationRemindMeLaterTime,
         MigrationStatusNotifiedToCDM,
         ModelTypeCommercial,
