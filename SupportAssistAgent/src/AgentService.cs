@@ -34,6 +34,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent
             Console.WriteLine("SupportAssistAgent started; press Enter to stop.");
             Console.ReadLine();
             service.OnStop();
+            // The console host ends with the service's stop, whatever work threads are still winding down.
+            Environment.Exit(0);
         }
 
         protected override void OnStart(string[] args)
