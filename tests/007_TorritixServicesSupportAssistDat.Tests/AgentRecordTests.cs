@@ -1,3 +1,4 @@
+using Torritix.Services.SupportAssist.Tests;
 using Xunit;
 
 namespace Torritix.Services.SupportAssist.DataAccessLayer.Tests
@@ -6,11 +7,11 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer.Tests
     /// Device, warranty and account records, the alert-to-case pipeline and scan results over one
     /// agent database.
     /// </summary>
-    public class AgentRecordTests : IClassFixture<AgentDatabase>
+    public class AgentRecordTests : IClassFixture<AgentDatabase<DataLayerProbe>>
     {
-        private readonly AgentDatabase database;
+        private readonly AgentDatabase<DataLayerProbe> database;
 
-        public AgentRecordTests(AgentDatabase database)
+        public AgentRecordTests(AgentDatabase<DataLayerProbe> database)
         {
             this.database = database;
         }

@@ -1,4 +1,5 @@
 using System.Linq;
+using Torritix.Services.SupportAssist.Tests;
 using Xunit;
 
 namespace Torritix.Services.SupportAssist.DataAccessLayer.Tests
@@ -6,11 +7,11 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer.Tests
     /// <summary>
     /// Feature gating, the server rule sets and the settings store over one agent database.
     /// </summary>
-    public class FeatureGatingAndSettingsTests : IClassFixture<AgentDatabase>
+    public class FeatureGatingAndSettingsTests : IClassFixture<AgentDatabase<DataLayerProbe>>
     {
-        private readonly AgentDatabase database;
+        private readonly AgentDatabase<DataLayerProbe> database;
 
-        public FeatureGatingAndSettingsTests(AgentDatabase database)
+        public FeatureGatingAndSettingsTests(AgentDatabase<DataLayerProbe> database)
         {
             this.database = database;
         }

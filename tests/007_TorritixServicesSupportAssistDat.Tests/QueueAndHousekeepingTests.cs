@@ -1,4 +1,5 @@
 using System;
+using Torritix.Services.SupportAssist.Tests;
 using Xunit;
 
 namespace Torritix.Services.SupportAssist.DataAccessLayer.Tests
@@ -6,11 +7,11 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer.Tests
     /// <summary>
     /// The notification queue, housekeeping and data-migration records over one agent database.
     /// </summary>
-    public class QueueAndHousekeepingTests : IClassFixture<AgentDatabase>
+    public class QueueAndHousekeepingTests : IClassFixture<AgentDatabase<DataLayerProbe>>
     {
-        private readonly AgentDatabase database;
+        private readonly AgentDatabase<DataLayerProbe> database;
 
-        public QueueAndHousekeepingTests(AgentDatabase database)
+        public QueueAndHousekeepingTests(AgentDatabase<DataLayerProbe> database)
         {
             this.database = database;
         }
