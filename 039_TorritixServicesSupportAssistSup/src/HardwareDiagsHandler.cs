@@ -58,11 +58,13 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
         }
 
         /// <summary>
-        /// The enumeration's callback: the system information file the engine wrote.
+        /// The enumeration's callback: the system information file the engine wrote; then the PcDr
+        /// session ends (Terminate/Session), so that the page's next request starts a session of its own.
         /// </summary>
         public void SendSystemInfo(BaseModel request)
         {
             HandlerUtility.ConstructESupportResponse(DataAccess.GetAppSettingValue(EAppSetting.LatestSysInfoFilePath), 0);
+            PushTerminateSessionMessage();
         }
 
         /// <summary>

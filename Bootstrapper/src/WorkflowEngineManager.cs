@@ -68,8 +68,8 @@ namespace Torritix.Services.SupportAssist.WorkflowEngine
             }
             MethodInfo method = handlerType?.GetMethod(request.MessageHeader.Command ?? string.Empty, new[] { typeof(BaseModel) });
             // A message for a connected client (the agent's requests to the backup service, SRE, the UI, ...) goes
-            // to it, not to the handler of its answer.
-            if (method == null || (request.MetaData.Target != ClientSource.SupportAssistAgent && !string.IsNullOrEmpty(Container.Resolve<IWebSocketServerManager>().GetSessionId(request.MetaData.Target))))
+            // to it, not to the handler of its answer; one the service sends itself (UISA to UISA) goes to the handler.
+            if (method == null || (request.MetaData.Target != ClientSource.SupportAssistAgent && request.MetaData.Target != request.MetaData.Source && !string.IsNullOrEmpty(Container.Resolve<IWebSocketServerManager>().GetSessionId(request.MetaData.Target))))
             {
                 Deliver(request);
                 return;

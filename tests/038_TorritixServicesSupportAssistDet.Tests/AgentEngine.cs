@@ -266,11 +266,11 @@ namespace Torritix.Services.SupportAssist.DetectAdminService.Tests
         }
 
         /// <summary>
-        /// True once the PcDr engine's data connection is the agent's (waits up to 30 s).
+        /// True once the PcDr engine's data connection is the agent's, or with false once it has ended (waits up to 30 s).
         /// </summary>
-        public bool PcDrConnected()
+        public bool PcDrConnected(bool connected = true)
         {
-            return SpinWait.SpinUntil(() => DependencyResolver.Container.Resolve<IWorkflowSessionManager>().IsClientConnected(ClientSource.PcDr), TimeSpan.FromSeconds(30));
+            return SpinWait.SpinUntil(() => DependencyResolver.Container.Resolve<IWorkflowSessionManager>().IsClientConnected(ClientSource.PcDr) == connected, TimeSpan.FromSeconds(30));
         }
 
         /// <summary>

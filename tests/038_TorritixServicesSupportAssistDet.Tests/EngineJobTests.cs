@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -82,7 +83,7 @@ namespace Torritix.Services.SupportAssist.DetectAdminService.Tests
         }
 
         [Fact]
-        public void SystemInfoComesFromThePcDrEngineThroughTheWrapper()
+        public void SystemInfoAndThenAMemoryDiagnosisComeFromThePcDrEngineThroughTheWrapper()
         {
             using (var pcdr = new PcDrEngine.PcDrEngine(Path.Combine(Path.GetTempPath(), "038-pcdr-" + Guid.NewGuid().ToString("N"))))
             {
@@ -94,6 +95,17 @@ namespace Torritix.Services.SupportAssist.DetectAdminService.Tests
 
                 Assert.Contains("<SysInfoRetCode>0</SysInfoRetCode>", reply);
                 Assert.Contains("<Value>" + Environment.MachineName + "</Value>", reply);
+
+                // The agent has ended the engine's session; the page's next request, StartDiagnosisFlow?hardware=Memory,
+                // has a session of its own (again from just behind the pipe check).
+                Assert.True(engine.Run(p => p.PcDrConnected(false)));
+                pcdr.Connect(engine.WssPort, Guid.NewGuid().ToString());
+                Assert.True(engine.Run(p => p.PcDrConnected()));
+                string diagnosis = engine.Run(p => p.AskThroughTheWrapper("RunDiagnostics",
+                    new Dictionary<string, object> { { "Language", "en-US" }, { "HardwareCategory", "Memory" }, { "SoftwareCategory", "" } }, "PerformDiagnosisThroughCore", "hardware=Memory"));
+
+                Assert.Contains("<SysInfoRetCode>0</SysInfoRetCode>", diagnosis);
+                Assert.Contains("Memory pattern", diagnosis);
             }
         }
 

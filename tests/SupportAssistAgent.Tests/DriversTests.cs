@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Torritix.Services.SupportAssist.DomainModel;
@@ -26,15 +27,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent.Tests
             using (var agent = new Agent())
             using (var server = new CatalogServer.CatalogServer(Path.Combine(agent.Root, "www")))
             {
-                string service = Path.Combine(agent.Root, "update-service");
-                Directory.CreateDirectory(service);
-                File.WriteAllText(Path.Combine(service, "catalog.json"), JsonConvert.SerializeObject(new { Supported = true, Updates = new[] { Package(server, 'B', "Audio driver", false), Package(server, 'C', "Touchpad driver", true), Package(server, 'D', "Dock driver", false) } }));
-                File.WriteAllText(Path.Combine(server.Root, "connected"), "yes");
-                agent.Variables["OBVIRIA_UPDATE_SERVICE"] = service;
-                agent.ServerSetting("ConnectivityTestUrl", server.BaseUrl + "connected");
-                // The first-run set-up leaves the proxy setting that the connectivity check reads.
-                agent.SetRegistry(@"SOFTWARE\Torritix\SupportAssistAgent", new Dictionary<string, string> { { "FirstServiceStart", "TRUE" }, { "IsUpgrade", "FALSE" } });
-                agent.Start();
+                string service = StartWithUpdateService(agent, server, Package(server, 'B', "Audio driver", false), Package(server, 'C', "Touchpad driver", true), Package(server, 'D', "Dock driver", false));
                 using (var ui = new AgentClient(agent, ClientSource.UIProcess))
                 {
                     ui.Send("DriversDownload", "Start");
@@ -59,6 +52,56 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent.Tests
                 Assert.Equal(new[] { "Audio driver", "Dock driver" }, JArray.Parse(File.ReadAllText(Path.Combine(service, "applied.json"))).Select(a => (string)a["Name"]));
                 agent.Stop();
             }
+        }
+
+        /// <summary>
+        /// A manual driver's install: the scan (through the update service, whose packages are manual ones) stores
+        /// each driver with the manual driver folder (the common application data folder and the shipped
+        /// ManualDriverLocalFolder); the page's InstallManualDrivers takes the driver's file from there and hands it
+        /// to the installer through the download checks, which refuse a file the download manager did not fetch, so
+        /// no status is answered. An empty selection is not acted on.
+        /// </summary>
+        [Fact]
+        public void ManualDriversAreInstalledFromTheManualDriverFolder()
+        {
+            using (var agent = new Agent())
+            using (var server = new CatalogServer.CatalogServer(Path.Combine(agent.Root, "www")))
+            {
+                StartWithUpdateService(agent, server, Package(server, 'B', "Audio driver", false));
+                using (var ui = new AgentClient(agent, ClientSource.UIProcess))
+                {
+                    ui.Send("DriversDownload", "Start");
+                    Assert.True(ui.Receive(m => m.MessageHeader.Command == "ScanStatus" && "100".Equals(m.MessageHeader.Progress?["CurrentProgress"]), TimeSpan.FromMinutes(1)) != null, agent.Tail());
+                    string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"SupportAssist\Client\Drivers");
+                    string record = Assert.Single(agent.Sql("SELECT RecordID FROM DriverDetails WHERE IsManual = 1 AND LocalFolder = @p0", folder));
+
+                    ui.Send("DriversDownload", "InstallManualDrivers", new Dictionary<string, object> { { "DriversListToAction", new JArray() } });
+                    ui.Send("DriversDownload", "InstallManualDrivers", new Dictionary<string, object> { { "DriversListToAction", new JArray(new JObject { ["RecordID"] = record }) } });
+                    Assert.True(Agent.WaitFor(() => agent.Log.Contains("File check points not met!"), TimeSpan.FromSeconds(30)), agent.Tail());
+                    Assert.Contains("with arguments as : " + folder.Replace(@"\", "//") + "/Audio_driver.exe is System.ArgumentException", agent.Log);
+                    Assert.Single(Regex.Matches(agent.Log, "Installing manual drivers"));
+                    Assert.Null(ui.Receive(m => m.MessageHeader.Command == "ManualInstallationStatus", TimeSpan.FromSeconds(2)));
+                }
+                agent.Stop();
+            }
+        }
+
+        /// <summary>
+        /// Starts the agent (first run) with the update service's stand-in offering these packages and the
+        /// connectivity check answered by the server; the service's folder.
+        /// </summary>
+        private static string StartWithUpdateService(Agent agent, CatalogServer.CatalogServer server, params object[] packages)
+        {
+            string service = Path.Combine(agent.Root, "update-service");
+            Directory.CreateDirectory(service);
+            File.WriteAllText(Path.Combine(service, "catalog.json"), JsonConvert.SerializeObject(new { Supported = true, Updates = packages }));
+            File.WriteAllText(Path.Combine(server.Root, "connected"), "yes");
+            agent.Variables["OBVIRIA_UPDATE_SERVICE"] = service;
+            agent.ServerSetting("ConnectivityTestUrl", server.BaseUrl + "connected");
+            // The first-run set-up leaves the proxy setting that the connectivity check reads.
+            agent.SetRegistry(@"SOFTWARE\Torritix\SupportAssistAgent", new Dictionary<string, string> { { "FirstServiceStart", "TRUE" }, { "IsUpgrade", "FALSE" } });
+            agent.Start();
+            return service;
         }
 
         /// <summary>

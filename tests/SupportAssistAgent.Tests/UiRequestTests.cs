@@ -165,24 +165,34 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent.Tests
         }
 
         /// <summary>
-        /// A click on the tray notification (041 posts RedirectNotification QueueID=id to the web API) asks the UI
-        /// to redirect to that notification.
+        /// A click on the tray notification (041 posts RedirectNotification QueueID=id to the web API) reaches the
+        /// agent's notification handler, a UI being connected: the queued notification is marked clicked and the UI
+        /// launched on its page; an id with no queue row, or not a number, does nothing.
         /// </summary>
         [Fact]
-        public void ANotificationClickRedirectsTheUI()
+        public void ANotificationClickOpensItsPage()
         {
             using (var agent = new Agent())
             {
+                agent.SetRegistry(@"SOFTWARE\Torritix\SupportAssistAgent", new Dictionary<string, string> { { "FirstServiceStart", "TRUE" }, { "IsUpgrade", "FALSE" } });
                 agent.Start();
+                agent.Sql("INSERT INTO NotificationQueue (NotificationType_id, IsClicked, Status, CreatedDate, CreatedDateUnixFormat, ModifiedTime, ModifiedTimeUnixFormat, IsShownToUser) " +
+                    "SELECT Id, 0, 'Valid', @p0, 0, @p0, 0, 1 FROM Notification WHERE Name = 'Drivers'", DateTime.Now);
+                string queueId = agent.Sql("SELECT QueueId FROM NotificationQueue").Single();
                 using (var ui = new AgentClient(agent, ClientSource.UISA))
                 {
                     ui.Send("UIHomePage", "GetWarrantyInformation");
                     Assert.NotNull(Answer(ui, "UIHomePage", "GetWarrantyInformation"));
                     var keys = new SupportAssistKeyProvider { Key = Convert.FromBase64String(agent.Settings["SupportAssistKey"]) };
-                    new WebApiClient(keys, "127.0.0.1", agent.KatanaPort.ToString()).InvokeWebAPI(new SAWebApiCommand { ApiName = "RedirectNotification", ApiArg = new List<string> { "QueueID=7" } });
-                    BaseModel redirect = ui.Receive(m => m.MessageHeader.MessageID == "Notifications" && m.MessageHeader.Command == "Action", TimeSpan.FromSeconds(30));
-                    Assert.True(redirect != null, string.Join(",", ui.Received) + agent.Tail());
-                    Assert.Equal("7", redirect.MessageHeader.Message["Redirection"].ToString());
+                    var api = new WebApiClient(keys, "127.0.0.1", agent.KatanaPort.ToString());
+                    foreach (string id in new[] { "999", "abc", queueId })
+                    {
+                        api.InvokeWebAPI(new SAWebApiCommand { ApiName = "RedirectNotification", ApiArg = new List<string> { "QueueID=" + id } });
+                    }
+                    Assert.True(Agent.WaitFor(() => agent.Log.Contains("Inside LaunchUIProcess"), TimeSpan.FromSeconds(30)), agent.Tail());
+                    Assert.Equal(new[] { "Displayed:1" }, agent.Sql("SELECT Status, IsClicked FROM NotificationQueue"));
+                    Assert.Single(Regex.Matches(agent.Log, "Inside LaunchUIProcess with arguments : +action=Drivers mode=Maximized"));
+                    Assert.DoesNotContain(ui.Received, m => m.Contains(" Notifications/"));
                 }
                 agent.Stop();
             }

@@ -706,7 +706,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ClientApis
         private void RedirectNotification(string queueId)
         {
             Dictionary<string, object> keyValuePairs = new Dictionary<string, object>();
-            keyValuePairs.Add("Redirection", queueId);
+            keyValuePairs.Add(ENotification.NotificationQueueId.ToString(), queueId);
             // The message is sent to the service's own UISA source, not to the UWP app, so the
             // workflow engine handles the redirection internally.
             BaseModel requestModel = new BaseModel()

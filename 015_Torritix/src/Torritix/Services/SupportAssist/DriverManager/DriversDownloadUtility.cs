@@ -44,12 +44,14 @@ namespace Torritix.Services.SupportAssist.DriverManager
         public string DriverStatisticsFile { get; set; }
 
         /// <summary>
-        /// Saves a scan (its handler and source from DriverManagerState) with one driver row per update file;
+        /// Saves a scan (its handler and source from DriverManagerState) with one driver row per update file, whose
+        /// local folder is the manual driver folder (ManualDriverLocalFolder under the common application data);
         /// returns those rows.
         /// </summary>
         public List<DriverDetails> SaveDriversUpdate(IDriverScanResult driverScanResult, EDriverScanStatus installationStatus, EDriverScanType scanType)
         {
             List<Updates> updates = driverScanResult?.Updates ?? new List<Updates>();
+            string localFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DataAccess.GetConstantValue(EConstants.ManualDriverLocalFolder.ToString()));
             List<DriverDetails> drivers = updates.SelectMany(update => (update.DriverFiles ?? new List<DriverFiles>()).Select(file => new DriverDetails
             {
                 ScanPnpId = update.ScanPnpId,
@@ -90,7 +92,8 @@ namespace Torritix.Services.SupportAssist.DriverManager
                 IsDockUpdate = file.IsDockUpdate,
                 IsIsvLocked = file.IsIsvLocked,
                 PluginId = file.PluginId ?? update.PluginId,
-                SharedModules = file.SharedModules ?? update.SharedModules
+                SharedModules = file.SharedModules ?? update.SharedModules,
+                LocalFolder = localFolder
             })).ToList();
 
             DataAccess.SaveDriverDetails(new DriverScanDetails
