@@ -325,9 +325,10 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.Battery
                     RedirectStandardInput = true,
                     RedirectStandardOutput = true
                 });
+                process.BeginOutputReadLine();
 
                 // Waits at most 180000 ms, which is 3 minutes. On a timeout the process is left
-                // running and -1 is returned. Standard output is redirected but never read.
+                // running and -1 is returned. Standard output is redirected and drained in the background.
                 if (!process.WaitForExit(Convert.ToInt32(TimeSpan.FromMinutes(3).TotalMilliseconds)) || process.ExitCode != 0)
                 {
                     throw new Exception("BatteryTest didn't finish in able time.");
