@@ -67,7 +67,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.Battery.UI
 
             //Calculate the percentage of the current capacity / the original capacity. 
             //Also returns the percentage of the lost capacity.
-            float batteryChangeInPercentage = ((float)currentCapacity) / ((float)originalCapacity);
+            float batteryChangeInPercentage = originalCapacity != 0 ? ((float)currentCapacity) / ((float)originalCapacity) : 0f;
             // This is the lost fraction, 0.25 in the 4500/6000 example. BAR_WIDTH - lost *
             // BAR_WIDTH works out to the same split X as ratio * BAR_WIDTH, about 390, so the
             // labels and the green part line up with the orange part.
