@@ -92,6 +92,9 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.Battery
             }
             catch (Exception e)
             {
+                var err = string.Format("Error While Reading Battery-Cycle Count. {0}", e.Message);
+                LOG.Error(err);
+                _logManager.LogWindowsEventError(err, WindowsEventCodes.PROVIDER_BAT_WMI_CYCLE_ERROR);
                 // A row that fails to read discards every row already read, not just the bad one.
                 results = null;
             }
@@ -186,6 +189,9 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.Battery
             }
             catch (Exception e)
             {
+                var err = string.Format("Error While Reading Battery Full Charge Capacity data. {0}", e.Message);
+                LOG.Error(err);
+                _logManager.LogWindowsEventError(err, WindowsEventCodes.PROVIDER_BAT_WMI_FULL_CHARGE_ERROR);
                 results = null;
             }
 
@@ -274,8 +280,8 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.Battery
 
             try
             {
-                var bFullChargeCapcity = GetBatteryFullChargeCapacity();
-                var bCycleCount = GetBatteryCycleCount();
+                var bFullChargeCapcity = GetBatteryFullChargeCapacity() ?? new List<BatteryFullChargedCapacityData>();
+                var bCycleCount = GetBatteryCycleCount() ?? new List<BatteryCycleCountData>();
                 var bStaticData = GetBatteryStaticData();
 
                 // A null static-data list is treated as no batteries, so the result is an empty
@@ -309,8 +315,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.Battery
                                     .Select(x => x.DesignedCapacity)
                                     .FirstOrDefault()
                             : batteryWin32Data.DesignCapacity;
-                        // If the full-charge or cycle-count list is null, this throws and the
-                        // remaining batteries are dropped; a missing match gives 0.
+                        // A missing match gives 0.
                         bData.FullChargeCapacity = bFullChargeCapcity.Where(x => x.InstanceName.Equals(item.InstanceName))
                             .Select(x => x.FullChargedCapacity)
                             .FirstOrDefault();
