@@ -47,7 +47,7 @@ namespace Torritix.Services.SupportAssist.CommonUtilities
 
             // The archive is created beside the folder, not inside it, so the file enumeration
             // below never picks up the zip being written.
-            using (Package zipPackage = System.IO.Packaging.Package.Open(zipPackagePath.ToSafeFileName(), System.IO.FileMode.OpenOrCreate))
+            using (Package zipPackage = System.IO.Packaging.Package.Open(zipPackagePath.ToSafeFileName(), System.IO.FileMode.Create))
             {
                 foreach (string filePath in DirectoryUtility.GetFiles(rootDir, "*.*", SearchOption.AllDirectories))
                 {
