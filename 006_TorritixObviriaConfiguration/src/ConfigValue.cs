@@ -37,8 +37,8 @@ namespace Torritix.Obviria.Configuration
 		public override string ToString()
 		{
 			var value = _Value;
-			// Throws when the value is null.
-			return value.ToString();
+			// Returns an empty string when the value is null.
+			return (value == null) ? string.Empty : value.ToString();
 		}
 
 		public static implicit operator T(ConfigValue<T> configValue)
