@@ -142,10 +142,10 @@ namespace Torritix.Obviria.Configuration.Storage
                                         typeConv = (item) => double.Parse(item);
                                         break;
                                     case 12:
-                                        typeConv = (item) => new IntPtr(int.Parse(item));
+                                        typeConv = (item) => new IntPtr(long.Parse(item));
                                         break;
                                     case 13:
-                                        typeConv = (item) => new UIntPtr(uint.Parse(item));
+                                        typeConv = (item) => new UIntPtr(ulong.Parse(item));
                                         break;
                                     case 14:
                                         // Strings and enums go through ConvertEx. Only string elements
@@ -176,7 +176,7 @@ namespace Torritix.Obviria.Configuration.Storage
                 else
                 {
                     object regMappedValue;
-                    switch (_SingleValueTypeCaseMap[valueType])
+                    switch (_SingleValueTypeCaseMap[regValue.Equals(NULL_VALUE) ? valueType : (Nullable.GetUnderlyingType(valueType) ?? valueType)])
                     {
                         case 0:
                             // DWORD and QWORD values come back signed, so unsigned types are
@@ -271,7 +271,7 @@ namespace Torritix.Obviria.Configuration.Storage
                                 // The fixed-width TimeSpan format round-trips through
                                 // TimeSpan.Parse. For example, 1 day 2 hours is written as
                                 // "1.02:00:00.0000000".
-                                targetArray[i] = tsValue.ToString("d\\.hh\\:mm\\:ss\\.fffffff");
+                                targetArray[i] = (tsValue < TimeSpan.Zero ? "-" : string.Empty) + tsValue.ToString("d\\.hh\\:mm\\:ss\\.fffffff");
                                 break;
                             default:
                                 targetArray[i] = System.Convert.ToString(sourceArray.GetValue(i));
@@ -367,7 +367,7 @@ namespace Torritix.Obviria.Configuration.Storage
                         break;
                     case TimeSpan timeSpanValue:
                         valueKind = LocalRegistryValueKind.String;
-                        regValue = timeSpanValue.ToString("d\\.hh\\:mm\\:ss\\.fffffff");
+                        regValue = (timeSpanValue < TimeSpan.Zero ? "-" : string.Empty) + timeSpanValue.ToString("d\\.hh\\:mm\\:ss\\.fffffff");
                         break;
                     // Enums are stored by name, and DoTryGetValue hands that string to ConvertEx
                     // for T.
