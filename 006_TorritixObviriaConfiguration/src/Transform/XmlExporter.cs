@@ -106,7 +106,7 @@ namespace Torritix.Obviria.Configuration.Transform
 		        // which type to parse back.
 		        case TimeSpan ts:
 		            _Writer.WriteStartElement("TimeSpanValue");
-		            _Writer.WriteValue(ts.ToString(TIME_SPAN_FORMAT));
+		            _Writer.WriteValue((ts < TimeSpan.Zero ? "-" : string.Empty) + ts.ToString(TIME_SPAN_FORMAT));
 		            _Writer.WriteEndElement();
 		            break;
 		        case char ch:
