@@ -229,9 +229,9 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                 {
                     Filtered = Filtered.Where(x => x != null && x.DriverTypeName.ToLower().EqualsAny(BradburyDriverTypeNames.MISEL.ToString().ToLower(), BradburyDriverTypeNames.REL.ToString().ToLower(), BradburyDriverTypeNames.REV.ToString().ToLower())).ToList();
                 }
-                var RecommendedDriversCount = Filtered?.Where(x => x.DriverImportanceLevel == EDriverImportanceLevel.Optional.ToString());
+                var RecommendedDriversCount = Filtered?.Where(x => x.DriverImportanceLevel == EDriverImportanceLevel.Recommended.ToString());
                 var CriticalDriversCount = Filtered?.Where(x => x.DriverImportanceLevel == EDriverImportanceLevel.Critical.ToString());
-                var Optional = Filtered?.Where(x => x.DriverImportanceLevel == EDriverImportanceLevel.Recommended.ToString());
+                var Optional = Filtered?.Where(x => x.DriverImportanceLevel == EDriverImportanceLevel.Optional.ToString());
 
                 var LastScanTimes = new SoftwareScanLastScanTime
                 {
