@@ -375,8 +375,8 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                         Description = Convert.ToString(cleanFileDetail.Description),
                         AvailableCount = Convert.ToInt32(cleanFileDetail.Count), 
                         PotentialRecoveryInMB = Convert.ToInt32(cleanFileDetail.Size),
-                        SuccessCount = lstFixFileDetails != null ? Convert.ToInt32(lstFixFileDetails.FirstOrDefault(x => x.ID == cleanFileDetail.ID).Count) : 0,
-                        ReclaimedInMB = lstFixFileDetails != null ? Convert.ToInt32(lstFixFileDetails.FirstOrDefault(x => x.ID == cleanFileDetail.ID).Size) : 0,
+                        SuccessCount = lstFixFileDetails != null ? Convert.ToInt32(lstFixFileDetails.FirstOrDefault(x => x.ID == cleanFileDetail.ID)?.Count) : 0,
+                        ReclaimedInMB = lstFixFileDetails != null ? Convert.ToInt32(lstFixFileDetails.FirstOrDefault(x => x.ID == cleanFileDetail.ID)?.Size) : 0,
                     }).ToList();
                 }
                 return softwareScanCleanFilesDetailsList;
