@@ -214,8 +214,8 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer {
         /// </summary>
         private List<ScanResult> UpdateSoftwareScanDetails(ScanResult scanData, string launchContext, bool isScanResultDetailsAvailable, ESupportAssistFeatures eSupportAssistFeaturesUserLaunchContext, ESupportAssistFeatures eSupportAssistFeatures, List<ScanResult> softwareScanDetails) {
 
-            if (launchContext.Equals(LaunchContext.UserRequestPortal.ToString(), StringComparison.InvariantCultureIgnoreCase)
-                || launchContext.Equals(LaunchContext.LauncherUser.ToString(), StringComparison.InvariantCultureIgnoreCase)) {
+            if (string.Equals(launchContext, LaunchContext.UserRequestPortal.ToString(), StringComparison.InvariantCultureIgnoreCase)
+                || string.Equals(launchContext, LaunchContext.LauncherUser.ToString(), StringComparison.InvariantCultureIgnoreCase)) {
 
                 if (!isScanResultDetailsAvailable) {
                     softwareScanDetails.Add(scanData);
