@@ -201,7 +201,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                                 ScannedFiles = cleanDataScan.FilesScanned,
                                 VirusDetected = cleanDataScan.VirusDetected,
                                 VirusDeleted = fixDataScan.VirusDeleted,
-                                SpywareDetected = cleanDataScan.VirusDetected,
+                                SpywareDetected = cleanDataScan.SpywareDetected,
                                 SpywareDeleted = fixDataScan.SpywareDeleted
                             }).ToList();
                             // Only the first projected row is kept. All rows carry identical
@@ -222,7 +222,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                             ScannedFiles = cleanDataScan.FilesScanned,
                             VirusDetected = cleanDataScan.VirusDetected,
                             VirusDeleted = cleanDataScan.VirusDeleted,
-                            SpywareDetected = cleanDataScan.VirusDetected,
+                            SpywareDetected = cleanDataScan.SpywareDetected,
                             SpywareDeleted = cleanDataScan.SpywareDeleted
                         };
                         scanResultHistories.Add(scanResult);
