@@ -46,9 +46,9 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                         LaunchContext = antiVirusDetails.Select(y => y.LaunchContext).FirstOrDefault(),
                         FilesScanned = Convert.ToInt64(antiVirusDetails.Select(y => y.FilesScanned).FirstOrDefault()),
                         VirusDetected = Convert.ToInt64(antiVirusDetails.Select(y => y.VirusDetected).FirstOrDefault()),
-                        VirusDeleted = actionCenterDetails == null ? 0 : Convert.ToInt64(actionCenterDetails.VirusDeleted),
+                        VirusDeleted = actionCenterDetails == null ? Convert.ToInt64(antiVirusDetails.Select(y => y.VirusDeleted).FirstOrDefault()) : Convert.ToInt64(actionCenterDetails.VirusDeleted),
                         SpywareDetected = Convert.ToInt64(antiVirusDetails.Select(y => y.SpywareDetected).FirstOrDefault()),
-                        SpywareDeleted = actionCenterDetails == null ? 0 : Convert.ToInt64(actionCenterDetails.SpywareDeleted),
+                        SpywareDeleted = actionCenterDetails == null ? Convert.ToInt64(antiVirusDetails.Select(y => y.SpywareDeleted).FirstOrDefault()) : Convert.ToInt64(actionCenterDetails.SpywareDeleted),
                         TotalUnknowns = Convert.ToInt64(antiVirusDetails.Select(y => y.TotalUnknowns).FirstOrDefault()),
                         UploadedtoSGS = Convert.ToInt64(antiVirusDetails.Select(y => y.UploadedtoSGS).FirstOrDefault()),
                         StartTime = antiVirusDetails.Select(y => y.ModifiedTimeUnixFormat.ConvertToSystemDateTimeFromUnixTimeStamp()).FirstOrDefault().ToString("yyyy/MM/dd HH:mm:ss zzz"),//ScanResult set StartTime in format yyyy/MM/dd HH:mm:ss zzz
