@@ -217,10 +217,15 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                     // 1. User filtered with UI as well as API.
                     // 2. API returned empty list
                     // 3. API call failed
-                    if (caseDetails == null || !caseDetails.Any())
+                    if (caseDetails == null)
                     {
-                        // An empty or null reply from the backend closes every open local case. A
-                        // failed backend call that passes null therefore closes them all as well.
+                        // A null reply means the backend call failed, so local case state is left as is.
+                        continue;
+                    }
+
+                    if (!caseDetails.Any())
+                    {
+                        // An empty reply from the backend closes every open local case.
                         cas.CaseClosedDateUnixFormat = DateTime.Now.ToUnixTimeStamp();
                         cas.Status = "Closed";
                         continue;
