@@ -315,7 +315,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                 this.UnitOfWork.Complete();
 
                 // Check for installed version in SRE excluded version list
-                bool isSredisabledForCurrentVersion = isSupportAssistEnabled ? this.CheckSreIsEnabledForSpecificVersionForCommercial(configuration, GetInstalledVersion()) : this.CheckSreIsEnabledForSpecificVersion(configuration, GetInstalledVersion());
+                bool isSredisabledForCurrentVersion = !(isSupportAssistEnabled ? this.CheckSreIsEnabledForSpecificVersionForCommercial(configuration, GetInstalledVersion()) : this.CheckSreIsEnabledForSpecificVersion(configuration, GetInstalledVersion()));
                 // The SRE flag is written after Complete, so a failure here or below has already
                 // committed the configuration rows; the Rollback in the catch cannot undo them and
                 // the method still returns false.
