@@ -302,8 +302,8 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
             try
             {
                 // One transaction spans all five features, and Complete runs only after every
-                // helper returns. A helper's own catch already calls Rollback, yet the next
-                // helpers still run and Complete is still called afterwards.
+                // helper returns. A helper's own catch logs and rethrows, so the remaining
+                // helpers and Complete are skipped and the catch below rolls back.
                 UnitOfWork.BeginTransaction();
                 // Each Save*ConfigDetails call receives the flag by ref and also returns it, so a
                 // later feature whose settings are null leaves an earlier true in place. The
@@ -321,6 +321,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
             {
                 Logger.Error("An exception occured while Saving Support Assit Feature Settings Details: " + exception.Message);
                 UnitOfWork.Rollback();
+                saveFeatureSettings = false;
             }
             return saveFeatureSettings;
         }
@@ -377,7 +378,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
             catch (Exception exception)
             {
                 Logger.Error("An exception occured while Saving Support Assit Feature Settings Details for ChatBot: " + exception.Message);
-                UnitOfWork.Rollback();
+                throw;
             }
             return saveFeatureSettings;
         }
@@ -425,7 +426,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
             catch (Exception exception)
             {
                 Logger.Error("An exception occured while Saving Support Assit Feature Settings Details: " + exception.Message);
-                UnitOfWork.Rollback();
+                throw;
             }
             return saveFeatureSettings;
         }
