@@ -31,7 +31,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                         // The stored tag is kept unless the scanned tag trims to exactly seven
                         // characters, so a scanned tag of any other length never replaces it. For
                         // example, stored "ABC123" and scanned " ABCD123 " give "ABCD123".
-                        serviceTag = deviceDetailDB.ServiceTag.Trim();
+                        serviceTag = deviceDetailDB.ServiceTag?.Trim();
                         //First time after installation, service tag in CME is six characters
                         if (deviceDetails.ServiceTag != null)
                         {
@@ -177,10 +177,9 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                         contactdb.AlternatePhone = primaryContact.AltrenatePhoneNumber;
                         contactdb.PreferedMethod = primaryContact.PreferedContactMethod;
                         contactdb.PreferedContactTime = primaryContact.PreferedContactTimeFrame;
-                        // ShippingAddress is read here with no null check, even though the address
-                        // step below checks it. A primary contact without an address throws, and
-                        // the whole transaction is rolled back.
-                        contactdb.TimeZone = primaryContact.ShippingAddress.TimeZone;
+                        // A primary contact without an address stores a null time zone; the
+                        // address step below is skipped for it.
+                        contactdb.TimeZone = primaryContact.ShippingAddress?.TimeZone;
                         contactdb.ModifiedTimeUnixFormat = DateTime.Now.ToUnixTimeStamp();
                     }
                     else
@@ -199,7 +198,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                                 AlternatePhone = primaryContact.AltrenatePhoneNumber,
                                 PreferedMethod = primaryContact.PreferedContactMethod,
                                 PreferedContactTime = primaryContact.PreferedContactTimeFrame,
-                                TimeZone = primaryContact.ShippingAddress.TimeZone,
+                                TimeZone = primaryContact.ShippingAddress?.TimeZone,
                                 ModifiedTimeUnixFormat = DateTime.Now.ToUnixTimeStamp()
                             });
                     }
