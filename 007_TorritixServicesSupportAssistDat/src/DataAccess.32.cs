@@ -348,7 +348,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                         ScanName = "NOTIFICATION",
                         Type = "SCAN",
                         Title = takeoverNotification.Title,
-                        FinalResult = string.IsNullOrEmpty(takeoverNotification.ActionTaken.ToString()) ? (
+                        FinalResult = takeoverNotification.ActionTaken == EActionTaken.None ? (
                                       takeoverNotification.ActionTaken.ToString() == EActionTaken.None.ToString() ? "OPEN" : takeoverNotification.ActionTaken.ToString().ToUpper()) :
                                        ((takeoverNotification.ActionTaken.ToString() == EActionTaken.Accept.ToString()) ? "COMPLETE" :
                                        takeoverNotification.ActionTaken.ToString().ToUpper()),
