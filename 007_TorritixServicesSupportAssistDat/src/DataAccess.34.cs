@@ -296,7 +296,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                 {
                     schScanDb.ToList().ForEach(data =>
                     {
-                        data.ModifiedTimeUnixFormat = DateTime.Now.ToUnixTimeStamp();
+                        data.ModifiedTimeUnixFormat = data.ModifiedTime.ToUnixTimeStamp();
                     });
                 }
                 IEnumerable<ShippingDetails> shipDb = UnitOfWork.ShippingDetails.GetAll();
