@@ -372,7 +372,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                 //eraseing duplicate values from DB and Getting only last value based on modified time
                 var caseInformation = from row in UnitOfWork.CaseDetails.GetAll().Where(x => (x.CaseClosedDate == null || x.CaseClosedDate == DateTime.MinValue))
                                       group row by row.SRNo into s //group on the basis of case id
-                                      select s.First() into group1 //taking the group  and iterating
+                                      select s.OrderByDescending(r => r.ModifiedTimeUnixFormat).First() into group1 //taking the group  and iterating
                                       orderby group1.ModifiedTime descending //order the result by descending based on modified time
                                       select group1;
 
