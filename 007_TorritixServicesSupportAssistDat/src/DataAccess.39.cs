@@ -451,7 +451,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                             IEnumerable<ErrorCodeInformation>,
                             string> backedupEntities)
         {
-            bool status = false;
+            bool status = true;
             if ((backedupEntities.Item1 != null) && (backedupEntities.Item1.Any()))
             {
                 status = SaveNotificationDefinations(backedupEntities.Item1.ToList());
