@@ -256,7 +256,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
             {
                 UnitOfWork.BeginTransaction();
                 // A case counts as processed once it has a close date other than 0.
-                var cases = UnitOfWork.CaseDetails.GetAll().Where(x => x.CaseClosedDateUnixFormat != 0 && batchId.Equals(batchId));
+                var cases = UnitOfWork.CaseDetails.GetAll().Where(x => x.CaseClosedDateUnixFormat != 0 && batchId.Equals(x.SRNo));
                 UnitOfWork.Complete();
                 return cases.Any();
             }
