@@ -359,6 +359,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                     torritixConnectDetails.ToolKitTimeStamp = torritixConnectSavedDetails.ToolKitTimeStampUnixFormat.ConvertToSystemDateTimeFromUnixTimeStamp();
                     torritixConnectDetails.Passcode = torritixConnectSavedDetails.Passcode;
                     torritixConnectDetails.Type = torritixConnectSavedDetails.Type;
+                    torritixConnectDetails.FileUploadStatus = torritixConnectSavedDetails.FileUploadStatus ?? false;
                 }
                 return torritixConnectDetails;
             }
