@@ -42,6 +42,8 @@ namespace eSupport.Common.Client.Core
     public static void AddFile(string filePath)
     {
       DsdFileInfo fileCheckPoint = InstallHelper.GetFileCheckPoint(filePath);
+      if (fileCheckPoint == null)
+        return;
       if (InstallHelper.ValidDrivers.ContainsKey(fileCheckPoint.Location))
         InstallHelper.ValidDrivers.Remove(fileCheckPoint.Location);
       InstallHelper.ValidDrivers.Add(fileCheckPoint.Location, fileCheckPoint);
@@ -50,9 +52,10 @@ namespace eSupport.Common.Client.Core
     public static void RemoveFile(string filePath)
     {
       DsdFileInfo fileCheckPoint = InstallHelper.GetFileCheckPoint(filePath);
-      if (!InstallHelper.ValidDrivers.ContainsKey(fileCheckPoint.Location))
+      string location = fileCheckPoint != null ? fileCheckPoint.Location : filePath.Replace('\\', '/').Replace('/', '$');
+      if (!InstallHelper.ValidDrivers.ContainsKey(location))
         return;
-      InstallHelper.ValidDrivers.Remove(fileCheckPoint.Location);
+      InstallHelper.ValidDrivers.Remove(location);
     }
 
     public static bool CanInstallDownloadedFile(string fileLocation)
