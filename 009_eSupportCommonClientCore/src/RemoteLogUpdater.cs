@@ -8,6 +8,7 @@ namespace eSupport.Common.Client.Core
   {
     private static int CanUpload = 0;
     private static readonly object lockUpdater = new object();
+    private static readonly object lockUpload = new object();
 
     public static void Update(string serviceTag, string logType, string data)
     {
@@ -45,13 +46,13 @@ namespace eSupport.Common.Client.Core
 
     private static void uploadData(object parms)
     {
-      lock (RemoteLogUpdater.lockUpdater)
+      lock (RemoteLogUpdater.lockUpload)
       {
         NameValueCollection data = parms as NameValueCollection;
         string post = DorreRaConfig.Post;
         Utility.ResetProxy();
         if (!SecurityHelper.ValidateDomain(new Uri(post)))
-          throw new InvalidFileException();
+          return;
         foreach (byte proxy in Utility.GetProxies())
         {
           CustomWebClient webClient = (CustomWebClient) null;
