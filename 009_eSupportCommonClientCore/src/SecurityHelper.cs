@@ -15,7 +15,7 @@ namespace eSupport.Common.Client.Core
       {
         ErrorLog.WriteLog(ex, "ValidateDomain", new string[1]
         {
-          string.Format("request:{0},urlreferrer:{1}", (object) request.AbsoluteUri, (object) urlReferrer.AbsoluteUri)
+          string.Format("request:{0},urlreferrer:{1}", (object) (request != null ? request.AbsoluteUri : null), (object) (urlReferrer != null ? urlReferrer.AbsoluteUri : null))
         });
         return false;
       }
