@@ -19,7 +19,7 @@ namespace eSupport.Common.Client.DownloadManager
 	{
 		private Core.PriorityQueue _filesToInstall;
 		private AbortableBackgroundWorker _installWorker;
-		private static File _fileInstalling;
+		private File _fileInstalling;
         private static System.Timers.Timer _sessionExpire;
 
 		/// <summary>
@@ -47,9 +47,10 @@ namespace eSupport.Common.Client.DownloadManager
 			// cannot catch a null argument.
 			if (requestData != null && requestData.Files != null)
 				RequestedFiles = new List<File>(requestData.Files);
+			else
+				RequestedFiles = new List<File>();
 			BootImage = requestData.BootImage;
-			// The boot image is only tracked when there is a file list. With no Files,
-			// RequestedFiles stays null and later ForEach calls throw.
+			// With no Files, RequestedFiles starts empty, so the boot image is still tracked.
 			if (requestData.BootImage != null && RequestedFiles != null)
 			{
 				RequestedFiles.Add(requestData.BootImage);
@@ -181,7 +182,7 @@ namespace eSupport.Common.Client.DownloadManager
 				// another request is not counted here.
 				File matchingFile = RequestedFiles.Find(f => f.Location == pausedFile.Location &&
 																f.ParentRequest.RequestId == pausedFile.ParentRequest.RequestId);
-				if (matchingFile != null)
+				if (matchingFile != null && !PausedFiles.Contains(matchingFile))
 				{
 					PausedFiles.Add(matchingFile);
 				}
@@ -252,6 +253,7 @@ namespace eSupport.Common.Client.DownloadManager
 
                 if (matchingFile != null)
                 {
+                    PausedFiles.Remove(matchingFile);
                     CompletedFiles.Add(matchingFile);
                 }
 
@@ -470,9 +472,8 @@ namespace eSupport.Common.Client.DownloadManager
 			else
 			{
 				File file = (File)this._filesToInstall.Dequeue();
-				// A file that failed to download is dequeued but starts no worker. Nothing calls
-				// this method again in that case, so any files left in the queue are not
-				// installed.
+				// A file that failed to download is dequeued but starts no worker. The next
+				// queued file is taken up instead.
 				if (file.SuccessfulDownload)
 				{
                     file.InvokeDupInstalling();
@@ -482,6 +483,10 @@ namespace eSupport.Common.Client.DownloadManager
 					this._installWorker.DoWork += this.InstallWorkerOnDoWork;
 					this._installWorker.RunWorkerCompleted += this.InstallWorkerOnRunWorkerCompleted;
 					this._installWorker.RunWorkerAsync(file);
+				}
+				else
+				{
+					ConfigureBackgroundInstaller();
 				}
 			}
 		}
@@ -514,7 +519,7 @@ namespace eSupport.Common.Client.DownloadManager
 		/// <param name="runWorkerCompletedEventArgs"></param>
 		private void InstallWorkerOnRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs runWorkerCompletedEventArgs)
 		{
-			// _fileInstalling is static, so every DownloadRequest shares it. It stays null when
+			// _fileInstalling belongs to this DownloadRequest. It stays null when
 			// the worker got no File, and then no follow-up install is started.
 			if (_fileInstalling != null)
 			{
@@ -565,7 +570,7 @@ namespace eSupport.Common.Client.DownloadManager
 					// Blocks this worker thread until DupInstaller signals the handle. If it never
 					// signals, this worker never finishes.
 					WaitHandle.WaitAny(handles);
-					// Reads the static _fileInstalling rather than installFile. When called from
+					// Reads _fileInstalling rather than installFile. When called from
 					// the worker they are the same object.
 					SetFileStatusPostInstall(_fileInstalling);
 				}
