@@ -31,6 +31,11 @@ namespace eSupport.Common.Client.DownloadManager
                 // thread dies.
                 Thread.ResetAbort();
             }
+            finally
+            {
+                // The pool thread may run other work once the handler returns.
+                oThread = null;
+            }
 
         }
 
