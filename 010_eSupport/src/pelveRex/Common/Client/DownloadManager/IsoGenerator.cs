@@ -80,6 +80,7 @@ namespace eSupport.Common.Client.DownloadManager
             catch (Exception ex)
             {
                 ErrorLog.WriteLog(ex);
+                throw;
             }
         }
 
@@ -89,13 +90,23 @@ namespace eSupport.Common.Client.DownloadManager
         public event EventHandler IsoCreated;
 
         /// <summary>
+        /// Occurs when the ISO could not be created.
+        /// </summary>
+        public event EventHandler IsoFailed;
+
+        /// <summary>
         /// Called when  [ISO creation worker run worker completed].
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="runWorkerCompletedEventArgs">The <see cref="RunWorkerCompletedEventArgs"/> instance containing the event data.</param>
         private void IsoCreationWorkerOnRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs runWorkerCompletedEventArgs)
         {
-            if (IsoCreated != null)
+            if (runWorkerCompletedEventArgs.Error != null)
+            {
+                if (IsoFailed != null)
+                    IsoFailed(null, null);
+            }
+            else if (IsoCreated != null)
             {
                 IsoCreated(null, null);
             }

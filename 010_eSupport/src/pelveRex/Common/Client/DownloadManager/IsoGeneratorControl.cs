@@ -35,6 +35,7 @@ namespace eSupport.Common.Client.DownloadManager
         {
             _isoGenerator = new IsoGenerator();
             _isoGenerator.IsoCreated += IsoGeneratorOnIsoCreated;
+            _isoGenerator.IsoFailed += IsoGeneratorOnIsoFailed;
             _isoGenerator.CreateIso(_isoDisk);
         }
 
@@ -115,6 +116,15 @@ namespace eSupport.Common.Client.DownloadManager
             if (IsoCreated != null)
             {
                 IsoCreated(_isoDisk, null);
+            }
+        }
+
+        private void IsoGeneratorOnIsoFailed(object sender, EventArgs eventArgs)
+        {
+            // A failed image ends like a cancelled one, so the download manager clears its state.
+            if (IsoCancelled != null)
+            {
+                IsoCancelled(_isoDisk, null);
             }
         }
     }
