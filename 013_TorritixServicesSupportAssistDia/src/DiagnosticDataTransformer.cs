@@ -64,7 +64,7 @@ namespace Torritix.Services.SupportAssist.DiagnosticDataProvider
 
                 // A run counts as aborted if any of its results reads "USER ABORTED" in any letter
                 // case, in any DiagInfo, not only the first.
-                if (diagsLog.DiagInfo.SelectMany(diaginfo => diaginfo.TestRun, (diaginfo, testRunType) => new { diaginfo, testRunType })
+                if (diagsLog.DiagInfo.Where(diaginfo => diaginfo.TestRun != null).SelectMany(diaginfo => diaginfo.TestRun, (diaginfo, testRunType) => new { diaginfo, testRunType })
                         .Where(x => x.testRunType.Items != null).Select(x => new { x, testResultTypes = x.testRunType.Items.OfType<TestResultType>() })
                         .Where(x => x.testResultTypes != null)
                         .SelectMany(x => x.testResultTypes, (x, testResultType) => new { x, testResultType })
@@ -168,7 +168,7 @@ namespace Torritix.Services.SupportAssist.DiagnosticDataProvider
 
                 // The first device with any properties decides the result; later devices are never
                 // examined.
-                manufacturer = deviceType.Property.FirstOrDefault(x => x.name.Equals("Manufacturer")).Value[0];
+                manufacturer = deviceType.Property.FirstOrDefault(x => x.name.Equals("Manufacturer"))?.Value[0] ?? Manufacturer;
                 break;
             }
 
