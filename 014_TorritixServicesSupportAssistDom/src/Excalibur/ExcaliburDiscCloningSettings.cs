@@ -3,8 +3,7 @@ using System;
 namespace Torritix.Services.SupportAssist.DomainModel.Excalibur
 {
     /// <summary>
-    /// Binary-serializable, yet ExcaliburUserSelectedSettings carries no Serializable attribute, so
-    /// binary-serializing a populated instance fails.
+    /// Binary-serializable, including its nested ExcaliburUserSelectedSettings.
     /// </summary>
     [Serializable]
     public class ExcaliburInitializationResponse
@@ -18,6 +17,7 @@ namespace Torritix.Services.SupportAssist.DomainModel.Excalibur
     /// <summary>
     /// The classs will be hold the params to generate images
     /// </summary>
+    [Serializable]
     public  class ExcaliburUserSelectedSettings
     {
         /// <summary>
