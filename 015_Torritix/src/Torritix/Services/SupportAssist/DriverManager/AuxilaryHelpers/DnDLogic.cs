@@ -82,9 +82,8 @@ namespace Torritix.Services.SupportAssist.DriverManager.AuxilaryHelpers
                 Logger.Info(string.Format("Installing file : {0}", fileLocation));
                 bool retValue;
 
-                // This removes all backslashes and quotes, so a path like C:\dir\file.exe becomes
-                // C:dirfile.exe before launch.
-                string filePath = fileLocation.Replace("\\", "").Replace("\"", "");
+                // This removes all quotes from the path before launch.
+                string filePath = fileLocation.Replace("\"", "");
 
                 var serviceWindowLauncher = new ServiceWindowLauncher();
                 if (Path.GetExtension(filePath).Equals(".exe", StringComparison.InvariantCultureIgnoreCase))
@@ -105,9 +104,9 @@ namespace Torritix.Services.SupportAssist.DriverManager.AuxilaryHelpers
             }
             catch (Exception ex)
             {
-                // Launch errors are logged and swallowed, and the returned exit code is whatever
-                // the arguments object holds.
+                // Launch errors are logged and passed on to the caller.
                 Logger.Error("An exception occured while installing file : " + ex.Message);
+                throw;
             }
             return processArguments.ExitCode;
         }
