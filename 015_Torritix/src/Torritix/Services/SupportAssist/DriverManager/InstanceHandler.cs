@@ -82,11 +82,11 @@ namespace Torritix.Services.SupportAssist.DriverManager
                     AggregateExceptionhandling(aggregateException, retryInterval);
                     continue;
                 }
-                catch (Exception)
+                catch (Exception exception)
                 {
-                    // Any other exception ends the loop and is swallowed without logging, so the
-                    // caller cannot tell it apart from success.
-                    break;
+                    // Any other exception is logged and rethrown to the caller without a retry.
+                    Logger.Error("Exception Occurred.", exception);
+                    throw;
                 }
 
                 // Reached only when the action succeeds, which stops the retry loop.
