@@ -618,11 +618,12 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Configuration.SmartSupport
                     default:
                         // On a failed write, switch to a fresh config_{guid}.json in the same
                         // directory and write once more, so a locked or damaged file does not
-                        // block saving; ConfigFileInfo is read inside the lambda before the field
+                        // block saving; the directory of ConfigFileInfo is read before the field
                         // is reassigned.
+                        DirectoryInfo configDir = ConfigFileInfo.Directory;
                         _configFileInfo = new Lazy<FileInfo>(() =>
                         {
-                            return CreateNewFile(ConfigFileInfo.Directory, FileTypeEnum.Config);
+                            return CreateNewFile(configDir, FileTypeEnum.Config);
                         });
                         LOG.Debug("Retry again to save data , path [" + ConfigFileInfo.FullName + "]");
                         result = StoreConfigData(rawdata);
