@@ -271,7 +271,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Configuration.SmartSupport
                 // Each subscriber is called under the lock and any exception is caught per
                 // subscriber, so one failing subscriber does not stop the rest from being
                 // notified.
-                foreach (var subscriber in _subscriberCollection ?? Enumerable.Empty<ISubscriber<SmartSupportConfigWorker>>())
+                foreach (var subscriber in (_subscriberCollection ?? Enumerable.Empty<ISubscriber<SmartSupportConfigWorker>>()).ToList())
                 {
                     try
                     {
