@@ -839,8 +839,8 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Configuration
         /// <summary>
         /// Runs ActionToExecute while holding the machine-wide mutex. A wait timeout or other wait
         /// failure skips the action and returns default(T), which is null for string and false for
-        /// bool. Exceptions from the action are not caught here, and in that case the mutex is not
-        /// released.
+        /// bool. Exceptions from the action release the mutex and are then passed on to the
+        /// caller.
         /// </summary>
         private T MutexHelper<T>(Func<T> ActionToExecute)
         {
@@ -863,7 +863,15 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Configuration
                 return default(T);
             }
 
-            retValue = ActionToExecute();
+            try
+            {
+                retValue = ActionToExecute();
+            }
+            catch
+            {
+                fmutex.ReleaseMutex();
+                throw;
+            }
 
             try
             {
