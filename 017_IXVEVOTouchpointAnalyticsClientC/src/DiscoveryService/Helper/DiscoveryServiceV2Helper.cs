@@ -259,13 +259,19 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.DiscoveryService.Helper
                         if (latestSigningKey == null)
                         {
                             // The embedded key is XML-format RSA from GetEmbPubKey; later links
-                            // use a key's PublicKey field, which VerifySigningKeys also hands to
-                            // FromXmlString.
+                            // convert the previous key's PublicKey field to the same XML format
+                            // before VerifySigningKeys hands it to FromXmlString.
                             pubKey.Append(_embPubKeyLazyFunc.Value);
                         }
                         else
                         {
-                            pubKey.Append(latestSigningKey.PublicKey);
+                            byte[] prevPubBytes = Convert.FromBase64String(latestSigningKey.PublicKey);
+                            RsaKeyParameters prevPubKey = (RsaKeyParameters)PublicKeyFactory.CreateKey(Convert.FromBase64String(Encoding.UTF8.GetString(prevPubBytes, 0, prevPubBytes.Length)));
+                            using (RSACryptoServiceProvider prevCsp = new RSACryptoServiceProvider())
+                            {
+                                prevCsp.ImportParameters(DotNetUtilities.ToRSAParameters(prevPubKey));
+                                pubKey.Append(prevCsp.ToXmlString(false));
+                            }
                         }
 
                         bool status = VerifySigningKeys(signingKey, pubKey.ToString());
