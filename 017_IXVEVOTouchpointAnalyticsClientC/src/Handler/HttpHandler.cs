@@ -342,6 +342,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Handler
                                         {
                                             //find out using auth text or not, need to call a second time
                                             isAuthText = Proxy.CheckValidNTMLAuthProxyProtocol(response);
+                                            e.Response.Close();
                                         }
                                         LOG.Warn($"Web Exception when trying to retrieve remote content. Details: {e.Message}");
                                     }
