@@ -168,7 +168,15 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Handler.Monitor
                         {
                             // Blocks while holding the static lock. When cancelled, WaitAll
                             // throws, and the exception is caught below, so Notify is skipped.
-                            Task.WaitAll(_serviceProviderTasks.ToArray(), _cTokenSource.Token);
+                            try
+                            {
+                                Task.WaitAll(_serviceProviderTasks.ToArray(), _cTokenSource.Token);
+                            }
+                            catch (AggregateException aex)
+                            {
+                                // Every task has finished; one failed orchestrator does not keep the others from being notified.
+                                LOG.Debug($"Orchestrator task failed in ServiceMonitorOrchestratorImpl::WaitOrchestratorTaskAndNotify, Error :: {aex}");
+                            }
                         }
                         else
                         {
