@@ -65,10 +65,10 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Helper
                     return false;
                 }
                 string _processName = GetParentProcessNameFromAgr();
-                if (string.IsNullOrWhiteSpace(_processName))
+                if (string.IsNullOrWhiteSpace(_processName) || _processName != _process.ProcessName.Trim().ToLower())
                 {
                     _processName = _process.ProcessName.Trim().ToLower();
-                    LOG.Debug("Unable to find process name from argumnet. Consider [" + _processName + "] as parent process name from argument");
+                    LOG.Debug("Process name from argumnet is missing or does not match. Consider [" + _processName + "] as parent process name from argument");
                 }
                 LOG.Debug("Parent Process Name :: [" + _processName + "]");
 
