@@ -50,6 +50,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Helper
         public List<string> GetDisabledProviders()
         {
             List<string> _disabledProvider = new List<string>();
+            bool _providersSeen = false;
             try
             {
                 if (_deployerValuesLazy.IsValueCreated)
@@ -64,12 +65,13 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Helper
                         LOG.Debug("Disabled providers found for deployer, [" + kvPair.Key + "] :: [" + ((_dProviders.Count() > 0) ? string.Join(", ", _dProviders) : "No Disabled Provider(s) found.") + "]");
                         if (_dProviders.Count() > 0)
                         {
-                            if (_disabledProvider.Count > 0)
+                            if (_providersSeen)
                             {
                                 _disabledProvider = _disabledProvider.Intersect<string>(_dProviders).ToList();
                                 continue;
                             }
                             _disabledProvider = _dProviders;
+                            _providersSeen = true;
                         }
                     }
                 }
