@@ -66,7 +66,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.PnpMonitor.Helper
 				}
 				// Handlers are matched by delegate equality, so passing the same handler used at
 				// registration removes it.
-				_eventWatcher.EventArrived -= new EventArrivedEventHandler(deviceAddHandler.Invoke);
+				_eventWatcher.EventArrived -= deviceAddHandler;
 				_eventRegister = false;
 			}
 			catch (Exception)
@@ -74,9 +74,9 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.PnpMonitor.Helper
 				//NOP
 			}
 
-			// Returns the flag, so false here means the handler was removed; true means the
+			// Returns the inverse of the flag, so true here means the handler was removed; false means the
 			// removal threw before the flag was cleared.
-			return _eventRegister;
+			return !_eventRegister;
 		}
 
 		/// <summary>
@@ -95,7 +95,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.PnpMonitor.Helper
 				}
 				// Only one handler can be attached; a second RegisterEvent call with a different
 				// handler is ignored while the flag is set.
-				_eventWatcher.EventArrived += new EventArrivedEventHandler(deviceAddHandler.Invoke);
+				_eventWatcher.EventArrived += deviceAddHandler;
 				_eventRegister = true;
 			}
 			catch (Exception)
