@@ -22,6 +22,7 @@ namespace BrineTo
                 // hb must run before delete, because reversing them would call into freed memory.
                 Module1.hb(lib);
                 Module1.delete((void*)lib);
+                this.m_belveraLib = null;
             }
             return;
         }
