@@ -121,7 +121,7 @@ public class MapStringChronoSeconds : IDisposable, System.Collections.Generic.ID
 
   public bool Contains(System.Collections.Generic.KeyValuePair<string, System.TimeSpan> item)
   {
-    if (this[item.Key] == item.Value)
+    if (this.ContainsKey(item.Key) && this[item.Key] == item.Value)
       return true;
     else
       return false;
