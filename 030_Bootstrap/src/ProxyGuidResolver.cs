@@ -355,7 +355,7 @@ this.keyMap = keyMap;
 
 public override bool Invoke(ProxyGuidRecords.ProxyGuidStruct x)
 {
-return x.Equals(keyMap, LanguagePrimitives.GenericEqualityComparer);
+return !x.Equals(keyMap, LanguagePrimitives.GenericEqualityComparer);
 }
 }
 
@@ -370,7 +370,7 @@ this.keyMap = keyMap;
 
 public override bool Invoke(ProxyGuidRecords.ProxyGuidStruct x)
 {
-return x.Equals(keyMap, LanguagePrimitives.GenericEqualityComparer);
+return !x.Equals(keyMap, LanguagePrimitives.GenericEqualityComparer);
 }
 }
 
