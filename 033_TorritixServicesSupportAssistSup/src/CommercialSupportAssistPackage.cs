@@ -216,6 +216,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         /// </summary>
         private void MaskDdvSummarySoftwareInventory(string destDDVSummaryFile)
         {
+            bool summaryWritten = false;
             try
             {
                 // An empty file is skipped entirely; FileInfo.Length throws if the file is
@@ -316,6 +317,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
                     // kept in the package.
                     if (parsedContent != null)
                         FileUtility.SerializerUTF8(parsedContent.GetType(), parsedContent, destDDVSummaryFile);
+                    summaryWritten = true;
 
                     // Device details are updated only when addresses were kept; with masking on,
                     // the list is empty and nothing is sent.
@@ -332,6 +334,19 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
             catch (Exception ex)
             {
                 Logger.Error("Error occured during Mask DdvSummary SoftwareInventory {0}" + ex);
+                // A summary that could not be masked is removed from the package.
+                if (!summaryWritten)
+                {
+                    try
+                    {
+                        if (File.Exists(destDDVSummaryFile))
+                            FileUtility.DeleteFile(destDDVSummaryFile);
+                    }
+                    catch (Exception deleteEx)
+                    {
+                        Logger.Error("Unable to remove DdvSummary from the package", deleteEx);
+                    }
+                }
             }
         }
 
