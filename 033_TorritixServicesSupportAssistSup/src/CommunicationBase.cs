@@ -509,8 +509,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
                 string providerType = phoneHomeServerDto.PrimaryContact.FirstName.Equals("Anonymous") ?
                                        EProviderType.Anonymous.ToString() :
                                        phoneHomeServerDto.isKickStart ?
-                                       EProviderType.My.ToString() :
-                                       EProviderType.KickStart.ToString();
+                                       EProviderType.KickStart.ToString() :
+                                       EProviderType.My.ToString();
 
                 // Update subscribe email as per provider.
                 phoneHomeServerDto.PrimaryContact.SubscribeToEmail = !providerType.Equals(EProviderType.Anonymous.ToString());
@@ -577,9 +577,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
                             if (string.Compare(phoneHomeServerDto.PrimaryContact.PhRegistrationId, phoneHomeServerDto.PhoneHomeRegistrationId, StringComparison.OrdinalIgnoreCase) != 0)
                             {
                                 // In this case the registration information doesn't have HPI uuid, hence we are using the phHomeRegId, to trigger a deregister again.
+                                string accessToken = phoneHomeServerDto.AccessToken;
                                 phoneHomeServerDto.AccessToken = phoneHomeServerDto.OldProfileId;
                                 Logger.Info("Old PhoneHome registration Id stored and new registration Id received through RegistrationInfo API are different. This means deregister with phone home server and register again with new myAccount");
                                 this.PhoneHomeServerDeRegister(phoneHomeServerDto);
+                                phoneHomeServerDto.AccessToken = accessToken;
                                 isRegistrationSuccess = UpdateContactsWithPhoneHomeServer(phoneHomeServerDto);
                             }
                             else
