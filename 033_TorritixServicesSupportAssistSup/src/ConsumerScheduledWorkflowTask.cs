@@ -183,12 +183,18 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
                 if (DataAccess.IsValidAlertToProcess())
                 {
                     Logger.Info("Hardware failure with recommendation available. So not running hardware scan");
-                    return isSilentScanPrerequisiteAvailable = false;
+                    isSilentScanPrerequisiteAvailable = false;
                 }
                 else if (IsLaptop() && !CheckPowerAdapterConnection())
                 {
                     Logger.Info("Power adapter check failed. So not running harware scan");
-                    return isSilentScanPrerequisiteAvailable = false;
+                    isSilentScanPrerequisiteAvailable = false;
+                }
+                if (!isSilentScanPrerequisiteAvailable)
+                {
+                    UpdateSkipCount();
+                    ApplicationConstant.HardwareScheduleScanStatus = false;
+                    isSilentScanPrerequisiteAvailable = ApplicationConstant.DriverDownloadScheduleScanStatus || ApplicationConstant.SoftwareOptScheduleScanStatus;
                 }
             }
             return isSilentScanPrerequisiteAvailable;
