@@ -382,12 +382,12 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         /// <param name="takeOverNotification"></param>
         private void SaveOrUpdateDSSTakeOverNotifications(ETakeOverNotification takeOverNotification)
         {
-            // An existing DSS record is reset through the warranty takeover update, which looks up
-            // 14288/14290, not the DSS id passed in.
+            // An existing DSS record is reset back to NONE directly, using the DSS id passed in.
             var takeIntoOverNotification = DataAccess.CheckTakeOverNotificationEntry(takeOverNotification.ToString());
             if (takeIntoOverNotification != null)
             {
-                UpdateTakeOverNotification(EActionTaken.NONE);
+                takeIntoOverNotification.ActionTaken = EActionTaken.NONE;
+                DataAccess.UpdateTakeOverNotification(takeIntoOverNotification);
             }
             else
             {
