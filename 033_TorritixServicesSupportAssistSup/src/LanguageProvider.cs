@@ -136,8 +136,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         public string GetCulture(string language)
         {
             // Takes the region part of the UI culture; "en-US" gives "US", and a culture name
-            // without a hyphen throws IndexOutOfRangeException.
-            var uiCulture = Convert.ToString(CultureInfo.CurrentUICulture).Split('-')[1];
+            // without a hyphen gives an empty string.
+            var uiCultureParts = Convert.ToString(CultureInfo.CurrentUICulture).Split('-');
+            var uiCulture = uiCultureParts.Length > 1 ? uiCultureParts[1] : string.Empty;
             var description = ApplicationConstant.DefaultCultureLookup.Where(x => x.Language.Equals(language));
             var cultures = description as LanguageDetails[] ?? description.ToArray();
             // The UI region is kept only when the lookup lists it for this language; otherwise the
