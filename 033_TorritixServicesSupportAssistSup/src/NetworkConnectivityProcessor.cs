@@ -55,6 +55,14 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         }
 
         /// <summary>
+        /// Captures the process default proxy before any check changes it
+        /// </summary>
+        static NetworkConnectivityProcessor()
+        {
+            DefaultWebProxy = WebRequest.DefaultWebProxy;
+        }
+
+        /// <summary>
         /// Checks whether Network connection is available or not
         /// </summary>
         /// <returns>true: if internet connection is avaialble, else false</returns>
@@ -77,7 +85,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
                     case EProxyOption.ConfigIE:
                         // This replaces the process-wide default proxy for every later WebRequest,
                         // not only for this check.
-                        WebRequest.DefaultWebProxy = new WebProxy();
+                        WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
                        
                         // Counts as a direct attempt, so success sets
                         // IsDirectInternetConnectionSuccessful.
@@ -146,8 +154,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
                 var request = (HttpWebRequest)HttpWebRequest.Create(_connectivityTestUrl);
                 if (!useProxy)
                 {
-                    // The first call captures the current process default proxy, and later direct
-                    // checks restore it.
+                    // The process default proxy captured at type initialization is restored for
+                    // direct checks.
                     if (DefaultWebProxy == null)
                         DefaultWebProxy = WebRequest.DefaultWebProxy;
                     WebRequest.DefaultWebProxy = DefaultWebProxy;
