@@ -422,6 +422,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandEx
             catch (Exception ex)
             {
                 Logger.Error("Error in QueryAndRunCommand method.", ex);
+                ResetSession();
             }
         }
 
@@ -546,9 +547,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandEx
 
         /// <summary>
         /// Stopwatch rules: a count of 0 stops and clears it, and the first failure starts a new
-        /// one. At 3 or more failures it stops, and it restarts only when those failures came
-        /// within 20 minutes. A stopped stopwatch keeps its elapsed time, so a slow run of three or
-        /// more failures remains blocked until the hour has passed.
+        /// one. At 3 or more failures it restarts only when those failures came within 20 minutes.
+        /// Otherwise it keeps running, so a slow run of three or more failures remains blocked
+        /// until the hour has passed.
         /// </summary>
         private static void HandleUnsuccessfulAttemptsCountChange()
         {
@@ -566,7 +567,6 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandEx
 
             if (_unsuccessfulAttemptsCount >= 3 && _stopWatch != null)
             {
-                _stopWatch.Stop();
                 if (_stopWatch.Elapsed.TotalMinutes <= 20)
                 {
                     _stopWatch.Restart();
@@ -588,25 +588,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandEx
         }
 
         /// <summary>
-        /// The disclaimer check below runs after the session is closed, or while post-session
-        /// polling is still going. When the session was closed directly, ResetSession has already
-        /// emptied the dictionary, so the forced failure can only apply while post-session polling
-        /// is in progress.
+        /// The disclaimer check below runs before the session is closed or post-session polling
+        /// starts, so the forced failure is counted when the final session status is calculated.
         /// </summary>
         private void PerformPostPollingSessionChecksAndEndActiveSession()
         {
-            if (IsPostSessionPollRequired)
-            {
-                _isPostSessionPollInProgress = true;
-                _commandExecutionStatus = RemoteCommandExecutionStatus.PostSessionPollingInProgress;
-                _totalElapsedTime = 0;
-                StartTimer();
-            }
-            else
-            {
-                ExecutePostSessionCompletionChanges();
-            }
-
             //Force Fail and include in disclaimer notification when there is still update waiting to be processed. 
             if (ExecutedRemoteCommands.ContainsKey(DriverFixCommand))
             {
@@ -618,9 +604,21 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandEx
                     lastExecutedStatus.Equals("RetryRequired", StringComparison.OrdinalIgnoreCase)))
                 {
                     // Marks the driver fix as failed so that CalculateActiveSessionStatus, when
-                    // post-session polling ends, reports AtleastOneCommandFailed.
+                    // the session ends, reports AtleastOneCommandFailed.
                     ExecutedRemoteCommands[DriverFixCommand] = RemoteCommandWorkflowExecutionStatusEnum.Fail;
                 }
+            }
+
+            if (IsPostSessionPollRequired)
+            {
+                _isPostSessionPollInProgress = true;
+                _commandExecutionStatus = RemoteCommandExecutionStatus.PostSessionPollingInProgress;
+                _totalElapsedTime = 0;
+                StartTimer();
+            }
+            else
+            {
+                ExecutePostSessionCompletionChanges();
             }
         }
 
