@@ -209,6 +209,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandEx
         {
             // AutoReset keeps the timer firing every interval until StopTimer runs or the stored
             // launch time is removed.
+            _timer?.Dispose();
             _timer = new Timer(_timerInterval);
             _timer.Elapsed += OnTimerElapsedEvent;
             _timer.AutoReset = true;
