@@ -455,6 +455,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandEx
                 }
                 else
                 {
+                    // Track the refused command so its failure is reported against it.
+                    _currentCommand = remoteCommandResponse;
                     FailCurrentCommandAndGetNextCommandToExecute();
                 }
 
@@ -463,6 +465,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandEx
             catch (Exception exception)
             {
                 Logger.Error("Error while executing command in Passive Maintenance.", exception);
+                IsPassiveMaintenanceSessionInProgress = false;
+                throw;
             }
 
         }
