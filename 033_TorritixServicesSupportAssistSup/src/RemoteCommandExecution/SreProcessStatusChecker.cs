@@ -29,6 +29,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore.RemoteCommandEx
             };
             _timer.Elapsed += new ElapsedEventHandler(OnTimerElapsedEvent);
             _totalElapsedTime = 0;
+            _isSreProcessShutDown = false;
 
             _timer.Start();
             do
