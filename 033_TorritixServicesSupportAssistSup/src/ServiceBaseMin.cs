@@ -200,13 +200,13 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
                 var registryKey = BootstrapperUtility.GetBaseRegistryValue();
                 // TakeOwnership is requested along with read-write, and a null result means the
                 // key does not exist.
-                var secureKey = registryKey.OpenSubKey(FactoryConstant.RegistrySAASecureKey, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.TakeOwnership);
+                var secureKey = registryKey.OpenSubKey(FactoryConstant.RegistrySAASecureKey, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.ReadPermissions | RegistryRights.ChangePermissions | RegistryRights.TakeOwnership);
                 if (secureKey == null)
                 {//Registry was not created. Create and Retrieve the SupportAssist secureKey
                     // Creates the key, then tries once more to open it; if it is still missing,
                     // the method stops and logs a fatal error.
                     BootstrapperUtility.RegistryChangesOnFirstServiceStart(FactoryConstant.RegistrySAAKey, FactoryConstant.RegistrySAASecureKey, false);
-                    secureKey = registryKey.OpenSubKey(FactoryConstant.RegistrySAASecureKey, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.TakeOwnership);
+                    secureKey = registryKey.OpenSubKey(FactoryConstant.RegistrySAASecureKey, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.ReadPermissions | RegistryRights.ChangePermissions | RegistryRights.TakeOwnership);
                     if (secureKey == null)
                     {
                         Logger.Fatal("Supportassist Profile Registry key not found");
