@@ -997,7 +997,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
 
                 bool isTechdirectCheck = recommendationDto.Token is null ? false : recommendationDto.Token.IsTdAccount;
                 // The server answer overrides the stored account flag.
-                isTechdirectCheck = Communication.TechDirectServer.IsTechDirectUser(recommendationDto.Token.AccessToken);
+                isTechdirectCheck = recommendationDto.Token is null ? false : Communication.TechDirectServer.IsTechDirectUser(recommendationDto.Token.AccessToken);
                 DataAccess.SaveTdUser(isTechdirectCheck);
 
                 if (filteredAlerts.Any(x => x.AutoCaseType != null && x.AutoCaseType.Equals("ENABLED", StringComparison.InvariantCultureIgnoreCase)))
@@ -1521,14 +1521,13 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
         caseDetailsArr[i].Title).Replace("\n", Environment.NewLine);
                     
                     Communication.PhoneHomeServer.WriteInfoToEventLog("SupportAssistClient", eventLogMessage, eventLogType, eventId, 0, null);
+                }
 
-                    // The case index moves on only when there is one case per alert. Otherwise
-                    // every entry quotes the first case. With several matching policies, one alert
-                    // can advance the index more than once.
-                    if (caseDetailsArr.Count() == filteredAlerts.Count())
-                    {
-                        i++;
-                    }
+                // The case index moves on only when there is one case per alert. Otherwise
+                // every entry quotes the first case.
+                if (caseDetailsArr.Count() == filteredAlerts.Count())
+                {
+                    i++;
                 }
             }
         }
@@ -1879,6 +1878,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
 
             if (string.IsNullOrEmpty(diagsFileName))
             {
+                DataAccess.SaveAppSettingValue(EAppSetting.MANUAL_OPENCASE, "FALSE", false);
                 return;
             }
 
