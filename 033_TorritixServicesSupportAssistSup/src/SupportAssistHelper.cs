@@ -277,7 +277,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
 
                 if (!string.IsNullOrEmpty(val) && val.ToLower().Equals("true"))
                 {
-                    IsEligible = false;
+                    IsEligible = true;
                 }
                 else
                 {
