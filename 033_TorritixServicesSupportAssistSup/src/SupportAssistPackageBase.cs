@@ -143,10 +143,10 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
                
                 CreateDDVFolderStructure(rootDir, string.Empty, string.Empty, batchId);
               
-                string pcDoctorSysInfoFileName = DataAccess.GetAppSettingValue(Persistence.Helpers.EAppSetting.UdtPCDoctorDiagsFileName);
-                // The setting names are crossed here: the value read for the diags file setting is
-                // passed in the sys info position, and the sys info setting in the diags position.
-                string pcDoctorDiagsInfoFileName = DataAccess.GetAppSettingValue(Persistence.Helpers.EAppSetting.UdtPCDoctorSysInfoFileName);
+                string pcDoctorSysInfoFileName = DataAccess.GetAppSettingValue(Persistence.Helpers.EAppSetting.UdtPCDoctorSysInfoFileName);
+                // Each setting is passed in the position of the file it names: the sys info
+                // setting in the sys info position, and the diags setting in the diags position.
+                string pcDoctorDiagsInfoFileName = DataAccess.GetAppSettingValue(Persistence.Helpers.EAppSetting.UdtPCDoctorDiagsFileName);
 
 
                 CreatePcDoctorStructure(rootDir, pcDoctorSysInfoFileName, pcDoctorDiagsInfoFileName, batchId);
@@ -238,8 +238,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
 
                 CreateDDVFolderStructure(rootDir, string.Empty, string.Empty, batchId);
 
-                string pcDoctorSysInfoFileName = DataAccess.GetAppSettingValue(Persistence.Helpers.EAppSetting.UdtPCDoctorDiagsFileName);
-                string pcDoctorDiagsInfoFileName = DataAccess.GetAppSettingValue(Persistence.Helpers.EAppSetting.UdtPCDoctorSysInfoFileName);
+                string pcDoctorSysInfoFileName = DataAccess.GetAppSettingValue(Persistence.Helpers.EAppSetting.UdtPCDoctorSysInfoFileName);
+                string pcDoctorDiagsInfoFileName = DataAccess.GetAppSettingValue(Persistence.Helpers.EAppSetting.UdtPCDoctorDiagsFileName);
 
 
                 CreatePcDoctorStructure(rootDir, pcDoctorSysInfoFileName, pcDoctorDiagsInfoFileName, batchId);
