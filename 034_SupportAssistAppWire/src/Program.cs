@@ -620,6 +620,11 @@ public class Program
                 if (File.Exists(filename))
                 {
                     logger.Debug("Completed.....");
+                    // Only an installer signed by the maker is run.
+                    if (!CertificateUtility.ValidateCertificateSignatureAndSubject(filename))
+                    {
+                        throw new InvalidOperationException("Installer signature could not be verified");
+                    }
                     Process p = new Process
                     {
                         StartInfo =
