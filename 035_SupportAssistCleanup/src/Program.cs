@@ -66,8 +66,43 @@ namespace SupportAssistCleanup
             // Reversing the order would leave nothing to copy.
             if (!CheckIfOS10S())
             {
-                smode.CreateSwitchModeTaskSchedule(copyPath);
-                DirectoryCopy(Path.GetDirectoryName(SupportAssistInstaller), copyPath, true);
+                string installerFolder = Path.GetDirectoryName(SupportAssistInstaller);
+                bool isCopied = false;
+                try
+                {
+                    // Whatever sits in the copy folder besides the logs written there is removed
+                    // first, so no planted file ends up beside the copied binaries.
+                    if (Directory.Exists(copyPath))
+                    {
+                        foreach (string file in Directory.GetFiles(copyPath))
+                        {
+                            if (!file.EndsWith(".log", StringComparison.OrdinalIgnoreCase))
+                                File.Delete(file);
+                        }
+                        foreach (string dir in Directory.GetDirectories(copyPath))
+                        {
+                            Directory.Delete(dir, true);
+                        }
+                    }
+                    DirectoryCopy(installerFolder, copyPath, true);
+                    isCopied = true;
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error(String.Format("Error occurred while preparing installer copy : {0}", ex.Message));
+                    // Binaries that could not be copied are kept for the next run; with no
+                    // binaries there is nothing to keep and the cleanup goes on without a task.
+                    if (Directory.Exists(installerFolder))
+                    {
+                        mutex.ReleaseMutex();
+                        Logger.Info("Mutex Release");
+                        return;
+                    }
+                }
+                if (isCopied)
+                {
+                    smode.CreateSwitchModeTaskSchedule(copyPath);
+                }
             }
 
             UninstallService();
@@ -241,6 +276,7 @@ namespace SupportAssistCleanup
             catch(Exception ex)
 			{
 				Logger.Error(String.Format("An error occurred while copying directory : {0}",ex.Message));
+				throw;
 			}
         }
 
