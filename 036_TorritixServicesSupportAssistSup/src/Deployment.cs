@@ -607,7 +607,17 @@ namespace Torritix.Services.SupportAssist.SupportAssistDeployment
                 // ExtractToDirectory throws when a target file already exists, so the resources of an
                 // earlier install are removed first.
                 utilityWrapper.DeleteDirectory(resourceFolderPath);
-                ZipFile.ExtractToDirectory(resourceFilePath, resourceFolderPath);
+                try
+                {
+                    ZipFile.ExtractToDirectory(resourceFilePath, resourceFolderPath);
+                }
+                catch (Exception ex)
+                {
+                    // A failed extraction fails the copy, so the caller's rollback runs.
+                    Logger.Error("Resources UnZip Failed : " + ex);
+                    ApplicationInfo.ExitCode = ApplicationConstant.ExitCode.DirectoryCopyFailed;
+                    return false;
+                }
                 // The zip is deleted after extraction, so a later copy or upgrade finds it only if
                 // the payload brings it again.
                 File.Delete(resourceFilePath);
@@ -1016,7 +1026,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistDeployment
             // which use the entry assembly.
             var path = Path.Combine(Directory.GetParent(Assembly.GetExecutingAssembly().Location).FullName,
              "SupportAssistBinaries\\Pcdr");
-            var args = $@"/User /FileLoc={path}";
+            var args = $@"/User /FileLoc=""{path}""";
             UtilityWrapper cmd = new UtilityWrapper();
             // A new UtilityWrapper is used here instead of the injected one, so a substituted
             // wrapper does not cover this call.
@@ -1027,7 +1037,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistDeployment
         {
             var path = Path.Combine(Directory.GetParent(Assembly.GetExecutingAssembly().Location).FullName,
                 "SupportAssistBinaries\\Pcdr");
-            var args = $@"/Uninstall /FileLoc={path}";
+            var args = $@"/Uninstall /FileLoc=""{path}""";
             // The uninstall goes through ServiceWindowLauncher. Only an exception counts as
             // failure here.
             return StartProcess(path, "GatewayPcdrInstaller.exe", args);
