@@ -296,11 +296,9 @@ namespace eSupport.Common.Client.Service.Global
 
 
          /// <summary>
-         /// Decodes the installer's packed Version value. The decimal string is turned into
-         /// uppercase hex with no leading zeros; the first two hex digits, swapped, give the major
-         /// part, the next two, swapped, give the minor part, and all remaining digits give the
-         /// build. For example, "16908291" is hex "1020003": "10" becomes "01" (major 1), "20"
-         /// becomes "02" (minor 2), and "003" is the build 3, giving 1.2.3.
+         /// Decodes the installer's packed Version value. The high byte gives the major part, the
+         /// next byte gives the minor part, and the low 16 bits give the build. For example,
+         /// "16908291" is hex "1020003": major 1, minor 2 and build 3, giving 1.2.3.
          /// </summary>
          private static Version ConvertToSystemVersion(string regVersion)
          {
@@ -338,9 +336,9 @@ namespace eSupport.Common.Client.Service.Global
                  // order.
                  major  = major.Substring(1, 1) + major.Substring(0, 1);
                 
-                 majorVersion    = Int32.Parse(build, System.Globalization.NumberStyles.HexNumber);
-                 minorVersion    = Int32.Parse(major, System.Globalization.NumberStyles.HexNumber);
-                 buildVersion    = Int32.Parse(minor, System.Globalization.NumberStyles.HexNumber);
+                 majorVersion    = (iValAfterParsing >> 24) & 0xFF;
+                 minorVersion    = (iValAfterParsing >> 16) & 0xFF;
+                 buildVersion    = iValAfterParsing & 0xFFFF;
                  return new Version(majorVersion, minorVersion, buildVersion);
              }
              catch (Exception)
