@@ -328,13 +328,15 @@ namespace Torritix.Services.SupportAssist.DetectAdminService.Diagnostics
 
                                 // Blocks with no timeout until the watched installer exits; if the
                                 // stop event never matches ProcessID this call does not return.
-                                waitHandle.WaitOne();
+                                // An installer that exited before the watcher started is not waited on.
+                                bool installerRunning = Process.GetProcessesByName("SupportAssistInstaller").Any(p => p.Id == ProcessID);
+                                bool stopSeen = installerRunning ? waitHandle.WaitOne() : waitHandle.WaitOne(0);
 
                                 // Removing a newly created delegate still detaches the handler,
                                 // because delegate equality compares target and method, not
                                 // instance.
                                 processStopEvent.EventArrived -= new EventArrivedEventHandler(processStopEvent_EventArrived);
-                                strRetStatus = InstallationReturnCode(saLauncherReturnCode);
+                                strRetStatus = stopSeen ? InstallationReturnCode(saLauncherReturnCode) : InstallationMonitorForNonAdmin();
                             }
                             else
                             {
