@@ -92,9 +92,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM
                 // Profile compatibility stays null when it is not assigned, so code reading it
                 // downstream has to allow for a missing profile section.
                 ProfileCompatibility compatibilityProfile = null;
-                // This test calls ToString on the stored value first, so a null entry throws
-                // rather than reaching the else path.
-                if (request.MessageHeader.Message[ECDMCompatibility.ProfileCompatibility.ToString()].ToString() != null)
+                // This test checks the stored value itself, so a null entry leaves the profile
+                // unassigned.
+                if (request.MessageHeader.Message[ECDMCompatibility.ProfileCompatibility.ToString()] != null)
                 {
                     compatibilityProfile = JsonConvert.DeserializeObject<ProfileCompatibility>(request.MessageHeader.Message[ECDMCompatibility.ProfileCompatibility.ToString()].ToString());
                     compatibilityMigrationRes.ProfileCompatibility = compatibilityProfile;
@@ -156,9 +156,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM
                     NewPCLocale = compatibilityMigrationResponseCDM.LocaleCompatibility.NewPCLocale
                 });
             }
-            // When profile compatibility was left null during construction, this check and the
-            // user account lookups below depend on how CheckProfileCompatibility treats a null
-            // profile.
+            // When profile compatibility was left null during construction, CheckProfileCompatibility
+            // reports it as incompatible, and the lookups below then give empty names and no code.
             bool isProfileCompatibilityStatus = SADataMigrationUtilities.CheckProfileCompatibility(compatibilityMigrationResponseCDM);
             if (!isProfileCompatibilityStatus)
             {
@@ -166,8 +165,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM
                 Logger.Error("Profile Comptibility Error Found in Compatibility Check.");
                 // Only the logged-in account on each PC is reported; when none is flagged, an
                 // empty display name is sent instead.
-                var requiredOldUser = compatibilityMigrationResponseCDM.ProfileCompatibility.OldPCUserAccounts.Where(i => i.LoggedInUser == true).FirstOrDefault();
-                var requiredNewUser = compatibilityMigrationResponseCDM.ProfileCompatibility.NewPCUserAccounts.Where(i => i.LoggedInUser == true).FirstOrDefault();
+                var requiredOldUser = compatibilityMigrationResponseCDM.ProfileCompatibility?.OldPCUserAccounts.Where(i => i.LoggedInUser == true).FirstOrDefault();
+                var requiredNewUser = compatibilityMigrationResponseCDM.ProfileCompatibility?.NewPCUserAccounts.Where(i => i.LoggedInUser == true).FirstOrDefault();
                 // A profile mismatch is shown as a Page, while a locale mismatch is shown as a
                 // Dialog.
                 compatibilityStatusDetails.CompatibilityErrorList.Add(new CompatibilityErrorList
@@ -177,7 +176,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.CDM
                     ErrorType = EErrorType.Page,
                     PriorityNo = priorityNo,
                     DisplayStatus = ECDMDisplayStatus.Actual,
-                    FailureCode = compatibilityMigrationResponseCDM.ProfileCompatibility.FailureCode,
+                    FailureCode = compatibilityMigrationResponseCDM.ProfileCompatibility?.FailureCode,
                     OldPCUserDisplayName = requiredOldUser != null ? requiredOldUser.DisplayName : string.Empty,
                     NewPCUserDisplayName = requiredNewUser!=null ? requiredNewUser.DisplayName : string.Empty
                 });
