@@ -489,7 +489,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ClientApis
                 // colons, with the element after the first colon parsed as a 64-bit queue id.
                 // Convert.ToInt64 throws on a non-numeric value, and that exception is not caught
                 // here.
-                var queue_Id = Convert.ToInt64(notificationData[1].ToString().Split(new char[] { ' ' }).ToList()[0].Split(new char[] { ':' })[1]);
+                var queue_Id = Convert.ToInt64(data.Split(new char[] { ' ' }).ToList()[0].Split(new char[] { ':' })[1]);
 
                 DataAccess.UpdateNotificatinQueueStatus(queue_Id, ENotificationStatus.DisplayedForOneTime, true, true);
             }
