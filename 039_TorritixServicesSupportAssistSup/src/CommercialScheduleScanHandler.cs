@@ -150,7 +150,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
         {
             var scheduleScanDetails = new ScheduleScan();
             // de-serialize the object and get the model.
-            scheduleScanDetails = JsonConvert.DeserializeObject<ScheduleScan>(JsonConvert.SerializeObject(request.MessageHeader.Message[ESASettings.ScheduledScanSettings.ToString()]));
+            if (request.MessageHeader.Message.ContainsKey(ESASettings.ScheduledScanSettings.ToString()))
+                scheduleScanDetails = JsonConvert.DeserializeObject<ScheduleScan>(JsonConvert.SerializeObject(request.MessageHeader.Message[ESASettings.ScheduledScanSettings.ToString()]));
             scheduleScanDetails = new ScheduleScan() 
             { 
                 IsAutoScanEnabled = request.MessageHeader.Message.ContainsKey(ESASettings.ScheduledScanSettings.ToString()) ? Convert.ToBoolean(scheduleScanDetails.IsAutoScanEnabled) : false,
