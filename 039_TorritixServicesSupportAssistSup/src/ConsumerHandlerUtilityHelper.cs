@@ -219,8 +219,19 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
         /// <returns></returns>
         public bool IsNotificationExists(BaseModel request)
         {
-            return request != null && !(request.MessageHeader?.Message?.ContainsKey("Notification") == true
-                 && !string.IsNullOrEmpty(request?.MessageHeader?.Message["Notification"].ToString())) || Convert.ToBoolean(request?.MessageHeader?.Message["Notification"]);
+            if (request == null)
+            {
+                return false;
+            }
+            // A missing or empty entry counts as a notification, as in the commercial edition.
+            var message = request.MessageHeader?.Message;
+            if (message == null || !message.ContainsKey("Notification"))
+            {
+                return true;
+            }
+            var notification = message["Notification"]?.ToString();
+            bool isNotification;
+            return string.IsNullOrEmpty(notification) || (bool.TryParse(notification, out isNotification) && isNotification);
         }
         /// <summary>
         /// This function is used to get active dss subscription details
