@@ -96,7 +96,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
         /// <returns></returns>
         public object GetScheduleScanDetails(BaseModel request)
         {
-            List<ScheduleScan> scheduledScanSettings = JsonConvert.DeserializeObject<List<ScheduleScan>>(JsonConvert.SerializeObject(request.MessageHeader.Message[ESASettings.ScheduledScanSettings.ToString()]));
+            List<ScheduleScan> scheduledScanSettings = request.MessageHeader.Message.ContainsKey(ESASettings.ScheduledScanSettings.ToString())
+                ? JsonConvert.DeserializeObject<List<ScheduleScan>>(JsonConvert.SerializeObject(request.MessageHeader.Message[ESASettings.ScheduledScanSettings.ToString()]))
+                : new List<ScheduleScan>();
             scheduledScanSettings.ForEach(scheduleScanSetting =>
             {
                 ScheduleScan scheduleScanData = new ScheduleScan
@@ -121,9 +123,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
             ScheduleScan allSchedule = null;
             if (scheduleScanDetails.Count > 0)
             {
-                var driverScheduleScan = scheduleScanDetails.Find(x => x.ScanName == EScheduleScanName.DriverMode);
-                var systemOptimizationScheduleScan = scheduleScanDetails.Find(x => x.ScanName == EScheduleScanName.SystemPerformance);
-                var hardwareScheduleScan = scheduleScanDetails.Find(x => x.ScanName == EScheduleScanName.HardwareMode);
+                var driverScheduleScan = scheduleScanDetails.Find(x => x.ScanName == EScheduleScanName.DriverMode) ?? new ScheduleScan();
+                var systemOptimizationScheduleScan = scheduleScanDetails.Find(x => x.ScanName == EScheduleScanName.SystemPerformance) ?? new ScheduleScan();
+                var hardwareScheduleScan = scheduleScanDetails.Find(x => x.ScanName == EScheduleScanName.HardwareMode) ?? new ScheduleScan();
                 allSchedule = new ScheduleScan()
                 {
                     IsAutoScanEnabled = Convert.ToBoolean(DataAccess.GetAppSettingValue(EAppSetting.IsAutoScanEnabled)),
