@@ -452,10 +452,12 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 MessageTracker.UnRegister(MessageTrackerTimeOutKey.SRE);
 
                 // The timer has already been unregistered at this point. An error report from the
-                // client therefore ends the flow after the UI update, with no save and no resume.
+                // client therefore ends the flow after the UI update with no save, and the scan
+                // resumes.
                 if (request.MessageHeader.ErrorDetails != null)
                 {
                     this.SendCompleteStatusToUi(request);
+                    this.DiagnosticsScanManager.ResumeScan();
                     return;
                 }
 
@@ -463,15 +465,15 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 // it fails the same way when the key is missing.
                 object fixesDone = ((Dictionary<string, object>)request.MessageHeader.Message)[ECleanFiles.FixesDone.ToString()];
 
-                // This row records the delete phase, and its status is stored as UnknownError on
-                // every path that reaches this point. SendCompleteStatusToUi reads the saved rows
-                // back, so this save has to happen before that call.
+                // This row records the delete phase, and its status is always Success.
+                // SendCompleteStatusToUi reads the saved rows back, so this save has to happen
+                // before that call.
                 CleanFile clnFile = new CleanFile()
                 {
                     ElapsedTime = Convert.ToInt32(((Dictionary<string, object>)request.MessageHeader.Message).ContainsKey(ECleanFiles.ElapsedTime.ToString()) ? ((Dictionary<string, object>)request.MessageHeader.Message)[ECleanFiles.ElapsedTime.ToString()] : 0),
                     ScanType = UtilityFiles.ScanType.DeleteContent.ToString(),
                     ScanningID = DiagnosticsScanManager.ScanningInfo.BaseInfo.CurrentScanningID.ScanninID,
-                    Status = ScanFinalResult.UnknownError.ToString(),
+                    Status = ScanFinalResult.Success.ToString(),
                     DIY = DiagnosticsScanManager.ScanningInfo.BaseInfo.DIYHandlerName,
                     LaunchContext = LaunchContext.Diy.ToString()
                 };
