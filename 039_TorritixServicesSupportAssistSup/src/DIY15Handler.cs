@@ -113,8 +113,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 // starts, so outgoing messages carry those identifiers.
                 DiagnosticsScanManager.ScanningInfo.BaseInfo.MessageID = CommandTable.DIY15SRETroubleShootHandler.MessageID;
                 DiagnosticsScanManager.ScanningInfo.BaseInfo.Command = CommandTable.DIY15SRETroubleShootHandler.Command;
-                // Throws when the Type key is missing. The catch block reads the same key again,
-                // so that failure escapes this method.
+                // Throws when the Type key is missing; the catch block only logs it.
                 DiagnosticsScanManager.ScanningInfo.BaseInfo.DIYHandlerName = request.MessageHeader.Message[EDIYMessage.Type.ToString()].ToString();
                 Logger.Info(DiagnosticsScanManager.ScanningInfo.BaseInfo.DIYHandlerName + " scan started for: " + request.MessageHeader.MessageID + "-" + request.MessageHeader.Command + " with LaunchContext: UI");
 
@@ -129,9 +128,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
             }
             catch (Exception exception)
             {
-                // Reads the Type key again, so a request without it throws from inside the catch
-                // block.
-                Logger.Error("Exception occurred in while processing " + request.MessageHeader.Message[EDIYMessage.Type.ToString()].ToString() + " UITroubleshoot request. Details: " + exception.Message);
+                // The DIY type is not looked up again here, since that lookup may be what failed.
+                Logger.Error("Exception occurred in while processing UITroubleshoot request. Details: " + exception.Message);
             }
         }
 
@@ -330,10 +328,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 // The fix phase ends here, so the watchdog is removed before any result is stored.
                 MessageTracker.UnRegister(MessageTrackerTimeOutKey.SRE);
 
-                // An error skips storing and resuming. The scan stays paused.
+                // An error skips storing, and the scan resumes straight away.
                 if (request.MessageHeader.ErrorDetails != null)
                 {
                     SendTroubleShootStatusToUi(request);
+                    DiagnosticsScanManager.ResumeScan();
                     return;
                 }
 
@@ -369,7 +368,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 }
 
                 // The scan resumes only after the result is saved and reported. On an error return
-                // it is never resumed.
+                // it is resumed before returning.
                 DiagnosticsScanManager.ResumeScan();
             }
             catch (Exception exception)
