@@ -127,9 +127,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
             }
             catch (Exception exception)
             {
-                // This lookup repeats the one that may have thrown, so a malformed message can
-                // throw again from inside the catch.
-                Logger.Error("Exception occurred in while processing " + ((Dictionary<string, object>)request.MessageHeader.Message)[EDIYMessage.Type.ToString()].ToString() + " UITroubleshoot request. Details: " + exception.Message);
+                // The DIY type is not looked up again here, since that lookup may be what failed.
+                Logger.Error("Exception occurred in while processing UITroubleshoot request. Details: " + exception.Message);
             }
         }
 
@@ -263,11 +262,12 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 // The timeout is removed before the error or result handling, so a slow save or
                 // send cannot trigger a late progress timeout.
                 MessageTracker.UnRegister(MessageTrackerTimeOutKey.SRE);
-                // A completion with error details is reported to the UI, and neither results are
-                // saved nor the scan resumed.
+                // A completion with error details is reported to the UI and the scan resumed,
+                // without saving results.
                 if (request.MessageHeader.ErrorDetails != null)
                 {
                     SendErrorStatusToUi(request);
+                    DiagnosticsScanManager.ResumeScan();
                 }
                 else
                 {
@@ -304,6 +304,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 if (request.MessageHeader.ErrorDetails != null)
                 {
                     SendErrorStatusToUi(request);
+                    DiagnosticsScanManager.ResumeScan();
                 }
                 else
                 {
@@ -338,6 +339,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 if (request.MessageHeader.ErrorDetails != null)
                 {
                     SendErrorStatusToUi(request);
+                    DiagnosticsScanManager.ResumeScan();
                 }
                 else
                 {
@@ -372,6 +374,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 if (request.MessageHeader.ErrorDetails != null)
                 {
                     SendErrorStatusToUi(request);
+                    DiagnosticsScanManager.ResumeScan();
                 }
                 else
                 {
