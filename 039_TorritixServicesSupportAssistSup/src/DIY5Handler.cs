@@ -124,7 +124,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
             }
             catch (Exception e)
             {
-                Logger.Error("Exception occurred in while processing " + ((Dictionary<string, object>)request.MessageHeader.Message)[EDIYMessage.Type.ToString()].ToString() + " UITroubleshoot request. Details: " + e.Message);
+                Logger.Error("Exception occurred in while processing UITroubleshoot request. Details: " + e.Message);
             }
         }
         public void TroubleshootWirelessComplete(DomainModel.BaseModel request)
@@ -144,14 +144,15 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 if (request.MessageHeader.ErrorDetails != null)
                 {
                     SendErrorStatusToUi(request);
+
+                    //Resume the scan
+                    DiagnosticsScanManager.ResumeScan();
                 }
                 else
                 {
+                    // ProcessComplete resumes the scan itself, or terminates the session on failure.
                     ProcessComplete(request);
                 }
-
-                //Resume the scan
-                DiagnosticsScanManager.ResumeScan();
             }
             catch (Exception e)
             {
