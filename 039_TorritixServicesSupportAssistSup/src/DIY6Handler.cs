@@ -317,6 +317,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 if (request.MessageHeader.ErrorDetails != null)
                 {
                     SendCompleteStatusToUi(request);
+                    DiagnosticsScanManager.ResumeScan();
                     return;
                 }
                 // FixesDone is required in the same way as FixesAvailable in ScanComplete. A
@@ -338,7 +339,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                     ElapsedTime = Convert.ToInt32(((Dictionary<string, object>)request.MessageHeader.Message).ContainsKey(ECleanFiles.ElapsedTime.ToString()) ? ((Dictionary<string, object>)request.MessageHeader.Message)[ECleanFiles.ElapsedTime.ToString()] : 0),
                     ScanType = ScanType.FIX.ToString(),
                     ScanningID = DiagnosticsScanManager.ScanningInfo.BaseInfo.CurrentScanningID.ScanninID,
-                    Status = ScanFinalResult.Failure.ToString(),
+                    Status = ScanFinalResult.Success.ToString(),
                     DIY = DiagnosticsScanManager.ScanningInfo.BaseInfo.DIYHandlerName,
                     LaunchContext = LaunchContext.User.ToString()
                 };
