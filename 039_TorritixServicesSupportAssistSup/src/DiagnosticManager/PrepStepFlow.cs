@@ -9,7 +9,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManage
     {
         /// <summary>
         /// Static, so it is shared by every PrepStepFlow instance in the process. Once set, the
-        /// prep step is skipped for all later scheduled scans.
+        /// prep step is skipped for later scheduled scans in the same web socket session.
         /// </summary>
         private static string SRESessionID = string.Empty;
 
@@ -73,9 +73,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManage
                 return;
             }
 
-            // Skips the step if it has already run in this process or if a manual case started the
+            // Skips the step if it has already run in the current session or if a manual case started the
             // scheduled scan.
-            if ((!string.IsNullOrEmpty(SRESessionID)) || (ScanningInfo.BaseInfo.IsScheduleScanTriggerFromManualCase))
+            if ((!string.IsNullOrEmpty(SRESessionID) && SRESessionID == WorkflowEngineManager.SessionManager.GetWebSocketSessionId(ClientSource.UI)) || (ScanningInfo.BaseInfo.IsScheduleScanTriggerFromManualCase))
             {
                 if (ScanningInfo.BaseInfo.IsScheduleScanTriggerFromManualCase)
                 {
