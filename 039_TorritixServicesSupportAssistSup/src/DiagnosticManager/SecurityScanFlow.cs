@@ -84,9 +84,15 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.DiagnosticManage
             }
             catch(System.Exception ex)
             {
-                // Any exception is logged and swallowed, and FlowStatus keeps whatever value it
-                // had when the error occurred.
+                // Any exception is logged, the flow is marked completed and the failure is
+                // reported to callers waiting on the scan.
                 LogInfo("Error occurred while executing security scan " + ex.Message);
+                FlowStatus = FlowExecutionStatus.Completed;
+                HandlerUtility.SetTechDirectScanErrorAndTriggerFailureCallBack(ScanErrorTypes.UnExpectedException,
+                    "Error occurred while executing security scan");
+                WorkflowEngineManager.SendResponse(SREMessageProducer.GetScanCompleteMessage(CommandTable.SecurityFixUIStatusHandler.MessageID,
+                    CommandTable.SecurityFixUIStatusHandler.Command));
+                ScanningInfo.BaseInfo.FactoryExecutionCompleted = true;
             }
         }
     }
