@@ -120,7 +120,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.Excalibur
                     baseResponse.MessageHeader.Status = false;
                 }
                 // This reads the stored backend reply, not the UI reply built above.
-                if (GetboolValuesFromExcaliburResponse(EExcaliburMessage.IsRebootRequired.ToString()))
+                if (baseResponse.MessageHeader.Status && GetboolValuesFromExcaliburResponse(EExcaliburMessage.IsRebootRequired.ToString()))
                 {
                     // The UI is closed first. A restart follows on a timer three seconds (3000 ms)
                     // later in OnTimedEvent, which runs on a thread-pool thread.
@@ -271,8 +271,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.Excalibur
                             }
                         }
                     }
-                    responseToUI.MessageHeader.Message.Add(EExcaliburMessage.IsBackupCreationRequired.ToString(), isCriticalAlertExists);
-                    responseToUI.MessageHeader.Message.Add(EExcaliburMessage.HasBackupCreated.ToString(), isBackupCreationRequired);
+                    responseToUI.MessageHeader.Message.Add(EExcaliburMessage.IsBackupCreationRequired.ToString(), isBackupCreationRequired);
+                    responseToUI.MessageHeader.Message.Add(EExcaliburMessage.HasBackupCreated.ToString(), GetboolValuesFromExcaliburResponse(EExcaliburMessage.HasBackupCreated.ToString()));
                     responseToUI.MessageHeader.Message.Add(EExcaliburMessage.RequiredSpace.ToString(), requiredSpace.ToString());
                     responseToUI.MessageHeader.Message.Add(EExcaliburMessage.IsSpaceNotEnoughForExcalibur.ToString(), isSpaceNotEnoughForExcalibur);
                 }
