@@ -563,7 +563,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
             response.MessageHeader.Message.Add(EInitExtensionDetails.LastHwScanTime.ToString(), (string.IsNullOrEmpty(scanPupFixType)) ? string.Empty : Convert.ToDateTime(hwLastScanDate).ToString("MM/dd/yyyy"));
 
             string cleanFilesLastScanDate = string.Empty;
-            if (!string.IsNullOrEmpty(softwareScanTimes.CleanFilesLastScanTime))
+            if (softwareScanTimes != null && !string.IsNullOrEmpty(softwareScanTimes.CleanFilesLastScanTime))
             {
                 cleanFilesLastScanDate = ExtensionUtility.ConvertToSystemDateTimeFromUnixTimeStamp(Convert.ToInt64(softwareScanTimes.CleanFilesLastScanTime)).ToString();
             }
@@ -571,7 +571,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
             response.MessageHeader.Message.Add(EInitExtensionDetails.LastCleanFilesTime.ToString(), (softwareScanTimes != null && softwareScanUnformattedTimes != null && !string.IsNullOrEmpty(softwareScanTimes.CleanFilesLastScanTime)) ? Convert.ToDateTime(cleanFilesLastScanDate).ToString("MM/dd/yyyy") : string.Empty);
 
             string performanceLastScanDate = string.Empty;
-            if (!string.IsNullOrEmpty(softwareScanTimes.TunePerformanceLastScanTime))
+            if (softwareScanTimes != null && !string.IsNullOrEmpty(softwareScanTimes.TunePerformanceLastScanTime))
             {
                 performanceLastScanDate = ExtensionUtility.ConvertToSystemDateTimeFromUnixTimeStamp(Convert.ToInt64(softwareScanTimes.TunePerformanceLastScanTime)).ToString();
             }
@@ -579,7 +579,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
             response.MessageHeader.Message.Add(EInitExtensionDetails.LastPcTuneUpTime.ToString(), (softwareScanTimes != null && softwareScanUnformattedTimes != null && !string.IsNullOrEmpty(softwareScanTimes.TunePerformanceLastScanTime)) ? Convert.ToDateTime(performanceLastScanDate).ToString("MM/dd/yyyy") : string.Empty);
 
             string networkLastScanDate = string.Empty;
-            if (!string.IsNullOrEmpty(softwareScanTimes.OptimizeNetworkLastScanTime))
+            if (softwareScanTimes != null && !string.IsNullOrEmpty(softwareScanTimes.OptimizeNetworkLastScanTime))
             {
                 networkLastScanDate = ExtensionUtility.ConvertToSystemDateTimeFromUnixTimeStamp(Convert.ToInt64(softwareScanTimes.OptimizeNetworkLastScanTime)).ToString();
             }
@@ -589,7 +589,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
             Logger.Info("IsPupFixValid : " + DiagnosticsScanManager.ScanningInfo.BaseInfo.IsPupFixValid.ToString());
 
             string virusScanDate = string.Empty;
-            if (!string.IsNullOrEmpty(softwareScanTimes.AntiVirusLastScanTime))
+            if (softwareScanTimes != null && !string.IsNullOrEmpty(softwareScanTimes.AntiVirusLastScanTime))
             {
                 virusScanDate = ExtensionUtility.ConvertToSystemDateTimeFromUnixTimeStamp(Convert.ToInt64(softwareScanTimes.AntiVirusLastScanTime)).ToString();
             }
@@ -623,10 +623,10 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
               response.MessageHeader.Message.Add(EInitExtensionDetails.VirusScanApproxTime.ToString(), prepDetails.FirstOrDefault(x => x.PrepType == EPrepStep.VirusScan.ToString()) == null ? null : prepDetails.FirstOrDefault(x => x.PrepType == EPrepStep.VirusScan.ToString()).ApproxTime);
             }
 
-            Logger.Info(string.Format("Pup fix valid: {0} AVFixCount: {1} AV Scan JobID: {2} ", DiagnosticsScanManager.ScanningInfo.BaseInfo.IsPupFixValid, virusScanTime.AVFixCount, DiagnosticsScanManager.ScanningInfo.BaseInfo.ScanningJobIdInformation.GetJobID(ClientSource.AntiVirusScanSubmission)));
+            Logger.Info(string.Format("Pup fix valid: {0} AVFixCount: {1} AV Scan JobID: {2} ", DiagnosticsScanManager.ScanningInfo.BaseInfo.IsPupFixValid, virusScanTime?.AVFixCount, DiagnosticsScanManager.ScanningInfo.BaseInfo.ScanningJobIdInformation.GetJobID(ClientSource.AntiVirusScanSubmission)));
             // The AV fix count is cleared before the tile fields below read it. This happens when
             // the fix is not valid or when the availability code is 1.
-            if (!DiagnosticsScanManager.ScanningInfo.BaseInfo.IsPupFixValid || GetAntiVirusAvailability() == 1)
+            if (virusScanTime != null && (!DiagnosticsScanManager.ScanningInfo.BaseInfo.IsPupFixValid || GetAntiVirusAvailability() == 1))
             {
               virusScanTime.AVFixCount = 0;
             }
