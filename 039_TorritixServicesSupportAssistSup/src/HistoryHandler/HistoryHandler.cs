@@ -137,9 +137,10 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.HistoryHandler
             catch (Exception e)
             {
                 Logger.Error(string.Format("Error Occurred while getting history {0}", e.Message));
-                // The empty list is added to the response, but no response is sent from this path,
-                // so the UI gets no reply when an error happens.
-                response.MessageHeader.Message.Add(EHistory.Details.ToString(), new List<ScanResult>());
+                // The empty list is put in the response and sent, so the UI still gets a reply
+                // when an error happens.
+                response.MessageHeader.Message[EHistory.Details.ToString()] = new List<ScanResult>();
+                WorkflowEngineManager.SendResponse(response);
             }
         }
 
