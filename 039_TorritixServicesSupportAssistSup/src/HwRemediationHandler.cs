@@ -211,9 +211,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 
                 remediationHardwareViewDetails.MessageHeader.Message.Add(EHardwareIssue.LastHwIssueTime.ToString(), GetLastHwIssueTime());
                 remediationHardwareViewDetails.MessageHeader.Message.Add(EHardwareIssue.HwIssue.ToString(), GetHwIssueDetails());
-                // The CRU flag here is read from the response model being built, not from the
-                // request.
-                remediationHardwareViewDetails.MessageHeader.Message.Add(EHardwareIssue.IssueCaseDetails.ToString(), GetCaseCreatedDetails(HandlerHelper.IsCRUOnsiteChecked(remediationHardwareViewDetails)));
+                // The CRU flag here is read from the request.
+                remediationHardwareViewDetails.MessageHeader.Message.Add(EHardwareIssue.IssueCaseDetails.ToString(), GetCaseCreatedDetails(HandlerHelper.IsCRUOnsiteChecked(request)));
                 // View details always reports chat as unavailable, with an empty chat URL.
                 remediationHardwareViewDetails.MessageHeader.Message.Add(EHardwareIssue.ShowChat.ToString(), false);
                 remediationHardwareViewDetails.MessageHeader.Message.Add(EHardwareIssue.ChatUrl.ToString(), string.Empty);
