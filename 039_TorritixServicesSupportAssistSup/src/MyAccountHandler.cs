@@ -302,37 +302,37 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                     displayRequest.MessageHeader.Message.Add(ERegistrationDetails.SecondaryPhone2.ToString(), contactDetailsList[1].AltrenatePhoneNumber);
                 }
             }
-            // The primary contact's shipping address is read without a null check, so a contact
-            // without one throws and the reply is never sent.
-            if (contactDetailsList[0].ShippingAddress.Country != null)
+            // The primary contact's shipping address fields are added only when a shipping
+            // address is present.
+            if (contactDetailsList[0].ShippingAddress != null && contactDetailsList[0].ShippingAddress.Country != null)
             {
                 displayRequest.MessageHeader.Message.Add(ERegistrationDetails.Country.ToString(), contactDetailsList[0].ShippingAddress.Country);
             }
-            if (contactDetailsList[0].ShippingAddress.AddressLine1 != null)
+            if (contactDetailsList[0].ShippingAddress != null && contactDetailsList[0].ShippingAddress.AddressLine1 != null)
             {
                 displayRequest.MessageHeader.Message.Add(ERegistrationDetails.Address1.ToString(), contactDetailsList[0].ShippingAddress.AddressLine1);
             }
-            if (contactDetailsList[0].ShippingAddress.AddressLine2 != null)
+            if (contactDetailsList[0].ShippingAddress != null && contactDetailsList[0].ShippingAddress.AddressLine2 != null)
             {
                 displayRequest.MessageHeader.Message.Add(ERegistrationDetails.Address2.ToString(), contactDetailsList[0].ShippingAddress.AddressLine2);
             }
-            if (contactDetailsList[0].ShippingAddress.AddressLine3 != null)
+            if (contactDetailsList[0].ShippingAddress != null && contactDetailsList[0].ShippingAddress.AddressLine3 != null)
             {
                 displayRequest.MessageHeader.Message.Add(ERegistrationDetails.Address3.ToString(), contactDetailsList[0].ShippingAddress.AddressLine3);
             }
-            if (contactDetailsList[0].ShippingAddress.StateCode != null)
+            if (contactDetailsList[0].ShippingAddress != null && contactDetailsList[0].ShippingAddress.StateCode != null)
             {
                 displayRequest.MessageHeader.Message.Add(ERegistrationDetails.State.ToString(), contactDetailsList[0].ShippingAddress.StateCode);
             }
-            if (contactDetailsList[0].ShippingAddress.StateDecsription != null)
+            if (contactDetailsList[0].ShippingAddress != null && contactDetailsList[0].ShippingAddress.StateDecsription != null)
             {
                 displayRequest.MessageHeader.Message.Add(ERegistrationDetails.StateDescription.ToString(), contactDetailsList[0].ShippingAddress.StateDecsription);
             }
-            if (contactDetailsList[0].ShippingAddress.City != null)
+            if (contactDetailsList[0].ShippingAddress != null && contactDetailsList[0].ShippingAddress.City != null)
             {
                 displayRequest.MessageHeader.Message.Add(ERegistrationDetails.City.ToString(), contactDetailsList[0].ShippingAddress.City);
             }
-            if (contactDetailsList[0].ShippingAddress.ZipOrPostalCode != null)
+            if (contactDetailsList[0].ShippingAddress != null && contactDetailsList[0].ShippingAddress.ZipOrPostalCode != null)
             {
                 displayRequest.MessageHeader.Message.Add(ERegistrationDetails.Zipcode.ToString(), contactDetailsList[0].ShippingAddress.ZipOrPostalCode);
             }
@@ -347,7 +347,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 
             // When the contact has no time zone, the local machine's time zone display name is
             // used, so this key is always present on this path.
-            displayRequest.MessageHeader.Message.Add(ERegistrationDetails.TimeZone.ToString(), contactDetailsList[0].ShippingAddress.TimeZone ?? System.TimeZoneInfo.Local.DisplayName);
+            displayRequest.MessageHeader.Message.Add(ERegistrationDetails.TimeZone.ToString(), (contactDetailsList[0].ShippingAddress != null ? contactDetailsList[0].ShippingAddress.TimeZone : null) ?? System.TimeZoneInfo.Local.DisplayName);
 
             #endregion
 
@@ -563,11 +563,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                     }
                     if (contactDetailsList[0].AltrenateEmail != null)
                     {
-                        // Because of the else, the primary phone is sent only when there is no
-                        // alternate email.
                         displayRequest.MessageHeader.Message.Add(ERegistrationDetails.PrimaryEmail2.ToString(), contactDetailsList[0].AltrenateEmail);
                     }
-                    else if (contactDetailsList[0].PrimaryNumber != null)
+                    if (contactDetailsList[0].PrimaryNumber != null)
                     {
                         // A stored number equal to this literal is sent as an empty string instead
                         // of the number.
