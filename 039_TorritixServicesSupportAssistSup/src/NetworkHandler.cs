@@ -279,7 +279,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 }
                 else if (Convert.ToInt32(DiagnosticsScanManager.ScanningInfo.MigrationData.NetworkBatteryStatusDetails.FailureCode) == (int)ECDMErrorCodes.ETHERNET_NOT_AVAILABLE)
                 {
-                    Response.MessageHeader.Message[EErrorDetails.Category.ToString()] = ECDMErrorCategory.MigrationBattery.ToString();
+                    Response.MessageHeader.Message[EErrorDetails.Category.ToString()] = ECDMErrorCategory.MigrationNetwork.ToString();
                 }
                 else if (Convert.ToInt32(DiagnosticsScanManager.ScanningInfo.MigrationData.NetworkBatteryStatusDetails.FailureCode) == (int)ECDMErrorCodes.DONT_HAVE_ADAPTER)
                 {
