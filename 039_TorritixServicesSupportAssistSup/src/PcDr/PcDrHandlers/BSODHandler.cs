@@ -370,8 +370,25 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.PcDrHandler
             catch (Exception ex)
             {
                 // Any failure, including a null TriggerScanInfo in the script paths, ends here;
-                // the exception's message is logged but nothing is sent on.
-                Logger.Error("Some error occurred while getting bsod details from pcdr." + ex.Message);
+                // the exception is logged and the flow continues: an individual scan closes and
+                // resumes, otherwise the default script runs.
+                Logger.Error("Some error occurred while getting bsod details from pcdr.", ex);
+                try
+                {
+                    if (DiagnosticsScanManager.TriggerScanInfo != null && DiagnosticsScanManager.TriggerScanInfo.DiagnosticFlowType == DiagnosticFlowType.IndividualScanTask)
+                    {
+                        HandlerUtility.CloseUI(DiagnosticsScanManager.TriggerScanInfo.DiagnosticFlowType.ToString());
+                        DiagnosticsScanManager.ResumeScan();
+                    }
+                    else
+                    {
+                        RunPcDrScript(SupportAssistProcessor.GetPcdrScriptMapping());
+                    }
+                }
+                catch (Exception innerEx)
+                {
+                    Logger.Error("Exception occurred while continuing the bsod flow", innerEx);
+                }
 
             }
         }
