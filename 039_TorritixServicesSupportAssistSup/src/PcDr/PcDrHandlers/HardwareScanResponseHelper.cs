@@ -498,10 +498,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.PcDrHandler
                 // returned.
                 if (diagScanInfo.DiagnosticFlowType.ToString().ToLower().Contains("esupport") || diagScanInfo.DiagnosticFlowType == DiagnosticFlowType.DDV)
                 {
-                    // A missing result file makes FileInfo.Length throw, and the catch returns an
-                    // empty path without recording any result key. An existing empty file instead
-                    // records the key parsed from the message.
-                    if ((new FileInfo(diagProgressMessage.Scripts.FullResultsLocation)).Length > 0)
+                    // A missing result file, like an existing empty file, records the key parsed
+                    // from the message.
+                    if (File.Exists(diagProgressMessage.Scripts.FullResultsLocation) && (new FileInfo(diagProgressMessage.Scripts.FullResultsLocation)).Length > 0)
                     {
                         // The first result file becomes the accumulated DiagLog and its own path
                         // is returned. Each later file's entries are appended after the existing
