@@ -311,7 +311,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.PcDrHandler
                                 if (triggerScanInfo.DiagnosticFlowType != DiagnosticFlowType.DdvScan)
                                 {
                                     // if LC is Run All setting so far to false
-                                    if (DiagnosticsScanManager.LaunchContext.Equals(LaunchContext.RunAllDiags) && flowInfo.IsCancelClicked && !DiagnosticsScanManager.TriggerScanInfo.AlertFlowStatus.IsSuccess)
+                                    if (DiagnosticsScanManager.LaunchContext.Equals(LaunchContext.RunAllDiags) && flowInfo.IsCancelClicked && DiagnosticsScanManager.TriggerScanInfo.AlertFlowStatus != null && !DiagnosticsScanManager.TriggerScanInfo.AlertFlowStatus.IsSuccess)
                                     {
                                         flowInfo.IsCancelClicked = false;
                                     }
@@ -516,8 +516,10 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.PcDrHandler
                 {
                     diagRunningInfo.TestsCompleted.ForEach(p =>
                     {
-                        // Only devices whose ResultKey equals PASS are collected here.
-                        if (p.ResultKey == PcDrResultKey.PASS.ToString())
+                        // Only devices whose ResultKey is not PASS are collected here. The name
+                        // is compared, as PASS shares its value 0 with other keys and ToString
+                        // may give one of those.
+                        if (p.ResultKey != nameof(PcDrResultKey.PASS))
                         {
                             HardwareErrorCodeDetails ErrorCodeObj = new HardwareErrorCodeDetails();
                             ErrorCodeObj.TestErrorCodes = new Dictionary<string, string>();
