@@ -360,15 +360,14 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 };
 
                 ServiceResponse registerStatus = this.Communication.RegisterWithPhoneHomeServer(phoneHomeServerDto);
-                // ErrorMessage is dereferenced even on success, so a null ErrorMessage throws
-                // here; the exception is caught and logged in Register and no response is sent.
-                Logger.Info("Registration Status" + registerStatus.IsSuccess.ToString() + " Error Message : " + registerStatus.ErrorMessage.ToString());
+                // ErrorMessage is logged even on success; a null ErrorMessage is logged as empty.
+                Logger.Info("Registration Status" + registerStatus.IsSuccess.ToString() + " Error Message : " + registerStatus.ErrorMessage);
                 if (registerStatus.IsSuccess)
                 {
 
                     this.DataAccess.SaveAppSettingValue(EAppSetting.IsKickStartRegistered, false.ToString());
                     Logger.Info("Reg Handler PhoneHomeRegistration : IsKickStartRegistered - false");
-                    Logger.Info("Registration Id" + registerStatus.Id + " Error Message : " + registerStatus.ErrorMessage.ToString());
+                    Logger.Info("Registration Id" + registerStatus.Id + " Error Message : " + registerStatus.ErrorMessage);
                     response.MessageHeader.Message.Add(ERegistrationDetails.RegistrationID.ToString(), registerStatus.Id);
                     response.MessageHeader.Status = true;
 
