@@ -506,12 +506,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController
                 // reports done once GetNextFlowStep returns null.
                 ScanFactoryList.List[0].ScanFactory.Root.FlowStatus = FlowExecutionStatus.Completed;
 
-                do
+                while (factory.GetNextFlowStep != null)
                 {
-                    // This relies on GetNextFlowStep moving past Completed steps. The first call
-                    // assumes at least one pending step exists.
+                    // This relies on GetNextFlowStep moving past Completed steps.
                     factory.GetNextFlowStep.FlowStatus = FlowExecutionStatus.Completed;
-                } while (factory.GetNextFlowStep != null);
+                }
             }
         }
 
@@ -957,9 +956,10 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController
         {
             // Unsubscribes while handling. The code below changes BaseInfo fields, and ResumeScan
             // may set FactoryExecutionCompleted again, which would otherwise re-enter this
-            // handler. It is subscribed again at the end. If the handler throws, it is never
-            // re-subscribed.
+            // handler. It is subscribed again at the end, even if the handler throws.
             ScanningInfo.BaseInfo.PropertyChanged -= BaseInfo_PropertyChanged;
+            try
+            {
             switch(e.PropertyName)
             {
                 case "FactoryExecutionCompleted":
@@ -1027,7 +1027,15 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController
                     // Marks every step complete before resuming. In run-all, ResumeScan then moves
                     // on to the next factory, or finishes when the last one is done.
                     SetCurrentFactoryCompleted();
-                    ResumeScan();
+                    ScanningInfo.BaseInfo.PropertyChanged += BaseInfo_PropertyChanged;
+                    try
+                    {
+                        ResumeScan();
+                    }
+                    finally
+                    {
+                        ScanningInfo.BaseInfo.PropertyChanged -= BaseInfo_PropertyChanged;
+                    }
                     int factoriesCount = ScanFactoryList.List.Count();
                     // The queue may already be empty if completion flushed it while ResumeScan
                     // ran. In that case the whole session is reset.
@@ -1042,7 +1050,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.ScanController
                 default:
                     break;
             }
-            ScanningInfo.BaseInfo.PropertyChanged += BaseInfo_PropertyChanged;
+            }
+            finally
+            {
+                ScanningInfo.BaseInfo.PropertyChanged += BaseInfo_PropertyChanged;
+            }
         }
 
         /// <summary>
