@@ -333,6 +333,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
 
             var isRegistered = SupportAssistProcessor.IsUserRegistered();
 
+            // The stored EULA choice; none stored counts as accepted, as in the other activity logs.
+            string eula = DataAccess.GetAppSettingValue(EAppSetting.EulaAcceptanceConsent);
+
             var toolKitMetaData = new ToolKitMetaData()
             {
                 LogType = logType,
@@ -342,7 +345,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 EndTime = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss zzz", CultureInfo.InvariantCulture),
                 ServiceTag = deviceDetails != null ? deviceDetails.ServiceTag : string.Empty,
                 UserConsent = isTelemetrySaEnable,
-                EULA = Convert.ToBoolean(EAppSetting.AutoUpgradeInstalled),
+                EULA = string.IsNullOrEmpty(eula) || bool.TryParse(eula, out bool accepted) && accepted,
                 Entitlement = warranty != null ? warranty.Status.ToString() : string.Empty,
                 Registered = isRegistered,
                 Details = details
