@@ -593,11 +593,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
             try
             {
                 // Ids of warranty-expiring notifications carry a prefix joined by an underscore.
-                // The second segment is used as the case id. An id with no underscore after the
-                // prefix throws and yields null.
+                // The part after the prefix and its underscore is used as the case id. An id with
+                // no underscore after the prefix throws and yields null.
                 if(caseId.Contains(UtilityFiles.ENotificationName.WARRANTYEXPIRING_EVENT.ToString()))
                 {
-                    caseId = caseId.Split('_')[1];
+                    caseId = caseId.Split(new[] { UtilityFiles.ENotificationName.WARRANTYEXPIRING_EVENT.ToString() + "_" }, StringSplitOptions.None)[1];
                 }
                 return DataAccess.GetCaseDetailsForCaseId(caseId);
             }
