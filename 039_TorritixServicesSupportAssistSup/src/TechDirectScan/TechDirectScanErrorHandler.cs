@@ -146,9 +146,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.TechDirectScan
             //Terminate PCDR
             if (WorkflowEngineManager != null)
             {
-                // The terminate request is sent only when the connection state is anything other
-                // than Connected. A connected session is left running.
-                if (DiagnosticsScanManager.ScanningInfo.BaseInfo.PcDrConnState != PcDrConnectionState.Connected)
+                // The terminate request is sent only when the connection state is Connected.
+                // A session that is not connected is left as it is.
+                if (DiagnosticsScanManager.ScanningInfo.BaseInfo.PcDrConnState == PcDrConnectionState.Connected)
                 {
                     var message = new BaseModel
                     {
