@@ -74,9 +74,10 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.TechDirectScan
                     
                     HandlerUtilityWrapper.PopulateScanErrorDetails(ScanErrorTypes.SystemError, "Invalid or malformed TD request", true);
                     
-                    // If DiagnosticsScanManager or its BaseInfo was the null item, this line
-                    // throws, and the catch below records a generic system error instead.
-                    DiagnosticsScanManager.ScanningInfo.BaseInfo.TechDirectScanErrorOccurred = true;
+                    // If DiagnosticsScanManager or its BaseInfo was the null item, there is no
+                    // flag to set.
+                    if (DiagnosticsScanManager?.ScanningInfo?.BaseInfo != null)
+                        DiagnosticsScanManager.ScanningInfo.BaseInfo.TechDirectScanErrorOccurred = true;
                     return;
                 }
 
@@ -112,7 +113,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.TechDirectScan
             {
                 Logger.Error("Exception occurred in while processing Start request for TechDirectScan Handler", ex);
                 HandlerUtilityWrapper.PopulateScanErrorDetails(ScanErrorTypes.SystemError, "Error occurred while running TD scan", true);
-                DiagnosticsScanManager.ScanningInfo.BaseInfo.TechDirectScanErrorOccurred = true;
+                if (DiagnosticsScanManager?.ScanningInfo?.BaseInfo != null)
+                    DiagnosticsScanManager.ScanningInfo.BaseInfo.TechDirectScanErrorOccurred = true;
             }
         }
 
