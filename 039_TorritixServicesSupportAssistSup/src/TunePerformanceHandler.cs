@@ -398,7 +398,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                     ElapsedTime = Convert.ToInt32(((Dictionary<string, object>)request.MessageHeader.Message).ContainsKey(ECleanFiles.ElapsedTime.ToString()) ? ((Dictionary<string, object>)request.MessageHeader.Message)[ECleanFiles.ElapsedTime.ToString()] : 0),
                     ScanType = Convert.ToString(UtilityFiles.ScanType.TunePerformanceFix),
                     ScanningID = DiagnosticsManager.ScanningInfo.BaseInfo.CurrentScanningID.ScanninID,
-                    Status = Convert.ToString(ScanFinalResult.Failed),
+                    Status = Convert.ToString(ScanFinalResult.Success),
                     DIY = string.Empty,
                     LaunchContext = DiagnosticsManager.LaunchContext.ToString()
                 };
