@@ -18,6 +18,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistInstaller
     using System.Timers;
     using System.Web.Script.Serialization;
     using System.Windows;
+    using System.Windows.Interop;
     using System.Windows.Forms;
     using System.Globalization;
     using System.Diagnostics;
@@ -310,6 +311,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistInstaller
             ApplicationInfo.ManualProxy = new Proxy();
             ApplicationInfo.ManualProxy.ProxyOption = UtilityFiles.EProxyOption.Manual;
             ApplicationInfo.ManualProxy.IsAuthenticationRequired = false;
+            bool isPortValid = true;
 
             this.Dispatcher.Invoke((MethodInvoker)delegate
             {
@@ -317,10 +319,15 @@ namespace Torritix.Services.SupportAssist.SupportAssistInstaller
                 this.ProgressWindow.lblLink.Visibility = Visibility.Hidden;
                 string pointAddress = string.Empty;
                 string proxyAddress = this.ProgressWindow.PrxyAddrdefault.Text;
-                // Convert.ToInt32 throws FormatException on an empty or non-numeric port. An empty
-                // string counts as non-numeric here, so the port box must hold digits before
-                // Retry.
-                int proxyPort = Convert.ToInt32(this.ProgressWindow.PrxyPortdefault.Text);
+                // An empty or non-numeric port keeps the proxy grid open and starts no retry, so
+                // the port box must hold digits before Retry.
+                int proxyPort;
+                if (!int.TryParse(this.ProgressWindow.PrxyPortdefault.Text, out proxyPort))
+                {
+                    isPortValid = false;
+                    this.ControlWindowVisibility(ProgressWindowGrid.ProxyDetails);
+                    return;
+                }
                 string proxyDomain = this.ProgressWindow.PrxyUserName.Text.GetProxyDomain();
                 string proxyUserName = this.ProgressWindow.PrxyUserName.Text.GetProxyUserName();
                 // An empty password becomes an empty SecureString, never null, so the later
@@ -362,6 +369,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistInstaller
                 this.ProgressWindow.lblSize.Content = "0%";
                 this.ControlWindowVisibility(ProgressWindowGrid.InstallStatus);
             });
+
+            if (!isPortValid)
+            {
+                return;
+            }
 
             // Retry uses a separate worker so it does not depend on the first worker's state.
             // Cancel only targets the first worker.
@@ -444,6 +456,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistInstaller
                         ApplicationConstant.ExitCodeReturned = ApplicationConstant.ExitCode.DotnetInstallationSuccess;
                         this.ChangingUserInterface();
                     });
+                    if (!ApplicationInfo.IsUIVisible)
+                    { this.ExitApplication(); }
                 }
                 else
                 {
@@ -452,6 +466,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistInstaller
                         Logger.Error("Unexpeceted Error Occured during Framework Installation");
                         this.ChangingUserInterface();
                     });
+                    if (!ApplicationInfo.IsUIVisible)
+                    { this.ExitApplication(); }
                 }
 
                 // The product install for the missing-framework case happens only inside the first
@@ -476,6 +492,19 @@ namespace Torritix.Services.SupportAssist.SupportAssistInstaller
                     // Reached only when the window is not visible, so this always sets IsUIVisible
                     // to true. The failure screen is then shown instead of exiting silently.
                     ApplicationInfo.IsUIVisible = !IsWindowVisible(mainWindow);
+                    this.Dispatcher.Invoke((MethodInvoker)delegate
+                    {
+                        IntPtr handle = new WindowInteropHelper(this).Handle;
+                        if (handle == IntPtr.Zero)
+                        {
+                            this.LoadHeightWidth();
+                        }
+                        else
+                        {
+                            this.Show();
+                            ShowWindow(handle, 5);
+                        }
+                    });
                 }
             }
 
