@@ -250,6 +250,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistUI.Hotkeys
                 if (!CertificateUtility.ValidateCertificateSignatureAndSubject(agentToolKitExePath, new List<string> { "Prinevo" }))
                 {
                     Logger.Info("Not Launching AgentToolKit since the instance is not trusted one.");
+                    isAnotherInstanceInProgress = false;
                     return;
                 }
 
