@@ -97,9 +97,9 @@ namespace Torritix.Services.SupportAssist.SupportAssistUtilities.Impersonation
                     foreach (var result in searcher.Get())
                     {
                         // Matches are case-insensitive and by substring, so a mode that is part of
-                        // a longer argument also counts; a process whose CommandLine is null will
-                        // throw here.
-                        if (result["CommandLine"].ToString().ToLower().Contains(applicationRunningMode.Trim().ToLower()))
+                        // a longer argument also counts; a process whose CommandLine is null is
+                        // not counted.
+                        if (result["CommandLine"] != null && result["CommandLine"].ToString().ToLower().Contains(applicationRunningMode.Trim().ToLower()))
                         {
                             processCount++;
                         }
