@@ -28,6 +28,8 @@ namespace Windows.Devices.Enumeration
         public string Id { get; }
     }
 
+    public enum DeviceWatcherStatus { Created, Started, EnumerationCompleted, Stopping, Stopped, Aborted }
+
     public sealed class DeviceWatcher
     {
         internal DeviceWatcher(string selector)
@@ -36,6 +38,8 @@ namespace Windows.Devices.Enumeration
         }
 
         internal string Selector { get; }
+
+        public DeviceWatcherStatus Status { get; private set; }
 
         public event TypedEventHandler<DeviceWatcher, DeviceInformation> Added;
         public event TypedEventHandler<DeviceWatcher, DeviceInformationUpdate> Removed;
@@ -46,6 +50,7 @@ namespace Windows.Devices.Enumeration
         /// </summary>
         public void Start()
         {
+            Status = DeviceWatcherStatus.Started;
             foreach (DeviceStandIn device in DeviceRegistry.Watch(this))
             {
                 OnAdded(device.Id);
@@ -54,6 +59,7 @@ namespace Windows.Devices.Enumeration
 
         public void Stop()
         {
+            Status = DeviceWatcherStatus.Stopped;
             if (DeviceRegistry.Unwatch(this))
             {
                 Stopped?.Invoke(this, null);

@@ -224,11 +224,24 @@ namespace SurfaceDTX.Model
                 m_currentDeviceList.Add(args);
                 return;
             }
-            // Recorded before the open so the removal handler can tell whether the removed
+            // Shared mode lets other handles to the same interface stay open alongside this one.
+            CustomDevice device;
+            try
+            {
+                device = await CustomDevice.FromIdAsync(args.Id, DeviceAccessMode.ReadWrite, DeviceSharingMode.Shared);  /// Choose the first device as a candidate
+            }
+            catch (Exception)
+            {
+                return;
+            }
+            if (Device != null)
+            {
+                m_currentDeviceList.Add(args);
+                return;
+            }
+            // Recorded together with Device so the removal handler can tell whether the removed
             // interface is the one in use.
             m_deviceId = args.Id;   /// Save this deviceId so we know which one we have picked to use.
-            // Shared mode lets other handles to the same interface stay open alongside this one.
-            var device = await CustomDevice.FromIdAsync(m_deviceId, DeviceAccessMode.ReadWrite, DeviceSharingMode.Shared);  /// Choose the first device as a candidate
             Device = device;    /// Set the device property so it fires the property update event.
             // The entry is added only after Device is assigned.
             m_currentDeviceList.Add(args);  /// Add the device to the current device count
@@ -263,9 +276,21 @@ namespace SurfaceDTX.Model
                 if (m_currentDeviceList.Count != 0)    // Only attempt to open a new candidate if there is one.
                 {
                     // The earliest-added entry that is still present becomes the replacement.
-                    m_deviceId = m_currentDeviceList[0].Id;
-                    var device = await CustomDevice.FromIdAsync(m_deviceId, DeviceAccessMode.ReadWrite, DeviceSharingMode.Shared);
-                    Device = device;
+                    string candidateId = m_currentDeviceList[0].Id;
+                    CustomDevice device;
+                    try
+                    {
+                        device = await CustomDevice.FromIdAsync(candidateId, DeviceAccessMode.ReadWrite, DeviceSharingMode.Shared);
+                    }
+                    catch (Exception)
+                    {
+                        return;
+                    }
+                    if (Device == null)
+                    {
+                        m_deviceId = candidateId;
+                        Device = device;
+                    }
                 }
             }
         }
@@ -315,8 +340,9 @@ namespace SurfaceDTX.Model
 
         private void Dispose(bool disposing)
         {
-            // Stop runs on both the Dispose and the finalizer path.
-            if (m_deviceWatcher != null)
+            // Stop runs on both the Dispose and the finalizer path, only while the watcher runs.
+            if (m_deviceWatcher != null &&
+                (m_deviceWatcher.Status == DeviceWatcherStatus.Started || m_deviceWatcher.Status == DeviceWatcherStatus.EnumerationCompleted))
             {
                m_deviceWatcher.Stop();
             }
