@@ -79,11 +79,14 @@ namespace SurfaceDTX.Model
                     if (m_event == null && m_eventLoopTask != null)
                     {
                         // Stop the collection of events to the driver, synchronously.
-                        m_operation.Cancel();
+                        m_operation?.Cancel();
                         // Blocks the unsubscribing thread until the loop has seen the cancellation
-                        // and exited.
-                        m_eventLoopTask.Wait();
-                        m_eventLoopTask.Dispose();
+                        // and exited, unless the removal runs on the loop itself.
+                        if (Task.CurrentId != m_eventLoopTask.Id)
+                        {
+                            m_eventLoopTask.Wait();
+                            m_eventLoopTask.Dispose();
+                        }
                         m_eventLoopTask = null;
                     }
                 }
@@ -105,6 +108,11 @@ namespace SurfaceDTX.Model
                     // Stored before waiting so the remove accessor can cancel exactly this pending
                     // request.
                     m_operation = m_sidUmDevice.EventWait(m_ioctl, outputBuf);
+                    if (m_event == null)
+                    {
+                        m_operation.Cancel();
+                        break;
+                    }
                     // Raised on every pass, after the request is issued and before the wait, so
                     // listeners know the driver now holds a pending request for this code.
                     EventSent?.Invoke(this, null);
