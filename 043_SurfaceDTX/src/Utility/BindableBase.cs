@@ -48,9 +48,14 @@ namespace SurfaceDTX.Utility
         {
             string ns = GetType().Namespace;
             string className = GetType().Name;
-            // The name must be a public instance property of the runtime type; any other name
-            // gives null from GetProperty and throws here.
-            object value = GetType().GetProperty(propertyName).GetValue(this);
+            // The name must be a public instance property of the runtime type; any other name,
+            // including an empty name or an indexer, is not logged.
+            var property = string.IsNullOrEmpty(propertyName) ? null : GetType().GetProperty(propertyName);
+            if (property == null)
+            {
+                return;
+            }
+            object value = property.GetValue(this);
             BindableBaseEventSource.Log.PropertyChanged(ns, className, propertyName, value);
 
 
