@@ -136,8 +136,8 @@ namespace SurfaceDTX.ViewModel
 
         private void UpdateProperties(RegistryKey key)
         {
-            // Without the key or its values, the defaults are base present, on AC power and zero
-            // charge.
+            // Without the key the base is absent; without its values, the defaults are base present,
+            // on AC power and zero charge.
             bool isBaseAvailable = true;
             bool isOnAcPower = true;
             ushort chargeRemaining = (ushort)0;
@@ -171,8 +171,7 @@ namespace SurfaceDTX.ViewModel
             // during a single update.
             IsBaseAvailable = key != null;
 
-            // Base must always be detected for the listener to be in place
-            IsBaseAvailable = isBaseAvailable;
+            IsBaseAvailable = key != null && isBaseAvailable;
 
             IsOnAcPower = isOnAcPower;
             ChargeRemaining = chargeRemaining;
