@@ -121,7 +121,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.EventMonitor.Publisher
         /// <param name="msg"></param>
         public void PublishEvent(MonitorModel msg)
         {
-            var subscriberMonitorList = this._subscribed;
+            var subscriberMonitorList = this._subscribed?.ToArray();
             // Each observer gets its own try/catch, so one failing OnNext does not stop delivery
             // to the rest.
             foreach (var subscriber in subscriberMonitorList ?? Enumerable.Empty<IObserver<MonitorModel>>())
