@@ -165,9 +165,9 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors
             var interfaces = dcType.GetInterfaces();
             foreach (var inter in interfaces ?? Enumerable.Empty<Type>())
             {
-                // Each pass replaces properties instead of adding to it, so what reaches the
-                // concatenation below depends on the order GetInterfaces returns.
-                properties = inter.GetProperties().ToList();
+                // Each pass adds the interface's properties to the list, so every interface
+                // contributes to the concatenation below.
+                ((List<PropertyInfo>)properties).AddRange(inter.GetProperties());
             }
 
             // The cast is valid only because properties still holds a List at this point; wrapping
