@@ -48,6 +48,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.MonitorsV2
 
         private CloudUploaderHandler _uploaderHandler;
         private bool _hasConsent;
+        private int _startGeneration;
 
 
         /// <summary>
@@ -143,14 +144,26 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.MonitorsV2
             {
                 case MonitorGroupType.Aggregation:
                     // Aggregation handlers are attached only after the delay, so sampling begins
-                    // on an hour or half-hour boundary. Calling Stop before the delay ends does
-                    // not stop them from being attached later.
+                    // on an hour or half-hour boundary. Calling Stop before the delay ends keeps
+                    // them from being attached.
+                    int generation;
+                    lock (this)
+                    {
+                        generation = ++_startGeneration;
+                    }
                     Task
                         .Delay(DelayFinder.ForAggregationType(_aggregationType))
                         .ContinueWith(_ =>
                         {
-                            _sampleTriggers.ForEach(t => t.Triggered += SampleTriggered);
-                            _aggregationTriggers.ForEach(t => t.Triggered += AggregationTriggered);
+                            lock (this)
+                            {
+                                if (generation != _startGeneration)
+                                {
+                                    return;
+                                }
+                                _sampleTriggers.ForEach(t => t.Triggered += SampleTriggered);
+                                _aggregationTriggers.ForEach(t => t.Triggered += AggregationTriggered);
+                            }
                         });
                     break;
 
@@ -182,6 +195,10 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.MonitorsV2
 
         public void Stop()
         {
+            lock (this)
+            {
+                _startGeneration++;
+            }
             _monitors.ForEach(monitor => monitor.Close());
             _sampleTriggers.ForEach(t => t.Triggered -= SampleTriggered);
             _aggregationTriggers.ForEach(t => t.Triggered -= AggregationTriggered);
@@ -197,14 +214,19 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.MonitorsV2
             var name = monitor.GetType().FullName;
             List<Sample> list;
 
-            if (this._samplesDictionary.TryGetValue(name, out list))
+            // Called from the parallel workers of every trigger, so the lookup and the insert are
+            // made under the dictionary's lock.
+            lock (_samplesDictionary)
             {
+                if (this._samplesDictionary.TryGetValue(name, out list))
+                {
+                    return list;
+                }
+
+                list = new List<Sample>();
+                this._samplesDictionary[name] = list;
                 return list;
             }
-
-            list = new List<Sample>();
-            this._samplesDictionary[name] = list;
-            return list;
         }
 
         /// <summary>
@@ -316,7 +338,10 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.MonitorsV2
 
                         if (sampleTaken != null)
                         {
-                            CachedSamples(monitor).Add(sampleTaken);
+                            lock (_samplesDictionary)
+                            {
+                                CachedSamples(monitor).Add(sampleTaken);
+                            }
                         }
                     }
                     catch (Exception ex)
