@@ -104,6 +104,7 @@ namespace Uninstaller.Util
         /// </summary>
         private const int CCH_RM_MAX_APP_NAME = 255;
         private const int CCH_RM_MAX_SVC_NAME = 63;
+        private const int ERROR_MORE_DATA = 234;
 
         #endregion
 
@@ -328,8 +329,8 @@ namespace Uninstaller.Util
                     throw new Exception(string.Format("Error calling RmRegisterResources. Result code: {0}", res));
                 }
 
-                // The list is fixed at 10 entries and RmGetList is called once, with no retry
-                // using a larger buffer.
+                // The list starts at 10 entries and RmGetList is called again with a larger
+                // buffer while it reports more data.
                 uint resultArraySize = 10;
                 RM_PROCESS_INFO[] infos = new RM_PROCESS_INFO[resultArraySize];
                 // On input this is the buffer capacity; on output it becomes the number of entries
@@ -338,12 +339,18 @@ namespace Uninstaller.Util
                 // The reboot reasons are read back into this variable but never used.
                 uint ignored = 0;
                 res = RmGetList(handle, out resultArraySize, ref affectedArraySize, infos, ref ignored);
+                while (res == ERROR_MORE_DATA)
+                {
+                    infos = new RM_PROCESS_INFO[resultArraySize];
+                    affectedArraySize = resultArraySize;
+                    res = RmGetList(handle, out resultArraySize, ref affectedArraySize, infos, ref ignored);
+                }
                 if (res != 0)
                 {
                     throw new Exception(string.Format("Error calling RmGetList. Result code: {0}", res));
                 }
 
-                // All 10 slots are mapped, including ones the call left unwritten. Those keep
+                // All slots are mapped, including ones the call left unwritten. Those keep
                 // process id 0 and are removed by the id-zero filter. The result is lazy, so the
                 // process lookups run only when the caller enumerates it, after the session has
                 // ended.
