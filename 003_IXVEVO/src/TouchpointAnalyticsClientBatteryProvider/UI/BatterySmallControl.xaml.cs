@@ -22,7 +22,7 @@ namespace TouchpointAnalyticsClientBatteryProvider.UI
                 // Instance is one-based while batteryIndex is zero-based. Example: a full charge
                 // of 4200 over a design capacity of 5000 gives 84 percent, which shows green.
                 var healthPercentage = (int)(dataSource.Where(battery => battery.Instance == batteryIndex + 1).OrderByDescending(battery => battery.DateTime)
-                                      .Take(1).Select(battery => 100f * battery.FullChargeCapacity / battery.DesignCapacity)
+                                      .Take(1).Select(battery => battery.DesignCapacity != 0 ? 100f * battery.FullChargeCapacity / battery.DesignCapacity : 0f)
                                       .First());
                 HealthPercentage.Text = healthPercentage + "%";
                 // Exactly 80 percent still counts as healthy.
