@@ -232,7 +232,7 @@ namespace Torritix.Obviria.Configuration.Storage
                     TimeSpan ts = span;
                     // A fixed format with days and seven fraction digits, for example
                     // 1.02:03:04.0000000, that TimeSpan.Parse reads back.
-                    return new XElement ("Value", ts.ToString (@"d\.hh\:mm\:ss\.fffffff"));
+                    return new XElement ("Value", (ts < TimeSpan.Zero ? "-" : string.Empty) + ts.ToString (@"d\.hh\:mm\:ss\.fffffff"));
                 case IntPtr ptr:
                     IntPtr intPtr = ptr;
                     return new XElement ("Value", intPtr);
