@@ -19,7 +19,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Battery.Tests
             public void Collect(DataClass dataClass) => Collected.Add(dataClass);
         }
 
-        private static List<BatteryDataClass> Collect(object remainingCapacity)
+        private static List<BatteryDataClass> Collect(object remainingCapacity, object fullCharge = null, object cycleCount = null)
         {
             Wmi(("root\\cimv2:Win32_Battery", new[] { Row("Name", "Primary", "DesignCapacity", 0, "DesignVoltage", 11550, "Status", "OK") }),
                 ("root\\WMI:BatteryStaticData", new[]
@@ -27,8 +27,8 @@ namespace IXVEVO.TouchpointAnalyticsClient.Battery.Tests
                     Row("InstanceName", "ACPI\\PNP0C0A\\1_0", "SerialNumber", "01234 2023/05/17", "DesignedCapacity", 52000, "ManufactureName", "312345"),
                     Row("InstanceName", "ACPI\\PNP0C0A\\2_0", "SerialNumber", "00001 2000/01/31", "DesignedCapacity", 40000, "ManufactureName", "Other")
                 }),
-                ("root\\WMI:BatteryFullChargedCapacity", new[] { Row("InstanceName", "ACPI\\PNP0C0A\\1_0", "FullChargedCapacity", 47000) }),
-                ("root\\WMI:BatteryCycleCount", new[] { Row("InstanceName", "ACPI\\PNP0C0A\\1_0", "CycleCount", 123) }),
+                ("root\\WMI:BatteryFullChargedCapacity", new[] { Row("InstanceName", "ACPI\\PNP0C0A\\1_0", "FullChargedCapacity", fullCharge ?? 47000) }),
+                ("root\\WMI:BatteryCycleCount", new[] { Row("InstanceName", "ACPI\\PNP0C0A\\1_0", "CycleCount", cycleCount ?? 123) }),
                 ("root\\WMI:BatteryStatus", new[]
                 {
                     Row("InstanceName", "ACPI\\PNP0C0A\\1_0", "RemainingCapacity", remainingCapacity, "Voltage", 12400, "ChargeRate", 15000, "DischargeRate", 0)
@@ -68,6 +68,18 @@ namespace IXVEVO.TouchpointAnalyticsClient.Battery.Tests
 
             Assert.Equal(-1, battery.RemainingCapacity);
             Assert.Equal(12400, battery.Voltage);
+        }
+
+        [Fact]
+        public void AnUnreadableCycleCountOrFullChargeRowStillCollectsTheBattery()
+        {
+            var battery = Assert.Single(Collect(30000, cycleCount: "unknown"));
+            Assert.Equal(0, battery.CycleCount);
+            Assert.Equal(47000, battery.FullChargeCapacity);
+
+            battery = Assert.Single(Collect(30000, fullCharge: "unknown"));
+            Assert.Equal(0, battery.FullChargeCapacity);
+            Assert.Equal(123, battery.CycleCount);
         }
     }
 }

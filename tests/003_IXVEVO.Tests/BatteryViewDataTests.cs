@@ -28,5 +28,14 @@ namespace IXVEVO.TouchpointAnalyticsClient.Battery.Tests
             Assert.Equal(150, last.X);
             Assert.Equal(88, last.Y);
         }
+
+        [Fact]
+        public void TheCapacityBarOfAZeroOriginalCapacityHasFinitePositions()
+        {
+            PlotModel bar = new BatteryCapacityBar(0, 0).PlotArea;
+
+            Assert.All(bar.Annotations.OfType<PointAnnotation>(), point => Assert.False(double.IsNaN(point.X) || double.IsInfinity(point.X)));
+            Assert.All(bar.Annotations.OfType<TextAnnotation>(), text => Assert.False(double.IsNaN(text.TextPosition.X) || double.IsInfinity(text.TextPosition.X)));
+        }
     }
 }

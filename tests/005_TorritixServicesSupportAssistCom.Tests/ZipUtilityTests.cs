@@ -62,6 +62,20 @@ namespace CommonUtilities.Tests
         }
 
         [Fact]
+        public void CompressFolder_AgainOverAnExistingArchive_RebuildsIt()
+        {
+            string root = Path.Combine(_temp, "logs");
+            Write("logs/app.txt", "one");
+            ZipUtility.CompressFolder(root);
+            Write("logs/app.txt", "two");
+
+            string zip = ZipUtility.CompressFolder(root);
+
+            Assert.Equal(new[] { "app.txt" }, Entries(zip));
+            Assert.Equal("two", Read(zip, "app.txt"));
+        }
+
+        [Fact]
         public void CompressFile_PacksOneFileAsCustomerUpload_InRootDir()
         {
             string file = Write("in/my file.txt", "payload");

@@ -135,6 +135,30 @@ namespace Torritix.Obviria.Configuration.Tests
 			public static ConfigValue<TimeSpan> Span { get => Handler.Get(TimeSpan.Zero); set => Handler.Set(value); }
 		}
 	}
+	static class Registry8
+	{
+		static readonly ConfigHandler Handler = ConfigManager.GetHandler(typeof(Registry8));
+		public static ConfigValue<double?> Ratio { get => Handler.Get((double?)null); set => Handler.Set(value); }
+		public static ConfigValue<IntPtr[]> Handles { get => Handler.Get((IntPtr[])null); set => Handler.Set(value); }
+		public static ConfigValue<UIntPtr[]> UHandles { get => Handler.Get((UIntPtr[])null); set => Handler.Set(value); }
+		public static ConfigValue<TimeSpan> Span { get => Handler.Get(TimeSpan.Zero); set => Handler.Set(value); }
+		public static ConfigValue<TimeSpan[]> Spans { get => Handler.Get((TimeSpan[])null); set => Handler.Set(value); }
+	}
+	static class Negative9
+	{
+		static readonly ConfigHandler Handler = ConfigManager.GetHandler(typeof(Negative9));
+		public static ConfigValue<TimeSpan> Span { get => Handler.Get(TimeSpan.Zero); set => Handler.Set(value); }
+	}
+	static class NegativeWriter9
+	{
+		static readonly ConfigHandler Handler = ConfigManager.GetHandler(typeof(NegativeWriter9));
+		public static ConfigValue<TimeSpan> Span { get => Handler.Get(TimeSpan.Zero); set => Handler.Set(value); }
+	}
+	static class NegativeReader9
+	{
+		static readonly ConfigHandler Handler = ConfigManager.GetHandler(typeof(NegativeReader9));
+		public static ConfigValue<TimeSpan> Span { get => Handler.Get(TimeSpan.Zero); set => Handler.Set(value); }
+	}
 	static class Resettable
 	{
 		static readonly ConfigHandler Handler = ConfigManager.GetHandler(typeof(Resettable));
@@ -313,6 +337,62 @@ namespace Torritix.Obviria.Configuration.Tests
 			{
 				Registry.CurrentUser.DeleteSubKeyTree(subKey, false);
 			}
+		}
+
+		[Fact]
+		public void RegistryStorage_RoundTripsNullablesWidePointerArraysAndNegativeSpans()
+		{
+			var subKey = @"Software\Obviria006Tests-" + Guid.NewGuid().ToString("N");
+			ConfigManager.Configure(typeof(Registry8), new FirstReadLastWriteSelector(new RegistryStorage(@"HKEY_CURRENT_USER\" + subKey + @"\")));
+			try
+			{
+				var wide = new IntPtr(1L << 40);
+				var uwide = new UIntPtr(1UL << 40);
+				Registry8.Ratio = 0.1;
+				Registry8.Handles = new[] { wide };
+				Registry8.UHandles = new[] { uwide };
+				Registry8.Span = TimeSpan.FromHours(-2);
+				Registry8.Spans = new[] { TimeSpan.FromMinutes(-3) };
+
+				Assert.Equal(0.1, (double?)Registry8.Ratio);
+				Assert.Equal(new[] { wide }, (IntPtr[])Registry8.Handles);
+				Assert.Equal(new[] { uwide }, (UIntPtr[])Registry8.UHandles);
+				Assert.Equal(TimeSpan.FromHours(-2), (TimeSpan)Registry8.Span);
+				Assert.Equal(new[] { TimeSpan.FromMinutes(-3) }, (TimeSpan[])Registry8.Spans);
+
+				Registry8.Ratio = (double?)null;
+				Assert.Null((double?)Registry8.Ratio);
+			}
+			finally
+			{
+				Registry.CurrentUser.DeleteSubKeyTree(subKey, false);
+			}
+		}
+
+		[Fact]
+		public void NegativeTimeSpan_SurvivesExportImportAndTheXmlFile()
+		{
+			ConfigManager.Configure(typeof(Negative9), new FirstReadLastWriteSelector(new InMemoryStorage()));
+			Negative9.Span = TimeSpan.FromMinutes(-90);
+			var stream = new MemoryStream();
+			ConfigManager.Export(typeof(Negative9), new XmlExporter(stream));
+			Negative9.Span = TimeSpan.Zero;
+			ConfigManager.Import(typeof(Negative9), new XmlImporter(new MemoryStream(stream.ToArray())));
+			Assert.Equal(TimeSpan.FromMinutes(-90), (TimeSpan)Negative9.Span);
+
+			var file = Path.Combine(_Dir, "negative.xml");
+			ConfigManager.Configure(typeof(NegativeWriter9), new FirstReadLastWriteSelector(new XmlFileStorage(file)));
+			NegativeWriter9.Span = TimeSpan.FromMinutes(-90);
+			Assert.True(WaitFor(() => File.Exists(file) && XDocument.Load(file).Descendants("Property").Count() == 1));
+			ConfigManager.Configure(typeof(NegativeReader9), new FirstReadLastWriteSelector(new XmlFileStorage(file)));
+			Assert.Equal(TimeSpan.FromMinutes(-90), (TimeSpan)NegativeReader9.Span);
+		}
+
+		[Fact]
+		public void ConfigValue_ToStringOfANullValue_IsEmpty()
+		{
+			Assert.Equal(string.Empty, ConfigValue<string>.Default.ToString());
+			Assert.Equal("5", ((ConfigValue<int?>)5).ToString());
 		}
 
 		private static byte[] ExportTree()
