@@ -25,8 +25,8 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
         {
             // This method neither begins nor completes a transaction, so it runs inside the
             // caller's unit of work. The flag is set to true only when the DSS section is present
-            // and no exception occurs. Otherwise it keeps the value it was passed with, and that
-            // value is also what is returned.
+            // and no exception occurs. Without the section it keeps the value it was passed with,
+            // and that value is also what is returned; an exception goes back to the caller.
             try
             {
                 if (supportAssistFeatureSettings.DSSNotification != null)
@@ -59,8 +59,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                             UnitOfWork.SupportAssistFeatureSettings.Add(new SupportAssistFeatureSettings() { FeatureCollectionId = featureCollectionObj, KeyName = EFeatureSettingsType.Region.ToString(), KeyValue = region });
                         }
                         // LOB and EntitlementInclude are enumerated without a null check. A null
-                        // list throws, and the catch then rolls back and leaves the flag as it
-                        // came in.
+                        // list throws, and the caller's catch then rolls back and reports false.
                         foreach (string LoB in supportAssistFeatureSettings.DSSNotification.LOB)
                         {
                             UnitOfWork.SupportAssistFeatureSettings.Add(new SupportAssistFeatureSettings() { FeatureCollectionId = featureCollectionObj, KeyName = EFeatureSettingsType.LoB.ToString(), KeyValue = LoB });
@@ -78,9 +77,8 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
             catch (Exception ex)
             {
                 Logger.Error("An exception occured while Saving Support Assit Feature Settings Details: " + ex.Message);
-                // Rollback here undoes the caller's pending work too, since the transaction
-                // belongs to the caller.
-                UnitOfWork.Rollback();
+                // The transaction belongs to the caller, whose catch rolls it back.
+                throw;
             }
             return saveFeatureSettings;
         }
@@ -137,7 +135,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
             catch (Exception ex)
             {
                 Logger.Error("An exception occured while Saving Support Assit Feature Settings Details: " + ex.Message);
-                UnitOfWork.Rollback();
+                throw;
             }
             return saveFeatureSettings;
         }
@@ -193,7 +191,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
             catch (Exception ex)
             {
                 Logger.Error("An exception occured while Saving Support Assit SDU Feature Settings Details: " + ex.Message);
-                UnitOfWork.Rollback();
+                throw;
             }
             return saveFeatureSettings;
         }
