@@ -110,7 +110,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
 
                         // This entitlement filter applies only to clean scans with no fix. Paired
                         // scan and fix entries are added without any entitlement check.
-                        if (!avCleanDataScan.LaunchContext.Equals(LaunchContext.DIY.ToString(), StringComparison.InvariantCultureIgnoreCase) && IsFeatureAvailableForEntitlementCheck(UtilityFiles.ESupportAssistFeatures.AV))
+                        if (!string.Equals(avCleanDataScan.LaunchContext, LaunchContext.DIY.ToString(), StringComparison.InvariantCultureIgnoreCase) && IsFeatureAvailableForEntitlementCheck(UtilityFiles.ESupportAssistFeatures.AV))
                         {
                             // Only the P90 exclusive entitlement is looked at. A null list from
                             // GetExclusiveEntitlements is treated the same as no matching
@@ -129,7 +129,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                                 avScanHistory.Add(scanResult);
                             }
                         }
-                        else if (avCleanDataScan.LaunchContext.Equals(LaunchContext.DIY.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                        else if (string.Equals(avCleanDataScan.LaunchContext, LaunchContext.DIY.ToString(), StringComparison.InvariantCultureIgnoreCase))
                         {
                             avScanHistory.Add(scanResult);
                         }
