@@ -285,6 +285,44 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer.Tests
             return read.ToArray();
         }
 
+        public string DriverCountsByImportance()
+        {
+            dataAccess.SaveDriverDetails(new DriverScanDetails { ScanType = EDriverScanType.Manual, ScanSource = EDriverScanSource.Manual.ToString(), Status = EDriverScanStatus.Completed },
+                new List<DriverDetails>
+                {
+                    new DriverDetails { DriverId = "C1", DriverTitle = "Chipset", DriverImportanceLevel = EDriverImportanceLevel.Critical.ToString(), DriverTypeName = "Driver" },
+                    new DriverDetails { DriverId = "R1", DriverTitle = "Audio", DriverImportanceLevel = EDriverImportanceLevel.Recommended.ToString(), DriverTypeName = "Driver" },
+                    new DriverDetails { DriverId = "O1", DriverTitle = "Tool", DriverImportanceLevel = EDriverImportanceLevel.Optional.ToString(), DriverTypeName = "Driver" },
+                    new DriverDetails { DriverId = "O2", DriverTitle = "App", DriverImportanceLevel = EDriverImportanceLevel.Optional.ToString(), DriverTypeName = "Driver" },
+                });
+            SoftwareScanLastScanTime record = dataAccess.GetDnDLastScanRecord();
+            return $"critical={record.DriverCritical} recommended={record.DriverRecommended} optional={record.DriverOptional}";
+        }
+
+        public string[] CaseSyncAndFeatureSettingsFailures()
+        {
+            dataAccess.SaveCaseDetails(new List<CaseDetails> { new CaseDetails { CaseId = "SR-OPEN", Status = "Open" } });
+            // A null reply (the backend call failed) leaves the open case as it is.
+            dataAccess.UpdateCaseDetails(null);
+
+            // The DSS block has regions but no LOB list, so its save throws after APOS was queued.
+            bool saved = dataAccess.SaveSupportAssistFeatureSettings(new SupportAssistFeatureSettings
+            {
+                APOSNotification = new SupportAssistFeatureSettingsAPOSNotification { RegionInclude = new[] { "en-US" }, LOB = new[] { "XPS" } },
+                DSSNotification = new SupportAssistFeatureSettingsDSSNotification { RegionInclude = new[] { "en-US" } },
+            });
+
+            // A primary contact sent without an address updates the stored one.
+            dataAccess.SaveContactDetails(new CustomerContact(new Address { City = "Austin", TimeZone = "CST" }) { ContactType = EContactType.Primary, FirstName = "Ada" }, null);
+            dataAccess.SaveContactDetails(new CustomerContact { ContactType = EContactType.Primary, FirstName = "Bob", ShippingAddress = null }, null);
+            return new[]
+            {
+                string.Join(",", dataAccess.GetCaseDetails().Select(x => x.CaseId + ":" + x.Status)),
+                "featureSettings=" + saved,
+                "contact=" + dataAccess.GetContactDetails().Single(x => x.ContactType == EContactType.Primary).FirstName,
+            };
+        }
+
         public string[] Notifications()
         {
             var pcdr = new TakeOverNotification { NotificationID = "PCDR_1", Title = "Battery", ShortText = "Replace", Criticality = ETakeoverNotificationCriticality.High };
