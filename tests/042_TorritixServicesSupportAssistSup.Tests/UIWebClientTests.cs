@@ -77,6 +77,10 @@ namespace SupportAssistUtilities.Tests
 
                 WriteProcess(repository, ui.Id, @"C:\Program Files\SupportAssist\SupportAssistUI.exe /LaunchMode=Home");
                 Assert.True(UIWebClient.CheckIfSAUIIsVisible());
+
+                // WMI gives a null CommandLine for a process of another user.
+                WriteProcess(repository, ui.Id, null);
+                Assert.Equal(0, UIWebClient.GetSAUIProcessCountInLaunchMode("Notify"));
             }
             finally
             {
@@ -93,7 +97,8 @@ namespace SupportAssistUtilities.Tests
                 "<repository><namespace name=\"root\\CIMV2\"><class name=\"Win32_Process\"><instance>" +
                 "<property name=\"Handle\" type=\"string\" key=\"true\">" + processId + "</property>" +
                 "<property name=\"ProcessId\" type=\"uint32\">" + processId + "</property>" +
-                "<property name=\"CommandLine\" type=\"string\">" + SecurityElementEscape(commandLine) + "</property>" +
+                (commandLine == null ? "<property name=\"CommandLine\" type=\"string\" null=\"true\"/>"
+                    : "<property name=\"CommandLine\" type=\"string\">" + SecurityElementEscape(commandLine) + "</property>") +
                 "</instance></class></namespace></repository>");
         }
 

@@ -86,6 +86,35 @@ namespace SurfaceDTX.Tests
         }
 
         [Fact]
+        public void LatchChanged_LastHandlerLeavingBeforeAnyRequest_StopsTheLoop()
+        {
+            // No device: the loop never gets a request to the driver that the leaving handler could cancel.
+            m_latch.Start();
+            EventHandler<LatchChangedEventArgs> handler = (s, e) => { };
+
+            m_latch.LatchChanged += handler;
+
+            Assert.Null(Record.Exception(() => m_latch.LatchChanged -= handler));
+        }
+
+        [Fact]
+        public void LatchChanged_LastHandlerLeavingFromItsOwnEvent_Returns()
+        {
+            DeviceStandIn device = Plug("latch-leave");
+            m_latch.Start();
+            var left = new System.Threading.ManualResetEventSlim();
+            EventHandler<LatchChangedEventArgs> handler = null;
+            handler = (s, e) => { m_latch.LatchChanged -= handler; left.Set(); };
+
+            m_latch.LatchChanged += handler;
+            Assert.True(device.WaitPending(Device.LatchChanged, 5000));
+            device.Raise(Device.LatchChanged, Device.Ints(LatchStatusType.LatchStatusOpened, 0, 0));
+
+            Assert.True(left.Wait(5000));
+            Assert.True(Device.Until(() => device.PendingCount(Device.LatchChanged) == 0));
+        }
+
+        [Fact]
         public void DetachStateChanged_AnnouncesItsWaitAndDeliversTheReplayedState()
         {
             DeviceStandIn device = Plug("latch-detach");
