@@ -121,7 +121,7 @@ public class MapStringString : IDisposable, System.Collections.Generic.IDictiona
 
   public bool Contains(System.Collections.Generic.KeyValuePair<string, string> item)
   {
-    if (this[item.Key] == item.Value)
+    if (this.ContainsKey(item.Key) && this[item.Key] == item.Value)
       return true;
     else
       return false;

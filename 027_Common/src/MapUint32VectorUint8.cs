@@ -128,7 +128,7 @@ public class MapUint32VectorUint8 : global::System.IDisposable, global::System.C
         // Compares wrapper references, and getitem builds a new wrapper on every call, so this is
         // false even for an entry that was just read; Remove(pair) therefore depends on the same
         // comparison.
-        if (this[item.Key] == item.Value) {
+        if (ContainsKey(item.Key) && this[item.Key] == item.Value) {
             return true;
         } else {
             return false;
