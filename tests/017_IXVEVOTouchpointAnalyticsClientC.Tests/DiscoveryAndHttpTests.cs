@@ -79,6 +79,48 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Tests
             }
         }
 
+        private static JObject SigningKeyEntry(RSACryptoServiceProvider key, RSACryptoServiceProvider signer)
+        {
+            byte[] der = SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(DotNetUtilities.GetRsaPublicKey(key)).GetDerEncoded();
+            return new JObject
+            {
+                ["public_key"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(Convert.ToBase64String(der))),
+                ["public_key_signature"] = Convert.ToBase64String(signer.SignData(der, new SHA256CryptoServiceProvider())),
+                ["final"] = true
+            };
+        }
+
+        [Fact]
+        public void DiscoveryServiceAnswerIsVerifiedAlongATwoLinkChain()
+        {
+            using (var root = new RSACryptoServiceProvider(2048))
+            using (var intermediate = new RSACryptoServiceProvider(2048))
+            using (var signing = new RSACryptoServiceProvider(2048))
+            {
+                var serviceMap = new List<ServiceMapData>
+                {
+                    new ServiceMapData { ServiceName = "Techpulse", ServiceJwtToken = TestCloud.Token("Techpulse"), ServerPublicKey = "none" }
+                };
+                byte[] mapBytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(serviceMap, Formatting.None));
+                TestCloud.Put("v2/services", new JObject
+                {
+                    ["service_map_data"] = JArray.FromObject(serviceMap),
+                    ["discovery_signature_chain"] = new JObject
+                    {
+                        ["service_map_signature"] = Convert.ToBase64String(signing.SignData(mapBytes, new SHA256CryptoServiceProvider())),
+                        ["signing_keys"] = new JArray(SigningKeyEntry(intermediate, root), SigningKeyEntry(signing, intermediate))
+                    }
+                }.ToString());
+                var helper = new DiscoveryServiceV2Helper(DSV2RequestPayloadCreator.RequestPayloadForSnrId("False"));
+                typeof(DiscoveryServiceV2Helper).GetField("_embPubKeyLazyFunc", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .SetValue(helper, new LazyFunc<string>(() => root.ToXmlString(false)));
+
+                helper.ProcessApi();
+
+                Assert.True(helper.IsValidData);
+            }
+        }
+
         [Fact]
         public void DiscoveryServiceAnswerIsRefusedWithoutTheRootKey()
         {

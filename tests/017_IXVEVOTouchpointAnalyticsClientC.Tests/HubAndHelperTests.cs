@@ -110,8 +110,111 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Tests
             Assert.True(arrived.Wait(TimeSpan.FromSeconds(10)));
             Assert.Equal(@"USB\VID_0001", deviceId);
             Assert.True(watcher.StopEvent());
-            Assert.False(watcher.UnRegisterEvent(handler));
+            Assert.True(watcher.UnRegisterEvent(handler));
             watcher.Dispose();
+        }
+
+        private sealed class EventCounter
+        {
+            public int Count;
+            public readonly ManualResetEventSlim Arrived = new ManualResetEventSlim();
+
+            public void OnEvent(object sender, EventArrivedEventArgs e)
+            {
+                Interlocked.Increment(ref Count);
+                Arrived.Set();
+            }
+        }
+
+        [Fact]
+        public void PnPWatcherUnregistersAHandlerGivenAsAMethodGroup()
+        {
+            var watcher = new Win32PnPDeviceEventWatcher("SELECT * FROM __InstanceCreationEvent WITHIN 2 WHERE TargetInstance ISA 'Win32_PnPEntity'");
+            var removed = new EventCounter();
+            var kept = new EventCounter();
+            watcher.RegisterEvent(removed.OnEvent);
+            watcher.UnRegisterEvent(removed.OnEvent);
+            watcher.RegisterEvent(kept.OnEvent);
+            Assert.True(watcher.StartEvent());
+
+            Assert.True(kept.Arrived.Wait(TimeSpan.FromSeconds(10)));
+            watcher.StopEvent();
+            watcher.Dispose();
+            Assert.Equal(0, removed.Count);
+        }
+
+        private sealed class FailingOrchestrator : IServiceMonitorOrchestrator, ISubscriber<ProviderConfigResolverPublisher>
+        {
+            public string Name => "FailingOrchestrator";
+
+            public bool Load() { throw new InvalidOperationException("load failed"); }
+
+            public bool Start() { return true; }
+
+            public bool Stop() { return true; }
+
+            public void Notified(IPublisher<ProviderConfigResolverPublisher> publisher) { }
+        }
+
+        [Fact]
+        public void HubStillNotifiesWhenOneOrchestratorFailsToLoad()
+        {
+            TestCloud.LoadSmartSupportManifest();
+            var orchestrator = new TestOrchestrator();
+            var hub = new ServiceMonitorOrchestratorImpl();
+
+            hub.AttachOrchestrator(new FailingOrchestrator());
+            hub.AttachOrchestrator(orchestrator);
+            hub.LoadAndStartOrchestrator();
+            hub.WaitOrchestratorTaskAndNotify();
+            hub.StopOrchestrator();
+
+            Assert.Contains("Notified", orchestrator.Calls);
+        }
+
+        private sealed class WorkerSubscriber : ISubscriber<SmartSupportConfigWorker>
+        {
+            private readonly bool _leaves;
+            public int Calls;
+
+            public WorkerSubscriber(bool leaves) { _leaves = leaves; }
+
+            public string Name => "WorkerSubscriber";
+
+            public void Notified(IPublisher<SmartSupportConfigWorker> publisher)
+            {
+                Calls++;
+                if (_leaves)
+                    SmartSupportConfigWorker.Instance.Detach(this);
+            }
+        }
+
+        [Fact]
+        public void WorkerNotifiesEverySubscriberWhenOneDetachesItself()
+        {
+            var leaving = new WorkerSubscriber(true);
+            var staying = new WorkerSubscriber(false);
+            SmartSupportConfigWorker.Instance.Attach(leaving);
+            SmartSupportConfigWorker.Instance.Attach(staying);
+            try
+            {
+                SmartSupportConfigWorker.Instance.Notify();
+
+                Assert.Equal(1, leaving.Calls);
+                Assert.Equal(1, staying.Calls);
+            }
+            finally
+            {
+                SmartSupportConfigWorker.Instance.Detach(leaving);
+                SmartSupportConfigWorker.Instance.Detach(staying);
+            }
+        }
+
+        [Fact]
+        public void ProviderDisabledByOnlyOneDeployerIsNotDisabled()
+        {
+            // Three deployers, each disabling a different provider: none is disabled by all.
+            Assert.Empty(new NonTechpulseDeployerHelper("oema", "oemb", "oemc").GetDisabledProviders());
         }
     }
 }

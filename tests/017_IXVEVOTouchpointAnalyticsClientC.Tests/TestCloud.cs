@@ -99,7 +99,9 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Tests
   'cccConfigDefaults': { 'deviceHealth': false, 'swInventory': false, 'byod': false, 'webActivity': false },
   'service': { 'providers': { 'battery': { 'available': true }, 'camera': { 'available': false }, 'audio': { 'available': true } } },
   'dataCollector': { 'enable': true, 'elapsedTime': '3650.00:00:00', 'providerAllowed': [ 'battery' ] },
-  'blacklistProvider': { 'byod': [ 'camera' ] }
+  'blacklistProvider': { 'byod': [ 'camera' ] },
+  'nonTechpulseDeployer-v1': { 'oema': { 'disabledProviders': [ 'battery' ] }, 'oemb': { 'disabledProviders': [ 'camera' ] },
+                               'oemc': { 'disabledProviders': [ 'audio' ] } }
 }");
         }
 

@@ -37,4 +37,16 @@ public class BrineToTests
 
         Assert.Equal(before, Module1.LiveObjects);
     }
+
+    [Fact]
+    public void Dispose_TwiceDestroysTheNativeObjectOnce()
+    {
+        var lib = new BrineTo.BrineTo();
+        int alive = Module1.LiveObjects;
+
+        lib.Dispose();
+        lib.Dispose();
+
+        Assert.Equal(alive - 1, Module1.LiveObjects);
+    }
 }

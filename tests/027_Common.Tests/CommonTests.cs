@@ -77,6 +77,21 @@ public class MapTests
     }
 
     [Fact]
+    public void PairLookupsOfAMissingKeyAnswerFalse()
+    {
+        var seconds = new MapStringChronoSeconds();
+        seconds.Add("Click", TimeSpan.FromSeconds(5));
+        Assert.False(seconds.Contains(new KeyValuePair<string, TimeSpan>("missing", TimeSpan.FromSeconds(5))));
+        Assert.False(seconds.Remove(new KeyValuePair<string, TimeSpan>("missing", TimeSpan.FromSeconds(5))));
+        Assert.True(seconds.Contains(new KeyValuePair<string, TimeSpan>("Click", TimeSpan.FromSeconds(5))));
+
+        var strings = new MapStringString();
+        Assert.False(strings.Contains(new KeyValuePair<string, string>("missing", "v")));
+        var batches = new MapUint32VectorUint8();
+        Assert.False(batches.Remove(new KeyValuePair<uint, VectorUint8>(7, new VectorUint8())));
+    }
+
+    [Fact]
     public void UploadBatchMapHoldsByteVectors()
     {
         var batch = new MapUint32VectorUint8();

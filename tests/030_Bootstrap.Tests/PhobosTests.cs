@@ -340,6 +340,20 @@ public class PhobosTests : IClassFixture<PhobosFixture>, IDisposable
     }
 
     [Fact]
+    public void ProxyGuidDeviceValuesAreCapturedForEveryMapping()
+    {
+        Assert.True(phobos.CheckSystemInformationPresent());
+        var request = new ProxyGuidResources(Resource(null, "buildid", null), Resource(null, "country", null), Resource(null, "language", null), Resource(null, "oslanguage", null),
+            Resource(null, "settingscountry", null), Resource(null, "variant", null), Resource(null, "variantname", null),
+            new ProxyGuidStruct[0], new ProxyGuidStruct[0],
+            new[] { Resource("System", "servicetag", "OEMServiceTag"), Resource("Processor", "name", "Name") });
+
+        var resources = phobos.RequestProxyGuidResources(request);
+
+        Assert.Equal(new[] { "ABC123", "FastChip" }, resources.DeviceTreeMap.Select(r => r.KeyOrValue.Value).OrderBy(v => v));
+    }
+
+    [Fact]
     public void TelemetryRequestsReachTheTelemetryEngine()
     {
         phobos.RequestTelemetryUiView(new TelemetryRecords.TelemetryView("home", null, Some("1.2.3")));
