@@ -151,6 +151,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers
                 if (request.MessageHeader.ErrorDetails != null)
                 {
                     SendErrorStatusToUi(request);
+                    DiagnosticsScanManager.ResumeScan();
                 }
                 else
                     ProcessComplete(request);
