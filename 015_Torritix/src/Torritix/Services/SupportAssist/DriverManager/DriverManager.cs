@@ -1036,7 +1036,7 @@ namespace Torritix.Services.SupportAssist.DriverManager
             {
                 _Logger.Info($"Installing file : {fileLocation}");
                 bool result;
-                string driverPath = fileLocation.Replace(@"\", "").Replace("\"", "");
+                string driverPath = fileLocation.Replace("\"", "");
                 if (Path.GetExtension(driverPath).Equals(".exe", StringComparison.InvariantCultureIgnoreCase))
                 {
                     arguments.ExePath = driverPath;
@@ -1054,6 +1054,7 @@ namespace Torritix.Services.SupportAssist.DriverManager
             catch (Exception ex)
             {
                 _Logger.Error("An exception occured while installing file : " + ex.Message);
+                throw;
             }
             return arguments.ExitCode;
         }
