@@ -154,6 +154,21 @@ namespace eSupport.Common.Client.Core.Tests
         }
 
         [Fact]
+        public void ADownloadDeletedBeforeItsRemovalIsStillDroppedFromTheInstallList()
+        {
+            string file = Path.Combine(machine.Root, "rejected.exe");
+            File.WriteAllText(file, "unsigned");
+            string key = file.Replace('\\', '/').Replace('/', '$');
+            InstallHelper.AddFile(file);
+            Assert.True(InstallHelper.ValidDrivers.ContainsKey(key));
+
+            File.Delete(file);
+            InstallHelper.RemoveFile(file);
+
+            Assert.False(InstallHelper.ValidDrivers.ContainsKey(key));
+        }
+
+        [Fact]
         public void InventoryCollectorDoesNotRunWhenTheServerMd5DiffersAndTheMismatchIsLogged()
         {
             string marker = Path.Combine(machine.Root, "ic-ran");

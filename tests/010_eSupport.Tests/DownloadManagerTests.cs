@@ -204,6 +204,68 @@ namespace eSupport.Common.Client.DownloadManager.Tests
             Assert.True(machine.Server.WaitForPost(p => p["Type"] == "AutoInstall" && Uri.UnescapeDataString(p["Data"]).Contains("File Download check points not met!-ERROR-update.exe"), Wait));
         }
 
+        private DownloadRequest Request(DownloadAction action, params DlmFile[] files)
+        {
+            string folder = machine.NewFolder();
+            DownloadRequest request = new DownloadRequest(new DownloadManagerRequestData { Action = action, Files = files }, folder);
+            request.InitializeFiles(folder);
+            return request;
+        }
+
+        [Fact]
+        public void RequestCompletesOnceEveryFileIsAccountedFor()
+        {
+            // A file paused and then completed counts once, so the request completes after its last file.
+            DlmFile a = new DlmFile { Name = "a.exe", Location = machine.Server.BaseUrl + "a.exe" };
+            DlmFile b = new DlmFile { Name = "b.exe", Location = machine.Server.BaseUrl + "b.exe" };
+            DownloadRequest manual = Request(DownloadAction.DownloadManualInstall, a, b);
+            int completed = 0;
+            manual.RequestCompleted += (sender, e) => completed++;
+            manual.DownloadPaused += (sender, e) => { };
+            a.SendPause();
+            a.SendComplete();
+            Assert.Equal(0, completed);
+            b.SendComplete();
+            Assert.Equal(1, completed);
+
+            // A failed download in an auto-install request is skipped and the request still completes.
+            DlmFile failed = new DlmFile { Name = "c.exe", Location = machine.Server.BaseUrl + "c.exe", SuccessfulDownload = false };
+            DownloadRequest auto = Request(DownloadAction.DownloadAndAutoInstall, failed);
+            int autoCompleted = 0;
+            auto.RequestCompleted += (sender, e) => autoCompleted++;
+            failed.SendComplete();
+            Assert.Equal(1, autoCompleted);
+        }
+
+        [Fact]
+        public void ABootImageWithoutOtherFilesIsTracked()
+        {
+            string folder = machine.NewFolder();
+            DlmFile boot = new DlmFile { Name = "boot.img", Location = machine.Server.BaseUrl + "boot.img" };
+            DownloadRequest request = new DownloadRequest(new DownloadManagerRequestData { Action = DownloadAction.DownloadAndCreateBootableIso, BootImage = boot }, folder);
+
+            request.InitializeFiles(folder);
+
+            Assert.Same(boot, Assert.Single(request.RequestedFiles));
+            Assert.True(boot.IsBootableIso);
+        }
+
+        [Fact]
+        public void AnIsoThatCannotBeWrittenIsReportedAsFailed()
+        {
+            IsoDisk disk = new IsoDisk { Name = "BROKEN", SaveToPath = Path.Combine(machine.Root, "no-such-folder") };
+            IsoGenerator generator = new IsoGenerator();
+            ManualResetEvent created = new ManualResetEvent(false);
+            ManualResetEvent failed = new ManualResetEvent(false);
+            generator.IsoCreated += (sender, e) => created.Set();
+            generator.IsoFailed += (sender, e) => failed.Set();
+
+            generator.CreateIso(disk);
+
+            Assert.True(failed.WaitOne(Wait));
+            Assert.False(created.WaitOne(0));
+        }
+
         [Fact]
         public void IsoImageHoldsTheDownloadedFiles()
         {

@@ -83,6 +83,14 @@ namespace Torritix.Services.SupportAssist.DiagnosticDataProvider.Tests
         }
 
         [Fact]
+        public void RunIsAbortedWhenALaterDiagInfoHasNoTestRuns()
+        {
+            Assert.True(transformer.IsDiagsAborted(Write(Diags(null,
+                Run("A_1", 3, "HardDrive", "Internal disk", "SATA", "PASS"), "",
+                Run("B_1", 3, "HardDrive", "Internal disk", "SATA", "User Aborted")))));
+        }
+
+        [Fact]
         public void ScanIsScheduledWhenAScheduledScanWasAskedFor()
         {
             string run = Run("A_1", 3, "HardDrive", "Internal disk", "SATA", "PASS");
@@ -97,6 +105,13 @@ namespace Torritix.Services.SupportAssist.DiagnosticDataProvider.Tests
             Assert.Equal("Maker Inc.", transformer.GetManufacturer(Write(SysInfo)));
             Assert.Equal("Torritix Inc.", transformer.GetManufacturer(Write(
                 "<DiagLog><SysInfo><Device index='0'><DeviceType>System</DeviceType></Device></SysInfo></DiagLog>")));
+        }
+
+        [Fact]
+        public void ManufacturerIsTheDefaultWhenTheFirstDeviceWithPropertiesNamesNone()
+        {
+            Assert.Equal("Torritix Inc.", transformer.GetManufacturer(Write(
+                "<DiagLog><SysInfo><Device index='0'><DeviceType>System</DeviceType><Property name='Model'><Value>Laptop 9</Value></Property></Device></SysInfo></DiagLog>")));
         }
     }
 }

@@ -274,6 +274,26 @@ namespace Torritix.Services.SupportAssist.DriverManager.Tests
         }
 
         [Fact]
+        public void AnInstallerPathWithBackslashesKeepsItsFolders()
+        {
+            string installer = Path.Combine(machine.Root, "installer-bs.exe");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CatalogServer.exe"), installer);
+            string windowsStyle = Path.GetDirectoryName(installer) + "\\" + Path.GetFileName(installer);
+
+            Assert.Equal("2", machine.Run(p => p.InstallBehindTheChecks(windowsStyle)));
+        }
+
+        [Fact]
+        public void AnUpdateClientFailureOtherThanCommunicationReachesTheCaller()
+        {
+            InstanceHandler handler = new InstanceHandler(new Torritix.Obviria.Update.ApplicationInfo("SupportAssist", "1.0", false));
+            int calls = 0;
+
+            Assert.Throws<InvalidOperationException>(() => handler.ExecuteClient(client => { calls++; throw new InvalidOperationException("no data"); }));
+            Assert.Equal(1, calls);
+        }
+
+        [Fact]
         public void RestartGoesThroughTheServiceLauncher()
         {
             JObject response = Call("RestartSystem", true);
