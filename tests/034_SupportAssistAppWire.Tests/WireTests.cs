@@ -171,7 +171,7 @@ namespace SupportAssistAppWire.Tests
         }
 
         [Fact]
-        public void AutoUpgradeDownloadsTheInstallerNamedInTheSettings_AndRunsIt_OrTellsTheUIWhereItFailed()
+        public void AutoUpgradeDownloadsTheInstallerNamedInTheSettings_AndRunsItOnlyWhenSigned_OrTellsTheUIWhereItFailed()
         {
             byte[] installer = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FakeInstaller.exe"));
             bool published = false;
@@ -191,10 +191,12 @@ namespace SupportAssistAppWire.Tests
 
                     published = true;
                     wire.Send("AutoUpgrade", "start");
+                    // The downloaded installer is not signed by the maker: it is not run, and the UI is told.
+                    Assert.Equal(url, wire.Next("DownLoadFailed"));
                     // <user folder>\Downloads on Windows: the first three parts of the package's local folder path.
                     string folder = Path.Combine(wire.LocalAppData, "Packages", Wire.UIPackage, "Downloads", "SupportAssistAgent", "AutoUpdate");
-                    Assert.Equal(Path.Combine(folder, "SupportAssistInstaller.exe"), File.ReadAllText(installed).Substring("installed from ".Length).Replace('\\', '/'));
                     Assert.Equal(installer, File.ReadAllBytes(Path.Combine(folder, "SupportAssistInstaller.exe")));
+                    Assert.False(File.Exists(installed));
                 }
             }
         }

@@ -90,6 +90,25 @@ namespace SupportAssistCleanup.Tests
         }
 
         [Fact]
+        public void FilesLeftInTheCopyFolderAreRemovedBeforeTheInstallerIsCopied()
+        {
+            MakeBinaries();
+            SetService("Running");
+            Directory.CreateDirectory(Path.Combine(CopyDir, "Payload"));
+            File.WriteAllText(Path.Combine(CopyDir, "version.dll"), "planted");
+            File.WriteAllText(Path.Combine(CopyDir, "Payload", "extra.msi"), "planted");
+
+            Finish(Start("SupportAssistGatewayService"));
+
+            Assert.True(File.Exists(Path.Combine(Tasks, TaskFile)));
+            Assert.Equal("installer", File.ReadAllText(Path.Combine(CopyDir, "SupportAssistDeployment.exe")));
+            Assert.False(File.Exists(Path.Combine(CopyDir, "version.dll")));
+            Assert.False(File.Exists(Path.Combine(CopyDir, "Payload", "extra.msi")));
+            // The run's own log, kept in the same folder, stays whole.
+            Assert.Contains(Log(), l => l.EndsWith("Info: Mutex Lock"));
+        }
+
+        [Fact]
         public void RunWithTaskPresentLeavesServiceAndBinariesAlone()
         {
             MakeBinaries();

@@ -167,6 +167,20 @@ namespace SupportAssistDeployment.Tests
             Assert.Equal("Running", r.ServiceStatus);
             Assert.False(Directory.Exists(BackupDir));
         }
+
+        [Fact]
+        public void FailedResourcesUnzipRollsTheUpgradeBack()
+        {
+            r.MakeInstalled("0.9.0.0");
+            r.MakePayload();
+            File.WriteAllText(Path.Combine(r.Payload, "bin", "App", "Resources.zip"), "not a zip");
+
+            Assert.Equal((int)ExitCode.DirectoryCopyFailed, r.Run("Action=INSTALL"));
+
+            Assert.Equal("0.9.0.0", r.Registry(DeploymentRoot.AgentKey)["Version"]);
+            Assert.Equal("old agent", File.ReadAllText(Path.Combine(r.InstallDir, "bin", "SupportAssistAgent.exe")));
+            Assert.Equal("Running", r.ServiceStatus);
+        }
     }
 
     public class UninstallTests : IDisposable
