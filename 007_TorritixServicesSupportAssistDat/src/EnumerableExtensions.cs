@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Microsoft.Practices.ObjectBuilder2
 {
     /// <summary>
-    /// The ForEach extension DataAccess.38.cs imports with this namespace (the old Unity package's
+    /// The ForEach extension DataAccess.CdmSubscription.cs imports with this namespace (the old Unity package's
     /// helper, not served): runs the action on each item in order.
     /// </summary>
     internal static class EnumerableExtensions

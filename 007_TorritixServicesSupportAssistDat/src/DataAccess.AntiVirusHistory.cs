@@ -18,7 +18,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
     {
         #region "Properties"
 
-        // Logger and UnitOfWork are declared once for the whole partial class, in DataAccess.40.cs
+        // Logger and UnitOfWork are declared once for the whole partial class, in DataAccess.MappingRestore.cs
         // and DataAccess.cs.
 
         /// <summary>
