@@ -116,7 +116,7 @@ namespace NotificationWebserver
       {
         // This returns the single shared storage agent, so all handlers read and write the same
         // notification html state.
-        return h.w.NotificationWebserver.asm;
+        return SydeVel.StartupCode.NotificationWebserver.HtmlMailbox;
       }
     }
     /// <summary>
@@ -135,7 +135,7 @@ namespace NotificationWebserver
       get
       {
         // This returns the single shared lifetime agent that starts and stops the servers.
-        return h.w.NotificationWebserver.asn;
+        return SydeVel.StartupCode.NotificationWebserver.ConnectionMailbox;
       }
     }
     /// <summary>

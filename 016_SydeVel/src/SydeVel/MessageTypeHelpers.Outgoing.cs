@@ -93,7 +93,7 @@ namespace SydeVel
                 }
 
                 /// <summary>The message with every slot unset: no job id, no text, empty arrays.</summary>
-                public static JsonMessage DefaultJsonMessage => global::h.u.MessageTypeHelpers.DefaultMessage;
+                public static JsonMessage DefaultJsonMessage => global::SydeVel.StartupCode.MessageTypeHelpers.DefaultMessage;
 
                 /// <summary>A new message (MessageType New, not a reply) of the id and command carrying the body.</summary>
                 public static IJsonDocument outgoingMessage(string messageId, string command, JsonMessage message)

@@ -1,6 +1,6 @@
 using FSharp.Data;
 
-namespace h.u
+namespace SydeVel.StartupCode
 {
     internal static partial class MessageTypeHelpers
     {

@@ -1,6 +1,6 @@
 using static FSharpx.Option;
 
-namespace h.q
+namespace SydeVel.StartupCode
 {
     /// <summary>
     /// Holds shared builder instances; both are static readonly, so one instance serves all

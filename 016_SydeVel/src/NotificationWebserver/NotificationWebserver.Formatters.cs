@@ -4,27 +4,6 @@ using System.Net;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Control;
 
-namespace h.w
-{
-    static class NotificationWebserver
-    {
-        /// <summary>
-        /// Static readonly fields start when the type initializer runs, so touching any member of
-        /// this class, even aso, starts both mailboxes. Start runs the agent right away. The null
-        /// argument is the F# None for the optional cancellation token, so neither agent has its
-        /// own token to stop it. This one handles the page-content messages.
-        /// </summary>
-        internal static readonly FSharpMailboxProcessor<global::NotificationWebserver.NotificationWebserver.NotificationWebServerHtmlMsgs> asm = FSharpMailboxProcessor<global::NotificationWebserver.NotificationWebserver.NotificationWebServerHtmlMsgs>.Start(new global::NotificationWebserver.NotificationWebserver.MailboxStartFunction(), null);
-        /// <summary>
-        /// Second mailbox, for connection-details messages. It starts in the same type initializer
-        /// as asm, so the two never exist apart. A failure in either start surfaces as a
-        /// TypeInitializationException on first use of the class.
-        /// </summary>
-        internal static readonly FSharpMailboxProcessor<global::NotificationWebserver.NotificationWebserver.NotificationWebServerMsgs> asn = FSharpMailboxProcessor<global::NotificationWebserver.NotificationWebserver.NotificationWebServerMsgs>.Start(new global::NotificationWebserver.NotificationWebserver.vv(), null);
-        internal static int aso = 0;
-    }
-}
-
 namespace NotificationWebserver
 {
     public static partial class NotificationWebserver
