@@ -19,7 +19,7 @@ namespace Phobos
         public const string enumerationTTLKey = "phobos.enumeration.data.ttl";
         public const string enumerationGUIDKey = "phobos.enumeration.data.guid";
 
-        public static NLog.Logger Log => g.l.EnumerationDataCache.CoreLogger;
+        public static NLog.Logger Log => StartupCode.EnumerationDataCache.CoreLogger;
 
         /// <summary>
         /// Writes the serialized data under the data key and, only when that insert succeeds and a
@@ -214,7 +214,7 @@ namespace Phobos
     }   
 }
 
-namespace g.l
+namespace Phobos.StartupCode
 {
     internal static class EnumerationDataCache
     {
