@@ -11,12 +11,12 @@ namespace NotificationWebserver
         /// <summary>
         /// Message builder for a reply-style post. The mailbox supplies the reply channel, and the
         /// handler answers with the address and port pair. The ushort keeps the port within 0 to
-        /// 65535. zd builds the same message.
+        /// 65535. GetWSInformationRequestAlt builds the same message.
         /// </summary>
         [Serializable]
-        internal sealed class yv : FSharpFunc<FSharpAsyncReplyChannel<Tuple<IPAddress, ushort>>, NotificationWebServerMsgs>
+        internal sealed class GetWSInformationRequest : FSharpFunc<FSharpAsyncReplyChannel<Tuple<IPAddress, ushort>>, NotificationWebServerMsgs>
         {
-            internal yv()
+            internal GetWSInformationRequest()
             {
             }
 
@@ -128,18 +128,18 @@ namespace NotificationWebserver
         /// Outer link of a curried six-argument formatter whose parameters, in order, are string,
         /// string, string, string, int, string, and which yields a string. Each Invoke applies one
         /// argument and wraps the partial result in the next link, so the call order must match the
-        /// type order. For f "a" "b" "c" "d" 5 "e", the chain is zb, CurriedFormat2,
+        /// type order. For f "a" "b" "c" "d" 5 "e", the chain is CurriedFormat1, CurriedFormat2,
         /// CurriedFormat3, CurriedFormat4, CurriedFormat5, CurriedFormat6, and then the final
         /// string. Only the last link yields text; the earlier ones never format anything
         /// themselves.
         /// </summary>
         [Serializable]
-        internal sealed class zb : FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<int, FSharpFunc<string, string>>>>>>
+        internal sealed class CurriedFormat1 : FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<int, FSharpFunc<string, string>>>>>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<int, FSharpFunc<string, string>>>>>> clo1;
 
-            internal zb(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<int, FSharpFunc<string, string>>>>>> clo1)
+            internal CurriedFormat1(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<int, FSharpFunc<string, string>>>>>> clo1)
             {
                 this.clo1 = clo1;
             }
@@ -159,9 +159,9 @@ namespace NotificationWebserver
         /// back as a Guid through the supplied channel.
         /// </summary>
         [Serializable]
-        internal sealed class zc : FSharpFunc<FSharpAsyncReplyChannel<Guid>, NotificationWebServerHtmlMsgs>
+        internal sealed class GetSecurityGuidRequest : FSharpFunc<FSharpAsyncReplyChannel<Guid>, NotificationWebServerHtmlMsgs>
         {
-            internal zc()
+            internal GetSecurityGuidRequest()
             {
             }
 
@@ -171,12 +171,12 @@ namespace NotificationWebserver
             }
         }
         /// <summary>
-        /// Same builder as yv; both wrap the reply channel in GetWSInformation.
+        /// Same builder as GetWSInformationRequest; both wrap the reply channel in GetWSInformation.
         /// </summary>
         [Serializable]
-        internal sealed class zd : FSharpFunc<FSharpAsyncReplyChannel<Tuple<IPAddress, ushort>>, NotificationWebServerMsgs>
+        internal sealed class GetWSInformationRequestAlt : FSharpFunc<FSharpAsyncReplyChannel<Tuple<IPAddress, ushort>>, NotificationWebServerMsgs>
         {
-            internal zd()
+            internal GetWSInformationRequestAlt()
             {
             }
 
@@ -197,7 +197,7 @@ namespace NotificationWebserver
             }
 
             /// <summary>
-            /// Final link of the zj chain; forwards the last string and returns the finished text.
+            /// Final link of the CurriedFormatAlt1 chain; forwards the last string and returns the finished text.
             /// </summary>
             public override string Invoke(string arg60)
             {
@@ -273,16 +273,16 @@ namespace NotificationWebserver
             }
         }
         /// <summary>
-        /// Same curried shape as zb (string, string, string, string, int, string to string), built
-        /// on the CurriedFormatAlt links so this chain stays separate from the zb chain.
+        /// Same curried shape as CurriedFormat1 (string, string, string, string, int, string to string), built
+        /// on the CurriedFormatAlt links so this chain stays separate from the CurriedFormat1 chain.
         /// </summary>
         [Serializable]
-        internal sealed class zj : FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<int, FSharpFunc<string, string>>>>>>
+        internal sealed class CurriedFormatAlt1 : FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<int, FSharpFunc<string, string>>>>>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<int, FSharpFunc<string, string>>>>>> clo1;
 
-            internal zj(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<int, FSharpFunc<string, string>>>>>> clo1)
+            internal CurriedFormatAlt1(FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<int, FSharpFunc<string, string>>>>>> clo1)
             {
                 this.clo1 = clo1;
             }

@@ -144,7 +144,7 @@ namespace NotificationWebserver
     /// </summary>
     internal static FSharpAsync<T> lifetimeLoop<T>(FSharpMailboxProcessor<NotificationWebServerMsgs> inbox, FSharpList<Tuple<CancellationTokenSource, IPAddress, ushort>> ws)
     {
-      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<T>((FSharpFunc<Unit, FSharpAsync<T>>) new wa<T>(inbox, ws));
+      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<T>((FSharpFunc<Unit, FSharpAsync<T>>) new LifetimeReceiveStep<T>(inbox, ws));
     }
     internal static string completeResultToString(NotificationCompleteResultEnumV1 ncr)
     {
@@ -195,7 +195,7 @@ namespace NotificationWebserver
       string id = msg.Id;
       // Only three fields differ from the defaults: the notification id, the readable result text
       // and the formatted completion time. All are wrapped in Some, so they are always present.
-      IJsonDocument document3 = SydeVel.MessageTypeHelpers.Validated.Outgoing.transformJsonMessage(new SydeVel.MessageTypeHelpers.Validated.Outgoing.JsonMessage(SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.avy, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.avz, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awa, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awb, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awc, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awd, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awe, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awf, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awg, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awh, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awi, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awj, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awk, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awl, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awm, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awn, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awo, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awp, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awq, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awr, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.aws, FSharpOption<string>.Some(id), FSharpOption<string>.Some(str2), FSharpOption<string>.Some(str1), SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.aww, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awx, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.awy));
+      IJsonDocument document3 = SydeVel.MessageTypeHelpers.Validated.Outgoing.transformJsonMessage(new SydeVel.MessageTypeHelpers.Validated.Outgoing.JsonMessage(SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.JobID, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.MessageID, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.Command, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.CorrelationID, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.Message, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.Duration, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.Script, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.Scripts, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.DiagCategories, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.TestsCompleted, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.TestsRunning, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.TestsQueued, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.FullResultsLocation, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.FilteredResultsLocation, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.Devices, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.Notifications, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.StepInformation, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.TestLog, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.SystemScans, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.SystemEvents, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.SystemChanges, FSharpOption<string>.Some(id), FSharpOption<string>.Some(str2), FSharpOption<string>.Some(str1), SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.JobStatus, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.Extension4, SydeVel.MessageTypeHelpers.Validated.Outgoing.DefaultJsonMessage.BSODs));
       // The header marks this as the Complete command of Notifications and nests the document
       // built above as its Message.
       IJsonDocument record2 = JsonRuntime.CreateRecord(new Tuple<string, object>[6]
@@ -237,7 +237,7 @@ namespace NotificationWebserver
     /// </summary>
     internal static FSharpAsync<T> phobosMessageLoop<T>(FSharpFunc<IJsonDocument, Unit> torritixSender, FSharpMailboxProcessor<PhobosCommunicationMessages> inbox, Unit unitVar0)
     {
-      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<T>((FSharpFunc<Unit, FSharpAsync<T>>) new wh<T>(torritixSender, inbox));
+      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<T>((FSharpFunc<Unit, FSharpAsync<T>>) new PhobosMessageReceiveStep<T>(torritixSender, inbox));
     }
     /// <summary>
     /// Creates the notification webserver command's mailbox processor.
@@ -247,7 +247,7 @@ namespace NotificationWebserver
     public static AutoCancelAgent<PhobosCommunicationMessages> phobosNotificationMessageMBP(FSharpFunc<IJsonDocument, Unit> torritixSender)
     {
       // Because an AutoCancelAgent is used, disposing the returned agent cancels its message loop.
-      return AutoCancelAgent<PhobosCommunicationMessages>.Start((FSharpFunc<FSharpMailboxProcessor<PhobosCommunicationMessages>, FSharpAsync<Unit>>) new we(torritixSender));
+      return AutoCancelAgent<PhobosCommunicationMessages>.Start((FSharpFunc<FSharpMailboxProcessor<PhobosCommunicationMessages>, FSharpAsync<Unit>>) new PhobosMailboxStartFunction(torritixSender));
     }
     /// <summary>
     /// Builds a storage key for the given notification.
@@ -272,7 +272,7 @@ namespace NotificationWebserver
       MapStringString mapStringString = new MapStringString();
       
       // Copies each entry into the mutable MapStringString before it is wrapped as optional.
-      MapModule.Iterate<string, string>((FSharpFunc<string, FSharpFunc<string, Unit>>)new wo(mapStringString), fsharpMap);
+      MapModule.Iterate<string, string>((FSharpFunc<string, FSharpFunc<string, Unit>>)new NativeMapEntryAdder(mapStringString), fsharpMap);
       return optionalMapStringString.makeOptional(mapStringString);
     }
     /// <summary>
@@ -285,8 +285,8 @@ namespace NotificationWebserver
     {
       // The handler pairs the security guid with the request. A request that does not match yields
       // None, so the next WebPart in the chain can try it.
-      FSharpFunc<HttpRequest, FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>> f = (FSharpFunc<HttpRequest, FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>>) new wy(securityGuid, telemetry);
-      return (FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>) new wz(f);
+      FSharpFunc<HttpRequest, FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>> f = (FSharpFunc<HttpRequest, FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>>) new ViewRequestHandler(securityGuid, telemetry);
+      return (FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>) new ViewRequestPart(f);
     }
     /// <summary>
     /// Uses the given securityGuid value to process all HttpRequests (over all HttpMethods) made to the associated notification update url
@@ -297,8 +297,8 @@ namespace NotificationWebserver
     {
       // The update view is checked against the same security guid. Unlike the view handler, it
       // sends no telemetry.
-      FSharpFunc<HttpRequest, FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>> f = (FSharpFunc<HttpRequest, FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>>) new xj(securityGuid);
-      return (FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>) new xk(f);
+      FSharpFunc<HttpRequest, FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>> f = (FSharpFunc<HttpRequest, FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>>) new ViewUpdateRequestHandler(securityGuid);
+      return (FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>) new ViewUpdateRequestPart(f);
     }
     /// <summary>
     /// Uses F# structural equality, so the elements are compared by value for records and tuples.
@@ -326,7 +326,7 @@ namespace NotificationWebserver
       FSharpList<string> fsharpList = FSharpList<string>.Cons("id", FSharpList<string>.Cons("version", FSharpList<string>.Cons("objectId", FSharpList<string>.Cons("parentId", FSharpList<string>.Cons("action", FSharpList<string>.Cons("description", FSharpList<string>.Empty))))));
       // The parameters are filtered to the allowed names and then mapped to plain key/value pairs.
       // When a name repeats, the later pair overwrites the earlier one in the map.
-      FSharpMap<string, string> fsharpMap = MapModule.OfSeq<string, string>(SeqModule.Map<Tuple<string, FSharpOption<string>>, Tuple<string, string>>((FSharpFunc<Tuple<string, FSharpOption<string>>, Tuple<string, string>>) new ya(), SeqModule.Filter<Tuple<string, FSharpOption<string>>>((FSharpFunc<Tuple<string, FSharpOption<string>>, bool>) new yb(fsharpList), (IEnumerable<Tuple<string, FSharpOption<string>>>) parameters)));
+      FSharpMap<string, string> fsharpMap = MapModule.OfSeq<string, string>(SeqModule.Map<Tuple<string, FSharpOption<string>>, Tuple<string, string>>((FSharpFunc<Tuple<string, FSharpOption<string>>, Tuple<string, string>>) new ParameterValueOrEmpty(), SeqModule.Filter<Tuple<string, FSharpOption<string>>>((FSharpFunc<Tuple<string, FSharpOption<string>>, bool>) new AllowedParameterFilter(fsharpList), (IEnumerable<Tuple<string, FSharpOption<string>>>) parameters)));
       // A request with none of the allowed parameters yields None (null) rather than an empty map,
       // so callers can test a single case.
       if (fsharpMap.IsEmpty)
@@ -344,8 +344,8 @@ namespace NotificationWebserver
     {
       // A click is forwarded to phobos only after the guid check passes. Telemetry is captured
       // here for the click path.
-      FSharpFunc<HttpRequest, FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>> f = (FSharpFunc<HttpRequest, FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>>) new xy(phobos, securityGuid, telemetry);
-      return (FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>) new xz(f);
+      FSharpFunc<HttpRequest, FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>> f = (FSharpFunc<HttpRequest, FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>>) new ClickRequestHandler(phobos, securityGuid, telemetry);
+      return (FSharpFunc<HttpContext, FSharpAsync<FSharpOption<HttpContext>>>) new ClickRequestPart(f);
     }
   }
 }

@@ -104,7 +104,7 @@ namespace SydeVel
     }
 
     [Serializable]
-    internal sealed class BsodMessageHandler : FSharpFunc<MessageTypeHelpers.Validated.Incoming.BSOD.agx, FSharpChoice<MessageBuilder.JobResponse, MessageErrorDetails.FullErrorDetails>>
+    internal sealed class BsodMessageHandler : FSharpFunc<MessageTypeHelpers.Validated.Incoming.BSOD.BsodCommand, FSharpChoice<MessageBuilder.JobResponse, MessageErrorDetails.FullErrorDetails>>
     {
       public FSharpFunc<IJsonDocument, Unit> torritixSender;
       public PhobosInterface.IPhobos phobos;
@@ -123,7 +123,7 @@ namespace SydeVel
       /// Tag 1 is treated as a details acknowledgement and answered with Ack without touching the
       /// message body. Every other tag is handled as an analyze request.
       /// </summary>
-      public override FSharpChoice<MessageBuilder.JobResponse, MessageErrorDetails.FullErrorDetails> Invoke(MessageTypeHelpers.Validated.Incoming.BSOD.agx messageKind)
+      public override FSharpChoice<MessageBuilder.JobResponse, MessageErrorDetails.FullErrorDetails> Invoke(MessageTypeHelpers.Validated.Incoming.BSOD.BsodCommand messageKind)
       {
         if (messageKind.Tag == 1)
         {
@@ -258,7 +258,7 @@ namespace SydeVel
     }
 
     [Serializable]
-    internal sealed class NotificationGetHandler : FSharpFunc<MessageTypeHelpers.Validated.Incoming.Notification.agw, FSharpChoice<MessageBuilder.JobResponse, MessageErrorDetails.FullErrorDetails>>
+    internal sealed class NotificationGetHandler : FSharpFunc<MessageTypeHelpers.Validated.Incoming.Notification.NotificationCommand, FSharpChoice<MessageBuilder.JobResponse, MessageErrorDetails.FullErrorDetails>>
     {
       public FSharpFunc<IJsonDocument, Unit> torritixSender;
       public PhobosInterface.IPhobos phobos;
@@ -283,7 +283,7 @@ namespace SydeVel
       /// The request value itself is not read; only the header captured at construction is
       /// inspected.
       /// </summary>
-      public override FSharpChoice<MessageBuilder.JobResponse, MessageErrorDetails.FullErrorDetails> Invoke(MessageTypeHelpers.Validated.Incoming.Notification.agw request)
+      public override FSharpChoice<MessageBuilder.JobResponse, MessageErrorDetails.FullErrorDetails> Invoke(MessageTypeHelpers.Validated.Incoming.Notification.NotificationCommand request)
       {
         Logger.Log.Info("Notification Get received");
         // Notification validation order is Message object in the header, then Type text, then

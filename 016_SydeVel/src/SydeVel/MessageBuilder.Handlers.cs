@@ -290,7 +290,7 @@ namespace SydeVel
             int sequenceNumber = sequenceNumberOf(root);
             JobResult result = messageCommand.Equals(MessageTypeHelpers.MessageCommand.Get)
                 ? FSharpx.Choice.bind(new NotificationGetHandler(torritixSender, phobos, telemetrySend, jobProcessor, jobInitSettings, enumTTL, headerOf(root)),
-                    FSharpChoice<Incoming.Notification.agw, FullErrorDetails>.NewChoice1Of2(Incoming.Notification.agw.Get))
+                    FSharpChoice<Incoming.Notification.NotificationCommand, FullErrorDetails>.NewChoice1Of2(Incoming.Notification.NotificationCommand.Get))
                 : JobResult.NewChoice2Of2(unexpectedCommand(messageCommand, "Notifications"));
             return answer(torritixSender, result, (jobId, status) => buildNotificationsAck(jobId, status, sequenceNumber));
         }
@@ -340,10 +340,10 @@ namespace SydeVel
             IJsonDocument root, TelemetrySend telemetrySend, JobProcessorAgent jobProcessor)
         {
             int sequenceNumber = sequenceNumberOf(root);
-            FSharpChoice<Incoming.BSOD.agx, FullErrorDetails> command =
-                messageCommand.Equals(MessageTypeHelpers.MessageCommand.Analyze) ? FSharpChoice<Incoming.BSOD.agx, FullErrorDetails>.NewChoice1Of2(Incoming.BSOD.agx.Analyze)
-                : messageCommand.Equals(MessageTypeHelpers.MessageCommand.Details) ? FSharpChoice<Incoming.BSOD.agx, FullErrorDetails>.NewChoice1Of2(Incoming.BSOD.agx.Details)
-                : FSharpChoice<Incoming.BSOD.agx, FullErrorDetails>.NewChoice2Of2(unexpectedCommand(messageCommand, "BSOD"));
+            FSharpChoice<Incoming.BSOD.BsodCommand, FullErrorDetails> command =
+                messageCommand.Equals(MessageTypeHelpers.MessageCommand.Analyze) ? FSharpChoice<Incoming.BSOD.BsodCommand, FullErrorDetails>.NewChoice1Of2(Incoming.BSOD.BsodCommand.Analyze)
+                : messageCommand.Equals(MessageTypeHelpers.MessageCommand.Details) ? FSharpChoice<Incoming.BSOD.BsodCommand, FullErrorDetails>.NewChoice1Of2(Incoming.BSOD.BsodCommand.Details)
+                : FSharpChoice<Incoming.BSOD.BsodCommand, FullErrorDetails>.NewChoice2Of2(unexpectedCommand(messageCommand, "BSOD"));
             JobResult result = FSharpx.Choice.bind(new BsodMessageHandler(torritixSender, phobos, jobProcessor, headerOf(root)), command);
             return answer(torritixSender, result, (jobId, status) => buildBSODAck(jobId, status, sequenceNumber));
         }

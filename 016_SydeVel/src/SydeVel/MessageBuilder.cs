@@ -127,10 +127,10 @@ namespace SydeVel
       // the JsonMessage constructor exactly, or values land in the wrong fields.
       var body = MessageTypeHelpers.Validated.Outgoing.transformJsonMessage(new MessageTypeHelpers.Validated.Outgoing.JsonMessage(
             jobId,
-            basic.avz, basic.awa, basic.awb, basic.awc, basic.awd,
-            basic.awe, basic.awf, basic.awg, basic.awh, basic.awi, basic.awj, basic.awk, basic.awl,
-            basic.awm, basic.awn, basic.awo, basic.awp, basic.awq, basic.awr, basic.aws, basic.awt,
-            basic.awu, basic.awv, basic.aww, basic.awx, basic.awy));
+            basic.MessageID, basic.Command, basic.CorrelationID, basic.Message, basic.Duration,
+            basic.Script, basic.Scripts, basic.DiagCategories, basic.TestsCompleted, basic.TestsRunning, basic.TestsQueued, basic.FullResultsLocation, basic.FilteredResultsLocation,
+            basic.Devices, basic.Notifications, basic.StepInformation, basic.TestLog, basic.SystemScans, basic.SystemEvents, basic.SystemChanges, basic.NotificationId,
+            basic.Result, basic.DateTime, basic.JobStatus, basic.Extension4, basic.BSODs));
       var statusErrorAck = Workers.Helpers.getStatusErrorAck(status);
       FSharpOption<bool> ack = statusErrorAck.Item1;
       FSharpOption<IJsonDocument> errorDetails = statusErrorAck.Item2;
@@ -176,10 +176,10 @@ namespace SydeVel
       // argument order in step with the JsonMessage constructor.
       var body = MessageTypeHelpers.Validated.Outgoing.transformJsonMessage(new MessageTypeHelpers.Validated.Outgoing.JsonMessage(
             jobId,
-            basic.avz, basic.awa, basic.awb, basic.awc, basic.awd,
-            basic.awe, basic.awf, basic.awg, basic.awh, basic.awi, basic.awj, basic.awk, basic.awl,
-            basic.awm, basic.awn, basic.awo, basic.awp, basic.awq, basic.awr, basic.aws, basic.awt,
-            basic.awu, basic.awv, basic.aww, basic.awx, basic.awy));
+            basic.MessageID, basic.Command, basic.CorrelationID, basic.Message, basic.Duration,
+            basic.Script, basic.Scripts, basic.DiagCategories, basic.TestsCompleted, basic.TestsRunning, basic.TestsQueued, basic.FullResultsLocation, basic.FilteredResultsLocation,
+            basic.Devices, basic.Notifications, basic.StepInformation, basic.TestLog, basic.SystemScans, basic.SystemEvents, basic.SystemChanges, basic.NotificationId,
+            basic.Result, basic.DateTime, basic.JobStatus, basic.Extension4, basic.BSODs));
       var statusErrorAck = Workers.Helpers.getStatusErrorAck(status);
       FSharpOption<bool> ack = statusErrorAck.Item1;
       FSharpOption<IJsonDocument> errorDetails = statusErrorAck.Item2;
@@ -233,10 +233,10 @@ namespace SydeVel
       // argument order in step with the JsonMessage constructor.
       var body = MessageTypeHelpers.Validated.Outgoing.transformJsonMessage(new MessageTypeHelpers.Validated.Outgoing.JsonMessage(
             jobId,
-            basic.avz, basic.awa, basic.awb, basic.awc, basic.awd,
-            basic.awe, basic.awf, basic.awg, basic.awh, basic.awi, basic.awj, basic.awk, basic.awl,
-            basic.awm, basic.awn, basic.awo, basic.awp, basic.awq, basic.awr, basic.aws, basic.awt,
-            basic.awu, basic.awv, basic.aww, basic.awx, basic.awy));
+            basic.MessageID, basic.Command, basic.CorrelationID, basic.Message, basic.Duration,
+            basic.Script, basic.Scripts, basic.DiagCategories, basic.TestsCompleted, basic.TestsRunning, basic.TestsQueued, basic.FullResultsLocation, basic.FilteredResultsLocation,
+            basic.Devices, basic.Notifications, basic.StepInformation, basic.TestLog, basic.SystemScans, basic.SystemEvents, basic.SystemChanges, basic.NotificationId,
+            basic.Result, basic.DateTime, basic.JobStatus, basic.Extension4, basic.BSODs));
       var statusErrorAck = Workers.Helpers.getStatusErrorAck(status);
       FSharpOption<bool> ack = statusErrorAck.Item1;
       FSharpOption<IJsonDocument> errorDetails = statusErrorAck.Item2;
@@ -281,10 +281,10 @@ namespace SydeVel
       // argument order in step with the JsonMessage constructor.
       var body = MessageTypeHelpers.Validated.Outgoing.transformJsonMessage(new MessageTypeHelpers.Validated.Outgoing.JsonMessage(
             jobId,
-            basic.avz, basic.awa, basic.awb, basic.awc, basic.awd,
-            basic.awe, basic.awf, basic.awg, basic.awh, basic.awi, basic.awj, basic.awk, basic.awl,
-            basic.awm, basic.awn, basic.awo, basic.awp, basic.awq, basic.awr, basic.aws, basic.awt,
-            basic.awu, basic.awv, basic.aww, basic.awx, basic.awy));
+            basic.MessageID, basic.Command, basic.CorrelationID, basic.Message, basic.Duration,
+            basic.Script, basic.Scripts, basic.DiagCategories, basic.TestsCompleted, basic.TestsRunning, basic.TestsQueued, basic.FullResultsLocation, basic.FilteredResultsLocation,
+            basic.Devices, basic.Notifications, basic.StepInformation, basic.TestLog, basic.SystemScans, basic.SystemEvents, basic.SystemChanges, basic.NotificationId,
+            basic.Result, basic.DateTime, basic.JobStatus, basic.Extension4, basic.BSODs));
       var statusErrorAck = Workers.Helpers.getStatusErrorAck(status);
       FSharpOption<bool> ack = statusErrorAck.Item1;
       FSharpOption<IJsonDocument> errorDetails = statusErrorAck.Item2;

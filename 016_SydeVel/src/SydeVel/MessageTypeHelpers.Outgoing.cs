@@ -21,46 +21,46 @@ namespace SydeVel
                 [Serializable]
                 public sealed class JsonMessage
                 {
-                    public JsonMessage(FSharpOption<Guid> avy, FSharpOption<string> avz, FSharpOption<string> awa, FSharpOption<string> awb,
-                        FSharpOption<string> awc, FSharpOption<int> awd, FSharpOption<IJsonDocument> awe, FSharpOption<IJsonDocument[]> awf,
-                        IJsonDocument[] awg, IJsonDocument[] awh, IJsonDocument[] awi, IJsonDocument[] awj, FSharpOption<string> awk,
-                        FSharpOption<string> awl, IJsonDocument[] awm, IJsonDocument[] awn, IJsonDocument[] awo, FSharpOption<string> awp,
-                        IJsonDocument[] awq, IJsonDocument[] awr, IJsonDocument[] aws, FSharpOption<string> awt, FSharpOption<string> awu,
-                        FSharpOption<string> awv, FSharpOption<string> aww, FSharpOption<string> awx, IJsonDocument[] awy)
+                    public JsonMessage(FSharpOption<Guid> jobId, FSharpOption<string> messageId, FSharpOption<string> command, FSharpOption<string> correlationId,
+                        FSharpOption<string> message, FSharpOption<int> duration, FSharpOption<IJsonDocument> script, FSharpOption<IJsonDocument[]> scripts,
+                        IJsonDocument[] diagCategories, IJsonDocument[] testsCompleted, IJsonDocument[] testsRunning, IJsonDocument[] testsQueued, FSharpOption<string> fullResultsLocation,
+                        FSharpOption<string> filteredResultsLocation, IJsonDocument[] devices, IJsonDocument[] notifications, IJsonDocument[] stepInformation, FSharpOption<string> testLog,
+                        IJsonDocument[] systemScans, IJsonDocument[] systemEvents, IJsonDocument[] systemChanges, FSharpOption<string> notificationId, FSharpOption<string> result,
+                        FSharpOption<string> dateTime, FSharpOption<string> jobStatus, FSharpOption<string> extension4, IJsonDocument[] bsods)
                     {
-                        this.avy = avy; this.avz = avz; this.awa = awa; this.awb = awb; this.awc = awc; this.awd = awd; this.awe = awe;
-                        this.awf = awf; this.awg = awg; this.awh = awh; this.awi = awi; this.awj = awj; this.awk = awk; this.awl = awl;
-                        this.awm = awm; this.awn = awn; this.awo = awo; this.awp = awp; this.awq = awq; this.awr = awr; this.aws = aws;
-                        this.awt = awt; this.awu = awu; this.awv = awv; this.aww = aww; this.awx = awx; this.awy = awy;
+                        this.JobID = jobId; this.MessageID = messageId; this.Command = command; this.CorrelationID = correlationId; this.Message = message; this.Duration = duration; this.Script = script;
+                        this.Scripts = scripts; this.DiagCategories = diagCategories; this.TestsCompleted = testsCompleted; this.TestsRunning = testsRunning; this.TestsQueued = testsQueued; this.FullResultsLocation = fullResultsLocation; this.FilteredResultsLocation = filteredResultsLocation;
+                        this.Devices = devices; this.Notifications = notifications; this.StepInformation = stepInformation; this.TestLog = testLog; this.SystemScans = systemScans; this.SystemEvents = systemEvents; this.SystemChanges = systemChanges;
+                        this.NotificationId = notificationId; this.Result = result; this.DateTime = dateTime; this.JobStatus = jobStatus; this.Extension4 = extension4; this.BSODs = bsods;
                     }
 
-                    public FSharpOption<Guid> avy { get; }
-                    public FSharpOption<string> avz { get; }
-                    public FSharpOption<string> awa { get; }
-                    public FSharpOption<string> awb { get; }
-                    public FSharpOption<string> awc { get; }
-                    public FSharpOption<int> awd { get; }
-                    public FSharpOption<IJsonDocument> awe { get; }
-                    public FSharpOption<IJsonDocument[]> awf { get; }
-                    public IJsonDocument[] awg { get; }
-                    public IJsonDocument[] awh { get; }
-                    public IJsonDocument[] awi { get; }
-                    public IJsonDocument[] awj { get; }
-                    public FSharpOption<string> awk { get; }
-                    public FSharpOption<string> awl { get; }
-                    public IJsonDocument[] awm { get; }
-                    public IJsonDocument[] awn { get; }
-                    public IJsonDocument[] awo { get; }
-                    public FSharpOption<string> awp { get; }
-                    public IJsonDocument[] awq { get; }
-                    public IJsonDocument[] awr { get; }
-                    public IJsonDocument[] aws { get; }
-                    public FSharpOption<string> awt { get; }
-                    public FSharpOption<string> awu { get; }
-                    public FSharpOption<string> awv { get; }
-                    public FSharpOption<string> aww { get; }
-                    public FSharpOption<string> awx { get; }
-                    public IJsonDocument[] awy { get; }
+                    public FSharpOption<Guid> JobID { get; }
+                    public FSharpOption<string> MessageID { get; }
+                    public FSharpOption<string> Command { get; }
+                    public FSharpOption<string> CorrelationID { get; }
+                    public FSharpOption<string> Message { get; }
+                    public FSharpOption<int> Duration { get; }
+                    public FSharpOption<IJsonDocument> Script { get; }
+                    public FSharpOption<IJsonDocument[]> Scripts { get; }
+                    public IJsonDocument[] DiagCategories { get; }
+                    public IJsonDocument[] TestsCompleted { get; }
+                    public IJsonDocument[] TestsRunning { get; }
+                    public IJsonDocument[] TestsQueued { get; }
+                    public FSharpOption<string> FullResultsLocation { get; }
+                    public FSharpOption<string> FilteredResultsLocation { get; }
+                    public IJsonDocument[] Devices { get; }
+                    public IJsonDocument[] Notifications { get; }
+                    public IJsonDocument[] StepInformation { get; }
+                    public FSharpOption<string> TestLog { get; }
+                    public IJsonDocument[] SystemScans { get; }
+                    public IJsonDocument[] SystemEvents { get; }
+                    public IJsonDocument[] SystemChanges { get; }
+                    public FSharpOption<string> NotificationId { get; }
+                    public FSharpOption<string> Result { get; }
+                    public FSharpOption<string> DateTime { get; }
+                    public FSharpOption<string> JobStatus { get; }
+                    public FSharpOption<string> Extension4 { get; }
+                    public IJsonDocument[] BSODs { get; }
                 }
 
                 /// <summary>The settings part of an outgoing settings message (all unset by default).</summary>
@@ -144,13 +144,13 @@ namespace SydeVel
                         var record = JsonRuntime.CreateRecord(new[] { Tuple.Create(name, value) }, "");
                         fields.Add(Tuple.Create(name, ((JsonValue.Record)record.JsonValue).properties[0].Item2));
                     }
-                    Add("JobID", m.avy); Add("MessageID", m.avz); Add("Command", m.awa); Add("CorrelationID", m.awb);
-                    Add("Message", m.awc); Add("Duration", m.awd); Add("Script", m.awe); Add("Scripts", m.awf);
-                    Add("DiagCategories", m.awg); Add("TestsCompleted", m.awh); Add("TestsRunning", m.awi); Add("TestsQueued", m.awj);
-                    Add("FullResultsLocation", m.awk); Add("FilteredResultsLocation", m.awl); Add("Devices", m.awm); Add("Notifications", m.awn);
-                    Add("StepInformation", m.awo); Add("TestLog", m.awp); Add("SystemScans", m.awq); Add("SystemEvents", m.awr);
-                    Add("SystemChanges", m.aws); Add("NotificationId", m.awt); Add("Result", m.awu); Add("DateTime", m.awv);
-                    Add("JobStatus", m.aww); Add("Extension4", m.awx); Add("BSODs", m.awy);
+                    Add("JobID", m.JobID); Add("MessageID", m.MessageID); Add("Command", m.Command); Add("CorrelationID", m.CorrelationID);
+                    Add("Message", m.Message); Add("Duration", m.Duration); Add("Script", m.Script); Add("Scripts", m.Scripts);
+                    Add("DiagCategories", m.DiagCategories); Add("TestsCompleted", m.TestsCompleted); Add("TestsRunning", m.TestsRunning); Add("TestsQueued", m.TestsQueued);
+                    Add("FullResultsLocation", m.FullResultsLocation); Add("FilteredResultsLocation", m.FilteredResultsLocation); Add("Devices", m.Devices); Add("Notifications", m.Notifications);
+                    Add("StepInformation", m.StepInformation); Add("TestLog", m.TestLog); Add("SystemScans", m.SystemScans); Add("SystemEvents", m.SystemEvents);
+                    Add("SystemChanges", m.SystemChanges); Add("NotificationId", m.NotificationId); Add("Result", m.Result); Add("DateTime", m.DateTime);
+                    Add("JobStatus", m.JobStatus); Add("Extension4", m.Extension4); Add("BSODs", m.BSODs);
                     return JsonDocument.Create(JsonValue.NewRecord(fields.ToArray()), "");
                 }
             }

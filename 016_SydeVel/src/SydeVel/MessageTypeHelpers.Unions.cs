@@ -193,11 +193,11 @@ namespace SydeVel
                 {
                     /// <summary>A BSOD request: Analyze (tag 0) a crash time, or the client's Details ack (tag 1).</summary>
                     [Serializable]
-                    public sealed class agx : TagUnion, IComparable
+                    public sealed class BsodCommand : TagUnion, IComparable
                     {
-                        private agx(int tag) : base(tag) { }
-                        public static agx Analyze { get; } = new agx(0);
-                        public static agx Details { get; } = new agx(1);
+                        private BsodCommand(int tag) : base(tag) { }
+                        public static BsodCommand Analyze { get; } = new BsodCommand(0);
+                        public static BsodCommand Details { get; } = new BsodCommand(1);
                         public override string ToString() => Tag == 0 ? "Analyze" : "Details";
                     }
                 }
@@ -206,10 +206,10 @@ namespace SydeVel
                 {
                     /// <summary>A notifications request: Get (tag 0) is the only one.</summary>
                     [Serializable]
-                    public sealed class agw : TagUnion, IComparable
+                    public sealed class NotificationCommand : TagUnion, IComparable
                     {
-                        private agw(int tag) : base(tag) { }
-                        public static agw Get { get; } = new agw(0);
+                        private NotificationCommand(int tag) : base(tag) { }
+                        public static NotificationCommand Get { get; } = new NotificationCommand(0);
                         public override string ToString() => "Get";
                     }
                 }

@@ -16,7 +16,7 @@ namespace SydeVel.StartupCode
         /// as HtmlMailbox, so the two never exist apart. A failure in either start surfaces as a
         /// TypeInitializationException on first use of the class.
         /// </summary>
-        internal static readonly FSharpMailboxProcessor<global::NotificationWebserver.NotificationWebserver.NotificationWebServerMsgs> ConnectionMailbox = FSharpMailboxProcessor<global::NotificationWebserver.NotificationWebserver.NotificationWebServerMsgs>.Start(new global::NotificationWebserver.NotificationWebserver.vv(), null);
+        internal static readonly FSharpMailboxProcessor<global::NotificationWebserver.NotificationWebserver.NotificationWebServerMsgs> ConnectionMailbox = FSharpMailboxProcessor<global::NotificationWebserver.NotificationWebserver.NotificationWebServerMsgs>.Start(new global::NotificationWebserver.NotificationWebserver.LifetimeMailboxStartFunction(), null);
         internal static int InitializationState = 0;
     }
 }

@@ -132,13 +132,13 @@ namespace SydeVel.Workers
         internal static Tuple<FSharpOption<CompletedTest>, FSharpOption<RunningTest>, QueuedTest[]> transformPBMultiPassTestRunProgress(MultipassTestRunsProgress progress)
         {
             FSharpOption<CompletedTest> completed = transformMultiPassTestProgressToTestCompleted(progress);
-            FSharpOption<RunningTest> running = OptionModule.Map(new rt(progress.Device.Guid, progress.Key), progress.TestRunRunning);
-            QueuedTest[] queued = progress.TestRunsQueued.Select(spec => new ru(progress.Device.Guid).Invoke(spec)).ToArray();
+            FSharpOption<RunningTest> running = OptionModule.Map(new TestRunProgressToRunningTest(progress.Device.Guid, progress.Key), progress.TestRunRunning);
+            QueuedTest[] queued = progress.TestRunsQueued.Select(spec => new TestRunSpecToQueuedTest(progress.Device.Guid).Invoke(spec)).ToArray();
             return Tuple.Create(completed, running, queued);
         }
 
         /// <summary>The details of a script completion reply: its log records.</summary>
-        internal static IEnumerable<IJsonDocument> scriptCompleteMessageDetails() => new rs(0, null);
+        internal static IEnumerable<IJsonDocument> scriptCompleteMessageDetails() => new ScriptCompleteLogSequence(0, null);
     
         internal sealed partial class TestJobLoopStep
         {

@@ -18,15 +18,15 @@ namespace SydeVel.Workers
 {
   public static partial class HardwareTest
   {
-    internal sealed partial class rj : FSharpFunc<TestRunEvent, IEnumerable<TestRunTip>>
+    internal sealed partial class EventTipsSelector : FSharpFunc<TestRunEvent, IEnumerable<TestRunTip>>
     {
       public override IEnumerable<TestRunTip> Invoke(TestRunEvent @event) => @event.Tips;
     }
 
     [Serializable]
-    internal sealed class rk : FSharpFunc<TestRunCompletion, IEnumerable<TestRunEvent>>
+    internal sealed class CompletionEventsSelector : FSharpFunc<TestRunCompletion, IEnumerable<TestRunEvent>>
     {
-      internal rk()
+      internal CompletionEventsSelector()
       {
       }
 
@@ -34,11 +34,11 @@ namespace SydeVel.Workers
     }
 
     [Serializable]
-    internal sealed class rl : FSharpFunc<TestRunCompletion, HardwareTest.CompletedTest>
+    internal sealed class CompletionRunToCompletedTest : FSharpFunc<TestRunCompletion, HardwareTest.CompletedTest>
     {
       public MultipassTestRunsCompletion testCompletion;
 
-      internal rl(MultipassTestRunsCompletion testCompletion) => this.testCompletion = testCompletion;
+      internal CompletionRunToCompletedTest(MultipassTestRunsCompletion testCompletion) => this.testCompletion = testCompletion;
 
       public override HardwareTest.CompletedTest Invoke(TestRunCompletion tr)
       {
@@ -50,9 +50,9 @@ namespace SydeVel.Workers
     }
 
     [Serializable]
-    internal sealed class rm : FSharpFunc<TestResult, string>
+    internal sealed class TestResultNameSelector : FSharpFunc<TestResult, string>
     {
-      internal rm()
+      internal TestResultNameSelector()
       {
       }
 
@@ -60,9 +60,9 @@ namespace SydeVel.Workers
     }
 
     [Serializable]
-    internal sealed class rn : FSharpFunc<TestResult, string>
+    internal sealed class TestResultKeySelector : FSharpFunc<TestResult, string>
     {
-      internal rn()
+      internal TestResultKeySelector()
       {
       }
 
@@ -70,11 +70,11 @@ namespace SydeVel.Workers
     }
 
     [Serializable]
-    internal sealed class ro : FSharpFunc<TestRunCompletion, HardwareTest.CompletedTest>
+    internal sealed class ProgressRunToCompletedTest : FSharpFunc<TestRunCompletion, HardwareTest.CompletedTest>
     {
       public MultipassTestRunsProgress testProgress;
 
-      internal ro(MultipassTestRunsProgress testProgress) => this.testProgress = testProgress;
+      internal ProgressRunToCompletedTest(MultipassTestRunsProgress testProgress) => this.testProgress = testProgress;
 
       public override HardwareTest.CompletedTest Invoke(TestRunCompletion tr)
       {
@@ -85,17 +85,17 @@ namespace SydeVel.Workers
         FSharpOption<TestResult> completedResult = this.testProgress.OverallCompletedResult;
         // When there is no overall completed result yet, the result name and key both fall back to
         // an empty string rather than None.
-        return new HardwareTest.CompletedTest(this.testProgress.Device.Guid, elapsedTime, tr.LocalizedName, this.testProgress.Key, OptionModule.DefaultValue<string>("", OptionModule.Map<TestResult, string>((FSharpFunc<TestResult, string>) new HardwareTest.rm(), completedResult)), OptionModule.DefaultValue<string>("", OptionModule.Map<TestResult, string>((FSharpFunc<TestResult, string>) new HardwareTest.rn(), completedResult)), this.testProgress.CustomerErrorCode, tipArray);
+        return new HardwareTest.CompletedTest(this.testProgress.Device.Guid, elapsedTime, tr.LocalizedName, this.testProgress.Key, OptionModule.DefaultValue<string>("", OptionModule.Map<TestResult, string>((FSharpFunc<TestResult, string>) new HardwareTest.TestResultNameSelector(), completedResult)), OptionModule.DefaultValue<string>("", OptionModule.Map<TestResult, string>((FSharpFunc<TestResult, string>) new HardwareTest.TestResultKeySelector(), completedResult)), this.testProgress.CustomerErrorCode, tipArray);
       }
     }
 
     [Serializable]
-    internal sealed class rp : FSharpFunc<Tuple<string, IEnumerable<HardwareTest.CompletedTest>>, IJsonDocument>
+    internal sealed class ScriptCompletedTestsToJson : FSharpFunc<Tuple<string, IEnumerable<HardwareTest.CompletedTest>>, IJsonDocument>
     {
       public IPhobos phobos;
       public FSharpMap<string, string> resolvedProxyGuids;
 
-      internal rp(IPhobos phobos, FSharpMap<string, string> resolvedProxyGuids)
+      internal ScriptCompletedTestsToJson(IPhobos phobos, FSharpMap<string, string> resolvedProxyGuids)
       {
         this.phobos = phobos;
         this.resolvedProxyGuids = resolvedProxyGuids;
@@ -123,9 +123,9 @@ namespace SydeVel.Workers
     }
 
     [Serializable]
-    internal sealed class rq : FSharpFunc<HardwareTest.CompletedTest, string>
+    internal sealed class ScriptCompletedTestDeviceId : FSharpFunc<HardwareTest.CompletedTest, string>
     {
-      internal rq()
+      internal ScriptCompletedTestDeviceId()
       {
       }
 
@@ -133,9 +133,9 @@ namespace SydeVel.Workers
     }
 
     [Serializable]
-    internal sealed class rr : FSharpFunc<MultipassTestRunsCompletion, FSharpOption<HardwareTest.CompletedTest>>
+    internal sealed class MultipassCompletionConverter : FSharpFunc<MultipassTestRunsCompletion, FSharpOption<HardwareTest.CompletedTest>>
     {
-      internal rr()
+      internal MultipassCompletionConverter()
       {
       }
 
@@ -148,14 +148,14 @@ namespace SydeVel.Workers
 
     [Serializable]
     [CompilationMapping(SourceConstructFlags.Closure)]
-    internal sealed class rs : GeneratedSequenceBase<IJsonDocument>
+    internal sealed class ScriptCompleteLogSequence : GeneratedSequenceBase<IJsonDocument>
     {
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
       public int pc;
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
       public IJsonDocument current;
 
-      public rs(int pc, IJsonDocument current)
+      public ScriptCompleteLogSequence(int pc, IJsonDocument current)
       {
         this.pc = pc;
         this.current = current;
@@ -181,7 +181,7 @@ namespace SydeVel.Workers
             // as the LineNo field of the record.
             int num = Operators.DefaultArg<int>(StringUtil.String.toInt("367"), 0);
             this.pc = 1;
-            rs rsVar = this;
+            ScriptCompleteLogSequence rsVar = this;
             DateTime now = DateTime.Now;
             // The local time is formatted with a literal Z suffix, so the text is labelled as UTC
             // without being converted to UTC.
@@ -209,17 +209,17 @@ namespace SydeVel.Workers
       public override IJsonDocument LastGenerated => this.current;
 
       [DebuggerNonUserCode]
-      public override IEnumerator<IJsonDocument> GetFreshEnumerator() => (IEnumerator<IJsonDocument>) new HardwareTest.rs(0, (IJsonDocument) null);
+      public override IEnumerator<IJsonDocument> GetFreshEnumerator() => (IEnumerator<IJsonDocument>) new HardwareTest.ScriptCompleteLogSequence(0, (IJsonDocument) null);
     }
 
     [Serializable]
-    internal sealed class rt : FSharpFunc<TestRunProgress, HardwareTest.RunningTest>
+    internal sealed class TestRunProgressToRunningTest : FSharpFunc<TestRunProgress, HardwareTest.RunningTest>
     {
       public string deviceGuid;
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
       public string key;
 
-      internal rt(string deviceGuid, string key)
+      internal TestRunProgressToRunningTest(string deviceGuid, string key)
       {
         this.deviceGuid = deviceGuid;
         this.key = key;
@@ -233,19 +233,19 @@ namespace SydeVel.Workers
     }
 
     [Serializable]
-    internal sealed class ru : FSharpFunc<TestRunSpec, HardwareTest.QueuedTest>
+    internal sealed class TestRunSpecToQueuedTest : FSharpFunc<TestRunSpec, HardwareTest.QueuedTest>
     {
       public string deviceGuid;
 
-      internal ru(string deviceGuid) => this.deviceGuid = deviceGuid;
+      internal TestRunSpecToQueuedTest(string deviceGuid) => this.deviceGuid = deviceGuid;
 
       public override HardwareTest.QueuedTest Invoke(TestRunSpec spec) => new HardwareTest.QueuedTest(this.deviceGuid, spec.Name, spec.Key);
     }
 
     [Serializable]
-    internal sealed class rv : FSharpFunc<MultipassTestRunsProgress, Tuple< FSharpOption< HardwareTest.CompletedTest>, FSharpOption< HardwareTest.RunningTest>, HardwareTest.QueuedTest[]>>
+    internal sealed class MultipassProgressSplitter : FSharpFunc<MultipassTestRunsProgress, Tuple< FSharpOption< HardwareTest.CompletedTest>, FSharpOption< HardwareTest.RunningTest>, HardwareTest.QueuedTest[]>>
     {
-      internal rv()
+      internal MultipassProgressSplitter()
       {
       }
 
@@ -257,12 +257,12 @@ namespace SydeVel.Workers
     }
 
     [Serializable]
-    internal sealed class rw : FSharpFunc<Tuple<string, IEnumerable<HardwareTest.CompletedTest>>, IJsonDocument>
+    internal sealed class ProgressCompletedTestsToJson : FSharpFunc<Tuple<string, IEnumerable<HardwareTest.CompletedTest>>, IJsonDocument>
     {
       public IPhobos phobos;
       public FSharpMap<string, string> resolvedProxyGuids;
 
-      internal rw(IPhobos phobos, FSharpMap<string, string> resolvedProxyGuids)
+      internal ProgressCompletedTestsToJson(IPhobos phobos, FSharpMap<string, string> resolvedProxyGuids)
       {
         this.phobos = phobos;
         this.resolvedProxyGuids = resolvedProxyGuids;
@@ -272,7 +272,7 @@ namespace SydeVel.Workers
       {
         string deviceGuid = tupledArg.Item1;
         IEnumerable<HardwareTest.CompletedTest> item2 = tupledArg.Item2;
-        // Same steps as rp: with no overall result, both optional fields go to JSON as None.
+        // Same steps as ScriptCompletedTestsToJson: with no overall result, both optional fields go to JSON as None.
         FSharpOption<Tuple<string, string>> overallResult = HardwareTest.transformCompletedTestsToOverallResult(this.phobos, SeqModule.ToArray<HardwareTest.CompletedTest>( item2));
         if (object.ReferenceEquals((object) overallResult, (object) null))
           return HardwareTest.transformCompletedTestsToJson(deviceGuid, (FSharpOption<string>) null, (FSharpOption<string>) null, item2, this.resolvedProxyGuids);
@@ -284,9 +284,9 @@ namespace SydeVel.Workers
     }
 
     [Serializable]
-    internal sealed class rx : FSharpFunc<HardwareTest.CompletedTest, string>
+    internal sealed class ProgressCompletedTestDeviceId : FSharpFunc<HardwareTest.CompletedTest, string>
     {
-      internal rx()
+      internal ProgressCompletedTestDeviceId()
       {
       }
 
@@ -294,9 +294,9 @@ namespace SydeVel.Workers
     }
 
     [Serializable]
-    internal sealed class ry : FSharpFunc<Tuple< FSharpOption< HardwareTest.CompletedTest>, FSharpOption< HardwareTest.RunningTest>, HardwareTest.QueuedTest[]>, FSharpOption<HardwareTest.CompletedTest>>
+    internal sealed class ProgressCompletedPart : FSharpFunc<Tuple< FSharpOption< HardwareTest.CompletedTest>, FSharpOption< HardwareTest.RunningTest>, HardwareTest.QueuedTest[]>, FSharpOption<HardwareTest.CompletedTest>>
     {
-      internal ry()
+      internal ProgressCompletedPart()
       {
       }
 
@@ -313,9 +313,9 @@ namespace SydeVel.Workers
     }
 
     [Serializable]
-    internal sealed class rz : FSharpFunc<Tuple<string, IEnumerable<HardwareTest.RunningTest>>, IJsonDocument>
+    internal sealed class RunningTestGroupToJson : FSharpFunc<Tuple<string, IEnumerable<HardwareTest.RunningTest>>, IJsonDocument>
     {
-      internal rz()
+      internal RunningTestGroupToJson()
       {
       }
 
@@ -329,9 +329,9 @@ namespace SydeVel.Workers
     }
 
     [Serializable]
-    internal sealed class sa : FSharpFunc<HardwareTest.RunningTest, string>
+    internal sealed class RunningTestDeviceId : FSharpFunc<HardwareTest.RunningTest, string>
     {
-      internal sa()
+      internal RunningTestDeviceId()
       {
       }
 
@@ -339,9 +339,9 @@ namespace SydeVel.Workers
     }
 
     [Serializable]
-    internal sealed class sb : FSharpFunc<Tuple< FSharpOption< HardwareTest.CompletedTest>, FSharpOption< HardwareTest.RunningTest>, HardwareTest.QueuedTest[]>, FSharpOption<HardwareTest.RunningTest>>
+    internal sealed class ProgressRunningPart : FSharpFunc<Tuple< FSharpOption< HardwareTest.CompletedTest>, FSharpOption< HardwareTest.RunningTest>, HardwareTest.QueuedTest[]>, FSharpOption<HardwareTest.RunningTest>>
     {
-      internal sb()
+      internal ProgressRunningPart()
       {
       }
 
@@ -357,9 +357,9 @@ namespace SydeVel.Workers
     }
 
     [Serializable]
-    internal sealed class sd : FSharpFunc<Tuple<string, IEnumerable<HardwareTest.QueuedTest>>, IJsonDocument>
+    internal sealed class QueuedTestGroupToJson : FSharpFunc<Tuple<string, IEnumerable<HardwareTest.QueuedTest>>, IJsonDocument>
     {
-      internal sd()
+      internal QueuedTestGroupToJson()
       {
       }
 
@@ -373,9 +373,9 @@ namespace SydeVel.Workers
     }
 
     [Serializable]
-    internal sealed class se : FSharpFunc<HardwareTest.QueuedTest, string>
+    internal sealed class QueuedTestDeviceId : FSharpFunc<HardwareTest.QueuedTest, string>
     {
-      internal se()
+      internal QueuedTestDeviceId()
       {
       }
 
@@ -383,9 +383,9 @@ namespace SydeVel.Workers
     }
 
     [Serializable]
-    internal sealed class sf : FSharpFunc<Tuple< FSharpOption< HardwareTest.CompletedTest>, FSharpOption< HardwareTest.RunningTest>, HardwareTest.QueuedTest[]>, HardwareTest.QueuedTest[]>
+    internal sealed class ProgressQueuedPart : FSharpFunc<Tuple< FSharpOption< HardwareTest.CompletedTest>, FSharpOption< HardwareTest.RunningTest>, HardwareTest.QueuedTest[]>, HardwareTest.QueuedTest[]>
     {
-      internal sf()
+      internal ProgressQueuedPart()
       {
       }
 

@@ -40,13 +40,13 @@ namespace SydeVel.Workers
         private static FSharpAsync<Unit> HandleScriptResult(HardwareTestMBPResources mbpResources, FSharpMailboxProcessor<ScriptObserverResults> inbox, FSharpMap<string, string> resolvedProxyGuids, ScriptObserverResults result) =>
             new ScriptResultHandler(mbpResources, inbox, resolvedProxyGuids).Invoke(result);
 
-        private static Tuple<FSharpOption<CompletedTest>, FSharpOption<RunningTest>, QueuedTest[]> splitTestRunProgress(ScriptObserverRecords.MultipassTestRunsProgress progress) => new rv().Invoke(progress);
-        private static IJsonDocument completedTestsToJson(PhobosInterface.IPhobos phobos, FSharpMap<string, string> resolvedProxyGuids, Tuple<string, IEnumerable<CompletedTest>> group) => new rw(phobos, resolvedProxyGuids).Invoke(group);
-        private static string completedTestKey(CompletedTest test) => new rx().Invoke(test);
-        private static IJsonDocument runningTestsToJson(Tuple<string, IEnumerable<RunningTest>> group) => new rz().Invoke(group);
-        private static string runningTestKey(RunningTest test) => new sa().Invoke(test);
-        private static IJsonDocument queuedTestsToJson(Tuple<string, IEnumerable<QueuedTest>> group) => new sd().Invoke(group);
-        private static string queuedTestKey(QueuedTest test) => new se().Invoke(test);
+        private static Tuple<FSharpOption<CompletedTest>, FSharpOption<RunningTest>, QueuedTest[]> splitTestRunProgress(ScriptObserverRecords.MultipassTestRunsProgress progress) => new MultipassProgressSplitter().Invoke(progress);
+        private static IJsonDocument completedTestsToJson(PhobosInterface.IPhobos phobos, FSharpMap<string, string> resolvedProxyGuids, Tuple<string, IEnumerable<CompletedTest>> group) => new ProgressCompletedTestsToJson(phobos, resolvedProxyGuids).Invoke(group);
+        private static string completedTestKey(CompletedTest test) => new ProgressCompletedTestDeviceId().Invoke(test);
+        private static IJsonDocument runningTestsToJson(Tuple<string, IEnumerable<RunningTest>> group) => new RunningTestGroupToJson().Invoke(group);
+        private static string runningTestKey(RunningTest test) => new RunningTestDeviceId().Invoke(test);
+        private static IJsonDocument queuedTestsToJson(Tuple<string, IEnumerable<QueuedTest>> group) => new QueuedTestGroupToJson().Invoke(group);
+        private static string queuedTestKey(QueuedTest test) => new QueuedTestDeviceId().Invoke(test);
 
         private static void SendSystemInformationMissing(FSharpFunc<IJsonDocument, Unit> responseSender, Guid jobId, Stopwatch sw) => sendMessagesFromRunDiags(responseSender, jobId, sw);
 

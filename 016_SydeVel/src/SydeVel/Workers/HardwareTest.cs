@@ -736,9 +736,9 @@ namespace SydeVel.Workers {
                 Microsoft.FSharp.Collections.SeqModule.ToArray<Tip>(
                     Microsoft.FSharp.Collections.SeqModule.Map<TestRunTip, Tip>(new HardwareTest.TestRunTipConverter(),
                         Microsoft.FSharp.Collections.SeqModule.Collect<TestRunEvent, IEnumerable<TestRunTip>, TestRunTip>(
-                            new HardwareTest.rj(),
+                            new HardwareTest.EventTipsSelector(),
                             Microsoft.FSharp.Collections.SeqModule.Collect<TestRunCompletion, IEnumerable<TestRunEvent>, TestRunEvent>(
-                                new HardwareTest.rk(), trc))));
+                                new HardwareTest.CompletionEventsSelector(), trc))));
         }
 
         /// <summary>
@@ -749,7 +749,7 @@ namespace SydeVel.Workers {
             MultipassTestRunsCompletion testCompletion) {
             Logger.Log.Trace("transformPBMultiPassTestCompletedToTestCompleted");
             return
-                Microsoft.FSharp.Core.OptionModule.Map<TestRunCompletion, CompletedTest>(new HardwareTest.rl(testCompletion),
+                Microsoft.FSharp.Core.OptionModule.Map<TestRunCompletion, CompletedTest>(new HardwareTest.CompletionRunToCompletedTest(testCompletion),
                     Microsoft.FSharp.Collections.SeqModule.TryHead<TestRunCompletion>(testCompletion.TestRuns));
         }
 
@@ -761,7 +761,7 @@ namespace SydeVel.Workers {
             MultipassTestRunsProgress testProgress) {
             Logger.Log.Trace("transformPBMultiPassTestProgressToTestCompleted");
             return
-                Microsoft.FSharp.Core.OptionModule.Map<TestRunCompletion, CompletedTest>(new HardwareTest.ro(testProgress),
+                Microsoft.FSharp.Core.OptionModule.Map<TestRunCompletion, CompletedTest>(new HardwareTest.ProgressRunToCompletedTest(testProgress),
                     Microsoft.FSharp.Collections.SeqModule.TryHead<TestRunCompletion>(testProgress.TestRunsCompleted));
         }
 
@@ -794,10 +794,10 @@ namespace SydeVel.Workers {
                 new Tuple<string, object>("Result", matchValue3),
                 new Tuple<string, object>("ResultKey", matchValue4),
                 new Tuple<string, object>("FullResultsLocation", filteredXmlFile) }, ""), Microsoft.FSharp.Collections.SeqModule.ToArray<IJsonDocument>(
-                    Microsoft.FSharp.Collections.SeqModule.Map<Tuple<string, IEnumerable<CompletedTest>>, IJsonDocument>(new HardwareTest.rp(phobos, resolvedProxyGuids),
-                        Microsoft.FSharp.Collections.SeqModule.GroupBy<CompletedTest, string>(new HardwareTest.rq(),
+                    Microsoft.FSharp.Collections.SeqModule.Map<Tuple<string, IEnumerable<CompletedTest>>, IJsonDocument>(new HardwareTest.ScriptCompletedTestsToJson(phobos, resolvedProxyGuids),
+                        Microsoft.FSharp.Collections.SeqModule.GroupBy<CompletedTest, string>(new HardwareTest.ScriptCompletedTestDeviceId(),
                             Microsoft.FSharp.Collections.SeqModule.Choose<MultipassTestRunsCompletion, CompletedTest>(
-                                new HardwareTest.rr(), scriptCompletion.MultipassTestRuns)))));
+                                new HardwareTest.MultipassCompletionConverter(), scriptCompletion.MultipassTestRuns)))));
         }
     }
 }
