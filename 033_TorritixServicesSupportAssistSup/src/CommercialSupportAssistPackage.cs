@@ -339,8 +339,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgentCore
                 {
                     try
                     {
-                        if (File.Exists(destDDVSummaryFile))
-                            FileUtility.DeleteFile(destDDVSummaryFile);
+                        FileUtility.DeleteFile(destDDVSummaryFile);
                     }
                     catch (Exception deleteEx)
                     {
