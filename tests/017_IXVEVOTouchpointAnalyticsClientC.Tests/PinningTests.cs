@@ -36,21 +36,32 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Tests
             return new X509Certificate2(certificate.Generate(new Asn1SignatureFactory("SHA256WITHRSA", keys.Private)).GetEncoded());
         }
 
-        private static JObject PinList(string domain, X509Certificate2 certificate) => new JObject
+        private static JObject PinList(string domain, X509Certificate2 certificate, bool feature = true, params string[] whitelisted) => new JObject
         {
             ["Certificates"] = new JArray(new JObject { ["Domain"] = domain, ["CertData"] = Convert.ToBase64String(certificate.GetCertHash()) }),
-            ["WhitelistedDomains"] = new JArray(),
-            ["Feature"] = true,
+            ["WhitelistedDomains"] = new JArray(whitelisted),
+            ["Feature"] = feature,
             ["Enabled"] = true,
             ["Logging"] = false
         };
 
-        private static bool Validate(string url, X509Certificate2 certificate)
+        private static bool Validate(string url, X509Certificate2 certificate, SslPolicyErrors errors = SslPolicyErrors.None)
         {
             var chain = new X509Chain();
             chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
             chain.Build(certificate);
-            return ServicePointManager.ServerCertificateValidationCallback(WebRequest.Create(url), certificate, chain, SslPolicyErrors.None);
+            return ServicePointManager.ServerCertificateValidationCallback(WebRequest.Create(url), certificate, chain, errors);
+        }
+
+        private static void LoadPinLists(JObject root, JObject leaf)
+        {
+            TestCloud.Put("pinset/root.json", TestCloud.Sign(root, TestCloud.BackingKey).ToString());
+            TestCloud.Put("pinset/leaf.json", TestCloud.Sign(leaf, TestCloud.BackingKey).ToString());
+            // The pin lists are checked with the backing key the build embeds; this build embeds
+            // none, so the test's own key is handed to the loaded pin-list holder.
+            object pinsetUtil = typeof(CertificateWebRequestHelper).GetField("_certUtil", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            pinsetUtil.GetType().GetField("pubKey", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(pinsetUtil, TestCloud.BackingKey.ToXmlString(false));
+            CertificateWebRequestHelper.ManagePinset(true);
         }
 
         [Fact]
@@ -58,21 +69,55 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Tests
         {
             X509Certificate2 pinned = SelfSigned("pinned.test");
             X509Certificate2 other = SelfSigned("pinned.test");
-            TestCloud.Put("pinset/root.json", TestCloud.Sign(PinList("root.test", pinned), TestCloud.BackingKey).ToString());
-            TestCloud.Put("pinset/leaf.json", TestCloud.Sign(PinList("pinned.test", pinned), TestCloud.BackingKey).ToString());
-            // The pin lists are checked with the backing key the build embeds; this build embeds
-            // none, so the test's own key is handed to the loaded pin-list holder.
-            object pinsetUtil = typeof(CertificateWebRequestHelper).GetField("_certUtil", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            pinsetUtil.GetType().GetField("pubKey", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(pinsetUtil, TestCloud.BackingKey.ToXmlString(false));
             try
             {
-                CertificateWebRequestHelper.ManagePinset(true);
+                LoadPinLists(PinList("root.test", pinned), PinList("pinned.test", pinned));
                 CertificateWebRequestHelper.EnableValidationRequests(ValidationStrategy.ValidateThumbprint);
 
                 Assert.NotNull(ServicePointManager.ServerCertificateValidationCallback);
                 Assert.True(Validate("https://pinned.test/config", pinned));
                 Assert.False(Validate("https://pinned.test/config", other));
                 Assert.False(Validate("https://unknown.test/config", pinned));
+            }
+            finally
+            {
+                CertificateWebRequestHelper.DisableValidationRequests();
+            }
+        }
+
+        [Fact]
+        public void WhitelistedDomainMatchesTheHostAndItsSubdomainsOnly()
+        {
+            X509Certificate2 pinned = SelfSigned("pinned.test");
+            X509Certificate2 any = SelfSigned("example.com");
+            try
+            {
+                LoadPinLists(PinList("root.test", pinned), PinList("pinned.test", pinned, true, @"example\.com"));
+                CertificateWebRequestHelper.EnableValidationRequests(ValidationStrategy.ValidateThumbprint);
+
+                Assert.True(Validate("https://example.com/config", any));
+                Assert.True(Validate("https://x.example.com/config", any));
+                Assert.False(Validate("https://example.com.other.net/config", any));
+                Assert.False(Validate("https://notexample.com/config", any));
+            }
+            finally
+            {
+                CertificateWebRequestHelper.DisableValidationRequests();
+            }
+        }
+
+        [Fact]
+        public void CallbackLeftRegisteredAfterPinningIsSwitchedOffStillRejectsAnInvalidCertificate()
+        {
+            X509Certificate2 pinned = SelfSigned("pinned.test");
+            try
+            {
+                // The root list switches pinning on and registers the callback; the leaf list then
+                // switches the feature off while the callback is still registered.
+                LoadPinLists(PinList("root.test", pinned), PinList("pinned.test", pinned, false));
+                Assert.NotNull(ServicePointManager.ServerCertificateValidationCallback);
+
+                Assert.False(Validate("https://pinned.test/config", pinned, SslPolicyErrors.RemoteCertificateChainErrors));
             }
             finally
             {

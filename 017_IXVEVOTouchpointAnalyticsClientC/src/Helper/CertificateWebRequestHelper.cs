@@ -389,7 +389,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Helper
             if (!_enabled)
             { 
                 DisableValidationRequests();
-                return true;
+                return sslPolicyErrors == SslPolicyErrors.None;
             }
             if (certificate == null || sslPolicyErrors != SslPolicyErrors.None)
             {

@@ -139,9 +139,10 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Helper
 
         private bool IsWhiteListed(string domain, PinSet set)
         {
-            // Each whitelist entry is treated as a regex and is not anchored. For example,
-            // "example\.com" also matches "example.com.other.net".
-            return set.WhitelistedDomains?.Count > 0 && set.WhitelistedDomains.Any((wl) => Regex.IsMatch(domain, wl));
+            // Each whitelist entry is treated as a regex matching the whole host or its ending after
+            // a dot. For example, "example\.com" matches "example.com" and "x.example.com", but not
+            // "example.com.other.net" or "notexample.com".
+            return set.WhitelistedDomains?.Count > 0 && set.WhitelistedDomains.Any((wl) => Regex.IsMatch(domain, $@"(^|\.)(?:{wl})$"));
         }
 
 
