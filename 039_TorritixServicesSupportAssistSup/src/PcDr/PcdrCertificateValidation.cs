@@ -16,9 +16,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr
     public class PcdrCertificateValidation : IPcdrCertificateValidation
     {
         #region Constants
-        private const string PCDRCERTIFICATESUBJECT = @"^PC-Doctor, Inc.$";
-        private const string MSCERTIFICATESUBJECT = @"Microsoft";
-        private const string DELLCERTIFICATESUBJECT = @"Torritix";
+        // Anchored to the whole signer name (CN or O), so a name that merely contains one of
+        // these does not pass.
+        private const string PCDRCERTIFICATESUBJECT = @"^PC-Doctor, Inc\.$";
+        private const string MSCERTIFICATESUBJECT = @"^Microsoft Corporation$";
+        private const string DELLCERTIFICATESUBJECT = @"^Torritix Inc\.?$";
 
         private const string SIMULATTORNAMEPIPENAME = "3F0B6FFA8D9A4C5F83CBDF981721B831";
 

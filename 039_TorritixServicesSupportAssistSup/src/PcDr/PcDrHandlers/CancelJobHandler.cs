@@ -170,13 +170,14 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.PcDrHandler
         public void ResumeESupportCancel(BaseModel request)
         {
             Logger.Info("ResumeESupportCancel Called");
-            // Runs only if Complete deferred an eSupport cancellation; the stored model is cleared
-            // before replaying it so Complete cannot defer it a second time.
+            // Runs only if Complete deferred an eSupport cancellation; the stored model stays set
+            // while it is replayed, so Complete knows it and does not defer it a second time, and
+            // is cleared afterwards.
             if (DiagnosticsScanManager.ScanningInfo.BaseInfo.ESupportCancelCompleteModel != null)
             {
                 BaseModel clientRequest = DiagnosticsScanManager.ScanningInfo.BaseInfo.ESupportCancelCompleteModel;
-                DiagnosticsScanManager.ScanningInfo.BaseInfo.ESupportCancelCompleteModel = null;
                 Complete(clientRequest);
+                DiagnosticsScanManager.ScanningInfo.BaseInfo.ESupportCancelCompleteModel = null;
             }
         }
 
@@ -202,9 +203,10 @@ namespace Torritix.Services.SupportAssist.SupportAssistHandlers.PcDr.PcDrHandler
                 string scanFlowType = DiagnosticsScanManager.CurrentScanFlowType.ToString().ToLower();
 
                 // A successful eSupport cancel outside enumeration is stored and finished later by
-                // ResumeESupportCancel, so no acknowledgement to the UI and no session handling
-                // happen yet.
-                if (request.MessageHeader.ErrorDetails == null && DiagnosticsScanManager.ScanningInfo.BaseInfo.IsCancelClicked && DiagnosticsScanManager.CurrentFactoryType != ScanFactoryType.PcDrEnemuration  && scanFlowType.Contains("esupport"))
+                // ResumeESupportCancel (which replays the stored model), so no acknowledgement to
+                // the UI and no session handling happen yet.
+                if (request.MessageHeader.ErrorDetails == null && DiagnosticsScanManager.ScanningInfo.BaseInfo.IsCancelClicked && DiagnosticsScanManager.CurrentFactoryType != ScanFactoryType.PcDrEnemuration  && scanFlowType.Contains("esupport")
+                    && request != DiagnosticsScanManager.ScanningInfo.BaseInfo.ESupportCancelCompleteModel)
                 {
                     DiagnosticsScanManager.ScanningInfo.BaseInfo.ESupportCancelCompleteModel = request;
                     Logger.Info("Setting Cancel Timer to wait for 100/100 progress");
