@@ -371,15 +371,13 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                     return false;
                 }
                 UnitOfWork.BeginTransaction();
-                UnitOfWork.AppCrashDetails.Add(new global::Torritix.Services.SupportAssist.Persistence.IoTEntities.AppCrashDetails
+                // The event and BSOD rows below point at the crash row just added.
+                var appCrashData = new global::Torritix.Services.SupportAssist.Persistence.IoTEntities.AppCrashDetails
                 {
                     DateTime = appCrash.DateTime,
                     Status = appCrash.Status
-                });
-                // The new crash row is not referenced directly; the row with the highest Id is
-                // read back and taken as the one just added, so this relies on ids rising with
-                // each insert.
-                var appCrashData = UnitOfWork.AppCrashDetails.GetAll().OrderByDescending(p => p.Id).FirstOrDefault();
+                };
+                UnitOfWork.AppCrashDetails.Add(appCrashData);
                 global::Torritix.Services.SupportAssist.Persistence.IoTEntities.AppCrashBsodDetails appCrashBsodData = new global::Torritix.Services.SupportAssist.Persistence.IoTEntities.AppCrashBsodDetails();
                 if (appCrash.Events != null)
                 {
@@ -398,7 +396,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                 {
                     foreach (BSOD BSOD in appCrash.BSODs)
                     {
-                        UnitOfWork.AppCrashBsodDetails.Add(new global::Torritix.Services.SupportAssist.Persistence.IoTEntities.AppCrashBsodDetails
+                        appCrashBsodData = new global::Torritix.Services.SupportAssist.Persistence.IoTEntities.AppCrashBsodDetails
                         {
                             Key = BSOD.Key,
                             Message = BSOD.Message,
@@ -411,13 +409,12 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                             Device = BSOD.Device,
                             ReportID = BSOD.ReportID,
                             AppCrash = appCrashData,
-                        });
+                        };
+                        UnitOfWork.AppCrashBsodDetails.Add(appCrashBsodData);
                         if (BSOD.TroubleshootingSteps != null)
                         {
-                            // Each BSOD row is found again as the highest Id, which only matches
-                            // the row added just above while inserts give rising ids. A BSOD whose
+                            // The step rows point at the BSOD row just added. A BSOD whose
                             // TroubleshootingSteps list is null gets no step rows.
-                            appCrashBsodData = UnitOfWork.AppCrashBsodDetails.GetAll().OrderByDescending(p => p.Id).First();
                             foreach (TroubleshootingSteps TroubleshootingSteps in BSOD.TroubleshootingSteps)
                             {
                                 UnitOfWork.AppCrashTroubleshootingSteps.Add(new global::Torritix.Services.SupportAssist.Persistence.IoTEntities.AppCrashTroubleshootingSteps

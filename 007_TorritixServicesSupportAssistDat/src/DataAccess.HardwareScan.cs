@@ -36,21 +36,20 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                 UnitOfWork.BeginTransaction();
                 foreach (SystemScanInfo scan in scans)
                 {
+                    //GetScan Instance
                     // Null or empty DateTime is stored as is. Any other value is parsed with the
                     // invariant culture and stored as a Unix timestamp string. A parse failure
                     // throws, so the whole batch is rolled back.
-                    UnitOfWork.PcdrScan.Add(new PcdrScan
+                    var hwscanheader = new PcdrScan
                     {
                         DateTime = string.IsNullOrEmpty(scan.DateTime) ? scan.DateTime : DateTime.Parse(scan.DateTime, CultureInfo.InvariantCulture).ToUnixTimeStamp().ToString(),
                         Status = scan.Status
 
-                    });
+                    };
+                    UnitOfWork.PcdrScan.Add(hwscanheader);
 
-                    //GetScan Instance
-                    var hwscanheader = UnitOfWork.PcdrScan.GetAll().OrderByDescending(p => p.Id).FirstOrDefault();
-
-                    // These defaults are replaced by the looked-up latest rows before any child
-                    // row uses them.
+                    // These defaults are replaced by the rows just added before any child row
+                    // uses them.
                     var pscanDetails = new ScanDetails();
                     var pscanHardwareDetails = new ScanHardwareDetails();
 
@@ -61,9 +60,9 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                         //add Scans
                         foreach (Scan item in scan.Scans)
                         {
-                            // Each detail row points at hwscanheader, the PcdrScan row with the
-                            // highest Id. This relies on that row being the one just added above.
-                            UnitOfWork.PcdrScanDetails.Add(new ScanDetails
+                            // Each detail row points at hwscanheader, the PcdrScan row just
+                            // added above.
+                            pscanDetails = new ScanDetails
                             {
                                 ScriptName = item.ScriptName,
                                 ScanType = item.ScanType,
@@ -71,31 +70,25 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                                 ScanDateTimeFinished = item.ScanDateTimeFinished,
                                 ScriptId = item.ScriptId,
                                 PcdrScan = hwscanheader,
-                            });
+                            };
+                            UnitOfWork.PcdrScanDetails.Add(pscanDetails);
                             //Check Hardware scan is valid
                             if (item.HardwareScans != null)
                             {
-                                //Get Scan
-                                pscanDetails = UnitOfWork.PcdrScanDetails.GetAll().OrderByDescending(p => p.Id).FirstOrDefault();
-
                                 //add Hardwarescan details
                                 foreach (var pcdrScanHardware in item.HardwareScans)
                                 {
-                                    // The parent detail is read back as the ScanDetails row with
-                                    // the highest Id, so that lookup must follow the Add at line
-                                    // 57 and nothing may be added in between.
-                                    UnitOfWork.PcdrScanHardwareDetails.Add(new ScanHardwareDetails
+                                    // The parent detail is the ScanDetails row just added above.
+                                    pscanHardwareDetails = new ScanHardwareDetails
                                     {
                                         Device = pcdrScanHardware.Device,
                                         DeviceTestResult = pcdrScanHardware.DeviceTestResult,
                                         PcdrScanDetail = pscanDetails
-                                    });
+                                    };
+                                    UnitOfWork.PcdrScanHardwareDetails.Add(pscanHardwareDetails);
                                     //Check hardware tests is valid
                                     if (pcdrScanHardware.Tests != null)
                                     {
-                                        //get Latest Added Hardware Scan
-                                        pscanHardwareDetails = UnitOfWork.PcdrScanHardwareDetails.GetAll().OrderByDescending(p => p.Id).FirstOrDefault();
-
                                         //add Hardwarscan details
                                         foreach (var item1 in pcdrScanHardware.Tests)
                                             UnitOfWork.PcdrScanHardwareTestsDetails.Add(new Persistence.IoTEntities.PcdrScanHardwareTestsDetails

@@ -454,7 +454,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
 
             var refreshToken = token != null ? token.RefereshToken : string.Empty;
             var anonymousModeTime = GetAppSettingValue(EAppSetting.AnonymousModeStartDate);
-            var isAnonymousMode = GetAppSettingValue(EAppSetting.SelfHealingEnabled);
+            var isAnonymousMode = GetAppSettingValue(EAppSetting.IsAnonymousRegistration);
 
             // If the anonymous mode time is specified and it is anonymous mode (either yes / no) and the refresh token is specified
             // then consider user as registered

@@ -61,11 +61,9 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                 {
                     // Get extra new entries in new notification which needs to be added
                     Logger.Info("Notification data which already exists in the DB");
-                    // SkipWhile drops only the leading run of input entries whose name is already
-                    // stored; from the first new name onward every entry is kept, including later
-                    // ones that already exist. With input names A (stored), B (new), C (stored),
-                    // the added list is B and C.
-                    List<Notification> extraExistingNotification = notificationList.SkipWhile(x => exisitingnotificationList.Any(m => m.Name == x.Name)).ToList();
+                    // Only input entries whose name is not stored yet are added. With input names
+                    // A (stored), B (new), C (stored), the added list is B.
+                    List<Notification> extraExistingNotification = notificationList.Where(x => !exisitingnotificationList.Any(m => m.Name == x.Name)).ToList();
                     if (extraExistingNotification.Count > 0)
                     {
                         UnitOfWork.Notifications.AddRange(extraExistingNotification);
@@ -74,11 +72,10 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                     // Get extra non-pcdr entries from exisiting notification which needs to be deleted
                     Logger.Info("Before Get extra non-pcdr entries which need to be deleted.");
                     // The predicate is true for every stored entry as long as any input entry has
-                    // IsFromPcDr set, so in that case SkipWhile skips the whole list and nothing
-                    // is removed. Otherwise only the leading run of stored names found in the
-                    // input is kept, and everything after the first unmatched name is removed.
+                    // IsFromPcDr set, so in that case nothing is removed. Otherwise the stored
+                    // names missing from the input are removed.
                     List<Notification> extranonpcdrNotification =
-                        exisitingnotificationList.SkipWhile(x => notificationList.Any(m => m.IsFromPcDr || m.Name == x.Name)).ToList();
+                        exisitingnotificationList.Where(x => !notificationList.Any(m => m.IsFromPcDr || m.Name == x.Name)).ToList();
                     // ToList never returns null, so this branch always runs; RemoveRange gets an
                     // empty list when nothing is to be deleted.
                     if (extranonpcdrNotification != null)

@@ -221,14 +221,14 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                 }
                 else
                 {
-                    UnitOfWork.OutOfPlanDetails.Add(new OutOfPlanDetails
+                    // The region, commodity and model rows below point at the row just added;
+                    // they are linked by entity reference and not by Id.
+                    outOfPlanDetails = new OutOfPlanDetails
                     {
                         SystemAge = outOfPlanConfiguration.SystemAge.Value,
                         ModifiedTimeUnixFormat = ExtensionUtility.ToUnixTimeStamp(DateTime.Now)
-                    });
-                    // Re-reads the row just added so the region, commodity and model rows below
-                    // point at it; they are linked by entity reference and not by Id.
-                    outOfPlanDetails = UnitOfWork.OutOfPlanDetails.GetAll().OrderByDescending(x => x.Id).FirstOrDefault();
+                    };
+                    UnitOfWork.OutOfPlanDetails.Add(outOfPlanDetails);
                 }
 
 

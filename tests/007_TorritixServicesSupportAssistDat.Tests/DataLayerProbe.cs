@@ -393,6 +393,31 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer.Tests
             };
         }
 
+        public string[] NotificationDefinitionsMerge(params string[][] saves)
+        {
+            Execute("DELETE FROM Notification");
+            return saves.Select(names =>
+            {
+                dataAccess.SaveNotificationDefinations(names.Select(name => new Notification { Name = name, IsFromPcDr = name == "pcdr", IsWin10 = true }).ToList());
+                return string.Join(",", TestDatabase.Rows(db, "SELECT Name FROM Notification ORDER BY Name"));
+            }).ToArray();
+        }
+
+        public string[] UserRegistration()
+        {
+            dataAccess.SaveTokens(new MyAccountToken { RefereshToken = "refresh", AccessToken = "access" }, false);
+            dataAccess.SaveAppSettingValue(EAppSetting.AnonymousModeStartDate, "2024-01-01", false);
+            var read = new List<string>();
+            foreach (bool anonymous in new[] { false, true })
+            {
+                dataAccess.SaveAppSettingValue(EAppSetting.IsAnonymousRegistration, anonymous.ToString(), false);
+                // The self-healing setting says nothing about registration.
+                dataAccess.SaveAppSettingValue(EAppSetting.SelfHealingEnabled, anonymous ? "False" : "True", false);
+                read.Add($"anonymous={anonymous}:{dataAccess.IsUserRegistered()}");
+            }
+            return read.ToArray();
+        }
+
         private static Alert Alert(string trapId, string eventId)
         {
             return new Alert("ABC1234")

@@ -4,7 +4,7 @@ using Xunit;
 namespace Torritix.Services.SupportAssist.DataAccessLayer.Tests
 {
     /// <summary>
-    /// Faults of issue 48 in the data layer, over an agent database of their own.
+    /// Faults of issues 48 and 50 in the data layer, over an agent database of their own.
     /// </summary>
     public class MendedFaultTests : IClassFixture<AgentDatabase<DataLayerProbe>>
     {
@@ -27,6 +27,23 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer.Tests
             string[] read = database.Run(probe => probe.CaseSyncAndFeatureSettingsFailures());
 
             Assert.Equal(new[] { "SR-OPEN:Open", "featureSettings=False", "contact=Bob" }, read);
+        }
+
+        [Fact]
+        public void NotificationDefinitionsAddOnlyNewNamesAndRemoveOnlyMissingOnes()
+        {
+            // A stored name after the first new one is not added again.
+            Assert.Equal(new[] { "A,B,pcdr", "A,B,C,pcdr" },
+                database.Run(probe => probe.NotificationDefinitionsMerge(new[] { "A", "B", "pcdr" }, new[] { "A", "C", "B", "pcdr" })));
+            // A name still sent after a dropped one is kept.
+            Assert.Equal(new[] { "A,B,X", "A,B" },
+                database.Run(probe => probe.NotificationDefinitionsMerge(new[] { "A", "X", "B" }, new[] { "A", "B" })));
+        }
+
+        [Fact]
+        public void UserCountsAsRegisteredByTheAnonymousRegistrationFlag()
+        {
+            Assert.Equal(new[] { "anonymous=False:True", "anonymous=True:False" }, database.Run(probe => probe.UserRegistration()));
         }
     }
 }
