@@ -2,6 +2,7 @@ namespace Torritix.Services.SupportAssist.DomainModel
 {
     using System;
     using System.Collections.Generic;
+    using System.Text.RegularExpressions;
     using Torritix.Services.SupportAssist.Logger;
     /// <summary>
     /// Failures never throw out of these methods. They are logged, and then serialize returns an
@@ -20,12 +21,12 @@ namespace Torritix.Services.SupportAssist.DomainModel
         {
             try
             {
-                // Rewrites the caller's ShippingAddress.Country in place, replacing every ':' with
-                // '-' before serializing; the change stays on the object after the call. A null
-                // customerContact throws here and ends up as an empty string.
-                if (customerContact.ShippingAddress != null && customerContact.ShippingAddress.Country != null)
+                // The Country is written as it is: a ':' was once written as '-', which no read
+                // could tell from a '-' in the name. A null customerContact ends up as an empty
+                // string.
+                if (customerContact == null)
                 {
-                    customerContact.ShippingAddress.Country = customerContact.ShippingAddress.Country.Replace(":", "-");
+                    throw new ArgumentNullException(nameof(customerContact));
                 }
 
                 return SerializeDeserializeUtility<CustomerContact>.Serialize(customerContact);
@@ -48,11 +49,11 @@ namespace Torritix.Services.SupportAssist.DomainModel
             try
             {
                 CustomerContact deSerializeObject = SerializeDeserializeUtility<CustomerContact>.DeSerialize(value);
-                if (deSerializeObject.ShippingAddress != null && deSerializeObject.ShippingAddress.Country != null)
+                if (deSerializeObject.ShippingAddress != null && deSerializeObject.ShippingAddress.Country != null && !deSerializeObject.ShippingAddress.Country.Contains(":"))
                 {
-                    // Reverses the serialize step by turning every '-' back into ':', including
-                    // any '-' that was in the country beforehand.
-                    deSerializeObject.ShippingAddress.Country = deSerializeObject.ShippingAddress.Country.Replace("-", ":");
+                    // Reads the older stored form, where the ':' after the numeric code was
+                    // written as '-' ("67-India" for "67:India"); a '-' in the name stays.
+                    deSerializeObject.ShippingAddress.Country = Regex.Replace(deSerializeObject.ShippingAddress.Country, @"^(\d+)-", "$1:");
                 }
 
                 return deSerializeObject;
@@ -74,8 +75,8 @@ namespace Torritix.Services.SupportAssist.DomainModel
         {
             try
             {
-                // The list overloads do no ':' replacement on Country, unlike the single-contact
-                // methods.
+                // The list overloads do not read the older '-' form of Country, unlike the
+                // single-contact methods.
                 return SerializeDeserializeUtility<List<CustomerContact>>.Serialize(customerContact);
             }
             catch (Exception e)

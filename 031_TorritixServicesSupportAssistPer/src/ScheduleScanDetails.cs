@@ -34,6 +34,7 @@ namespace Torritix.Services.SupportAssist.Persistence.IoTEntities
             this.Map(x => x.FrequencyPeriod);
             this.Map(x => x.FrequencyTime);
             // Times are kept as Unix-format longs alongside the DateTime properties.
+            this.Map(x => x.ModifiedTime);
             this.Map(x => x.ModifiedTimeUnixFormat);
             this.Map(x => x.ScanName);
             // Records when the scan last ran, in Unix format.

@@ -78,6 +78,21 @@ public class DomainModelTests
     }
 
     [Fact]
+    public void CustomerContact_KeepsHyphensInTheCountryAndReadsTheOldDashForm()
+    {
+        var coded = new CustomerContact(new Address { Country = "245:Guinea-Bissau" });
+        Assert.Equal("245:Guinea-Bissau", CustomerContactUtility.DeSerialize(CustomerContactUtility.Serialize(coded)).ShippingAddress.Country);
+        Assert.Equal("245:Guinea-Bissau", coded.ShippingAddress.Country);
+        var plain = new CustomerContact(new Address { Country = "Timor-Leste" });
+        Assert.Equal("Timor-Leste", CustomerContactUtility.DeSerialize(CustomerContactUtility.Serialize(plain)).ShippingAddress.Country);
+
+        // Stored before: the ':' after the code was written as '-'.
+        string old = SerializeDeserializeUtility<CustomerContact>.Serialize(new CustomerContact(new Address { Country = "67-India" }));
+        Assert.Equal("67:India", CustomerContactUtility.DeSerialize(old).ShippingAddress.Country);
+        Assert.Equal(string.Empty, CustomerContactUtility.Serialize((CustomerContact)null));
+    }
+
+    [Fact]
     public void CustomerContact_CollectionRoundTripsAndBadTextGivesNull()
     {
         var list = new List<CustomerContact> { new CustomerContact { FirstName = "A" }, new CustomerContact { FirstName = "B" } };

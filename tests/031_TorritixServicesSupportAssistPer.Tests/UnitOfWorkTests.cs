@@ -45,6 +45,27 @@ namespace Torritix.Services.SupportAssist.Persistence.Tests
         }
 
         [Fact]
+        public void KeepsTheModifiedTimeOfAScanSchedule()
+        {
+            string db = Path.Combine(root, "agent.db");
+
+            string read = InDomain(db, probe => probe.ScheduleScanModifiedTime());
+
+            Assert.Equal("DriverMode 2024-05-06 07:08:09", read);
+        }
+
+        [Fact]
+        public void AFailedCommitIsRolledBackAndReportedToTheCaller()
+        {
+            string db = Path.Combine(root, "agent.db");
+
+            string[] read = InDomain(db, probe => probe.FailCommit());
+
+            // A second row under the same key breaks the primary key only when the commit writes it.
+            Assert.Equal(new[] { "GenericADOException", "Key=first" }, read);
+        }
+
+        [Fact]
         public void RollbackDiscardsWritesAndTheUnitStaysUsable()
         {
             string db = Path.Combine(root, "agent.db");
@@ -162,6 +183,44 @@ namespace Torritix.Services.SupportAssist.Persistence.Tests
                     queued.NotificationType.Name + ":" + queued.Status,
                     stored,
                 };
+            }
+
+            public string ScheduleScanModifiedTime()
+            {
+                var uow = new UnitOfWork();
+                uow.BeginTransaction();
+                uow.ScheduleScanDetails.Add(new ScheduleScanDetails { ScanName = "DriverMode", FrequencyType = "Monthly", ModifiedTime = new DateTime(2024, 5, 6, 7, 8, 9) });
+                uow.Complete();
+                uow.BeginTransaction();
+                ScheduleScanDetails loaded = uow.ScheduleScanDetails.GetAll().Single();
+                uow.Complete();
+                return loaded.ScanName + " " + loaded.ModifiedTime.ToString("yyyy-MM-dd HH:mm:ss");
+            }
+
+            public string[] FailCommit()
+            {
+                var uow = new UnitOfWork();
+                uow.BeginTransaction();
+                uow.AppSettings.Add(new AppSettings { Key = "Key", Value = "first", ModifiedTime = DateTime.Now });
+                uow.Complete();
+                string outcome;
+                try
+                {
+                    uow.BeginTransaction();
+                    uow.AppSettings.Add(new AppSettings { Key = "Key", Value = "second", ModifiedTime = DateTime.Now });
+                    uow.Complete();
+                    outcome = "saved";
+                }
+                catch (Exception ex)
+                {
+                    uow.Rollback();
+                    outcome = ex.GetType().Name;
+                }
+
+                uow.BeginTransaction();
+                string stored = string.Join(",", uow.AppSettings.GetAll().Select(x => x.Key + "=" + x.Value));
+                uow.Complete();
+                return new[] { outcome, stored };
             }
 
             public string[] RollBack()

@@ -163,12 +163,13 @@ namespace Torritix.Services.SupportAssist.Persistence.Helpers
             }
             catch
             {
-                // A failed commit is rolled back here, but the exception is swallowed, so the
-                // caller cannot tell a failed commit from a successful one.
+                // A failed commit is rolled back here and the exception passed on, so the caller
+                // can tell a failed commit from a successful one.
                 if (_transaction != null && _transaction.IsActive)
                 {
                     _transaction.Rollback();
                 }
+                throw;
             }
             finally
             {
