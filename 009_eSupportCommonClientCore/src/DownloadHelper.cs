@@ -436,8 +436,8 @@ namespace eSupport.Common.Client.Core
                 wr.Method = "HEAD";
                 response = (HttpWebResponse)wr.GetResponse();
                 wr.Abort();
-                response.Close();
                 last_modified = response.LastModified.ToString();
+                response.Close();
                 string saved_modified = File.GetLastWriteTime(fileName).ToString();
                 string stored_modified = LastUpdatedHelper.GetLastUpdatedValue(fileType);
                 string saved_local_modified = LastUpdatedHelper.GetLastUpdatedValue($"{fileType}Local");

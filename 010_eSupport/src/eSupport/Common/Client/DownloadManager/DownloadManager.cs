@@ -145,28 +145,24 @@ namespace eSupport.Common.Client.DownloadManager
                     else
                         IsManualInstallation = false;
                     // The folder dialog is shown at most once per call, because
-                    // GetRequestDownloadDirectory clears this flag. Later requests reuse the first
-                    // chosen path.
-                    if (CanAskSaveDialog)
+                    // GetRequestDownloadDirectory clears this flag. Later requests without a folder
+                    // reuse the chosen path, or are dropped with the first when it was dismissed.
+                    // Only the first file's folder decides the path; RequestedFiles must hold at
+                    // least one file or this throws.
+                    if (!string.IsNullOrEmpty(request.RequestedFiles[0].LocalFolder))
+                        downloadPath = request.RequestedFiles[0].LocalFolder;
+                    else if (CanAskSaveDialog)
+                        GetRequestDownloadDirectory(out downloadPath);
+
+                    if (!string.IsNullOrEmpty(downloadPath))
                     {
-                        // Only the first file's folder decides the path; RequestedFiles must hold
-                        // at least one file or this throws.
-                        if (string.IsNullOrEmpty(request.RequestedFiles[0].LocalFolder))
-                            GetRequestDownloadDirectory(out downloadPath);
-                        else
-                            downloadPath = request.RequestedFiles[0].LocalFolder;
-
-                        if (!string.IsNullOrEmpty(downloadPath))
-                        {
-                            request.InitializeFiles(downloadPath);
-                        }
-                        else
-                        {
-                            // An empty path means the dialog was dismissed, so the request is
-                            // dropped.
-                            requestForCleanup.Add(request);
-                        }
-
+                        request.InitializeFiles(downloadPath);
+                    }
+                    else
+                    {
+                        // An empty path means the dialog was dismissed, so the request is
+                        // dropped.
+                        requestForCleanup.Add(request);
                     }
                 }
                 else
