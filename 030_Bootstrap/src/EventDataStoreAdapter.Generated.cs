@@ -29,24 +29,24 @@ public static partial class EventDataStoreAdapter {
     System.Collections.Generic.IEnumerable<IEventDataStoreAdapter.V1.TestRunResultLogV1> 
       IEventDataStoreAdapter.V1.IEventDataStoreAdapterV1.GetTestRunResultLog(long scriptId, FSharpOption<System.DateTime> fromTime, FSharpOption<System.DateTime> toTime, FSharpOption<int> limitResultsTo) {
       datastore.TestRunResultLog_Vector t212;
-      // An absent FSharpOption arrives as null, so these null checks test for None. The limit is
-      // applied only on this branch, where both start and end times are given.
-      if (fromTime != null && toTime != null) {
+      // An absent FSharpOption arrives as null, so these null checks test for None. An end time or
+      // a limit takes the windowed query, where a missing start or end leaves that side open.
+      if (toTime != null || limitResultsTo != null) {
+        var from = fromTime != null ? fromTime.Value : System.DateTime.MinValue;
+        var to = toTime != null ? toTime.Value : System.DateTime.MaxValue;
         if (limitResultsTo == null) {
-          t212 = EventDataStore.testRunResultLogs(scriptId, fromTime.Value, toTime.Value);
+          t212 = EventDataStore.testRunResultLogs(scriptId, from, to);
         }
         else {
-          t212 = EventDataStore.testRunResultLogs(scriptId, fromTime.Value, toTime.Value, limitResultsTo.Value);
+          t212 = EventDataStore.testRunResultLogs(scriptId, from, to, limitResultsTo.Value);
         }
       }
       else if (fromTime != null) {
-        // A start time without an end time filters by the start time alone; a limit needs both
-        // times, so it is not applied here.
+        // A start time alone filters by the start time.
         t212 = EventDataStore.testRunResultLogs(scriptId, fromTime.Value);
       }
       else {
-        // Without a start time the query is unfiltered: an end time alone or a limit alone is
-        // ignored.
+        // Without any filter or limit every log for the script is returned.
         t212 = EventDataStore.testRunResultLogs(scriptId);
       }
       // Seq.map is lazy. Each stored record is converted only when the caller enumerates the
@@ -61,24 +61,25 @@ public static partial class EventDataStoreAdapter {
     System.Collections.Generic.IEnumerable<IEventDataStoreAdapter.V1.TestRunEventResultLogV1> 
       IEventDataStoreAdapter.V1.IEventDataStoreAdapterV1.GetTestRunEventResultLog(long testRunId, FSharpOption<System.DateTime> fromTime, FSharpOption<System.DateTime> toTime, FSharpOption<int> limitResultsTo) {
       datastore.TestRunEventResultLog_Vector t1ed;
-      // Same option rules as the script query. Both times are needed before the limit is honoured,
-      // and None is tested as null.
-      if (fromTime != null && toTime != null) {
+      // Same option rules as the script query: an end time or a limit takes the windowed query
+      // with any missing side left open, and None is tested as null.
+      if (toTime != null || limitResultsTo != null) {
+        var from = fromTime != null ? fromTime.Value : System.DateTime.MinValue;
+        var to = toTime != null ? toTime.Value : System.DateTime.MaxValue;
         if (limitResultsTo == null) {
-          t1ed = EventDataStore.testRunEventResultLogs(testRunId, fromTime.Value, toTime.Value);
+          t1ed = EventDataStore.testRunEventResultLogs(testRunId, from, to);
         }
         else {
-          t1ed = EventDataStore.testRunEventResultLogs(testRunId, fromTime.Value, toTime.Value, 
+          t1ed = EventDataStore.testRunEventResultLogs(testRunId, from, to, 
             limitResultsTo.Value);
         }
       }
       else if (fromTime != null) {
-        // A start time without an end time filters by the start time alone; the limit is not
-        // applied here.
+        // A start time alone filters by the start time.
         t1ed = EventDataStore.testRunEventResultLogs(testRunId, fromTime.Value);
       }
       else {
-        // Without a start time every event log for the run is returned.
+        // Without any filter or limit every event log for the run is returned.
         t1ed = EventDataStore.testRunEventResultLogs(testRunId);
       }
       // The mapping is deferred until enumeration, just as in the script query, so the conversion

@@ -417,13 +417,17 @@ public class PhobosTests : IClassFixture<PhobosFixture>, IDisposable
     }
 
     [Fact]
-    public void TestRunLogsWithAStartTimeAndALimitButNoEndTimeAreFilteredByTheStartTime()
+    public void TestRunLogsApplyEachGivenTimeAndTheLimit()
     {
         var adapter = (IEventDataStoreAdapter.V1.IEventDataStoreAdapterV1)new EventDataStoreAdapter.EventDataStoreAdapterImpl(datastore.EventDataStore.create(env.EventDb));
 
         var runs = adapter.GetTestRunResultLog(1, Some(PhobosFixture.T0.AddMinutes(1)), null, Some(10)).Select(r => r.TestRunId);
 
         Assert.Equal(new long[] { 2, 3 }, runs);
-        Assert.Equal(3, adapter.GetTestRunResultLog(1, null, null, Some(1)).Count());
+        Assert.Equal(new long[] { 2 }, adapter.GetTestRunResultLog(1, Some(PhobosFixture.T0.AddMinutes(1)), null, Some(1)).Select(r => r.TestRunId));
+        Assert.Equal(new long[] { 1, 2 }, adapter.GetTestRunResultLog(1, null, Some(PhobosFixture.T0.AddMinutes(3)), null).Select(r => r.TestRunId));
+        Assert.Equal(1, adapter.GetTestRunResultLog(1, null, null, Some(1)).Count());
+        Assert.Empty(adapter.GetTestRunEventResultLog(2, null, Some(PhobosFixture.T0.AddMinutes(1)), null));
+        Assert.Single(adapter.GetTestRunEventResultLog(2, null, Some(PhobosFixture.T0.AddMinutes(4)), null));
     }
 }

@@ -93,6 +93,13 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Tests
             return value;
         }
 
+        /// <summary>A new configuration reaching the running service, as the client's download leaves it.</summary>
+        public static void ApplyConfiguration(JObject configuration)
+        {
+            StoreConfiguration(configuration);
+            TaConfigDownloader.Instance.ProcessLocalConfig();
+        }
+
         /// <summary>The configuration as the client keeps it once verified: encrypted, its hash recorded.</summary>
         private static void StoreConfiguration(JObject configuration)
         {
@@ -101,12 +108,15 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Tests
             HashStore.Instance.UpdateHash(file.FullName);
         }
 
-        private static JObject Configuration => JObject.Parse(@"{
+        public static JObject Configuration => JObject.Parse(@"{
   'cccConfigDefaults': { 'deviceHealth': true, 'swInventory': false, 'byod': false, 'webActivity': false },
   'dataCollector': { 'enable': false },
   'monitorGroups': [ { 'description': 'Load', 'groupVersion': '1', 'available': true, 'samplePeriod': 1, 'aggregationPeriod': 1,
                        'samplePointsMin': 1, 'transferData': 1, 'aggregationType': 'NotAligned', 'transferType': 'Synched',
-                       'monitors': [ 'LoadMonitor' ] } ],
+                       'monitors': [ 'LoadMonitor' ] },
+                     { 'description': 'Gate', 'groupVersion': '1', 'available': false, 'samplePeriod': 1, 'aggregationPeriod': 1,
+                       'samplePointsMin': 1, 'transferData': 1, 'aggregationType': 'NotAligned', 'transferType': 'Synched',
+                       'monitors': [ 'GateMonitor' ] } ],
   'monitorGroupV2': [ { 'name': 'Ticks', 'version': '2', 'type': 'Event', 'aggregation': 'HourByHour', 'transfer': 'Immediate',
                         'minSamples': 1, 'available': true, 'eventTriggers': [ { 'type': 'time', 'settings': '1' } ], 'monitors': [ '9.102' ] } ],
   'eventMonitorGroup-v2': [ { 'name': 'Devices', 'publishers': [ { 'type': 'PnPDeviceChanged', 'setting': [

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Properties;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -60,6 +61,27 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Tests
 
             Assert.Equal("setup Heartbeat", trace.First());
             Assert.True(trace.Count(l => l == "beat") >= 2);
+        }
+
+        [Fact]
+        public void MonitorDisallowedAndAllowedAgainWhileWaitingForAlignmentRunsOneCollectionLoop()
+        {
+            // The three changes land within a second, while the first loop still sleeps until the minute.
+            if (DateTime.Now.Second >= 55)
+            {
+                Thread.Sleep(TimeSpan.FromSeconds(61 - DateTime.Now.Second));
+            }
+            DateTime now = DateTime.Now, minute = now.Date.AddHours(now.Hour).AddMinutes(now.Minute + 1);
+            JObject configuration = ServiceMachine.Configuration;
+            foreach (bool available in new[] { true, false, true })
+            {
+                configuration["monitorGroups"][1]["available"] = available;
+                ServiceMachine.ApplyConfiguration(configuration);
+            }
+
+            Thread.Sleep(minute.AddSeconds(5) - DateTime.Now);
+
+            Assert.Equal(new[] { "setup", "close", "setup", "run" }, ServiceMachine.Trace("GateMonitor"));
         }
 
         [Fact]

@@ -259,11 +259,14 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors
         /// each pass it checks two deadlines. When the aggregation deadline has passed, it freezes
         /// the persisted samples and hands them to the aggregator. When the collection deadline has
         /// passed, it takes a sample. Exceptions escape only to the outer catch, and
-        /// UpdateProviderRunningFlag then always marks the provider as stopped.
+        /// UpdateProviderRunningFlag then marks the provider as stopped unless a newer task has
+        /// replaced this loop's one.
         /// </summary>
         private async void StartMonitorsOrchestrator(string monitorName, Monitor monitor, PacketPersistor persistor, MonitorGroup monitorGroup, GroupAggregator aggregator)
         {
             bool isTaskCanceledExceptionExceptionHandled = false;
+            // Read before the first await: the provider task that runs this loop.
+            var ownTaskId = Task.CurrentId;
 
             #region Actual logic
             try
@@ -291,9 +294,11 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors
                     var rawData = (IEnumerable<object>) null;
 
                     _ = TaConfigurationFile.Instance;
-                    // Without a registered provider task the method returns at once, and
-                    // UpdateProviderRunningFlag at the end is not reached.
-                    if (_taskKeyValues.TryGetValue(monitor.DataClassKey, out var providerTask) && providerTask != null)
+                    // Without a registered provider task, or when a newer task has replaced this
+                    // loop's one (e.g. while it slept for alignment), the method returns at once,
+                    // and UpdateProviderRunningFlag at the end is not reached.
+                    if (_taskKeyValues.TryGetValue(monitor.DataClassKey, out var providerTask) && providerTask != null
+                        && providerTask.Value.ProviderTask.Id == ownTaskId)
                     {
                         while (!providerTask.Value.TaskCancellationToken.Token.IsCancellationRequested)
                         {
@@ -503,17 +508,18 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors
 
             #endregion
 
-            UpdateProviderRunningFlag(monitor);
+            UpdateProviderRunningFlag(monitor, ownTaskId);
         }
 
-        private void UpdateProviderRunningFlag(Monitor monitor)
+        private void UpdateProviderRunningFlag(Monitor monitor, int? ownTaskId)
         {
             try
             {
                 LOG.Debug($"Update running status of [{monitor?.Provider?.Name}] to [FALSE]");
                 // Writes the flag back into the shared dictionary so that Notified can start this
-                // provider again later.
-                if (_taskKeyValues.TryGetValue(monitor?.DataClassKey, out var taskKeyValue) && taskKeyValue != null)
+                // provider again later; a newer task that replaced this loop's one keeps its flag.
+                if (_taskKeyValues.TryGetValue(monitor?.DataClassKey, out var taskKeyValue) && taskKeyValue != null
+                    && taskKeyValue.Value.ProviderTask.Id == ownTaskId)
                 {
                     taskKeyValue.Value.ProviderStarted = false;
                     _taskKeyValues[monitor.DataClassKey] = taskKeyValue;

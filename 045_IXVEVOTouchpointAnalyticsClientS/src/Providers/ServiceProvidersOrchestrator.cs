@@ -258,6 +258,8 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Providers
 
         private void RunServiceModule(Provider provider)
         {
+            // The provider task that runs this call, read before the loop moves to the pool.
+            var ownTaskId = Task.CurrentId;
             lock (this)
             {
                 // The outer task ends at once, and the real loop runs on the pool. The lock covers
@@ -273,10 +275,10 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Providers
 
                         int delayMs = (int)collectionInterval * 1000;
 
-                        // Looks up the task by key instead of capturing it, so the loop uses
-                        // whatever token is current when it begins.
+                        // Looks up the task by key; when a newer task has replaced this call's
+                        // one, that task runs its own loop and this one ends at once.
                         if (!_taskKeyValues.TryGetValue(provider.DataClassKey, out var serviceProviderTask)) return;
-                        if (serviceProviderTask?.Value == null) return;
+                        if (serviceProviderTask?.Value == null || serviceProviderTask.Value.ProviderTask.Id != ownTaskId) return;
 
                         while (!serviceProviderTask.Value.TaskCancellationToken.Token.IsCancellationRequested)
                         {
@@ -335,23 +337,23 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Providers
 
                     // Clears the flag once the loop ends, so a later notification can start the
                     // provider again.
-                    UpdateProviderRunningFlag(provider);
+                    UpdateProviderRunningFlag(provider, ownTaskId);
                 });
             }
         }
 
-        private void UpdateProviderRunningFlag(Provider provider)
+        private void UpdateProviderRunningFlag(Provider provider, int? ownTaskId)
         {
             try
             {
                 if (provider == null) return;
                 LOG.Debug("Update running status of [" + provider?.Name + "] to [FALSE]");
 
-                // Looks up by key, so if a refresh replaced the entry meanwhile, the flag cleared
-                // is that of the newer task.
+                // Looks up by key; if a refresh replaced the entry meanwhile, the newer task keeps
+                // its flag.
                 if (_taskKeyValues.TryGetValue(provider.DataClassKey, out var serviceProviderTask))
                 {
-                    if (serviceProviderTask == null) return;
+                    if (serviceProviderTask == null || serviceProviderTask.Value.ProviderTask.Id != ownTaskId) return;
                     serviceProviderTask.Value.ProviderStarted = false;
                     _taskKeyValues[provider.DataClassKey] = serviceProviderTask;
                 }

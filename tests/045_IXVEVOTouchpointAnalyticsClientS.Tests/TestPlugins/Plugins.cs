@@ -65,6 +65,39 @@ namespace TestPlugins
         public void Close() => Trace.Write(Name, "close");
     }
 
+    [DataClassKey("9.105")]
+    public class GateSample : V1.MonitorDataClass
+    {
+        public override string ClassVersion => "1.0";
+
+        public override DateTime DateTime { get; set; }
+
+        [JsonProperty("2")]
+        public int Open { get; set; }
+    }
+
+    /// <summary>A V1 monitor that the tests allow and disallow: writes each setup, run and close.</summary>
+    public class GateMonitor : Provider, IServiceMonitorModule<IEnumerable<V1.MonitorDataClass>>
+    {
+        public override string Name => "GateMonitor";
+
+        public override Type DataClassType => typeof(GateSample);
+
+        public override void CollectNewDataClasses(ProviderStateFile providerStateFile, IDataClassCollector dataClassCollector)
+        {
+        }
+
+        public void Setup(Provider provider = null) => Trace.Write(Name, "setup");
+
+        public IEnumerable<V1.MonitorDataClass> Run()
+        {
+            Trace.Write(Name, "run");
+            return new[] { new GateSample { DateTime = DateTime.Now, Open = 1 } };
+        }
+
+        public void Close() => Trace.Write(Name, "close");
+    }
+
     [DataClassKey("9.102")]
     public class TickEvent : IXVEVO.TouchpointAnalyticsClient.Commons.MonitorsV2.MonitorDataClass
     {
