@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.ServiceProcess;
 using System.Threading;
 using Torritix.Services.SupportAssist.Bootstrapper;
@@ -35,8 +36,19 @@ namespace Torritix.Services.SupportAssist.SupportAssistAgent
             Console.ReadLine();
             service.OnStop();
             // The console host ends with the service's stop, whatever work threads are still winding down.
+            // Mono's Environment.Exit first suspends every other thread and runs the exit handlers and
+            // finalizers, which a stop during a workflow tick has been seen to hold up for over a minute;
+            // on Linux the process ends at once instead (the log is written through at each line).
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                Console.Out.Flush();
+                EndProcess(0);
+            }
             Environment.Exit(0);
         }
+
+        [DllImport("libc", EntryPoint = "_exit")]
+        private static extern void EndProcess(int status);
 
         protected override void OnStart(string[] args)
         {
