@@ -173,15 +173,14 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
 
                 if (uniqueDIYRecords != null)
                 {
-                    // A null or empty Status reaches ToUpper and throws NullReferenceException.
-                    // The catch then returns an empty list. Any status containing "Complete" maps
-                    // to COMPLETE, and others are upper-cased.
+                    // A null or empty Status gives an empty result. Any status containing
+                    // "Complete" maps to COMPLETE, and others are upper-cased.
                     diyHistory = uniqueDIYRecords.Select(diyDetail => new ScanResult
                         {
                             ScanName = diyDetail.DIYType,
                             Type = ScanType.SCAN.ToString(),
                             Triggered = LaunchContext.MANUAL.ToString(),
-                            FinalResult = !string.IsNullOrEmpty(diyDetail.Status) ? (diyDetail.Status.Contains("Complete") ? DIYScanStatus.COMPLETE.ToString() : diyDetail.Status.ToUpper()) : diyDetail.Status.ToUpper(),
+                            FinalResult = !string.IsNullOrEmpty(diyDetail.Status) ? (diyDetail.Status.Contains("Complete") ? DIYScanStatus.COMPLETE.ToString() : diyDetail.Status.ToUpper()) : string.Empty,
                             Time = diyDetail.ModifiedTimeUnixFormat.ConvertToSystemDateTimeFromUnixTimeStamp(),
                             FixStatus = diyDetail.Status == DIYScanStatus.CompleteWithSuccess.ToString()? true: false
                         }).ToList();
@@ -229,7 +228,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                             ScanName = ScanName.OPTIMIZENETWORK.ToString(),
                             Type = string.IsNullOrEmpty(diyDetail.DIYType) ? ScanType.SCAN.ToString() : diyDetail.DIYType,
                             Triggered = LaunchContext.MANUAL.ToString(),
-                            FinalResult = !string.IsNullOrEmpty(diyDetail.Status) ? (diyDetail.Status.Contains("Complete") ? DIYScanStatus.COMPLETE.ToString() : diyDetail.Status.ToUpper()) : diyDetail.Status.ToUpper(),
+                            FinalResult = !string.IsNullOrEmpty(diyDetail.Status) ? (diyDetail.Status.Contains("Complete") ? DIYScanStatus.COMPLETE.ToString() : diyDetail.Status.ToUpper()) : string.Empty,
                             Time = diyDetail.ModifiedTimeUnixFormat.ConvertToSystemDateTimeFromUnixTimeStamp(),
                             FixStatus = diyDetail.Status == DIYScanStatus.CompleteWithSuccess.ToString() ? true : false
                         }).ToList();

@@ -71,11 +71,10 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
 
                     // Get extra non-pcdr entries from exisiting notification which needs to be deleted
                     Logger.Info("Before Get extra non-pcdr entries which need to be deleted.");
-                    // The predicate is true for every stored entry as long as any input entry has
-                    // IsFromPcDr set, so in that case nothing is removed. Otherwise the stored
-                    // names missing from the input are removed.
+                    // Stored non-PcDr names missing from the input are removed; stored PcDr
+                    // entries are kept.
                     List<Notification> extranonpcdrNotification =
-                        exisitingnotificationList.Where(x => !notificationList.Any(m => m.IsFromPcDr || m.Name == x.Name)).ToList();
+                        exisitingnotificationList.Where(x => !x.IsFromPcDr && !notificationList.Any(m => m.Name == x.Name)).ToList();
                     // ToList never returns null, so this branch always runs; RemoveRange gets an
                     // empty list when nothing is to be deleted.
                     if (extranonpcdrNotification != null)
@@ -214,9 +213,9 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                 UnitOfWork.Complete();
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                Logger.Error("Error occurred while saving pcdr notification");
+                Logger.Error("Error occurred while saving pcdr notification " + ex.Message);
                 UnitOfWork.Rollback();
             }
             return false;

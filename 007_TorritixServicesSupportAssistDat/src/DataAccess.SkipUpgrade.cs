@@ -293,11 +293,6 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
 
                 var systemChanges = UnitOfWork.SystemChanges.GetAll();
 
-                UnitOfWork.Complete();
-
-                // Runs after Complete, so Date values rewritten below are changed on tracked
-                // entities outside the transaction; whether they persist depends on a later save
-                // in the unit of work.
                 if (systemChanges != null && systemChanges.Count() > 0)
                 {
                     systemChanges.ToList().ForEach(data =>
@@ -320,6 +315,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer
                     });
                 }
 
+                UnitOfWork.Complete();
             }
             catch (Exception e)
             {

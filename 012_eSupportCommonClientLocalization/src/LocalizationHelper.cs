@@ -130,7 +130,7 @@ namespace eSupport.Common.Client.Localization
                 {
                     if (name.ToLower().Contains(resourceBaseName))
                     {
-                        productResourceManager = new ResourceManager(resourceBaseName, typeof(ResourceManager).Assembly);
+                        productResourceManager = new ResourceManager(resourceBaseName, Assembly.Load("DorreRa.Localization"));
                         break;
                     }
                 }
@@ -138,7 +138,7 @@ namespace eSupport.Common.Client.Localization
                 {
                     // Tries "Content.Products" first; if that throws, asks the given manager for
                     // the current UI culture, then for the invariant culture.
-                    productResourceManager = new ResourceManager("Content.Products", typeof(ResourceManager).Assembly);
+                    productResourceManager = new ResourceManager("Content.Products", Assembly.Load("DorreRa.Localization"));
                     try
                     {
                         // GetString returns null rather than throwing when the key is missing, so

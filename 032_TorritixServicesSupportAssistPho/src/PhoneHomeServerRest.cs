@@ -454,7 +454,7 @@ namespace Torritix.Services.SupportAssist.PhoneHomeServer
                     // IsValidAlert. An alert with no matching response keeps its earlier
                     // RecommendationDetails. The input alerts are changed in place and returned as
                     // the same sequence.
-                    foreach (Alert filteredAlert in alerts.Where(filteredAlert => ValidationUtility.IsValidAlert(filteredAlert.EventSource, filteredAlert.EventId, filteredAlert.TrapId, responseAlertDto.EventSource, responseAlertDto.EventId, responseAlertDto.TrapId)))
+                    foreach (Alert filteredAlert in alerts.Where(filteredAlert => responseAlertDto != null && ValidationUtility.IsValidAlert(filteredAlert.EventSource, filteredAlert.EventId, filteredAlert.TrapId, responseAlertDto.EventSource, responseAlertDto.EventId, responseAlertDto.TrapId)))
                     {
                         filteredAlert.RecommendationDetails = new RecommendationDetails()
                         {
@@ -1204,7 +1204,7 @@ namespace Torritix.Services.SupportAssist.PhoneHomeServer
         {
             // The country matches when "BR" appears anywhere in it, case-insensitively, such as in
             // "BR" or "76:BR".
-            if (customerContact != null && customerContact.ShippingAddress != null && customerContact.ShippingAddress.Country.IndexOf("BR", StringComparison.InvariantCultureIgnoreCase) != -1)
+            if (customerContact != null && customerContact.ShippingAddress != null && customerContact.ShippingAddress.Country != null && customerContact.ShippingAddress.Country.IndexOf("BR", StringComparison.InvariantCultureIgnoreCase) != -1)
             {
                 // Missing CNPJ or IE values are written as "Not Available".
                 string cnpj = !string.IsNullOrEmpty(customerContact.ShippingAddress.Cnpj) ? customerContact.ShippingAddress.Cnpj : notAvailable;

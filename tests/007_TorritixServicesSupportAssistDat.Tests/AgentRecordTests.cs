@@ -58,6 +58,14 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer.Tests
         }
 
         [Fact]
+        public void DiyNetworkHistoryKeepsARecordWithoutStatus()
+        {
+            string[] read = database.Run(probe => probe.DiyNetworkHistory());
+
+            Assert.Equal(new[] { "DIY6:COMPLETE,DIY13:", "DIY6:COMPLETE,DIY13:" }, read);
+        }
+
+        [Fact]
         public void DriverScanIsStoredAndAnOlderParseCoreUpgradeHidesIt()
         {
             string[] read = database.Run(probe => probe.DriverScan());

@@ -262,6 +262,18 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer.Tests
             };
         }
 
+        public string[] DiyNetworkHistory()
+        {
+            dataAccess.SaveDIYNetworkAnalysis(new[] { "DIY6", DIYScanStatus.CompleteWithSuccess.ToString(), "diy-1", "" });
+            dataAccess.SaveDIYNetworkAnalysis(new[] { "DIY13", null, "diy-2", "" });
+            DateTime start = DateTime.Now.AddDays(-1), end = DateTime.Now.AddDays(1);
+            return new[]
+            {
+                string.Join(",", dataAccess.GetDIYNetworkHistory(start, end).Select(x => x.ScanName + ":" + x.FinalResult)),
+                string.Join(",", dataAccess.GetAggregatedOptimizeNetworkHistory(start, end).Select(x => x.Type + ":" + x.FinalResult)),
+            };
+        }
+
         public string[] DriverScan()
         {
             dataAccess.SaveDriverDetails(new DriverScanDetails { ScanType = EDriverScanType.Manual, ScanSource = EDriverScanSource.Manual.ToString(), Status = EDriverScanStatus.Completed },
@@ -361,6 +373,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer.Tests
 
             dataAccess.SaveAppSettingValue(EAppSetting.SRStartTime, "2020-01-02 03:04:05", false);
             dataAccess.SaveAppSettingValue(EAppSetting.IoTAgentRunDate, "not a date", false);
+            Execute("INSERT INTO SystemChanges (Status, Date) VALUES (@p0, @p1)", "Changed", "2020-01-02 03:04:05");
             dataAccess.MigrateStringDateToUnixTimeStamp();
             return new[]
             {
@@ -368,6 +381,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer.Tests
                 string.Join(",", dataAccess.GetCaseDetails().Select(x => x.CaseId)),
                 dataAccess.GetAppSettingValue(EAppSetting.SRStartTime),
                 "unparsed=" + dataAccess.GetAppSettingValue(EAppSetting.IoTAgentRunDate),
+                Stored("SELECT Date FROM SystemChanges"),
             };
         }
 

@@ -38,6 +38,9 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer.Tests
             // A name still sent after a dropped one is kept.
             Assert.Equal(new[] { "A,B,X", "A,B" },
                 database.Run(probe => probe.NotificationDefinitionsMerge(new[] { "A", "X", "B" }, new[] { "A", "B" })));
+            // A dropped name goes even when a PcDr definition is sent; a stored PcDr definition stays.
+            Assert.Equal(new[] { "A,X,pcdr", "A,pcdr", "A,pcdr" },
+                database.Run(probe => probe.NotificationDefinitionsMerge(new[] { "A", "X", "pcdr" }, new[] { "A", "pcdr" }, new[] { "A" })));
         }
 
         [Fact]

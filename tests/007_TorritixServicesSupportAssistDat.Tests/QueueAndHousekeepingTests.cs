@@ -38,7 +38,7 @@ namespace Torritix.Services.SupportAssist.DataAccessLayer.Tests
             string[] read = database.Run(probe => probe.Housekeeping());
 
             long migrated = new DateTimeOffset(new DateTime(2020, 1, 2, 3, 4, 5, DateTimeKind.Local)).ToUnixTimeSeconds();
-            Assert.Equal(new[] { "purged=True", "SR-NEW", migrated.ToString(), "unparsed=" }, read);
+            Assert.Equal(new[] { "purged=True", "SR-NEW", migrated.ToString(), "unparsed=", migrated.ToString() }, read);
         }
 
         [Fact]

@@ -56,6 +56,16 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Tests
         }
 
         [Fact]
+        public void DefaultConsentFromTheConfigIsKeptUnderTheDownloadedKeyNames()
+        {
+            File.Delete(Path.Combine(TouchpointAnalyticsClientConstants.CommonDataFolderPath, "consentconfig.json"));
+
+            Assert.True(ConsentConfigurationDownloader.Instance.ProcessLocalConfig());
+
+            Assert.Equal(false, (bool?)ConsentConfigurationDownloader.Instance.Data[ConsentConfigurationFile.SOFTWARE_INVENTORY]);
+        }
+
+        [Fact]
         public void DeviceNotDeployedByTpmGetsTheDefaultConsentWithoutAsking()
         {
             TestCloud.SetRegistry(@"SOFTWARE\MellaDor\IXVEVO Touchpoint Analytics Client", "Deployers", "OEM");

@@ -3,8 +3,10 @@ using System.Net;
 using System.Net.Security;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
+using System.Threading;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Enums;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Helper;
+using IXVEVO.TouchpointAnalyticsClient.Commons.Properties;
 using Newtonsoft.Json.Linq;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto.Generators;
@@ -82,6 +84,50 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Tests
             finally
             {
                 CertificateWebRequestHelper.DisableValidationRequests();
+            }
+        }
+
+        [Fact]
+        public void RefreshedPinListsKeepOneCallbackAndTheChosenStrategy()
+        {
+            X509Certificate2 pinned = SelfSigned("pinned.test");
+            try
+            {
+                LoadPinLists(PinList("root.test", pinned), PinList("pinned.test", pinned));
+                CertificateWebRequestHelper.EnableValidationRequests(ValidationStrategy.ValidateThumbprint);
+                CertificateWebRequestHelper.ManagePinset(true);
+
+                Assert.Single(ServicePointManager.ServerCertificateValidationCallback.GetInvocationList());
+                Assert.True(Validate("https://pinned.test/config", pinned));
+            }
+            finally
+            {
+                CertificateWebRequestHelper.DisableValidationRequests();
+            }
+        }
+
+        [Fact]
+        public void StoppedOrWaitingPinsetDownloadsLeaveNoDownloadMarkBehind()
+        {
+            const string mark = "pinsetdownloadingmutex";
+            var stopped = new CancellationTokenSource();
+            stopped.Cancel();
+            try
+            {
+                CertificateWebRequestHelper.SetCancellationTokenSource(stopped);
+                Assert.False(CertificateWebRequestHelper.ManagePinset(TouchpointAnalyticsClientConstants.LeafPinsetURL));
+                Assert.False(CertificateWebRequestHelper.ManagePinset("https://pinned.test/config"));
+                CertificateWebRequestHelper.SetCancellationTokenSource(null);
+                Assert.False(Mutex.TryOpenExisting(mark, out _));
+
+                // A download running elsewhere: this caller waits its minute and leaves the mark alone.
+                using (new Mutex(false, mark))
+                    Assert.True(CertificateWebRequestHelper.ManagePinset("https://pinned.test/config"));
+                Assert.False(Mutex.TryOpenExisting(mark, out _));
+            }
+            finally
+            {
+                CertificateWebRequestHelper.SetCancellationTokenSource(null);
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
 using System.Management;
 using System.Threading;
@@ -9,6 +10,7 @@ using IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.EventProcessing;
 using IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Models.ZoomRooms;
 using IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.PipeClientRunner;
 using IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Properties;
+using IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Utils;
 using IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.WMI;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -56,6 +58,43 @@ namespace IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.Tests
             Assert.True(MTRPipeClientRunner.IsRunning());
             Assert.Equal(RoomDevice.SpeakerName, PeripheralInfo.DefaultPeripherals[PeripheralType.Speaker]);
             Assert.Equal(RoomDevice.MicrophoneName, PeripheralInfo.DefaultPeripherals[PeripheralType.Microphone]);
+        }
+
+        [Fact]
+        public void PingThatTheRoomAgentRefusesLeavesTheLinkDown()
+        {
+            RoomDevice.WaitFor(() => _room.TelemetryAgent.Messages.FirstOrDefault(), m => m != null, Wait);
+            NamedPipeClientStream linked = MTRPipeClientRunner.MTRpipeClient;
+            StreamWriter writer = MTRPipeClientRunner.MTRWriter;
+            // A second link that never registered: the room agent answers its ping NotRegistered.
+            var unregistered = new NamedPipeClientStream(".", MTRPipeClientRunner.MTRNamedPipeServerName, PipeDirection.InOut);
+            unregistered.Connect(5000);
+            MTRPipeClientRunner.MTRpipeClient = unregistered;
+            MTRPipeClientRunner.MTRWriter = new StreamWriter(unregistered);
+            try
+            {
+                Assert.Equal(Response.Error, MTRPipeClientRunner.ConnectMTRNamedPipe());
+                Assert.False(MTRPipeClientRunner.bIsMTRConnected);
+                // An agent that reads the ping and closes the link: no reply at all.
+                using (var agent = new NamedPipeServerStream("ta023-closed", PipeDirection.InOut))
+                using (var closed = new NamedPipeClientStream(".", "ta023-closed", PipeDirection.InOut))
+                {
+                    Task.Run(() => { agent.WaitForConnection(); new StreamReader(agent).ReadLine(); agent.Dispose(); });
+                    closed.Connect(5000);
+                    MTRPipeClientRunner.MTRpipeClient = closed;
+                    MTRPipeClientRunner.MTRWriter = new StreamWriter(closed);
+                    MTRPipeClientRunner.bIsMTRConnected = true;
+                    Assert.False(MTRPipeClientRunner.RefreshtheMTRConnection());
+                    Assert.False(MTRPipeClientRunner.bIsMTRConnected);
+                }
+            }
+            finally
+            {
+                MTRPipeClientRunner.MTRpipeClient = linked;
+                MTRPipeClientRunner.MTRWriter = writer;
+                MTRPipeClientRunner.ConnectMTRNamedPipe();
+                unregistered.Dispose();
+            }
         }
 
         [Fact]

@@ -53,6 +53,13 @@ namespace Torritix.Services.SupportAssist.PhoneHomeServer.Tests
             return Rest.CreateCase(Primary(), null, alerts, false, true, "PH-1", Device("ENT0001"), Token, "fus-1", false)?.Select(Summary).ToArray();
         }
 
+        public string[] CreateCaseRestWithoutCountry(string serviceTag)
+        {
+            CustomerContact primary = Primary();
+            primary.ShippingAddress.Country = null;
+            return Rest.CreateCase(primary, null, new List<Alert> { NewAlert(serviceTag, "EPSA", "2000-0120", null) }, false, true, "PH-1", Device(serviceTag), Token, "fus-1", false)?.Select(Summary).ToArray();
+        }
+
         public string RegisterRest()
         {
             return Rest.Register(Primary(), Secondary(), Token, true, Device("ENT0001"), false);
@@ -83,6 +90,15 @@ namespace Torritix.Services.SupportAssist.PhoneHomeServer.Tests
             List<Alert> alerts = new List<Alert> { NewAlert("ENT0001", "EPSA", "2000-0123", null), NewAlert("ENT0001", "PCDR", "MEM-7", null) };
             IEnumerable<Alert> recommended = Rest.GetRecommendation(alerts, "batch-1", Token, "PH-1", Device("ENT0001"), "fus-1", false, out ResponseDetails response);
             return (recommended?.Select(Summary) ?? new string[0]).Concat(new[] { "code=" + response?.Code }).ToArray();
+        }
+
+        /// <summary>
+        /// As GetRecommendationRest, with no answer to the request for the event given.
+        /// </summary>
+        public string[] GetRecommendationRestWithoutAnswerFor(string eventId)
+        {
+            container.RegisterInstance<IRestClient>(new NoAnswerFor(eventId));
+            return GetRecommendationRest();
         }
 
         public string[] GetAssetDetailsRest(string serviceTag)
@@ -226,6 +242,22 @@ namespace Torritix.Services.SupportAssist.PhoneHomeServer.Tests
             public LanguageDetails GetLanguageDetails() => GetPcDrLanguageDetails();
 
             public string GetCulture(string language) => language == "pt" ? "BR" : "US";
+        }
+
+        /// <summary>
+        /// The REST client, giving an empty answer to an alert request for one event.
+        /// </summary>
+        private sealed class NoAnswerFor : IRestClient
+        {
+            private readonly RestClient restClient = new RestClient();
+            private readonly string eventId;
+
+            public NoAnswerFor(string eventId) => this.eventId = eventId;
+
+            public TResponse PerformAction<TRequest, TResponse>(HttpRestVerb verb, string url, Dictionary<string, string> headers, TRequest request) =>
+                (request as AlertDto)?.EventId == eventId ? default(TResponse) : restClient.PerformAction<TRequest, TResponse>(verb, url, headers, request);
+
+            public T GetResponse<T>(string url, Dictionary<string, string> headers) => restClient.GetResponse<T>(url, headers);
         }
 
         /// <summary>

@@ -36,6 +36,19 @@ namespace Torritix.Services.SupportAssist.PhoneHomeServer.Tests
         }
 
         [Fact]
+        public void RestCaseIsOpenedInACommercialBuildForAContactWithoutCountry()
+        {
+            using (var clients = new AgentClients("UAT", "IsCommercial", "true"))
+            {
+                clients.Server.Entitle("ENT0001", "ProSupport");
+
+                string[] cases = clients.Run(probe => probe.CreateCaseRestWithoutCountry("ENT0001"));
+
+                Assert.Equal(new[] { "ENT0001", "CaseCreated", "ProSupport" }, Assert.Single(cases).Split('|').Take(3));
+            }
+        }
+
+        [Fact]
         public void RestRegistrationIsReadBackUpdatedAndDeRegistered()
         {
             using (var clients = new AgentClients("UAT", "UATProManageClientServicesEApiKey", "uat-client-eapi", "UATProManageClientServicesSACKey", "uat-client-sac"))
@@ -74,6 +87,19 @@ namespace Torritix.Services.SupportAssist.PhoneHomeServer.Tests
                 Assert.StartsWith("PCDR|MEM-7|AVAILABLE|Recommendation for PCDR MEM-7|||REC-", alerts[1]);
                 Assert.Equal("code=0", alerts[2]);
                 Assert.All(clients.Server.Requests, request => Assert.Contains("\"fileToken\":\"fus-1\"", request.Body));
+            }
+        }
+
+        [Fact]
+        public void RestRecommendationsSkipAnAlertWithoutAnswer()
+        {
+            using (var clients = new AgentClients())
+            {
+                string[] alerts = clients.Run(probe => probe.GetRecommendationRestWithoutAnswerFor("2000-0123"));
+
+                Assert.Equal("EPSA|2000-0123|||||", alerts[0]);
+                Assert.StartsWith("PCDR|MEM-7|AVAILABLE|Recommendation for PCDR MEM-7|||REC-", alerts[1]);
+                Assert.Equal("code=0", alerts[2]);
             }
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SurfaceDTX.Model;
+using Windows.Devices.Custom;
 using WinRT.Devices;
 using Xunit;
 
@@ -112,6 +113,29 @@ namespace SurfaceDTX.Tests
 
             Assert.True(left.Wait(5000));
             Assert.True(Device.Until(() => device.PendingCount(Device.LatchChanged) == 0));
+        }
+
+        [Fact]
+        public void DriverEvent_LaterHandler_RestartsTheLoopAFailedWaitEnded()
+        {
+            DeviceStandIn first = Plug("event-first");
+            DeviceStandIn second = Plug("event-second");
+            using (var driver = new DriverDevice(Device.Latch))
+            {
+                driver.Start();
+                var latchChanged = new DriverEvent<uint>(driver, new IOControlCode(0x8000, 0x812, IOControlAccessMode.Read, IOControlBufferingMethod.Buffered));
+                latchChanged.Event += (s, e) => { };
+                Assert.True(first.WaitPending(Device.LatchChanged, 5000));
+
+                // The pending wait fails and ends the loop while the first handler stays.
+                DeviceRegistry.Unplug(first);
+                m_plugged.Remove(first);
+                System.Threading.Thread.Sleep(500);
+                latchChanged.Event += (s, e) => { };
+
+                Assert.True(second.WaitPending(Device.LatchChanged, 5000));
+                latchChanged.UnsubscribeAll();
+            }
         }
 
         [Fact]

@@ -372,11 +372,10 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Configuration
                 string myCCConfigStr = Convert.ToString((object)myCCConfig);
                 if (!string.IsNullOrEmpty(myCCConfigStr))
                 {
-                    // _data keeps the original key names, such as swInventory. Only the encrypted
-                    // file gets swInventory renamed to softwareInventory, the key the downloaded
-                    // config and its log message use.
-                    _data = myCCConfigStr.ConvertToJObject();
+                    // swInventory is renamed to softwareInventory, the key the downloaded config
+                    // and the consent readers use, before both _data and the encrypted file get it.
                     myCCConfigStr = myCCConfigStr.Replace("deviceHealth", "deviceHealth").Replace("swInventory", "softwareInventory").Replace("webActivity", "webActivity");
+                    _data = myCCConfigStr.ConvertToJObject();
                     myCCConfigStr = CryptoUtils.EncryptString(myCCConfigStr);
                     _ccConfigFileInfo.Refresh();
                     result = FileSystemUtils.WriteLine(_ccConfigFileInfo, myCCConfigStr);

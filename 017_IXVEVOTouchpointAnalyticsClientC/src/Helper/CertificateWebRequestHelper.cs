@@ -88,6 +88,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Helper
             if (_enabled)
             {
                 UseValidationStartegy(strategy);
+                ServicePointManager.ServerCertificateValidationCallback -= PinDomainCertificate;
                 ServicePointManager.ServerCertificateValidationCallback += PinDomainCertificate;
             }
         }
@@ -243,6 +244,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Helper
             catch (OperationCanceledException oc)
             {
                 Log.Debug($"OperationCanceledException in CertificateWebRequester::GetLeafPinset(), Error :: {oc}");
+                DonePinsetDownloading();
             }
             return false;
         }
@@ -254,7 +256,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Helper
             bool found = true;
             try
             {
-                rootMutex = Mutex.OpenExisting(mutexName);
+                Mutex.OpenExisting(mutexName).Dispose();
                 Log.Info("Already downloading pinset ... ");
             }
             catch
@@ -309,14 +311,14 @@ namespace IXVEVO.TouchpointAnalyticsClient.Commons.Helper
             finally
             {
                 //Enabling Again
-                EnableValidationRequests();
+                EnableValidationRequests(Strategy);
             }
             return success;
         }
 
         private void DoSleepIfRequired(int retryCount, bool otherThread = false)
         {
-            Task.Delay(GetSleepDuration(retryCount, otherThread), CTokenSource.Token).Wait();
+            Task.Delay(GetSleepDuration(retryCount, otherThread), CTokenSource.Token).GetAwaiter().GetResult();
             if (CTokenSource.IsCancellationRequested)
             {
                 CTokenSource.Token.ThrowIfCancellationRequested();

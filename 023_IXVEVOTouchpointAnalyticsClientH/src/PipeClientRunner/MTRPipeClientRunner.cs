@@ -163,12 +163,11 @@ namespace IXVEVO.TouchpointAnalyticsClient.HPCaaSClientLib.PipeClientRunner
             }
             catch (System.Exception ex)
             {
-                // If deserialization failed, _SubscribeResponse can be null or stale here, so
-                // building this message can itself throw out of the catch block.
-                LOG.Error($"Exception Error during ping to MTR using NamedPipe. Return Value:" + _SubscribeResponse.response.Responsestatus + " \n values collecting from MTR_Connection Failure Fallback Settings");
+                // If deserialization failed, _SubscribeResponse can be null or stale here.
+                LOG.Error($"Exception Error during ping to MTR using NamedPipe. Return Value:" + _SubscribeResponse?.response?.Responsestatus + " \n values collecting from MTR_Connection Failure Fallback Settings");
                 bIsMTRConnected = false;
             }
-            return true;
+            return bIsMTRConnected;
         }
 
         /// <summary>

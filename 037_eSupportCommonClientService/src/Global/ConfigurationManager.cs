@@ -143,8 +143,8 @@ namespace eSupport.Common.Client.Service.Global
 
          /// <summary>
          /// Asks the local support service for driver updates and maps its reply into
-         /// ProductDeviceUpdates. It blocks until the reply handler signals, but only when the
-         /// service takes the message. Any failure is logged, and an empty or partly filled result
+         /// ProductDeviceUpdates. It waits up to two minutes for the reply handler to signal, but only
+         /// when the service takes the message. Any failure is logged, and an empty or partly filled result
          /// is returned.
          /// </summary>
          public static Common.Client.Drivers.Models.ProductDeviceUpdates GetDeviceDriverInfoFromSA()
@@ -159,10 +159,11 @@ namespace eSupport.Common.Client.Service.Global
                  ResponseEventHandler.OnDiagResponse += ResponseEventHandler_OnDriverDetails;
                  if (Torritix.Services.SupportAssist.DetectAdminService.Helper.DetectUtility.IsWorkFlowEngineAvaialble(message))
                  {
-                     // WaitOne has no timeout here. The call returns only after
-                     // ResponseEventHandler_OnDriverDetails receives a reply that passes its null
-                     // checks.
-                     waitHandle.WaitOne();
+                     // Waits at most two minutes for ResponseEventHandler_OnDriverDetails to receive
+                     // a reply that passes its null checks. With none, the reply is taken as empty,
+                     // like a failed one without drivers.
+                     if (!waitHandle.WaitOne(120000))
+                         responseMessage = new Dictionary<string, object>();
                  }
                  ResponseEventHandler.OnDiagResponse -= ResponseEventHandler_OnDriverDetails;
                  // responseMessage is a static field shared with the alert request. If the service
@@ -1117,7 +1118,8 @@ namespace eSupport.Common.Client.Service.Global
                 ResponseEventHandler.OnDiagResponse += ResponseEventHandler_OnAlertDetails;
                 if (Torritix.Services.SupportAssist.DetectAdminService.Helper.DetectUtility.IsWorkFlowEngineAvaialble(message))
                 {
-                    waitHandle.WaitOne();
+                    if (!waitHandle.WaitOne(120000))
+                        responseMessage = new Dictionary<string, object>();
                 }
                 ResponseEventHandler.OnDiagResponse -= ResponseEventHandler_OnAlertDetails;
                 List<Alert> alertsdetails = null;

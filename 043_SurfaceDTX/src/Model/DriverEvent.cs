@@ -49,12 +49,13 @@ namespace SurfaceDTX.Model
         {
             add
             {
-                if (m_event == null)
+                if (m_event == null || m_eventLoopTask?.IsCompleted == true)
                 {
                     // If nobody was subscribed to this event and somebody has just subscribed, then set up collection.
                     m_event += value;
-                    // The first subscriber starts the loop on a thread-pool thread. The loop keeps
-                    // running until the last subscriber is removed.
+                    // The first subscriber starts the loop on a thread-pool thread, and so does a
+                    // later one once a failed wait has ended the loop. The loop keeps running until
+                    // the last subscriber is removed or a wait fails.
                     m_eventLoopTask = Task.Run(EventLoop);
                 }
                 else
@@ -141,8 +142,9 @@ namespace SurfaceDTX.Model
                 }
                 catch (AggregateException e)
                 {
-                    // Cancellation or disconnection ends the loop. Any other AggregateException is
-                    // swallowed, and the loop issues a new wait.
+                    // Cancellation or disconnection ends the loop. The HResult checked is the
+                    // AggregateException's own, so any other failed wait ends it too; the next
+                    // subscription starts it again.
                     if (e.InnerException is TaskCanceledException || (e.InnerException != null && e.HResult == COR_E_EXCEPTION))
                     {
                         // The above is whenthe user removes the event subscription, or the device disconnects.

@@ -33,7 +33,6 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors
 
         private readonly List<MonitorGroup> lstMonitorGroups;
         private readonly ConcurrentDictionary<string, LazyFunc<MonitorGpV1ProviderTask>> _taskKeyValues;
-        private bool isNotAligned;
         private readonly DeviceInformationHelper deviceInfoHelper;
 
         /// <summary>
@@ -273,7 +272,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors
             {
                 var monitorAggregationMinutes = monitorGroup.AggregationPeriod;
                 DateTime initializationTime = DateTime.Now;
-                var aggregationEndTime = UpdateTimeSpan(monitorAggregationMinutes);
+                var aggregationEndTime = UpdateTimeSpan(monitorAggregationMinutes, monitorGroup.AggregationType);
                 var collectionEndTime = initializationTime;
 
                 var samplePeriodInMinutes = monitorGroup.SamplePeriod;
@@ -371,7 +370,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors
                                                     // new deadline. Setting initializationTime to that
                                                     // deadline also makes the collection check below
                                                     // fire on this pass.
-                                                    initializationTime = collectionEndTime = UpdateTimeSpan(monitorGroupItem.SamplePeriod);
+                                                    initializationTime = collectionEndTime = UpdateTimeSpan(monitorGroupItem.SamplePeriod, monitorGroupItem.AggregationType);
                                                 }
 
                                                 if (monitorGroup.AggregationPeriod != monitorGroupItem.AggregationPeriod)
@@ -394,7 +393,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors
                                             }
                                         }
                                         
-                                        aggregationEndTime = UpdateTimeSpan(monitorAggregationMinutes);
+                                        aggregationEndTime = UpdateTimeSpan(monitorAggregationMinutes, monitorGroup.AggregationType);
                                         // The next window's start is written right after the
                                         // handoff, so the next aggregation reads it instead of the
                                         // fallback.
@@ -422,12 +421,12 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors
                                             SavePacket(monitorName, persistor, rawData);
                                         }
 
-                                        collectionEndTime = UpdateTimeSpan(monitorGroup.SamplePeriod);
+                                        collectionEndTime = UpdateTimeSpan(monitorGroup.SamplePeriod, monitorGroup.AggregationType);
                                         // For Hour groups, each collection pushes the aggregation
                                         // deadline forward again.
                                         if(monitorGroup.AggregationType == IXVEVO.TouchpointAnalyticsClient.Service.Monitors.Aggregation.AggregationType.Hour)
                                         {
-                                            aggregationEndTime = UpdateTimeSpan(monitorAggregationMinutes);
+                                            aggregationEndTime = UpdateTimeSpan(monitorAggregationMinutes, monitorGroup.AggregationType);
                                         }
                                         // The start time is written only when no start-time file
                                         // exists yet, for example on the first sample after
@@ -654,16 +653,16 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors
 
         /// <summary>
         /// Returns the next due time: now plus the wait that AddDelayInMillisec computes for this
-        /// value. It reads the shared isNotAligned field. On an exception it returns
+        /// value, not aligned for a NotAligned group. On an exception it returns
         /// default(DateTime), and because every tick is at or past that value, the next pass of the
         /// loop treats the deadline as already due.
         /// </summary>
-        private DateTime UpdateTimeSpan(int minutes)
+        private DateTime UpdateTimeSpan(int minutes, AggregationType aggregationType)
         {
             try
             {
                 DateTime dtNow = DateTime.Now;
-                var updatedTimer = AddDelayInMillisec(minutes, isNotAligned);
+                var updatedTimer = AddDelayInMillisec(minutes, aggregationType == AggregationType.NotAligned);
                 return dtNow.AddMilliseconds(updatedTimer);
             }
             catch (Exception)
@@ -704,9 +703,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors
         /// <summary>
         /// Blocks the calling thread with Thread.Sleep until the first boundary for the group's
         /// aggregation type. For example, an Hour group started at 10:17:20 waits until 11:00:00.
-        /// The NotAligned case also sets isNotAligned for the whole instance, which changes every
-        /// later UpdateTimeSpan call, including calls for other monitors. An unknown type sleeps 0
-        /// ms.
+        /// An unknown type sleeps 0 ms.
         /// </summary>
         private void AddDelayForAlignedAggregationType(AggregationType aggregationType)
         {
@@ -714,7 +711,6 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.Monitors
             switch (aggregationType)
             {
                 case IXVEVO.TouchpointAnalyticsClient.Service.Monitors.Aggregation.AggregationType.NotAligned:
-                    isNotAligned = true;
                     alignTime = AddDelayInMillisec(1, false);
                     break;
 
