@@ -130,7 +130,8 @@ namespace SurfaceDTX.Tests
                 // The pending wait fails and ends the loop while the first handler stays.
                 DeviceRegistry.Unplug(first);
                 m_plugged.Remove(first);
-                System.Threading.Thread.Sleep(500);
+                var loop = typeof(DriverEvent<uint>).GetField("m_eventLoopTask", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                Assert.True(Device.Until(() => ((System.Threading.Tasks.Task)loop.GetValue(latchChanged)).IsCompleted));
                 latchChanged.Event += (s, e) => { };
 
                 Assert.True(second.WaitPending(Device.LatchChanged, 5000));
